@@ -1,0 +1,18 @@
+/*
+ * Builds a menu item view model from a context of type T; InheritedExport makes every implementer
+ * a MEF export under this interface.
+ */
+using System.ComponentModel.Composition;
+using System.Runtime.CompilerServices;
+using log4net;
+using SolvaVex.Infrastructure.Common.Visualization;
+using SolvaVex.Infrastructure.Common.DataValue;
+
+namespace DebuggerShared.Commands.Menus
+{
+    [InheritedExport]
+    public interface IMenuItemBuilder<in T> where T : class
+    {
+        MenuItemViewModel Build(T context);
+    }
+}

@@ -1,0 +1,14 @@
+namespace DebuggerShared.Helpers
+{
+    using System;
+
+    public abstract class SolvaVexDialogViewModelBase : ObservableObject
+    {
+        public event Action<bool?> Closed;
+
+        protected virtual void OnClosed(bool? result)
+        {
+            Closed?.Invoke(result);
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System.ComponentModel.Composition;
+using DebuggerShared.Commands.Menus;
+using DebuggerShared.Visualizer.ContextMenuProvider.Factory;
+
+namespace DebuggerShared.Hud.Implementation.Precognition.Commands
+{
+    [Export]
+    [PartCreationPolicy(CreationPolicy.Shared)]
+    internal class UnmarkAsPureMenuItemBuilder : OzCommandMenuItemBuilder<ExpressionTextAndValue>
+    {
+        [ImportingConstructor]
+        public UnmarkAsPureMenuItemBuilder(UnmarkAsPureContextCommand command) : base(command)
+        {
+        }
+
+        protected override string GetIcon(ExpressionTextAndValue context)
+        {
+            return null;
+        }
+
+        protected override Visualizer.ContextActions.RichText GetHeader(ExpressionTextAndValue context)
+        {
+            var valueWithSideEffect = (SideEffectCausingValue) context.Value;
+            return MenuItemBuilder.MakeHeader("Do Not Evaluate {0} Without Asking Me", isUnderlined: false,
+                args: valueWithSideEffect.Symbol.Name);
+        }
+    }
+}

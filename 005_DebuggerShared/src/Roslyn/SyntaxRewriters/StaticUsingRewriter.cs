@@ -1,0 +1,43 @@
+using DebuggerShared.Extension_Methods;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+
+namespace DebuggerShared.Roslyn.SyntaxRewriters
+{
+    /// <summary>
+    /// Qualifies unqualified calls to static methods with the name of their containing type.
+    /// </summary>
+    public class StaticUsingRewriter : Microsoft.CodeAnalysis.CSharp.CSharpSyntaxRewriter
+    {
+        private readonly SemanticModel _semanticModel;
+
+        public StaticUsingRewriter(SemanticModel semanticModel)
+        {
+            _semanticModel = semanticModel;
+        }
+
+        public override SyntaxNode VisitInvocationExpression(InvocationExpressionSyntax node)
+        {
+            // visit children first
+            var result = (InvocationExpressionSyntax)base.VisitInvocationExpression(node);
+
+            var iname = result.Expression as IdentifierNameSyntax;
+            if (iname != null)
+            {
+                var i = _semanticModel.GetSymbolInfo(node).Symbol as IMethodSymbol;
+                if (i != null && i.IsStatic)
+                {
+                    var expr = SyntaxFactory.MemberAccessExpression(
+                        Microsoft.CodeAnalysis.CSharp.SyntaxKind.SimpleMemberAccessExpression,
+                        SyntaxFactory.IdentifierName(SyntaxFactory.Identifier(i.ContainingType.Name)),
+                        SyntaxFactory.IdentifierName(iname.Identifier));
+                    return result.ReplaceNode(result, result.Update(expr, result.ArgumentList));
+                }
+            }
+
+            return result;
+        }
+    }
+
+}

@@ -1,0 +1,34 @@
+using System.Windows.Interop;
+using DebuggerShared.Services;
+using Microsoft.VisualStudio.OLE.Interop;
+using SolvaVex.Infrastructure.Common.Interop;
+using SolvaVex.Infrastructure.Common.UI;
+using System;
+
+namespace DebuggerShared.UI
+{
+    public class SolvaVexModelessWindow : SolvaVexWindowBase
+    {
+        private readonly KeystrokeThief _keystrokeThief;
+
+        public SolvaVexModelessWindow()
+        {
+            var manager = VisualStudioServices.GetService<SOleComponentManager, IOleComponentManager>();
+            _keystrokeThief = new KeystrokeThief(manager);
+
+            new WindowInteropHelper(this).Owner = new IntPtr(VisualStudioServices.Dte.MainWindow.HWnd);
+        }
+
+        protected override void OnActivated(EventArgs e)
+        {
+            _keystrokeThief.StartStealing();
+            base.OnActivated(e);
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            _keystrokeThief.StopStealing();
+            base.OnClosed(e);
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using System.Windows;
+using System.Windows.Controls;
+using DebuggerShared.Services;
+using DebuggerShared.UI;
+
+namespace DebuggerShared.Visualizer.Dialogs.Options
+{
+    public class PresetMetaDataViewModel : ObservableObject
+    {
+        private readonly PresetType _preset;
+        private readonly string _name;
+
+        public PresetMetaDataViewModel(PresetType preset, string name)
+        {
+            _preset = preset;
+            _name = name;
+        }
+
+        public PresetType Preset
+        {
+            get { return _preset; }
+        }
+
+        public string Name
+        {
+            get { return _name; }
+        }
+    }
+
+    /// <summary>
+    /// Interaction logic for LiteOptionsWindow.xaml
+    /// </summary>
+    public partial class LiteOptionsWindow : SolvaVexDialogWindow
+    {
+        public LiteOptionsWindow()
+        {
+            InitializeComponent();
+        }
+
+        public static void ShowOptions(OptionsTabEnum initialTab)
+        {
+            var optionsWindow = new LiteOptionsWindow();
+            var viewModel   = new LiteOptionsViewModel(ElviRioSettings.Default, initialTab);
+            optionsWindow.DataContext = viewModel;
+            optionsWindow.ShowModal();
+        }
+    }
+}

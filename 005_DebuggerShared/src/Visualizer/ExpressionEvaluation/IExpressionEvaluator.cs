@@ -1,0 +1,13 @@
+/*
+ * Evaluates expression text to an IDataValue. The timeout defaults to 10000 ms, which is ten
+ * seconds, and thread slipping and innermost-frame evaluation are off by default.
+ */
+using ProfilingServerShared;
+
+namespace DebuggerShared.Visualizer.ExpressionEvaluation
+{
+    public interface IExpressionEvaluator
+    {
+        IDataValue EvaluateExpression(string expressionText, bool allowAutoFuncEval, uint timeoutMillisec = 10000, bool allowThreadSlipping = false, bool evalFromInnerMostFrame = false);
+    }
+}

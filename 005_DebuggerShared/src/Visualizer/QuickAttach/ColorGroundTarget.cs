@@ -1,0 +1,10 @@
+/*
+ * The color layer to target; Foreground is the only member defined.
+ */
+namespace DebuggerShared.Visualizer.QuickAttach
+{
+    public enum ColorGroundTarget
+    {
+        Foreground,
+    }
+}

@@ -1,0 +1,10 @@
+/*
+ * Decides whether a given method call is supported.
+ */
+namespace DebuggerShared.Visualizer.StatementsVisualization.Utils
+{
+    public interface IMethodCallFilter
+    {
+        bool IsSupportedMethod(IMethodCall methodCall);
+    }
+}

@@ -1,0 +1,13 @@
+/*
+ * Internal class whose only member is an empty public constructor.
+ */
+namespace MS.Debuggers.DbgEng
+{
+    internal class DebugSymbolGroup
+    {
+        public DebugSymbolGroup()
+        {
+
+        }
+    }
+}

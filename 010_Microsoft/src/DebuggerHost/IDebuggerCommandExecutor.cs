@@ -1,0 +1,7 @@
+namespace DebuggerHost
+{
+    interface IDebuggerCommandExecutor
+    {
+        string Execute(string command);
+    }
+}

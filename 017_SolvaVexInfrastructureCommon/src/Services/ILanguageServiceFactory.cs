@@ -1,0 +1,7 @@
+namespace SolvaVex.Infrastructure.Common.Services
+{
+    public interface ILanguageServiceFactory
+    {
+        ILanguageService GetOrCreate();
+    }
+}

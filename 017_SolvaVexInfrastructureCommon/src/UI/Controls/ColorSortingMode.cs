@@ -1,0 +1,8 @@
+namespace SolvaVex.Infrastructure.Common.UI.Controls
+{
+    public enum ColorSortingMode
+    {
+        Alphabetical,
+        HueSaturationBrightness
+    }
+}

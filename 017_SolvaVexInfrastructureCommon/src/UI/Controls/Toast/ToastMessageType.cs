@@ -1,0 +1,9 @@
+namespace SolvaVex.Infrastructure.Common.UI.Controls.Toast
+{
+    public enum ToastMessageType
+    {
+        Error,
+        Warning,
+        Information
+    }
+}

@@ -1,0 +1,10 @@
+namespace DebuggerShared.Commands.Export
+{
+    public enum ExportFormats
+    {
+        Xml,
+        Json,
+        CSharp,
+        Excel,
+    }
+}

@@ -1,0 +1,18 @@
+namespace DebuggerShared.Commands.FluentAnalysis
+{
+    using DebuggerShared.Hud.Implementation.FluentAnalysis;
+    using DebuggerShared.Visualizer;
+    using DebuggerShared.Visualizer.Factory;
+
+    public class OpenFluentFlowPartContextData : ContextData
+    {
+        private readonly FluentPart _fluentPart;
+
+        public OpenFluentFlowPartContextData(FluentPart fluentPart) : base(SolvaVexContext.FluentFlowPart)
+        {
+            _fluentPart = fluentPart;
+        }
+
+        public FluentPart Part => _fluentPart;
+    }
+}

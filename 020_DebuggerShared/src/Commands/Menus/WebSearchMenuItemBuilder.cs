@@ -1,0 +1,33 @@
+using DebuggerShared.Visualizer.ContextActions;
+using DebuggerShared.Visualizer.Factory;
+using SolvaVex.Infrastructure.Common.Extensions;
+
+namespace DebuggerShared.Commands.Menus
+{
+    public class WebSearchContextData : ContextData
+    {
+        public WebSearchContextData(DebuggerShared.Visualizer.Factory.SolvaVexContext solvaVexContext) : base(solvaVexContext)
+        {
+        }
+
+        public string Query { get; set; }
+
+        public string Message { get; set; }
+    }
+
+    public abstract class WebSearchMenuItemBuilder : OzCommandMenuItemBuilder<WebSearchContextData>
+    {
+        protected WebSearchMenuItemBuilder(DebuggerShared.Commands.OzCommand command) : base(command)
+        {
+        }
+
+        public abstract string Icon { get; }
+
+        public abstract string Name { get; }
+
+        protected override RichText GetHeader(WebSearchContextData context)
+        {
+            return MakeHeader("Search {0}", false, context.Message.TrimIfNeeded(30));
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System.ComponentModel.Composition;
+using DebuggerShared.Commands.Menus;
+using DebuggerShared.ContextActions.DeclarationActions;
+
+namespace DebuggerShared.Commands.QuickActions.Declaration
+{
+    [PartCreationPolicy(CreationPolicy.Shared), Export]
+    public class CreateTracepointOnMethodEntryDeclarationMenuItemBuilder : OzCommandMenuItemBuilder<DeclarationContextData>
+    {
+        [ImportingConstructor]
+        public CreateTracepointOnMethodEntryDeclarationMenuItemBuilder(CreateTracepointOnMethodEntryDeclarationCommand command) : base(command)
+        {
+        }
+
+        protected override string GetIcon(DeclarationContextData context)
+        {
+            return "WatchMenu_AddToTracepoint";
+        }
+
+        protected override MenuItemPriority GetPriority(DeclarationContextData context)
+        {
+            return MenuItemPriority.Diag_logging;
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+using System.ComponentModel.Composition;
+using System.Linq;
+using DebuggerShared.Commands.Watch;
+using DebuggerShared.Extension_Methods;
+using DebuggerShared.Helpers;
+using DebuggerShared.Roslyn;
+using DebuggerShared.Visualizer.Controller;
+using DebuggerShared.Visualizer.Factory;
+using DebuggerShared.Visualizer.WatchTree.Model;
+using ProfilingServerShared;
+using SafeDebuggerShared.Services.Telemetries;
+using SafeDebuggerShared.Visualizer.Controller;
+
+namespace DebuggerShared.Commands.Watch
+{
+    [PartCreationPolicy(CreationPolicy.Shared)]
+    [Export]
+    public class EditFilterWatchCommand : SingleWatchTreeNodeCommand
+    {
+        protected override bool CanExecuteImpl(WatchTreeNode node)
+        {
+            IDataValue dataValue = node.GetContextData().GetSingleValueOrNull();
+
+            return !dataValue.IsNull && !dataValue.RepresentsType && !dataValue.GetDeclaredType().Is(typeof(string)) &&
+                   dataValue.GetDeclaredType().GetTypesOfItemsInIEnumerable() != null &&
+                   node.Children.Any(n => n.RepresentsCollectionMember);
+        }
+
+        protected override void ExecuteImpl(WatchTreeNode node)
+        {
+            string name = node.GetValuesShownInNode().Single().InternalName;
+            var nodeType = DebugNodeClassifier.GetSpecialMemberType(node.NodeDisplayText);
+            if (nodeType == SpecialNodeType.EnumerableProxy)
+            {
+                name = $"System.Linq.Enumerable.ToList({name})";
+            }
+
+            QuickWatchInterceptor.ShowQuickWatch(name, true);
+        }
+
+        public override TelemetryAction GetTelemetryAction(WatchContextData context)
+        {
+            return TelemetryAction.Tree_EditFilterCommand;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using DebuggerShared.Visualizer.Factory;
+
+namespace DebuggerShared.Commands.Watch
+{
+    public abstract class WatchCommand : OzCommand<WatchContextData>
+    {
+    }
+}

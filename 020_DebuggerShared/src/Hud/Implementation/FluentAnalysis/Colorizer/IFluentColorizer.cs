@@ -1,0 +1,9 @@
+namespace DebuggerShared.Hud.Implementation.FluentAnalysis.Colorizer
+{
+  public interface IFluentColorizer
+  {
+    void Annotate();
+
+    void ClearAnnotation();
+  }
+}

@@ -1,0 +1,11 @@
+using DebuggerShared.Visualizer.FluentAnalysis;
+
+namespace DebuggerShared.Hud.Implementation.FluentAnalysis.Hover
+{
+    public interface IHighlightColorizer
+  {
+    void Highlight(FluentPart partToHighlight);
+
+    void ClearAnnotation();
+  }
+}

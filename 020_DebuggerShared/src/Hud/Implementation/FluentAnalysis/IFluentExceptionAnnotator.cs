@@ -1,0 +1,9 @@
+namespace DebuggerShared.Hud.Implementation.FluentAnalysis
+{
+  public interface IFluentExceptionAnnotator
+  {
+    void Annotate();
+
+    void ClearAnnotation();
+  }
+}

@@ -1,0 +1,13 @@
+using System.Windows.Controls;
+
+namespace DebuggerShared.Hud.Implementation.SetterBreakpointHit
+{
+    public partial class SetterBreakpointHitNotificationView : UserControl
+    {
+        public SetterBreakpointHitNotificationView()
+        {
+            InitializeComponent();
+        }
+
+    }
+}

@@ -1,0 +1,25 @@
+using System.ComponentModel.Composition;
+using DebuggerShared.Hud.InterLine;
+using Microsoft.VisualStudio.Text;
+using Microsoft.VisualStudio.Text.Editor;
+using Microsoft.VisualStudio.Text.Tagging;
+using Microsoft.VisualStudio.Utilities;
+
+namespace DebuggerShared.Hud.Implementation.SetterBreakpointHit
+{
+    [Export(typeof(IViewTaggerProvider))]
+    [ContentType("code")]
+    [TextViewRole(PredefinedTextViewRoles.PrimaryDocument)]
+    [Export]
+    [TagType(typeof(InterLineAdornmentTag))]
+    internal class SetterBreakpointTaggerProvider : InterLineHudTaggerProvider
+    {
+        private const string Key = "SetterBreakpointTagger";
+
+        [ImportingConstructor]
+        public SetterBreakpointTaggerProvider()
+            : base(Key)
+        {
+        }
+    }
+}

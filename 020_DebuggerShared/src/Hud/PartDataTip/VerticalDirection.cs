@@ -1,0 +1,9 @@
+namespace DebuggerShared.Hud.PartDataTip
+{
+  public enum VerticalDirection
+  {
+    Top,
+    Bottom,
+    None
+  }
+}

@@ -1,0 +1,9 @@
+namespace DebuggerShared.Search
+{
+  public enum SearchMode
+  {
+    None,
+    TextSearch,
+    ConditionalSearch
+  }
+}

@@ -1,0 +1,15 @@
+using System;
+using DebuggerShared.Visualizer.Tracepoints;
+
+namespace DebuggerShared.Services
+{
+	public class TracepointHitEventArgs : EventArgs
+	{
+		public TracepointHitEventArgs(TracepointDisplayMessage message)
+		{
+			Message = message;
+		}
+
+		public TracepointDisplayMessage Message { get; private set; }
+	}
+}

@@ -1,0 +1,13 @@
+using Microsoft.VisualStudio.Text.Editor;
+using System.Windows.Input;
+
+namespace DebuggerShared.UI.CodeEditor
+{
+    public class EditorPreviewKeyUpEvent : EditorKeyEvent
+    {
+        public EditorPreviewKeyUpEvent(ITextView relatedTextView, KeyEventArgs originalArgs, char? matchingCharacter,
+                                       bool isShiftPressed, bool isCtrlPressed)
+            : base(relatedTextView, originalArgs, matchingCharacter, isShiftPressed, isCtrlPressed)
+        { }
+    }
+}

@@ -1,0 +1,8 @@
+namespace DebuggerShared.UI.CodeEditor
+{
+  public enum EditorTextState
+  {
+    SelectAll,
+    PlaceCaretAtEnd
+  }
+}

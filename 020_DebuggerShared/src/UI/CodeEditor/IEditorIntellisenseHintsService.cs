@@ -1,0 +1,7 @@
+namespace DebuggerShared.UI.CodeEditor
+{
+  public interface IEditorIntellisenseHintsService
+  {
+    CompletionData GetAvailableSymbols(IntellisenseSymbolsLookupParams lookupParameters);
+  }
+}

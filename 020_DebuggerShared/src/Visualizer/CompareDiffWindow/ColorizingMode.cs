@@ -1,0 +1,8 @@
+namespace DebuggerShared.Visualizer.CompareDiffWindow
+{
+  public enum ColorizingMode
+  {
+    Shallow,
+    Deep
+  }
+}

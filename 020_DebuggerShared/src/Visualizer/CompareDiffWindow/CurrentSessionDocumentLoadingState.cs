@@ -1,0 +1,11 @@
+namespace DebuggerShared.Visualizer.CompareDiffWindow
+{
+  public enum CurrentSessionDocumentLoadingState
+  {
+    Loading,
+    Loaded,
+    LoadingFailed,
+    None,
+    LoadingRest
+  }
+}

@@ -1,0 +1,9 @@
+namespace DebuggerShared.Visualizer.DataTip_replacement
+{
+  public enum VerticalDirection
+  {
+    Top,
+    Bottom,
+    None
+  }
+}

@@ -1,0 +1,8 @@
+namespace DebuggerShared.Visualizer.Exceptions
+{
+  public enum ExceptionRelevanceState
+  {
+    CurrentSession,
+    PreviousSession
+  }
+}

@@ -1,0 +1,7 @@
+namespace DebuggerShared.Visualizer.Exceptions
+{
+  public interface ICommandHandler<in TCommand>
+  {
+    void Handle(TCommand command);
+  }
+}

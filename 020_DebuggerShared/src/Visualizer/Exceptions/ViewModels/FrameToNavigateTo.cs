@@ -1,0 +1,8 @@
+namespace DebuggerShared.Visualizer.Exceptions.ViewModels
+{
+  public enum FrameToNavigateTo
+  {
+    Thrown,
+    Caught
+  }
+}

@@ -1,0 +1,22 @@
+using System.ComponentModel.Composition;
+using DebuggerShared.UI.CodeEditor;
+using Microsoft.VisualStudio.Language.Intellisense;
+using Microsoft.VisualStudio.Utilities;
+using SolvaVex.Infrastructure.Common.Services;
+
+namespace DebuggerShared.Visualizer.WatchTree.UI.CustomExpression.Editor
+{
+  [Export(typeof(IIntellisenseControllerProvider))]
+    [ContentType(CustomExpressionEditorCSharpType.ContentTypeName)]
+    [Microsoft.VisualStudio.Text.Editor.TextViewRole(Microsoft.VisualStudio.Text.Editor.PredefinedTextViewRoles.Editable)]
+    [Name("Custom Expression Completion Controller")]
+    [Order(Before = "Default Completion Controller")]
+    public class CustomExpressionIntellisenseControllerProvider : EditorIntellisenseControllerProviderBase
+    {
+        [ImportingConstructor]
+        public CustomExpressionIntellisenseControllerProvider(IVsProperties vsProperties) 
+            : base(new DefaultEditorIntellisenseControllerStrategy(vsProperties), CustomExpressionEditorCSharpType.Instance)
+        {
+        }
+    }
+}

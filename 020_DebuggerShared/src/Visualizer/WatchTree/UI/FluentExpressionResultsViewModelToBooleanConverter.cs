@@ -1,0 +1,24 @@
+/*
+ * One-way WPF converter that gives true when the bound value is a FluentExpressionResultsViewModel
+ * or derives from it, and false for null or any other type; ConvertBack always throws.
+ */
+using System;
+using System.Globalization;
+using System.Windows.Data;
+using DebuggerShared.Visualizer.FluentAnalysis;
+
+namespace DebuggerShared.Visualizer.WatchTree.UI
+{
+    public class FluentExpressionResultsViewModelToBooleanConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return value != null && typeof(FluentExpressionResultsViewModel).IsInstanceOfType(value);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}
