@@ -56,7 +56,7 @@ namespace CreateVsix2017 {
         }
 
         private static void ZipTo(string sourcePath, string destFilePath) {
-            string[] files = Directory.GetFiles(sourcePath).Select(x => Path.GetFileName(x)).ToArray();
+            string[] files = Directory.GetFiles(sourcePath, "*", SearchOption.AllDirectories).Select(x => x.Substring(sourcePath.Length).TrimStart(Path.DirectorySeparatorChar)).ToArray();
             new ZipFileCompressor(destFilePath, sourcePath, files, true);
         }
     }
