@@ -1,5 +1,3 @@
-using GALTEZA.EnhancedInheritance;
-using GALTEZA.EnhancedInheritance.FieldInfoWrappers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,9 +6,6 @@ using System.IO;
 using System.Linq;
 using DebuggerShared.Visualizer.FluentAnalysis;
 using SolvaVex.Debugger.Probe;
-using SolvaVex.Debugger.Probe.DotNet;
-using SolvaVex.Debugger.Probe.DotNet.AstToCSharp;
-using SolvaVex.Debugger.Probe.DotNet.SyntaxAnalysis.FlowsDisplay;
 
 namespace GALTEZA {
     public static partial class EnumerableWrapperExtensions {

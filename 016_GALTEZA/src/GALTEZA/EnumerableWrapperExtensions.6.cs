@@ -21,8 +21,6 @@ namespace GALTEZA
     using System.Diagnostics.CodeAnalysis;
     using System.Linq;
     using DebuggerShared.Visualizer.FluentAnalysis;
-    using DebuggerShared.Wrappers.Tags;
-    using SolvaVex.Shared.Info;
 
     /// <summary>
     /// A class that extends enumerable and provides wrapped versions for some of the methods on IEnumerable.
@@ -187,6 +185,16 @@ namespace GALTEZA
                         Array.Resize<TElement>(ref this.elements, checked(this.count * 2));
                     this.elements[this.count] = element;
                     this.count = this.count + 1;
+                }
+
+                /// <summary>
+                /// Cuts the spare capacity off the end, so elements holds exactly count items before
+                /// it goes to a result selector.
+                /// </summary>
+                internal void trimmedFromEnd()
+                {
+                    if (this.elements.Length != this.count)
+                        Array.Resize<TElement>(ref this.elements, this.count);
                 }
 
                 /// <summary>

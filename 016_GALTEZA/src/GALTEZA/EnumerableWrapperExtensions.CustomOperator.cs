@@ -142,7 +142,7 @@ namespace GALTEZA {
 			return exceptionEdge.Target;
 		}
 
-		private static ExceptionWrapper CreateNewExceptionWrapper(Exception exp) {
+		private static ExceptionWrapper CreateNewExceptionWrapper(this Exception exp) {
 			var stackTrace = string.Join(Environment.NewLine, exp.StackTrace.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).Where(line => !line.Contains(" GALTEZA.")));
 			var stackTraceWrapper = new ExceptionWrapper(exp, stackTrace);
 			return stackTraceWrapper;
@@ -189,11 +189,11 @@ namespace GALTEZA {
 			_flowGraphBeingBuilt = null;
 		}
 
-		private static FlowNode GetWrapperNode(IWrapper wrapper) {
+		private static FlowNode GetWrapperNode(this IWrapper wrapper) {
 			return wrapper.FlowNode;
 		}
 
-		private static FlowEdge AddRealTarget(FlowNode sourceNode, IWrapper targetWrapper, OperatorLambdaMetaData lambdaMetaData, object edgeData = null) {
+		private static FlowEdge AddRealTarget(this FlowNode sourceNode, IWrapper targetWrapper, OperatorLambdaMetaData lambdaMetaData, object edgeData = null) {
 			var targetNode = AddOrGetNode(targetWrapper, lambdaMetaData, isReal: true);
 			if (targetNode != null) {
 				return AddEdge(sourceNode, targetNode, edgeData, isReal: true);
@@ -202,7 +202,7 @@ namespace GALTEZA {
 			return null;
 		}
 
-		private static FlowEdge AddFakeTarget(FlowNode sourceNode, IWrapper targetWrapper, OperatorLambdaMetaData lambdaMetaData, object edgeData = null) {
+		private static FlowEdge AddFakeTarget(this FlowNode sourceNode, IWrapper targetWrapper, OperatorLambdaMetaData lambdaMetaData, object edgeData = null) {
 			var targetNode = AddOrGetNode(targetWrapper, lambdaMetaData, isReal: false);
 			if (targetNode != null) {
 				return AddEdge(sourceNode, targetNode, edgeData, isReal: false);
@@ -242,7 +242,7 @@ namespace GALTEZA {
 			return edge;
 		}
 
-		private static IWrapperWithPart<TPart> Wrap<TPart>(TPart part) {
+		private static IWrapperWithPart<TPart> Wrap<TPart>(this TPart part) {
 			return new ConcreteWrapper<TPart>(part);
 		}
 
@@ -258,7 +258,7 @@ namespace GALTEZA {
 			return new ConcreteWrapper<TPart>(part, wrappers);
 		}
 
-		private static IWrapperWithPart<TPart> Wrap<TPart>(IWrapperWithPart<TPart> partWrapper) {
+		private static IWrapperWithPart<TPart> Wrap<TPart>(this IWrapperWithPart<TPart> partWrapper) {
 			return new ConcreteWrapper<TPart>(partWrapper.Part, partWrapper);
 		}
 

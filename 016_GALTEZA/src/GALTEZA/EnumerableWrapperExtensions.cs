@@ -365,7 +365,7 @@ namespace GALTEZA
                        markAsReturned = targetFlowNode.Payload == sourceFlowNode.Payload;
                    }
 
-                   _flowGraphBeingBuilt.AddEdge(sourceFlowNode, targetFlowNode??_flowGraphBeingBuilt.GetNode(item),lambdaMetaData.OperationIndex, Resources.PayloadLabel, markAsReturned);
+                   AddEdge(sourceFlowNode, targetFlowNode??_flowGraphBeingBuilt.GetNode(item), Resources.PayloadLabel, markAsReturned);
                }
            }
        	AddNode(distinctWrappers,lambdaMetaData);
@@ -518,7 +518,7 @@ namespace GALTEZA
        }
        public static IEnumerable<IWrapperWithPart<TSource>> WrapAsEnumerable<TSource>(this IEnumerable<IWrapperWithPart<TSource>> source, OperatorLambdaMetaData operatorLambdaMetaData)
        {
-           yield return Wrap(source, operatorLambdaMetaData, false);
+           foreach (var wrapper in source.AsEnumerable_WrapperWithPart(operatorLambdaMetaData)) yield return wrapper;
        }
        public static IWrapperWithPart<TSource>[] WrapToArray<TSource>(this IEnumerable<IWrapperWithPart<TSource>> source, OperatorLambdaMetaData operatorLambdaMetaData)
        {

@@ -51,14 +51,11 @@ namespace GALTEZA
 					{
 						this.next.ComputeKeys(elements, count, out throwException);
 					}
-					// The flag is reached through the closed generic type, so it is shared by all
-					// sorters with the same TElement and TKey, and the last one to run decides its
-					// value.
-					EnumerableWrapperExtensions.EnumerableSorter<TElement, TKey>.exceptionHasBeenThrown = false;
+					this.exceptionHasBeenThrown = false;
 				}
 				catch (Exception ex)
 				{
-					EnumerableWrapperExtensions.EnumerableSorter<TElement, TKey>.exceptionHasBeenThrown = true;
+					this.exceptionHasBeenThrown = true;
 					throwException = true;
 					// For the primary sort operators, each element that already has a key gets a
 					// fake edge carrying that key. The failing element then gets the exception

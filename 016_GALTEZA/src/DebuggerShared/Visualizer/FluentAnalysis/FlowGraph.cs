@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
-using DebuggerShared.Tools;
 using GALTEZA;
 using ProtoBuf;
 

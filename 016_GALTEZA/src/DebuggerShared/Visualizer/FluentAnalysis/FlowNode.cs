@@ -40,6 +40,14 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
         {
             get { return _wrapper; }
         }
+        /// <summary>
+        /// The item the node stands for; null in a graph read back from a file, which keeps no
+        /// wrappers.
+        /// </summary>
+        public object Payload
+        {
+            get { return _wrapper?.Payload; }
+        }
         public int OperatorIndex
         {
             get { return _operatorIndex; }

@@ -6,6 +6,12 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
     [ProtoContract(SkipConstructor = true, AsReferenceDefault = true, UseProtoMembersOnly = true)]
     public class LambdaIdentifier : IEquatable<LambdaIdentifier>, IComparable<LambdaIdentifier>
     {
+        /// <summary>
+        /// The lambda index under which an optimizable operator's intermediate results are kept;
+        /// no written lambda has it.
+        /// </summary>
+        public const int Optimization = -1;
+
         [ProtoMember(1, DataFormat = DataFormat.FixedSize, IsRequired = true)]
         public int OperationIndex;
 
