@@ -44,6 +44,11 @@ namespace SolvaVex.Infrastructure.Common
         public const int SimplifyTimeoutMs = 200;
 
         /// <summary>
+        /// The mode the code runs in; inside Visual Studio, UnderSolvaVex.
+        /// </summary>
+        public static SolvaVexDebuggerMode SolvaVexDebuggerMode { get; set; } = SolvaVexDebuggerMode.UnderSolvaVex;
+
+        /// <summary>
         /// Engine ids are Guid values built once at type initialization; Guid equality compares
         /// values, so WindowsPhone7, written in lowercase, still equals the same id written in
         /// uppercase. Managed, ManagedAndNative and Native hold the same values as

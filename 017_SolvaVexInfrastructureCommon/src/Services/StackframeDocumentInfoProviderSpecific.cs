@@ -23,9 +23,8 @@ namespace SolvaVex.Infrastructure.Common.Services
         }
 
         /// <summary>
-        /// This has no setter or initializer, so it always stays at the enum's default value. The
-        /// proxy selects providers by this flag.
+        /// Serves the add-on inside Visual Studio. The proxy selects providers by this flag.
         /// </summary>
-        public SolvaVexDebuggerMode SupportedModes { get; }
+        public SolvaVexDebuggerMode SupportedModes { get; } = SolvaVexDebuggerMode.UnderSolvaVex;
     }
 }

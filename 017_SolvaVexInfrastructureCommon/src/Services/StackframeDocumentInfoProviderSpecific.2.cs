@@ -1,0 +1,43 @@
+using Microsoft.VisualStudio.Debugger.Interop;
+using SolvaVex.Infrastructure.Common.Extensions;
+using SolvaVex.Infrastructure.Common.Interop;
+
+namespace SolvaVex.Infrastructure.Common.Services
+{
+    public partial class StackFrameDocumentInfoProviderSpecific
+    {
+        /// <summary>
+        /// The frame's statement range, converted from the debugger's zero-based positions to
+        /// one-based ones, and its file; null when the frame has no document or the file is not on
+        /// local disk.
+        /// </summary>
+        public virtual StackFrameDocumentInfo GetDocumentInfo(IDebugStackFrame2 frame)
+        {
+            IDebugDocumentContext2 documentContext;
+            if (HResult.Failed(frame.GetDocumentContext(out documentContext)) || documentContext == null)
+            {
+                return null;
+            }
+
+            var localFilePath = DocumentLocalFilePath(frame.GetFrameInfo().ToStackFrameInfo());
+            if (localFilePath == null)
+            {
+                return null;
+            }
+
+            var start = new TEXT_POSITION[1];
+            var end = new TEXT_POSITION[1];
+            documentContext.GetStatementRange(start, end);
+
+            string originalFilePath;
+            documentContext.GetName(enum_GETNAME_TYPE.GN_FILENAME, out originalFilePath);
+
+            return new StackFrameDocumentInfo(frame, localFilePath, ToPosition(start[0]), ToPosition(end[0]), originalFilePath);
+        }
+
+        private static DebuggerPosition ToPosition(TEXT_POSITION position)
+        {
+            return new DebuggerPosition(1 + (int)position.dwLine, 1 + (int)position.dwColumn);
+        }
+    }
+}
