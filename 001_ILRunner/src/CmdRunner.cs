@@ -144,7 +144,7 @@ namespace ILRunner
 
             string sCorasmLocation = typeof(object).Assembly.Location;
 
-            using (VirtualHost host = new VirtualHost(ClrVersion.Clr40, Processor.X86))
+            using (VirtualHost host = new VirtualHost(ClrVersion.V40, Processor.X86))
             {
                 // Load assemblies
                 Assembly a = host.LoadAssemblyFromFile(options.AssemblyPath);

@@ -479,7 +479,7 @@ namespace Ilrun
                     | System.Reflection.BindingFlags.Instance 
                     | System.Reflection.BindingFlags.Static
                     | System.Reflection.BindingFlags.NonPublic
-                    | BindingFlags.DeclaredOnly,
+                    | System.Reflection.BindingFlags.DeclaredOnly,
                     null,
                     parameterTypes,
                     null
@@ -494,7 +494,7 @@ namespace Ilrun
                     | System.Reflection.BindingFlags.Instance
                     | System.Reflection.BindingFlags.Static
                     | System.Reflection.BindingFlags.NonPublic
-                    | BindingFlags.DeclaredOnly
+                    | System.Reflection.BindingFlags.DeclaredOnly
                 ))
                 {
                     if (String.Equals(candidate.Name, methodForConversion.Name)

@@ -143,7 +143,7 @@ namespace HostObjectSlot
 			if (type.IsNested)
 			{
 				System.Type declaringType = GetHostTypeFromLmrType(((Microsoft.VisualStudio.Debugger.Metadata.MemberInfo)type).DeclaringType);
-				System.Type nestedHostType = declaringType.GetNestedType(((Microsoft.VisualStudio.Debugger.Metadata.MemberInfo)type).Name, AllBindingFlags);
+				System.Type nestedHostType = declaringType.GetNestedType(((Microsoft.VisualStudio.Debugger.Metadata.MemberInfo)type).Name, (System.Reflection.BindingFlags)AllBindingFlags);
 
 				if (nestedHostType.IsGenericType)
 				{
@@ -241,7 +241,7 @@ namespace HostObjectSlot
 		
 		internal static System.Reflection.FieldInfo GetHostFieldFromLmrField(Microsoft.VisualStudio.Debugger.Metadata.FieldInfo fi)
 		{
-			return GetHostTypeFromLmrType(fi.DeclaringType).GetField(fi.Name, AllBindingFlags);
+			return GetHostTypeFromLmrType(fi.DeclaringType).GetField(fi.Name, (System.Reflection.BindingFlags)AllBindingFlags);
 		}
 
 

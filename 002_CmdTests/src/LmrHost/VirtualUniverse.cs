@@ -195,10 +195,20 @@ namespace LmrHost
             return null;
         }
 
+        /// <summary>
+        /// Environment variable naming the folder of the framework binaries to load.
+        /// </summary>
+        internal const string FrameworkDirectoryVariable = "VIL_FRAMEWORK_DIR";
+
+        // The framework binaries come from the folder the setting names, by default from the
+        // runtime this process runs on (whose objects the host hands to the interpreted code).
         private static string GetFrameworkDirectory(ClrVersion version, Processor processor)
         {
-            var debuggerTestRoot = Path.Combine(CmdTestsUtility.Utility.GetEnlistmentRoot(), @"tests\cmdTests\FrameworkBinaries");
-            var frameworkDir = Path.Combine(debuggerTestRoot, GetVersionDirectoryName(version));
+            var frameworkDir = Environment.GetEnvironmentVariable(FrameworkDirectoryVariable);
+            if (string.IsNullOrEmpty(frameworkDir))
+            {
+                frameworkDir = Path.GetDirectoryName(typeof(object).Assembly.Location);
+            }
 
             return frameworkDir;
         }

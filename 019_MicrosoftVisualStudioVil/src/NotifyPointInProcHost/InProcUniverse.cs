@@ -370,7 +370,7 @@ namespace Microsoft.VisualStudio.Vil.NotifyPointInProcHost {
                     // for the loaded core library before the second query.
                     if (name.ProcessorArchitecture == ProcessorArchitecture.None)
                     {
-                        arch = typeof(Object).Assembly.GetName().ProcessorArchitecture;
+                        arch = (ProcessorArchitecture)typeof(Object).Assembly.GetName().ProcessorArchitecture;
                     }
 
                     hr = _fusionAssemblyCache.QueryAssemblyInfo(

@@ -1243,8 +1243,8 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
                 // A failing GetSize raises CorDebugFailureException with the HRESULT rather than
                 // returning a bogus size.
                 UInt32 size;
-                HResult hr= (HResult)m_code.GetSize(out size);
-                if (hr != 0) throw new CorDebugFailureException(hr);
+                try { m_code.GetSize(out size); }
+                catch (COMException e) { throw new CorDebugFailureException((HResult)e.ErrorCode); }
                 return (int)size;
             }
         }

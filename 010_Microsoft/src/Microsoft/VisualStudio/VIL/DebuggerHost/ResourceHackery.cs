@@ -91,7 +91,8 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost {
 }
 
 
-namespace Microsoft.VisualStudio.VIL.DebuggerHost {
+// The interpreter uses the Engine's CorDebugInterop copies of these (see CorDebugInterop.cs).
+namespace Microsoft.VisualStudio.VIL.DebuggerHost.FakeICorDebug {
   using System.Runtime.InteropServices;
 
   /// <summary>

@@ -1,0 +1,442 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Reflection.Adds;
+using Microsoft.VisualStudio.Debugger.Metadata;
+using Type = Microsoft.VisualStudio.Debugger.Metadata.Type;
+
+namespace Ilrun
+{
+    /// <summary>
+    /// Marshals slots to objects of this process.
+    /// </summary>
+    internal abstract class HostMarshalerBase : SlotMarshaler<object>
+    {
+        protected override object MarshalTypeSlot(Slot typeSlot)
+        {
+            object o;
+            if (SlotDecoder.TryGetAsHostObject(typeSlot, out o))
+            {
+                return o;
+            }
+            return HostObjectSlot.HostAdapter.GetHostTypeFromLmrType(SlotDecoder.GetAsType(typeSlot));
+        }
+
+        protected override object MarshalAssemblySlot(Slot assemblySlot)
+        {
+            object o;
+            if (SlotDecoder.TryGetAsHostObject(assemblySlot, out o))
+            {
+                return o;
+            }
+            return HostObjectSlot.HostAdapter.GetHostAssemblyFromLmrAssembly(((DefaultSlot)assemblySlot).GetAssemblyWorker());
+        }
+
+        protected override object MarshalValueArray(object[] elements, Type arrayType)
+        {
+            System.Type elementType = HostObjectSlot.HostAdapter.GetHostTypeFromLmrType(arrayType.GetElementType());
+            Array array = Array.CreateInstance(elementType, elements.Length);
+            for (int i = 0; i < elements.Length; i++)
+            {
+                array.SetValue(elements[i], i);
+            }
+            return array;
+        }
+
+        protected override object MarshalStringSlot(Slot slot)
+        {
+            return SlotDecoder.GetAsString(slot);
+        }
+
+        protected override object MarshalPrimitiveSlot(Slot slot)
+        {
+            object o = SlotDecoder.GetAsPrimitive(slot).BoxedValue;
+            PrimitiveType expected = PrimitiveImpl.GetPrimitiveTypeFromTypeX(slot.GetTypeX());
+            if (expected != PrimitiveKind.Null && expected != PrimitiveImpl.GetPrimitiveTypeFromSystemType(o.GetType()))
+            {
+                o = PrimitiveImpl.ConvertUnchecked(o, expected);
+            }
+            return o;
+        }
+
+        protected override object MarshalNullSlot(Slot slot)
+        {
+            return null;
+        }
+
+        protected override object MarshalEnumSlot(Slot slot)
+        {
+            System.Type enumType = HostObjectSlot.HostAdapter.GetHostTypeFromLmrType(slot.GetTypeX());
+            return Enum.ToObject(enumType, SlotDecoder.GetAsPrimitive(slot).BoxedValue);
+        }
+
+        protected override object MarshalDecimalSlot(Slot slot)
+        {
+            object o;
+            if (SlotDecoder.TryGetAsHostObject(slot, out o) && o is decimal)
+            {
+                return o;
+            }
+            var bits = new int[4];
+            int i = 0;
+            foreach (FieldInfo field in Utility.GetAllInstanceFields(slot.GetTypeX()))
+            {
+                if (i < 4 && field.FieldType.FullName == "System.Int32")
+                {
+                    bits[i++] = SlotDecoder.GetAsInt32(slot.GetField(field));
+                }
+            }
+            // field order of System.Decimal: flags, hi, lo, mid
+            return new decimal(new[] { bits[2], bits[3], bits[1], bits[0] });
+        }
+
+        protected override object MarshalComplexObjectSlot(Slot slot)
+        {
+            object o;
+            if (SlotDecoder.TryGetAsHostObject(slot, out o))
+            {
+                return o;
+            }
+            throw new InterpreterExecutionException("Cannot marshal complex object to host");
+        }
+    }
+
+    /// <summary>
+    /// Stands for an interpreted object in host code: its virtual methods run in the interpreter.
+    /// </summary>
+    internal class ProxyBase
+    {
+        private readonly VirtualMachine m_vm;
+        private readonly Slot m_slot;
+
+        internal ProxyBase(VirtualMachine vm, Slot slot)
+        {
+            m_vm = vm;
+            m_slot = slot;
+        }
+
+        internal Slot Slot
+        {
+            get { return m_slot; }
+        }
+
+        protected VirtualMachine VM
+        {
+            get { return m_vm; }
+        }
+
+        /// <summary>
+        /// Calls the method of System.Object or of the interface named by the type, virtually.
+        /// </summary>
+        protected Slot CallVirtual(KnownType declaringType, CorElementType builtIn, string name, params Slot[] args)
+        {
+            Type type = declaringType == KnownType.Null ? m_vm.TypeUniverse.GetBuiltInType(builtIn) : m_vm.TypeUniverse.GetKnownType(declaringType);
+            MethodBase method = null;
+            foreach (MethodInfo candidate in type.GetMethods(BindingFlags.Instance | BindingFlags.Public))
+            {
+                if (candidate.Name == name && candidate.GetParameters().Length == args.Length)
+                {
+                    method = candidate;
+                    break;
+                }
+            }
+            if (method == null)
+            {
+                throw new InterpreterExecutionException("No method " + name + " on " + type);
+            }
+            return m_vm.ExecuteMethod(method, new CallArgs(m_slot, args), true);
+        }
+
+        protected object ToHost(Slot slot)
+        {
+            object o;
+            if (SlotDecoder.TryGetAsHostObject(slot, out o))
+            {
+                return o;
+            }
+            return new ProxyBase(m_vm, slot);
+        }
+
+        public override string ToString()
+        {
+            return SlotDecoder.GetAsString(CallVirtual(KnownType.Null, CorElementType.ELEMENT_TYPE_OBJECT, "ToString"));
+        }
+
+        public override bool Equals(object obj)
+        {
+            var other = obj as ProxyBase;
+            Slot arg = other != null ? other.m_slot : Utility.GetSlotForObject(m_vm, obj);
+            return SlotDecoder.GetAsBoolean(CallVirtual(KnownType.Null, CorElementType.ELEMENT_TYPE_OBJECT, "Equals", Utility.Box(m_vm, arg)));
+        }
+
+        public override int GetHashCode()
+        {
+            return SlotDecoder.GetAsInt32(CallVirtual(KnownType.Null, CorElementType.ELEMENT_TYPE_OBJECT, "GetHashCode"));
+        }
+    }
+
+    internal class FormattableProxyObject : ProxyBase, IFormattable
+    {
+        internal FormattableProxyObject(VirtualMachine vm, Slot slot)
+            : base(vm, slot)
+        {
+        }
+
+        public string ToString(string format, IFormatProvider formatProvider)
+        {
+            Slot sFormat = format == null ? Utility.GetSlotForNull(VM.SlotFactory) : Utility.GetSlotForString(VM.SlotFactory, format);
+            Slot sProvider = formatProvider == null ? Utility.GetSlotForNull(VM.SlotFactory) : Utility.GetSlotForObject(VM, formatProvider);
+            return SlotDecoder.GetAsString(CallVirtual(KnownType.System_IFormattable, CorElementType.ELEMENT_TYPE_OBJECT, "ToString", sFormat, sProvider));
+        }
+    }
+
+    internal class ComparableProxyObject : ProxyBase, IComparable
+    {
+        internal ComparableProxyObject(VirtualMachine vm, Slot slot)
+            : base(vm, slot)
+        {
+        }
+
+        public int CompareTo(object obj)
+        {
+            var other = obj as ProxyBase;
+            Slot arg = other != null ? other.Slot : Utility.Box(VM, Utility.GetSlotForObject(VM, obj));
+            return SlotDecoder.GetAsInt32(CallVirtual(KnownType.System_IComparable, CorElementType.ELEMENT_TYPE_OBJECT, "CompareTo", arg));
+        }
+    }
+
+    internal enum ReflectionObjectType
+    {
+        None,
+        Type,
+        MethodBase,
+        FieldInfo,
+        PropertyInfo,
+        ParameterInfo,
+        Module,
+        Assembly,
+    }
+
+    /// <summary>
+    /// What differs between runtime versions: the method hooks and the reflection objects.
+    /// </summary>
+    internal class ClrVersionBehavior
+    {
+        private readonly Dictionary<HookKey, MethodHookDelegate> m_hooks = new Dictionary<HookKey, MethodHookDelegate>();
+        private readonly IHost m_host;
+
+        internal ClrVersionBehavior(IHost host)
+        {
+            m_host = host;
+            HookManager.AddDefaultHooks(m_hooks);
+        }
+
+        internal MethodHookDelegate TryGetHook(MethodBase method, CallArgs args)
+        {
+            if (method.IsConstructor && !method.IsStatic && Utility.IsDelegateType(method.DeclaringType))
+            {
+                return HookManager.DelegateConstructorHook;
+            }
+            MethodHookDelegate hook;
+            if (m_hooks.TryGetValue(new HookKey(method, true), out hook) || m_hooks.TryGetValue(new HookKey(method), out hook))
+            {
+                return hook;
+            }
+            // Reflection methods run on the universe's reflection objects; the methods of plain
+            // values (strings, numbers) run as any other method.
+            if (GetReflectionObjectType(method.DeclaringType) == ReflectionObjectType.None)
+            {
+                return null;
+            }
+            return HookManager.GetHookForPublicReflectionMethod(m_host, method);
+        }
+
+        internal Slot GetFieldOfPrimitive(Slot slot, FieldInfo field)
+        {
+            // The one instance field of a primitive (m_value) is the value itself.
+            return slot;
+        }
+
+        internal ReflectionObjectType GetReflectionObjectType(Type type)
+        {
+            for (Type t = type; t != null; t = t.BaseType)
+            {
+                switch (t.FullName)
+                {
+                    case "System.Type": return ReflectionObjectType.Type;
+                    case "System.Reflection.MethodBase": return ReflectionObjectType.MethodBase;
+                    case "System.Reflection.FieldInfo": return ReflectionObjectType.FieldInfo;
+                    case "System.Reflection.PropertyInfo": return ReflectionObjectType.PropertyInfo;
+                    case "System.Reflection.ParameterInfo": return ReflectionObjectType.ParameterInfo;
+                    case "System.Reflection.Module": return ReflectionObjectType.Module;
+                    case "System.Reflection.Assembly": return ReflectionObjectType.Assembly;
+                }
+            }
+            return ReflectionObjectType.None;
+        }
+
+        internal bool IsTransparentProxy(Type type)
+        {
+            return false;
+        }
+    }
+
+    internal static class ClrVersionUtility
+    {
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<IHost, ClrVersionBehavior> s_behaviors
+            = new System.Runtime.CompilerServices.ConditionalWeakTable<IHost, ClrVersionBehavior>();
+
+        internal static ClrVersionBehavior GetClrVersion(IHost host)
+        {
+            return s_behaviors.GetValue(host, h => new ClrVersionBehavior(h));
+        }
+
+        /// <summary>
+        /// The universe reflection object (Type, MethodBase...) a slot stands for.
+        /// </summary>
+        internal static object GetReflectionObject(Slot slot)
+        {
+            var defaultSlot = (DefaultSlot)slot;
+            var typeSlot = slot as TypeSlot;
+            if (typeSlot != null)
+            {
+                return defaultSlot.GetTypeWorker();
+            }
+            foreach (Func<object> getter in new Func<object>[] { defaultSlot.GetMethodWorker, defaultSlot.GetFieldWorker, defaultSlot.GetPropertyWorker, defaultSlot.GetParameterWorker, defaultSlot.GetModuleWorker, defaultSlot.GetAssemblyWorker, defaultSlot.GetTypeWorker })
+            {
+                try
+                {
+                    object o = getter();
+                    if (o != null)
+                    {
+                        return o;
+                    }
+                }
+                catch (InterpreterExecutionException)
+                {
+                }
+            }
+            throw new InterpreterExecutionException("Not a reflection object: " + slot);
+        }
+    }
+
+    /// <summary>
+    /// Runs reflection methods on the universe's reflection objects.
+    /// </summary>
+    internal static class ReflectionSubsystem
+    {
+        internal static Slot InvokeReflection(VirtualMachine vm, object reflectionObject, MethodBase method, CallArgs args)
+        {
+            var hostArgs = new object[args.Args.Length];
+            for (int i = 0; i < hostArgs.Length; i++)
+            {
+                object o;
+                if (!SlotDecoder.TryGetAsHostObject(args.Args[i], out o))
+                {
+                    o = ClrVersionUtility.GetReflectionObject(args.Args[i]);
+                }
+                hostArgs[i] = o;
+            }
+            foreach (System.Reflection.MethodInfo candidate in reflectionObject.GetType().GetMethods())
+            {
+                if (candidate.Name == method.Name && candidate.GetParameters().Length == hostArgs.Length)
+                {
+                    object result;
+                    try
+                    {
+                        result = candidate.Invoke(reflectionObject, hostArgs);
+                    }
+                    catch (System.Reflection.TargetInvocationException e)
+                    {
+                        throw DefaultHostUtility.GetExceptionFromHostException(vm, e.InnerException, null);
+                    }
+                    return ToSlot(vm, result);
+                }
+            }
+            throw new InterpreterExecutionException("Reflection method not supported: " + method.Name);
+        }
+
+        private static Slot ToSlot(VirtualMachine vm, object result)
+        {
+            Type type = result as Type;
+            if (type != null)
+            {
+                return Utility.GetSlotForType(vm.SlotFactory, type);
+            }
+            return Utility.GetSlotForObject(vm, result);
+        }
+
+        /// <summary>
+        /// A generic framework method without IL: run through host reflection with its type arguments.
+        /// </summary>
+        internal static Slot InvokeGenericMethod(VirtualMachine vm, MethodBase method, CallArgs args)
+        {
+            var mi = (MethodInfo)method;
+            Type[] typeArgs = mi.GetGenericArguments();
+            var hostTypeArgs = new System.Type[typeArgs.Length];
+            for (int i = 0; i < typeArgs.Length; i++)
+            {
+                hostTypeArgs[i] = HostObjectSlot.HostAdapter.GetHostTypeFromLmrType(typeArgs[i]);
+            }
+            System.Type declaringType = HostObjectSlot.HostAdapter.GetHostTypeFromLmrType(method.DeclaringType);
+            ParameterInfo[] parameters = method.GetParameters();
+            foreach (System.Reflection.MethodInfo candidate in declaringType.GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance))
+            {
+                if (candidate.Name != method.Name || !candidate.IsGenericMethodDefinition
+                    || candidate.GetGenericArguments().Length != typeArgs.Length || candidate.GetParameters().Length != parameters.Length)
+                {
+                    continue;
+                }
+                System.Reflection.MethodInfo closed = candidate.MakeGenericMethod(hostTypeArgs);
+                if (!SameParameterTypes(closed, parameters))
+                {
+                    continue;
+                }
+                var marshaller = new DirectExecuteMarshaller(true, vm);
+                var hostArgs = new object[parameters.Length];
+                for (int i = 0; i < hostArgs.Length; i++)
+                {
+                    hostArgs[i] = marshaller.ConvertSlotToValue(vm.TryAutoMarshal(args.Args[i], parameters[i].ParameterType));
+                }
+                object thisObject = args.This == null ? null : marshaller.ConvertSlotToValue(args.This);
+                object result;
+                try
+                {
+                    result = closed.Invoke(thisObject, hostArgs);
+                }
+                catch (System.Reflection.TargetInvocationException e)
+                {
+                    throw DefaultHostUtility.GetExceptionFromHostException(vm, e.InnerException, null);
+                }
+                // The method may have written to the arrays it was given: copy their elements back.
+                for (int i = 0; i < hostArgs.Length; i++)
+                {
+                    Array hostArray = hostArgs[i] as Array;
+                    if (hostArray != null && args.Args[i] is ArraySlot)
+                    {
+                        Type elementType = args.Args[i].GetTypeX().GetElementType();
+                        for (int j = 0; j < hostArray.Length; j++)
+                        {
+                            args.Args[i].StoreElement(j, DefaultHostUtility.GetValueToStoreInArray(vm, elementType, Utility.GetSlotForObject(vm, hostArray.GetValue(j)), false));
+                        }
+                    }
+                }
+                return Utility.HasReturnValue(method) ? Utility.GetSlotForObject(vm, result) : Utility.GetSlotForNull(vm.SlotFactory);
+            }
+            throw new InterpreterExecutionException("Cannot run generic method " + method.Name);
+        }
+
+        private static bool SameParameterTypes(System.Reflection.MethodInfo hostMethod, ParameterInfo[] parameters)
+        {
+            System.Reflection.ParameterInfo[] hostParameters = hostMethod.GetParameters();
+            for (int i = 0; i < parameters.Length; i++)
+            {
+                if (hostParameters[i].ParameterType != HostObjectSlot.HostAdapter.GetHostTypeFromLmrType(parameters[i].ParameterType))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+    }
+}

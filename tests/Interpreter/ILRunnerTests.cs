@@ -1,0 +1,193 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Collections.Generic;
+using System.IO;
+using CmdTests;
+using Ilrun;
+using LmrHost;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace Tests.Interpreter
+{
+    /// <summary>
+    /// ILRunner runs an exe's Main under the IL interpreter: the program must behave as it does
+    /// when the runtime runs it.
+    /// </summary>
+    public class ILRunnerTests
+    {
+        private const string SampleProgram = @"
+using System;
+class Shape { public virtual string Name() { return ""shape""; } public virtual int Area() { return 0; } }
+class Rect : Shape {
+    int w, h;
+    public Rect(int w, int h) { this.w = w; this.h = h; }
+    public override string Name() { return ""rect""; }
+    public override int Area() { return w * h; }
+}
+struct Pt { public int X, Y; public override string ToString() { return ""("" + X + "","" + Y + "")""; } }
+static class Config { public static int Base; static Config() { Base = 40; Console.WriteLine(""init""); } }
+class Program {
+    static int Main(string[] args) {
+        int sum = 0;
+        for (int i = 0; i < 10; i++) sum += i * i;
+        Console.WriteLine(""sum="" + sum);
+        string joined = """";
+        foreach (string a in args) joined += a.ToUpper() + "";"";
+        Console.WriteLine(""args={0} n={1}"", joined, args.Length);
+        int[] values = new int[] { 5, 3, 9, 1 };
+        int max = values[0];
+        for (int i = 1; i < values.Length; i++) if (values[i] > max) max = values[i];
+        Console.WriteLine(""max="" + max);
+        Shape shape = new Rect(3, 4);
+        Console.WriteLine(shape.Name() + "" "" + shape.Area());
+        Pt p = new Pt(); p.X = 1; p.Y = 2; Pt q = p; q.X += 10;
+        Console.WriteLine(p + "" "" + q);
+        Console.WriteLine(""base="" + Config.Base);
+        var shapes = new System.Collections.Generic.List<Shape> { new Rect(1, 2), new Shape() };
+        Func<Shape, int> twice = s => s.Area() * 2;
+        foreach (Shape s in shapes) Console.Write(s.Name() + twice(s) + "" "");
+        Console.WriteLine();
+        try {
+            try { throw new InvalidOperationException(""boom""); }
+            finally { Console.WriteLine(""finally""); }
+        } catch (InvalidOperationException e) { Console.WriteLine(""caught "" + e.Message); }
+        double d = 1.5 * 3; long big = 1L << 40;
+        Console.WriteLine(d + "" "" + big + "" "" + (char)('a' + 2));
+        return Config.Base + args.Length;
+    }
+}";
+
+        private static readonly Dictionary<string, string> s_compiled = new Dictionary<string, string>();
+
+        /// <summary>
+        /// Compiles a C# program to an exe in a temporary folder (once per source).
+        /// </summary>
+        private static string Compile(string source)
+        {
+            lock (s_compiled)
+            {
+                string path;
+                if (s_compiled.TryGetValue(source, out path))
+                {
+                    return path;
+                }
+                string dir = Path.Combine(Path.GetTempPath(), "ilrunner-tests-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(dir);
+                path = Path.Combine(dir, "program" + s_compiled.Count + ".exe");
+                using (var provider = new Microsoft.CSharp.CSharpCodeProvider())
+                {
+                    var parameters = new CompilerParameters { GenerateExecutable = true, OutputAssembly = path };
+                    CompilerResults results = provider.CompileAssemblyFromSource(parameters, source);
+                    Assert.False(results.Errors.HasErrors, results.Errors.Count > 0 ? results.Errors[0].ToString() : "");
+                }
+                s_compiled.Add(source, path);
+                return path;
+            }
+        }
+
+        private static Slot RunInterpreted(string exe, string[] args, TextWriter output)
+        {
+            var options = new ILRunner.Options { AssemblyPath = exe, Arguments = args, OutputConsole = output };
+            return ILRunner.Program.MainInternal(options);
+        }
+
+        [Fact]
+        public void AProgramGivesTheSameOutputAndReturnValueAsWhenRunDirectly()
+        {
+            string exe = Compile(SampleProgram);
+            string[] args = { "x", "yz" };
+
+            TextWriter saved = Console.Out;
+            var direct = new StringWriter();
+            int directResult;
+            try
+            {
+                Console.SetOut(direct);
+                directResult = (int)System.Reflection.Assembly.LoadFile(exe).EntryPoint.Invoke(null, new object[] { args });
+            }
+            finally
+            {
+                Console.SetOut(saved);
+            }
+
+            var interpreted = new StringWriter();
+            Slot result = RunInterpreted(exe, args, interpreted);
+
+            Assert.Equal(direct.ToString(), interpreted.ToString());
+            Assert.Equal(42, directResult);
+            Assert.Equal(directResult, SlotDecoder.GetAsInt32(result));
+        }
+
+        [Fact]
+        public void OutCopiesTheProgramsOutputToAFile()
+        {
+            string exe = Compile(@"class P { static void Main(string[] a) { System.Console.WriteLine(""hello "" + a[0]); } }");
+            string file = Path.Combine(Path.GetDirectoryName(exe), "out.txt");
+
+            TextWriter saved = Console.Out;
+            try
+            {
+                Console.SetOut(new StringWriter());
+                ILRunner.Program.Main(new[] { "/out=" + file, exe, "world" });
+            }
+            finally
+            {
+                Console.SetOut(saved);
+            }
+
+            Assert.Equal("hello world" + Environment.NewLine, File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void NoArgumentPrintsTheHelp()
+        {
+            TextWriter saved = Console.Out;
+            var output = new StringWriter();
+            try
+            {
+                Console.SetOut(output);
+                ILRunner.Program.Main(new string[0]);
+            }
+            finally
+            {
+                Console.SetOut(saved);
+            }
+
+            Assert.Contains("/out=filename", output.ToString());
+        }
+
+        /// <summary>
+        /// The runtime's rules raise the runtime's exceptions inside the interpreted program: they
+        /// can be caught there, and one left uncaught leaves the interpreter as the program's exception.
+        /// </summary>
+        [Theory]
+        [InlineData("checked { int x = int.MaxValue - a.Length; x += 1; }", "System.OverflowException")]
+        [InlineData("int zero = a.Length; System.Console.WriteLine(1 / zero);", "System.DivideByZeroException")]
+        [InlineData("string s = a.Length == 0 ? null : \"\"; System.Console.WriteLine(s.Length);", "System.NullReferenceException")]
+        [InlineData("int[] v = new int[2]; v[a.Length + 2] = 1;", "System.IndexOutOfRangeException")]
+        public void TheRuntimesRulesRaiseTheirExceptionInTheProgram(string statement, string exceptionType)
+        {
+            string exe = Compile("class P { static int Main(string[] a) { try { " + statement + " } catch (" + exceptionType + ") { return 1; } return 0; } }");
+            Assert.Equal(1, SlotDecoder.GetAsInt32(RunInterpreted(exe, new string[0], new StringWriter())));
+
+            string uncaught = Compile("class P { static void Main(string[] a) { " + statement + " } }");
+            var e = Assert.Throws<InterpreterException>(() => RunInterpreted(uncaught, new string[0], new StringWriter()));
+            Assert.Equal(exceptionType, e.ExceptionSlot.GetTypeX().FullName);
+        }
+
+        [Fact]
+        public void TheInstructionLimitStopsAnEndlessLoop()
+        {
+            string exe = Compile("class P { static void Main() { int i = 0; while (true) { i++; } } }");
+            using (var host = new VirtualHost(ClrVersion.V40, Processor.X86))
+            using (var vm = new VirtualMachine(host))
+            {
+                var main = host.LoadAssemblyFromFile(exe).EntryPoint;
+                vm.MaxInstructionCount = 100000;
+
+                Assert.Throws<MaxInstructionCountExceededException>(() => vm.ExecuteMethod(main, new CallArgs()));
+            }
+        }
+    }
+}
