@@ -146,7 +146,7 @@ namespace DebuggerShared
             }
         }
 
-        public static bool MatchesFormat(string value, string pattern)
+        public static bool MatchesFormat(this string value, string pattern)
         {
             if (string.IsNullOrWhiteSpace(value) || string.IsNullOrWhiteSpace(pattern))
             {

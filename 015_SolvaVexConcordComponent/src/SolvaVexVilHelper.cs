@@ -99,7 +99,7 @@ namespace SolvaVex.ConcordComponent
                 moduleInstance = declaringType.ModuleInstance;
             }
 
-            var corElementType = type.GetCorElementType();
+            var corElementType = (CorElementType)type.GetCorElementType();
             var arrayRank = 0;
             if (type.IsArray)
             {
@@ -115,7 +115,7 @@ namespace SolvaVex.ConcordComponent
 
             DkmClrType dkmClrType = null;
             ReadOnlyCollection<DkmClrType> dkmClrTypes1 = null;
-            if (corElementType == CorElementType.ELEMENT_TYPE_FNPTR)
+            if (corElementType == CorElementType.FnPtr)
             {
                 dkmClrType = GetDkmType(appDomain, type.GetFunctionReturnType());
                 dkmClrTypes1 = new ReadOnlyCollection<DkmClrType>(
@@ -123,7 +123,7 @@ namespace SolvaVex.ConcordComponent
             }
 
 
-            if (!DkmComponentManager.IsApiVersionSupported(DkmApiVersion.VS2017U3))
+            if (!DkmComponentManager.IsApiVersionSupported(DkmApiVersion.VS15Update3))
             {
                 return CreateDkmClrTypeVS2015Update1(type, moduleInstance, dkmClrTypes, declaringType, corElementType, arrayRank, empty);
             }

@@ -167,13 +167,37 @@ namespace System.Reflection.Adds
         /// <summary>Reads the managed resource at offset in the resources directory.</summary>
         public abstract byte[] ReadResource(long offset);
 
+        private bool m_disposed;
+
         public void Dispose()
         {
             Dispose(true);
+            m_disposed = true;
             GC.SuppressFinalize(this);
         }
 
         protected virtual void Dispose(bool disposing) { }
+
+        /// <summary>Throws once the file has been disposed.</summary>
+        protected void EnsureNotDispose()
+        {
+            if (m_disposed)
+            {
+                throw new ObjectDisposedException(GetType().Name);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Releases COM references on runtimes that have them (a no-op elsewhere).
+    /// </summary>
+    public static class MarshalUtils
+    {
+        public static bool XPlatIsComObject(object o) => o != null && Marshal.IsComObject(o);
+
+        public static int XPlatReleaseComObject(object o) => XPlatIsComObject(o) ? Marshal.ReleaseComObject(o) : 0;
+
+        public static int XPlatRelease(IntPtr p) => p == IntPtr.Zero ? 0 : Marshal.Release(p);
     }
 
     /// <summary>
@@ -214,14 +238,14 @@ namespace System.Reflection.Adds
         }
 
         /// <summary>Address and size of the metadata in the image, which stays pinned until Dispose.</summary>
-        public IntPtr GetMetadataBytesPtr(out int size)
+        public IntPtr GetMetadataBytesPtr(out uint size)
         {
             lock (this)
             {
                 if (!m_pin.IsAllocated)
                     m_pin = GCHandle.Alloc(m_image, GCHandleType.Pinned);
             }
-            size = PEReader.PEHeaders.MetadataSize;
+            size = (uint)PEReader.PEHeaders.MetadataSize;
             return m_pin.AddrOfPinnedObject() + PEReader.PEHeaders.MetadataStartOffset;
         }
 

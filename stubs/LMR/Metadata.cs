@@ -505,6 +505,9 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
     {
         /// <summary>The TypeCode of a host (runtime) type.</summary>
         public static TypeCode GetTypeCode(System.Type type) => System.Type.GetTypeCode(type);
+
+        /// <summary>The TypeInfo of a host (runtime) type.</summary>
+        public static System.Reflection.TypeInfo GetTypeInfo(System.Type type) => System.Reflection.IntrospectionExtensions.GetTypeInfo(type);
     }
 
     public static class COMExceptionExtensions

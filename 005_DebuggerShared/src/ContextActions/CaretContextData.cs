@@ -4,7 +4,6 @@ using System.Windows;
 using DebuggerShared.Commands.Menus;
 using DebuggerShared.QuickActions;
 using DebuggerShared.Roslyn;
-using DebuggerShared.ServiceSupport;
 using DebuggerShared.Services;
 using DebuggerShared.Visualizer.ExpressionEvaluation;
 using DebuggerShared.Visualizer.Factory;
@@ -14,6 +13,7 @@ using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using ReflectionMagic;
 using System;
+using SolvaVex.Infrastructure.Common.Services;
 
 namespace DebuggerShared.ContextActions
 {

@@ -1,9 +1,8 @@
 using System;
-using DebuggerShared.Launching;
-using DebuggerShared.Simulator;
 using DebuggerShared.Services;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.TextManager.Interop;
+using SolvaVex.Infrastructure.Common.Services;
 
 namespace DebuggerShared.ContextActions
 {

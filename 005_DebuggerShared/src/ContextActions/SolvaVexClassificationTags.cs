@@ -67,7 +67,7 @@ namespace DebuggerShared.ContextActions
 		public ContextFormatDefinition()
 		{
 			DisplayName = "Context";
-			TextDecorations = TextDecorations.Underline;
+			TextDecorations = System.Windows.TextDecorations.Underline;
 			IsBold = true;
 		}
 	}

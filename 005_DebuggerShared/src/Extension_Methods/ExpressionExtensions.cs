@@ -10,6 +10,7 @@ using Microsoft.VisualStudio.TextManager.Interop;
 using DebuggerShared.Misc;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
+using SolvaVex.Infrastructure.Common.Services;
 using EnvDTE;
 using DebuggerShared.Extension_Methods.DotNet_Extensions;
 

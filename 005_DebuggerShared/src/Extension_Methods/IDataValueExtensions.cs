@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Text.RegularExpressions;
-using DebuggerShared.Package.VisualizerShared;
+using static DebuggerShared.Package.VisualizerShared;
 using DebuggerShared.Roslyn;
 using Microsoft.CodeAnalysis;
 using ProfilingServerShared;
@@ -124,7 +124,7 @@ namespace DebuggerShared.Extension_Methods
 			if (dataValue.GetConcreteType().HasOrInheritsAttribute<DebuggerDisplayAttribute>())
 				throw new ArgumentException("Cannot obtain the ToString() text for an object that implements a debugger display changing attribute", nameof(dataValue));
 
-			return Regex.Replace(dataValue.ToString(), "(^{|}$)", string.Empty).ToLiteral();
+			return Utils.ToLiteral(Regex.Replace(dataValue.ToString(), "(^{|}$)", string.Empty));
 		}
 
 		public static string RenderValueForDisplay(this IDataValue value)

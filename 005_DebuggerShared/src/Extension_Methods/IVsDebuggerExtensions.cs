@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using JetBrains.Annotations;
 using Microsoft.VisualStudio;
+using VisualStudioServices = DebuggerShared.Services.VisualStudioServices;
 using Microsoft.VisualStudio.Debugger.Interop;
 using Microsoft.VisualStudio.OLE.Interop;
 using SolvaVex.Infrastructure.Common.Services;
@@ -323,7 +324,7 @@ namespace DebuggerShared.Extension_Methods
 		/// <param name="debugPropertyInfo"></param>
 		/// <returns>True (HRESULT success), when debugger code change the expression or breaks, you must call an evaluation (instead of letting the debugger do it) 
 		/// to ensure the expression evaluation is correct.</returns>
-		public static bool IndicateEvalRequired(DEBUG_PROPERTY_INFO debugPropertyInfo)
+		public static bool IndicateEvalRequired(this DEBUG_PROPERTY_INFO debugPropertyInfo)
 		{
 			return VisualStudioServices.DebuggerInternal.IndicateEvalRequiresRefresh(new[] { debugPropertyInfo }).Succeeded();
 		}

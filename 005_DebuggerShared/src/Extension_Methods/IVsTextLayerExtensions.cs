@@ -1,3 +1,4 @@
+using SolvaVex.Infrastructure.Common.Services;
 using System.Runtime.InteropServices;
 using DebuggerShared.Services;
 using Microsoft.VisualStudio.TextManager.Interop;

@@ -1,3 +1,4 @@
+using SolvaVex.Infrastructure.Common.Services;
 using DebuggerShared.Misc;
 using DebuggerShared.Services;
 using JetBrains.Annotations;

@@ -1,5 +1,6 @@
 using JetBrains.Annotations;
 using Microsoft.VisualStudio;
+using VisualStudioServices = DebuggerShared.Services.VisualStudioServices;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.TextManager.Interop;
 using System.Windows.Input;

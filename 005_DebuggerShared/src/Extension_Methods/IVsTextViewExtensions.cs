@@ -2,11 +2,13 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
+using System.Windows.Input;
 using DebuggerShared.Extension_Methods.IVsTextViewEx;
 using DebuggerShared.Helpers;
 using EnvDTE;
 using JetBrains.Annotations;
 using Microsoft.VisualStudio;
+using VisualStudioServices = DebuggerShared.Services.VisualStudioServices;
 using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
@@ -48,7 +50,7 @@ namespace DebuggerShared.Extension_Methods
         #endregion
 
         [CanBeNull]
-        public static IVsTextView FromOpenDocumentByFullFilePath(string filePath)
+        public static IVsTextView FromOpenDocumentByFullFilePath(this string filePath)
         {
             IVsUIHierarchy uiHierarchy;
             uint itemID;
@@ -128,6 +130,14 @@ namespace DebuggerShared.Extension_Methods
             var mousePosition = view.GetMousePositionInTextView();
 
             return VirtualExtension.GetLocationFromClientPoint1Based(view, mousePosition);
+        }
+
+        /// <summary>
+        /// The mouse position relative to the view's editor surface, in WPF units.
+        /// </summary>
+        private static Point GetMousePositionInTextView(this IVsTextView view)
+        {
+            return Mouse.GetPosition(VisualStudioServices.VsEditorAdaptersFactoryService.GetWpfTextView(view).VisualElement);
         }
 
         /// <summary>
@@ -258,7 +268,7 @@ namespace DebuggerShared.Extension_Methods
         #endregion
 
         [CanBeNull]
-        internal static IVsWindowFrame GetWindowFrame(IVsTextView view)
+        internal static IVsWindowFrame GetWindowFrame(this IVsTextView view)
         {
             IVsWindowFrame result = null;
 

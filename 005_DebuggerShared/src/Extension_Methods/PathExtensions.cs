@@ -27,7 +27,7 @@ namespace DebuggerShared.Extension_Methods
             return result;
         }
 
-        public static bool IsSameFileName(string pathA, string pathB)
+        public static bool IsSameFileName(this string pathA, string pathB)
         {
             return String.Equals(pathB, pathA, StringComparison.InvariantCultureIgnoreCase);
         }

@@ -9,6 +9,7 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.Shared.Extensions;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Visualizer.Exceptions;
+using DebuggerShared.Extension_Methods.Helpers;
 
 namespace DebuggerShared.Extension_Methods
 {
@@ -47,17 +48,16 @@ namespace DebuggerShared.Extension_Methods
 			=> p.Type.IsArrayType() ? ((IArrayTypeSymbol)p.Type).ElementType.OriginalDefinition.MetadataName + "[]"
 									: p.Type.OriginalDefinition.MetadataName;
 
-        public static ISymbol MatchSymbolsToFrame(this StackTraceElement frame, IEnumerable<ISymbol> symbols)
+        public static IList<ISymbol> MatchSymbolsToFrame(this AbstractStackFrame frame, IEnumerable<ISymbol> symbols)
 		{
 			var mesOptions = symbols.Where(symbol
 													=> frame.StackFrameMatchesSymbol(symbol) &&
 													   IsMatchingOverload(frame, symbol)).ToList();
 
-			// only return result if 1 match was found
-			return mesOptions.Count != 1 ? null : mesOptions.First();
+			return mesOptions;
 		}
 
-		static bool IsMatchingOverload(StackTraceElement frame, ISymbol symbol)
+		static bool IsMatchingOverload(AbstractStackFrame frame, ISymbol symbol)
         {
 			if (!(symbol is IMethodSymbol methodSymbol))
 			{

@@ -1,6 +1,7 @@
 namespace DebuggerShared.Helpers
 {
     using System;
+    using DebuggerShared.Services;
 
     public abstract class SolvaVexDialogViewModelBase : ObservableObject
     {

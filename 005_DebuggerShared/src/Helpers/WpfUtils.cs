@@ -14,7 +14,6 @@ using GraphSharp.Controls;
 using SolvaVex.Infrastructure.Common.Interop;
 using SolvaVex.Infrastructure.Common.UI;
 using SolvaVex.Infrastructure.Common.UI.Utils;
-using SolvaVex.Infrastructure.Common.Utils;
 using Rectangle = System.Drawing.Rectangle;
 using Screen = System.Windows.Forms.Screen;
 

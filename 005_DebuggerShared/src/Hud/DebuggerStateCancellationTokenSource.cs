@@ -6,7 +6,7 @@ using DataValueSharedInterfaces;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
-using DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel.ExpressionEvaluation;
+using DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel;
 
 namespace DebuggerShared.Hud
 {

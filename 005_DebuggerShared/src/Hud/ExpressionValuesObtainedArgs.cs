@@ -3,7 +3,6 @@ using System.Collections.Immutable;
 using System.ComponentModel.Composition;
 using System.Threading;
 using System.Threading.Tasks;
-using DebuggerShared.Extensions;
 using DebuggerShared.Helpers;
 using ProfilingServerShared;
 using DebuggerShared.Extension_Methods;

@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using DebuggerShared.Extensions;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Extension_Methods.Helpers;
 using DebuggerShared.Helpers.Exceptions;

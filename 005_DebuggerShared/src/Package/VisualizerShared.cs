@@ -15,21 +15,15 @@ using DebuggerShared.Extension_Methods.IVsTextViewEx;
 using DebuggerShared.Helpers;
 using DebuggerShared.Helpers.Caching;
 using DebuggerShared.Helpers.Exceptions;
-using DebuggerShared.Package.DebugStartup;
 using DebuggerShared.Package.Menus;
-using DebuggerShared.Package.Notifications;
-using DebuggerShared.Properties;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
-using DebuggerShared.SmartBreakpoints.Progress_Indicator;
 using DebuggerShared.UI;
 using DebuggerShared.Visualizer;
 using DebuggerShared.Visualizer.Controller;
 using SolvaVex.Infrastructure.Common.Services;
 using SafeDebuggerShared.Helpers.License;
-using SafeDebuggerShared.Tracing;
 using SafeDebuggerShared.Visualizer.Controller;
-using ExceptionHandling = SafeDebuggerShared.Tracing.ExceptionHandling;
 using Thread = System.Threading.Thread;
 
 

@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Windows;
-using DebuggerShared.Extensions;
 using DebuggerShared.Misc;
-using DebuggerShared.Projection;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using EnvDTE;
@@ -12,13 +10,12 @@ using Microsoft.VisualStudio.Editor;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.Text.Formatting;
 using Microsoft.VisualStudio.TextManager.Interop;
-using SolvaVex.Infrastructure.Common.Extensions;
 using SolvaVex.Infrastructure.Common.Services;
-using SolvaVex.Latest;
 using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.Text.Classification;
 using Microsoft.VisualStudio.Text.Tagging;
 using DebuggerShared.Extension_Methods;
+using SolvaVex.Infrastructure.Common.Extensions;
 
 namespace DebuggerShared.Roslyn
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using DebuggerShared.Extension_Methods;
-using DebuggerShared.Extensions;
-using DebuggerShared.Hud.Implementation.DataValue.Exceptions;
 using DebuggerShared.Hud.Implementation.Precognition;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
@@ -14,7 +12,6 @@ using Microsoft.CodeAnalysis.FindSymbols;
 using Microsoft.CodeAnalysis.Shared.Extensions;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Services;
-using SolvaVex.Latest;
 
 namespace DebuggerShared.Roslyn
 {

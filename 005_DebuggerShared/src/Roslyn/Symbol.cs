@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using DebuggerShared.Extension_Methods;
-using DebuggerShared.Hud.Implementation.DataValue.Exceptions;
+using DotNet_Extensions = DebuggerShared.Extension_Methods.DotNet_Extensions;
 using Microsoft.CodeAnalysis;
 
 namespace DebuggerShared.Roslyn

@@ -88,6 +88,10 @@ namespace DebuggerShared.Roslyn
 
         public override ImmutableArray<ISymbol> Captured => Analyses.SelectMany(a => a.Captured).Distinct().ToImmutableArray();
 
+        public override ImmutableArray<ISymbol> CapturedInside => Analyses.SelectMany(a => a.CapturedInside).Distinct().ToImmutableArray();
+
+        public override ImmutableArray<ISymbol> CapturedOutside => Analyses.SelectMany(a => a.CapturedOutside).Distinct().ToImmutableArray();
+
         public override ImmutableArray<ISymbol> UnsafeAddressTaken => Analyses.SelectMany(a => a.UnsafeAddressTaken).Distinct().ToImmutableArray();
 
         public override bool Succeeded => Analyses.All(a => a.Succeeded);

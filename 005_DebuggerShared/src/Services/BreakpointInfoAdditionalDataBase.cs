@@ -4,7 +4,6 @@
  */
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
-using DebuggerShared.Settings;
 using DebuggerShared.UI;
 
 namespace DebuggerShared.Services

@@ -5,6 +5,7 @@
  * are resolved by the injected finder. FindPropPosition and FindPropertyByName are static helpers
  * that map a property name to the start of its setter within a semantic model.
  */
+using SolvaVex.Infrastructure.Common.Services;
 using System;
 using System.ComponentModel.Composition;
 using System.Linq;

@@ -1,3 +1,4 @@
+using DebuggerShared.Helpers;
 using System;
 using System.ComponentModel;
 using System.Windows;

@@ -3,7 +3,6 @@
  * supplies only its setting name.
  */
 using System.Diagnostics.CodeAnalysis;
-using DebuggerShared.Settings;
 
 namespace DebuggerShared.Services
 {

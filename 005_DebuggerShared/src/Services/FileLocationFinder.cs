@@ -6,11 +6,10 @@
  * SymbolFinder resolves the member symbol and its first declared location is converted. Every path
  * returns null as soon as a step finds nothing.
  */
+using SolvaVex.Infrastructure.Common.Services;
 using System;
 using System.ComponentModel.Composition;
 using System.Linq;
-using Debugger_Shared.TypscriptAutoroute.Models;
-using DebuggerShared.Model;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services.ErrorNotification;
 using SolvaVex.Infrastructure.Common;

@@ -1,4 +1,4 @@
-using DebuggerApi;
+using SolvaVex.Infrastructure.Common.Services;
 using Microsoft.CodeAnalysis;
 
 namespace DebuggerShared.Services

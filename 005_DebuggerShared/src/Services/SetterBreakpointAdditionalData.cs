@@ -5,7 +5,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
 using DebuggerShared.UI.AddSetterBreakpoints;
-using DebuggerShared.Visualizer.WatchTree.Hierarchy;
 
 namespace DebuggerShared.Services
 {

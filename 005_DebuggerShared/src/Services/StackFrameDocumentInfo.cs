@@ -11,7 +11,7 @@ using EnvDTE80;
 using Microsoft.VisualStudio.Debugger.Interop;
 using SolvaVex.Infrastructure.Common.Interop;
 using SolvaVex.Infrastructure.Common.Services;
-using IServiceProvider = Microsoft.VisualStudio.Shell.Interop.IServiceProvider;
+using IServiceProvider = Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
 
 namespace DebuggerShared.Services
 {

@@ -4,12 +4,11 @@
  * reassigned.
  */
 using System;
-using DebuggerShared.Visualizer.WatchTree.Hierarchy;
 using DebuggerShared.Visualizer.WatchTree.Model;
 
 namespace DebuggerShared.Services
 {
-    public class StarsChangedEventArgs : EventArgs
+    public class StarsChangedEventArgs : System.EventArgs
     {
         public ObjectPath Expression { get; }
         public bool NewStarStatus { get; }

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Media;
 using Microsoft.VisualStudio.Text.Classification;
 using SolvaVex.Infrastructure.Common.Services;
-using SolvaVex.Infrastructure.Interop;
 using EnvDTE;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Text.Formatting;
@@ -15,7 +14,6 @@ using DataValueSharedInterfaces;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Themes;
 using DebuggerShared.Visualizer.Dialogs.Options;
-using MSTaskVsInterop;
 
 // This file contains the classes that manage the colors of the theme in order to adhere to the active theme.
 // 1. ThemingManager itself is an important part of this mechanism as it contain the state about the fonts and brushes, and is updated
@@ -129,7 +127,7 @@ namespace DebuggerShared.Services
         /// </summary>
         public bool CanWaitForIdle { get { return false; } }
 
-        private void OnThemeChanged(Object sender, EventArgs e)
+        private void OnThemeChanged(Object sender, System.EventArgs e)
         {
             _cachedColors.Clear();
             VsTheme newTheme = GetCurrentTheme();

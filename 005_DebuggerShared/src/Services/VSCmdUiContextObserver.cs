@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Microsoft.VisualStudio;
+using VisualStudioServices = DebuggerShared.Services.VisualStudioServices;
 using Microsoft.VisualStudio.Shell.Interop;
 using SolvaVex.Infrastructure.Common.Services;
 

@@ -220,7 +220,7 @@ namespace DebuggerShared.Services
             }
         }
 
-        private static void VisualStudioEvents_BeginShutdown(object sender, EventArgs e)
+        private static void VisualStudioEvents_BeginShutdown(object sender, System.EventArgs e)
         {
             if (ElviRioSettings.Default.IsAllowAutomaticUpdates == false)
                 return;

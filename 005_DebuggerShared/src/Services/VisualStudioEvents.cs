@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using Microsoft.VisualStudio;
+using VisualStudioServices = DebuggerShared.Services.VisualStudioServices;
 using Microsoft.VisualStudio.Debugger.Interop;
 using Microsoft.VisualStudio.Editor;
 using Microsoft.VisualStudio.Shell.Interop;
@@ -516,7 +517,7 @@ namespace DebuggerShared.Services
             /// </summary>
             private static void DebuggerEvents_OnEnterDesignMode(dbgEventReason reason)
             {
-                var eventArgs = new DebugModeChangedEventArgs() { NewMode = dbgDebugMode.dbgRunMode, Reason = reason };
+                var eventArgs = new DebugModeChangedEventArgs() { NewMode = dbgDebugMode.dbgDesignMode, Reason = reason };
                 PreviewDebuggerEnterDesignMode.RaiseEventSafely(eventArgs);
                 DebuggerEnterDesignMode.RaiseEventSafely(eventArgs);
                 DebuggerModeChanged.RaiseEventSafely(eventArgs);

@@ -4,6 +4,7 @@ using System.Linq;
 using Microsoft.CodeAnalysis;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
+using SolvaVex.Infrastructure.Common.Services;
 
 namespace DebuggerShared.Visualizer
 {

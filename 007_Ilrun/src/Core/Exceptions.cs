@@ -53,6 +53,24 @@ namespace Ilrun
             : base(message, inner)
         {
         }
+
+        protected InterpreterExecutionException(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+            : base(info, context)
+        {
+        }
+
+        /// <summary>
+        /// Keeps the stack trace the exception has so far when it is thrown again.
+        /// </summary>
+        internal void PreserveStackTrace()
+        {
+            System.Reflection.MethodInfo preserve = typeof(Exception).GetMethod("InternalPreserveStackTrace",
+                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            if (preserve != null)
+            {
+                preserve.Invoke(this, null);
+            }
+        }
     }
 
     /// <summary>

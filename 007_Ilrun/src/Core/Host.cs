@@ -139,9 +139,76 @@ namespace Ilrun
         /// <summary>
         /// Source locations of the frames of an exception's stack trace; a host without symbols has none.
         /// </summary>
-        internal virtual SourceLocation[] GetSourceLocations(ExceptionStackFrame[] frames)
+        public virtual SourceLocation[] GetSourceLocations(ExceptionStackFrame[] frames)
         {
             return new SourceLocation[frames.Length];
+        }
+
+        /// <summary>
+        /// System.Exception's _stackTrace holds the runtime's own frame data, which the interpreter cannot
+        /// use: it reads as null (the interpreter keeps its own trace of an exception). Other fields: null,
+        /// to be read as usual.
+        /// </summary>
+        internal Slot SpecialCaseReadOfExceptionStackTraceField(FieldInfo field)
+        {
+            if (field.Name == "_stackTrace" && field.DeclaringType != null && field.DeclaringType.IsKnownType(KnownType.System_Exception))
+            {
+                return SlotFactory.CreateNullReference(field.FieldType);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The message of the virtual exception that stands for a failure of the metadata reader.
+        /// </summary>
+        internal virtual string GetVirtualExceptionMessageForLmrException(VirtualMachine vm, Exception lmrException)
+        {
+            return lmrException.Message;
+        }
+
+        /// <summary>
+        /// The frame a method call is interpreted in.
+        /// </summary>
+        public virtual IVirtualStackFrame CreateStackFrameForMethodCall(VirtualMachine virtualMachine, MethodBase method, IVirtualStackFrame caller)
+        {
+            return new BaseFrame(virtualMachine, method);
+        }
+
+        /// <summary>
+        /// The address of a static field (ldsflda).
+        /// </summary>
+        public virtual Slot GetStaticFieldAddress(FieldInfo field, VirtualMachine virtualMachine)
+        {
+            return new StaticFieldAddressSlot(virtualMachine, field);
+        }
+
+        /// <summary>
+        /// Size in bytes of a value type that is not primitive (sizeof).
+        /// </summary>
+        public virtual int GetSizeOfComplexType(Type type)
+        {
+            return new DefaultObjectLayout(type).ObjectSize;
+        }
+
+        /// <summary>
+        /// Whether two slots must be decoded to reflection objects before they can be compared for identity.
+        /// </summary>
+        public virtual bool IsReflectionObjectDecodingNecessaryForObjectIdentityComparison(Slot s1, Slot s2)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// Whether the program runs natively compiled (.NET Native).
+        /// </summary>
+        public virtual bool IsClrNativeCompilation()
+        {
+            return false;
+        }
+
+        public virtual IClrNcHostService GetClrNcHostService()
+        {
+            return null;
         }
 
         /// <summary>
@@ -319,6 +386,12 @@ namespace Ilrun
         Slot CreateNullReference(Type type);
 
         Slot CreateObject(Type type);
+
+        Slot CreateValueType(Type type);
+
+        Slot CreatePointerSlotFromAddress(Type pointerType, ulong address);
+
+        Slot CreateUntypedAddressSlot(ulong address, CorElementType elementType);
     }
 
     internal class DefaultSlotFactory : ISlotFactory
@@ -419,9 +492,25 @@ namespace Ilrun
         {
             if (type.IsValueType)
             {
-                return new ValueTypeSlot(type, m_host);
+                return CreateValueType(type);
             }
             return new ObjectSlot(type, m_host);
+        }
+
+        public virtual Slot CreateValueType(Type type)
+        {
+            return new ValueTypeSlot(type, m_host);
+        }
+
+        public virtual Slot CreatePointerSlotFromAddress(Type pointerType, ulong address)
+        {
+            return new PointerSlot(pointerType, address, m_host);
+        }
+
+        public virtual Slot CreateUntypedAddressSlot(ulong address, CorElementType elementType)
+        {
+            Type pointerType = m_host.TypeUniverse.GetBuiltInType(CorElementType.ELEMENT_TYPE_VOID).MakePointerType();
+            return new UntypedAddressSlot(CreatePointerSlotFromAddress(pointerType, address), elementType);
         }
     }
 
@@ -431,13 +520,61 @@ namespace Ilrun
     internal interface IVirtualDispatchResolver
     {
         MethodBase ResolveVirtualMethod(Type objectType, MethodBase method);
+
+        MethodInfo ResolveVirtual(Slot obj, MethodInfo method);
+
+        void ClearDispatchCache();
     }
 
     internal class VirtualDispatchResolver2 : IVirtualDispatchResolver
     {
         private const BindingFlags DeclaredInstance = BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
+        private readonly Dictionary<KeyValuePair<Type, MethodBase>, MethodBase> m_cache = new Dictionary<KeyValuePair<Type, MethodBase>, MethodBase>();
+
+        /// <summary>
+        /// The override a virtual call on the object lands on.
+        /// </summary>
+        public MethodInfo ResolveVirtual(Slot obj, MethodInfo method)
+        {
+            return (MethodInfo)ResolveVirtualMethod(obj.GetTypeX(), method);
+        }
+
+        /// <summary>
+        /// Forgets the resolved calls (new metadata may add overrides).
+        /// </summary>
+        public void ClearDispatchCache()
+        {
+            lock (m_cache)
+            {
+                m_cache.Clear();
+            }
+        }
+
         public virtual MethodBase ResolveVirtualMethod(Type objectType, MethodBase method)
+        {
+            if (objectType == null)
+            {
+                return method;
+            }
+            var key = new KeyValuePair<Type, MethodBase>(objectType, method);
+            MethodBase target;
+            lock (m_cache)
+            {
+                if (m_cache.TryGetValue(key, out target))
+                {
+                    return target;
+                }
+            }
+            target = ResolveVirtualMethodUncached(objectType, method);
+            lock (m_cache)
+            {
+                m_cache[key] = target;
+            }
+            return target;
+        }
+
+        private MethodBase ResolveVirtualMethodUncached(Type objectType, MethodBase method)
         {
             MethodInfo mi = method as MethodInfo;
             if (mi == null || !method.IsVirtual || objectType == null)
@@ -574,7 +711,37 @@ namespace Ilrun
         {
         }
 
-        public Slot ReadStaticField(FieldInfo field, VirtualMachine virtualMachine)
+        private CultureCache m_cultureCache;
+
+        public virtual CultureCache CultureCache
+        {
+            get { return m_cultureCache ?? (m_cultureCache = new CultureCache()); }
+        }
+
+        /// <summary>
+        /// Static fields of mscorlib whose value is known without reading them: String.Empty,
+        /// IntPtr.Zero and UIntPtr.Zero. Null for any other field.
+        /// </summary>
+        protected Slot ReadStaticField_SpecialCaseInternalMscorlibFields(FieldInfo field, ISlotFactory factory)
+        {
+            Type declaringType = field.DeclaringType;
+            if (declaringType == null || declaringType.DeclaringType != null)
+            {
+                return null;
+            }
+            switch (declaringType.FullName + "::" + field.Name)
+            {
+                case "System.String::Empty":
+                    return Utility.GetSlotForString(factory, string.Empty);
+                case "System.IntPtr::Zero":
+                    return Utility.GetSlotForObject(factory, IntPtr.Zero);
+                case "System.UIntPtr::Zero":
+                    return Utility.GetSlotForObject(factory, UIntPtr.Zero);
+            }
+            return null;
+        }
+
+        public virtual Slot ReadStaticField(FieldInfo field, VirtualMachine virtualMachine)
         {
             EnsureStaticCtorRun(field.DeclaringType, true, virtualMachine);
             Slot value;
@@ -586,7 +753,7 @@ namespace Ilrun
             return value;
         }
 
-        public void WriteStaticField(FieldInfo field, Slot value, VirtualMachine virtualMachine)
+        public virtual void WriteStaticField(FieldInfo field, Slot value, VirtualMachine virtualMachine)
         {
             EnsureStaticCtorRun(field.DeclaringType, true, virtualMachine);
             m_fields[field] = virtualMachine.TryAutoMarshal(value, field.FieldType);
@@ -690,7 +857,7 @@ namespace Ilrun
 
         public abstract Assembly TryGetSystemAssembly();
 
-        public abstract Assembly ResolveAssembly(AssemblyName name, bool fThrowOnError);
+        public abstract Assembly ResolveAssembly(AssemblyName name, bool throwOnError);
 
         public virtual Assembly ResolveWinMDAssembly(string typeName)
         {
@@ -734,12 +901,28 @@ namespace Ilrun
                     return type;
                 }
             }
+            type = TryResolveKnownType(knownType);
+            if (type != null)
+            {
+                lock (m_known)
+                {
+                    m_known[knownType] = type;
+                }
+            }
+            return type;
+        }
+
+        /// <summary>
+        /// Looks a known type up by its name in the system assembly and its first neighbours.
+        /// </summary>
+        protected virtual Type TryResolveKnownType(KnownType knownType)
+        {
             string name = KnownTypeMap.GetName(knownType);
             if (name == null)
             {
                 return null;
             }
-            type = GetSystemAssembly().GetType(name, false);
+            Type type = GetSystemAssembly().GetType(name, false);
             if (type == null)
             {
                 foreach (string assemblyName in new[] { "System", "System.Core", "System.Xml.Linq" })
@@ -752,14 +935,45 @@ namespace Ilrun
                     }
                 }
             }
-            if (type != null)
+            return type;
+        }
+
+        /// <summary>
+        /// Forgets the types cached from the modules of an assembly that went away.
+        /// </summary>
+        protected void RemoveAssemblyFromCache(Assembly assembly)
+        {
+            foreach (Module module in assembly.GetModules())
             {
-                lock (m_known)
+                RemoveModuleFromCache(module);
+            }
+        }
+
+        /// <summary>
+        /// Forgets the types cached from a module (its metadata changed or it went away).
+        /// </summary>
+        protected virtual void RemoveModuleFromCache(Module module)
+        {
+            lock (m_builtIn)
+            {
+                foreach (CorElementType key in new List<CorElementType>(m_builtIn.Keys))
                 {
-                    m_known[knownType] = type;
+                    if (m_builtIn[key].Module == module)
+                    {
+                        m_builtIn.Remove(key);
+                    }
                 }
             }
-            return type;
+            lock (m_known)
+            {
+                foreach (KnownType key in new List<KnownType>(m_known.Keys))
+                {
+                    if (m_known[key].Module == module)
+                    {
+                        m_known.Remove(key);
+                    }
+                }
+            }
         }
 
         private static string GetBuiltInTypeName(CorElementType elementType)
@@ -811,6 +1025,26 @@ namespace Ilrun
         internal static int Count
         {
             get { return Enum.GetValues(typeof(KnownType)).Length; }
+        }
+
+        /// <summary>
+        /// The length of the longest known type name.
+        /// </summary>
+        internal static int MaxNameLength
+        {
+            get
+            {
+                int max = 0;
+                foreach (KnownType kt in Enum.GetValues(typeof(KnownType)))
+                {
+                    string name = GetName(kt);
+                    if (name != null && name.Length > max)
+                    {
+                        max = name.Length;
+                    }
+                }
+                return max;
+            }
         }
 
         private static Dictionary<string, KnownType> BuildMap()
@@ -887,6 +1121,26 @@ namespace Ilrun
                 type = type.GetElementType();
             }
             return ((MetadataOnlyModule)type.Module).AssemblyResolver;
+        }
+
+        internal static ITypeUniverse GetTypeUniverseForModule(Module module)
+        {
+            return ((MetadataOnlyModule)module).AssemblyResolver;
+        }
+
+        internal static ITypeUniverse GetTypeUniverseForAssembly(Assembly assembly)
+        {
+            return GetTypeUniverseForModule(assembly.ManifestModule);
+        }
+
+        internal static ITypeUniverse GetTypeUniverseForMethod(MethodBase method)
+        {
+            return GetTypeUniverseForType(method.DeclaringType);
+        }
+
+        internal static ITypeUniverse GetTypeUniverseForField(FieldInfo field)
+        {
+            return GetTypeUniverseForType(field.DeclaringType);
         }
 
         internal static bool IsVector(Type type)

@@ -102,7 +102,7 @@ namespace Ilrun
 
         private void Push(Slot slot)
         {
-            Stack.Add(slot);
+            m_frame.Push(slot);
         }
 
         private Slot Pop()
@@ -322,8 +322,8 @@ namespace Ilrun
                     case "ldarg.3": LoadArg(3); break;
                     case "ldarg.s": LoadArg(m_il[pc++]); break;
                     case "ldarg": LoadArg(BitConverter.ToUInt16(m_il, pc)); pc += 2; break;
-                    case "ldarga.s": Push(new ArgAddressSlot(m_frame, m_il[pc++], m_vm.Host)); break;
-                    case "ldarga": Push(new ArgAddressSlot(m_frame, BitConverter.ToUInt16(m_il, pc), m_vm.Host)); pc += 2; break;
+                    case "ldarga.s": Push(m_frame.GetArgumentAddress(m_il[pc++])); break;
+                    case "ldarga": Push(m_frame.GetArgumentAddress(BitConverter.ToUInt16(m_il, pc))); pc += 2; break;
                     case "starg.s": StoreArg(m_il[pc++]); break;
                     case "starg": StoreArg(BitConverter.ToUInt16(m_il, pc)); pc += 2; break;
                     case "ldloc.0": Push(Copy(m_frame.GetLocalVariable(0))); break;
@@ -338,8 +338,8 @@ namespace Ilrun
                     case "stloc.3": m_frame.SetLocalVariable(3, Pop()); break;
                     case "stloc.s": m_frame.SetLocalVariable(m_il[pc++], Pop()); break;
                     case "stloc": m_frame.SetLocalVariable(BitConverter.ToUInt16(m_il, pc), Pop()); pc += 2; break;
-                    case "ldloca.s": Push(new LocalAddressSlot(m_frame, m_il[pc++], m_vm.Host)); break;
-                    case "ldloca": Push(new LocalAddressSlot(m_frame, BitConverter.ToUInt16(m_il, pc), m_vm.Host)); pc += 2; break;
+                    case "ldloca.s": Push(m_frame.GetLocalVariableAddress(m_il[pc++])); break;
+                    case "ldloca": Push(m_frame.GetLocalVariableAddress(BitConverter.ToUInt16(m_il, pc))); pc += 2; break;
 
                     // constants
                     case "ldnull": Push(Utility.GetSlotForNull(Factory)); break;
@@ -529,7 +529,11 @@ namespace Ilrun
                         Push(m_vm.ReadStaticField(ResolveField(ReadInt32(ref pc))));
                         break;
                     case "ldsflda":
-                        Push(new StaticFieldAddressSlot(m_vm, ResolveField(ReadInt32(ref pc))));
+                        {
+                            FieldInfo field = ResolveField(ReadInt32(ref pc));
+                            var defaultHost = m_vm.Host as DefaultHost;
+                            Push(defaultHost == null ? new StaticFieldAddressSlot(m_vm, field) : defaultHost.GetStaticFieldAddress(field, m_vm));
+                        }
                         break;
                     case "stsfld":
                         {
@@ -641,7 +645,8 @@ namespace Ilrun
                             Type type = ResolveType(ReadInt32(ref pc));
                             PrimitiveType primitiveType = PrimitiveImpl.GetPrimitiveTypeFromTypeX(type);
                             int size = primitiveType != PrimitiveKind.Null ? PrimitiveImpl.GetSize(primitiveType)
-                                : type.IsValueType ? new DefaultObjectLayout(type).ObjectSize : IntPtr.Size;
+                                : !type.IsValueType ? IntPtr.Size
+                                : m_vm.Host is DefaultHost ? ((DefaultHost)m_vm.Host).GetSizeOfComplexType(type) : new DefaultObjectLayout(type).ObjectSize;
                             Push(Utility.GetSlotForInteger(Factory, size));
                         }
                         break;
@@ -833,12 +838,12 @@ namespace Ilrun
 
         private void LoadArg(int index)
         {
-            Push(Copy(m_frame.Variables.GetArg(index)));
+            Push(Copy(m_frame.GetArgument(index)));
         }
 
         private void StoreArg(int index)
         {
-            m_frame.Variables.SetArg(index, Marshal(Pop(), m_frame.Variables.GetArgType(index)));
+            m_frame.SetArgument(index, Marshal(Pop(), m_frame.GetArgType(index)));
         }
 
         private Slot LoadToken(int token)

@@ -29,9 +29,19 @@ namespace Ilrun
             get { return (DefaultHost)m_host; }
         }
 
+        private IObjectLayout m_layout;
+
+        /// <summary>
+        /// Whether the layout of this slot was computed already (it is kept once made).
+        /// </summary>
+        protected bool HasLayoutBeenCreated
+        {
+            get { return m_layout != null; }
+        }
+
         public override IObjectLayout GetObjectLayout()
         {
-            return new DefaultObjectLayout(GetTypeX());
+            return m_layout ?? (m_layout = new DefaultObjectLayout(GetTypeX()));
         }
 
         public override IObjectLayout GetArrayElementLayout()
@@ -42,6 +52,13 @@ namespace Ilrun
         /// <summary>
         /// The slots this one holds (fields, elements, a boxed value...).
         /// </summary>
+        /// <summary>
+        /// Validates the slot before marshalling.
+        /// </summary>
+        protected virtual void AssertValidImpl()
+        {
+        }
+
         internal virtual ICollection<Slot> ChildSlots
         {
             get { return new Slot[0]; }
@@ -636,12 +653,12 @@ namespace Ilrun
     /// <summary>
     /// The address of an argument of a frame (ldarga).
     /// </summary>
-    internal class ArgAddressSlot : BaseAddressSlot
+    internal class ArgumentAddressSlot : BaseAddressSlot
     {
         private readonly BaseFrame m_frame;
         private readonly int m_argIdx;
 
-        internal ArgAddressSlot(BaseFrame frame, int argIdx, IHost host)
+        internal ArgumentAddressSlot(BaseFrame frame, int argIdx, IHost host)
             : base(host)
         {
             m_frame = frame;
@@ -650,23 +667,23 @@ namespace Ilrun
 
         public override Type GetTypeX()
         {
-            Type type = m_frame.Variables.GetArgType(m_argIdx);
+            Type type = m_frame.GetArgType(m_argIdx);
             return type.IsByRef ? type : type.MakeByRefType();
         }
 
         public override Slot LoadIndirect()
         {
-            return m_frame.Variables.GetArg(m_argIdx);
+            return m_frame.GetArgument(m_argIdx);
         }
 
         public override void StoreIndirect(Slot value)
         {
-            m_frame.Variables.SetArg(m_argIdx, value);
+            m_frame.SetArgument(m_argIdx, value);
         }
 
         public override VirtualAddress GetVirtualAddress()
         {
-            return m_frame.Variables.GetVAForArg(m_argIdx);
+            return m_frame.GetVAForArg(m_argIdx);
         }
     }
 

@@ -212,6 +212,68 @@ namespace Ilrun
             return PrimitiveImpl.GetCorElementType(PrimitiveImpl.GetPrimitiveTypeFromTypeX(type));
         }
 
+        internal static CorElementType GetRawElementType(object boxedPrimitive)
+        {
+            return PrimitiveImpl.GetCorElementType(new PrimitiveValue(boxedPrimitive).PrimType);
+        }
+
+        internal static Slot GetSlotForPrimitive(ISlotFactory factory, PrimitiveValue value)
+        {
+            return factory.GetSlotForHostObject(value.BoxedValue);
+        }
+
+        internal static Slot GetSlotForEnum(ISlotFactory factory, Type enumType, Slot underlyingValue)
+        {
+            return factory.GetSlotForEnum(enumType, underlyingValue);
+        }
+
+        /// <summary>
+        /// A primitive of the type, read from its bytes (little-endian, as the debuggee holds it).
+        /// </summary>
+        internal static Slot GetPrimitiveSlotFromBytes(ISlotFactory factory, Type type, byte[] data)
+        {
+            object value;
+            switch (GetRawElementType(type))
+            {
+                case CorElementType.ELEMENT_TYPE_BOOLEAN: value = data[0] != 0; break;
+                case CorElementType.ELEMENT_TYPE_CHAR: value = BitConverter.ToChar(data, 0); break;
+                case CorElementType.ELEMENT_TYPE_I1: value = unchecked((sbyte)data[0]); break;
+                case CorElementType.ELEMENT_TYPE_U1: value = data[0]; break;
+                case CorElementType.ELEMENT_TYPE_I2: value = BitConverter.ToInt16(data, 0); break;
+                case CorElementType.ELEMENT_TYPE_U2: value = BitConverter.ToUInt16(data, 0); break;
+                case CorElementType.ELEMENT_TYPE_I4: value = BitConverter.ToInt32(data, 0); break;
+                case CorElementType.ELEMENT_TYPE_U4: value = BitConverter.ToUInt32(data, 0); break;
+                case CorElementType.ELEMENT_TYPE_I8: value = BitConverter.ToInt64(data, 0); break;
+                case CorElementType.ELEMENT_TYPE_U8: value = BitConverter.ToUInt64(data, 0); break;
+                case CorElementType.ELEMENT_TYPE_R4: value = BitConverter.ToSingle(data, 0); break;
+                case CorElementType.ELEMENT_TYPE_R8: value = BitConverter.ToDouble(data, 0); break;
+                case CorElementType.ELEMENT_TYPE_I:
+                    value = data.Length >= 8 ? new IntPtr(BitConverter.ToInt64(data, 0)) : new IntPtr(BitConverter.ToInt32(data, 0));
+                    break;
+                case CorElementType.ELEMENT_TYPE_U:
+                    value = data.Length >= 8 ? new UIntPtr(BitConverter.ToUInt64(data, 0)) : new UIntPtr(BitConverter.ToUInt32(data, 0));
+                    break;
+                default:
+                    throw new InterpreterExecutionException("Not a primitive type: " + type);
+            }
+            return factory.GetSlotForHostObject(value);
+        }
+
+        internal static MethodBase TryGetStaticConstructor(Type type)
+        {
+            foreach (ConstructorInfo ctor in type.GetConstructors(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                return ctor;
+            }
+            return null;
+        }
+
+        internal static bool IsMscorlib(Type type)
+        {
+            Assembly system = LmrPlumbing.GetTypeUniverseForType(type).GetSystemAssembly();
+            return type.Assembly.Equals(system);
+        }
+
         internal static int GetPrimitiveTypeSize(CorElementType elementType)
         {
             switch (elementType)
@@ -323,9 +385,9 @@ namespace Ilrun
             {
                 return primitiveSlot.Value;
             }
-            if (slot is IntegerSlot)
+            if (slot is IntegerSlot || slot is OpaqueIntegerSlot)
             {
-                return ((IntegerSlot)slot).GetAsIntegerValue().GetAsPrimitiveValue();
+                return ((DefaultSlot)slot).GetAsIntegerValue().GetAsPrimitiveValue();
             }
             if (slot is EnumSlot)
             {
@@ -358,6 +420,27 @@ namespace Ilrun
                 throw new InterpreterExecutionException("Not a primitive value: " + slot);
             }
             return value;
+        }
+
+        internal static long GetAsPointer(Slot slot)
+        {
+            return slot.GetAsPointerWorker();
+        }
+
+        /// <summary>
+        /// The bytes of a value as memory holds it.
+        /// </summary>
+        internal static byte[] GetBytes(Slot slot)
+        {
+            PrimitiveValue primitive = slot.GetTypeX().IsPointer ? null : TryGetAsPrimitive(slot);
+            if (primitive != null)
+            {
+                return PrimitiveImpl.GetBytes(primitive);
+            }
+            int size = slot.GetTypeX().IsPointer ? IntPtr.Size : slot.GetObjectLayout().ObjectSize;
+            var buffer = new byte[size];
+            slot.GetBytes(buffer, 0, 0, size);
+            return buffer;
         }
 
         internal static ulong GetAsUInt64(this Slot slot)
@@ -638,12 +721,18 @@ namespace Ilrun
 
         internal static CultureInfo GetCurrentCultureAsHostObjectWithCache(VirtualMachine vm)
         {
-            return CultureCache.CurrentCulture;
+            return GetCultureCache(vm).CurrentCulture;
         }
 
         internal static CultureInfo GetCurrentUICultureAsHostObjectWithCache(VirtualMachine vm)
         {
-            return CultureCache.CurrentUICulture;
+            return GetCultureCache(vm).CurrentUICulture;
+        }
+
+        private static CultureCache GetCultureCache(VirtualMachine vm)
+        {
+            var host = vm.Host as DefaultHost;
+            return host == null ? new CultureCache() : host.StaticFields.CultureCache;
         }
 
         internal static CultureInfo GetCurrentUICultureAsHostObject(VirtualMachine vm)
@@ -671,22 +760,6 @@ namespace Ilrun
         {
             Type charPointer = stringSlot.TypeUniverse.GetBuiltInType(CorElementType.ELEMENT_TYPE_CHAR).MakeByRefType();
             return new StringPointerSlot(charPointer, stringSlot, 0, ((DefaultSlot)stringSlot).DefaultHost.GetOffsetToStringData());
-        }
-    }
-
-    /// <summary>
-    /// The culture the interpreted code formats with: the host's, taken once.
-    /// </summary>
-    internal static class CultureCache
-    {
-        internal static CultureInfo CurrentCulture
-        {
-            get { return CultureInfo.CurrentCulture; }
-        }
-
-        internal static CultureInfo CurrentUICulture
-        {
-            get { return CultureInfo.CurrentUICulture; }
         }
     }
 }

@@ -66,20 +66,37 @@ namespace Ilrun
     /// <summary>
     /// The frame of an interpreted method: its arguments and locals, evaluation stack and IL offset.
     /// </summary>
-    internal class BaseFrame : IVirtualStackFrame
+    internal class BaseFrame : IVirtualStackFrame, IDisposable
     {
+        private readonly VirtualMachine m_vm;
+        private readonly MethodBase m_method;
         private readonly FrameVariableContainer m_variables;
         internal readonly List<Slot> Stack = new List<Slot>();
 
         internal BaseFrame(VirtualMachine vm, MethodBase method, CallArgs args)
+            : this(vm, method)
         {
+            InitForInterpretation(args);
+        }
+
+        /// <summary>
+        /// A frame whose variables are set by InitForInterpretation (hosts' frames may keep their own).
+        /// </summary>
+        protected internal BaseFrame(VirtualMachine vm, MethodBase method)
+        {
+            m_vm = vm;
+            m_method = method;
             m_variables = new FrameVariableContainer(vm, method);
-            m_variables.Initialize(args);
+        }
+
+        public VirtualMachine VM
+        {
+            get { return m_vm; }
         }
 
         public MethodBase Method
         {
-            get { return m_variables.Method; }
+            get { return m_method; }
         }
 
         public int IP { get; internal set; }
@@ -89,24 +106,89 @@ namespace Ilrun
             get { return m_variables; }
         }
 
-        public Type GetLocalType(int idx)
+        public virtual void InitForInterpretation(CallArgs args)
+        {
+            m_variables.Initialize(args);
+        }
+
+        public virtual Slot Push(Slot slot)
+        {
+            Stack.Add(slot);
+            return slot;
+        }
+
+        public virtual Type GetLocalType(int idx)
         {
             return m_variables.GetLocalType(idx);
         }
 
-        public Slot GetLocalVariable(int idx)
+        public virtual Slot GetLocalVariable(int idx)
         {
             return m_variables.GetLocal(idx);
         }
 
-        public void SetLocalVariable(int idx, Slot value)
+        public virtual void SetLocalVariable(int idx, Slot value)
         {
             m_variables.SetLocal(idx, value);
         }
 
-        public VirtualAddress GetVAForLocal(int idx)
+        public virtual VirtualAddress GetVAForLocal(int idx)
         {
             return m_variables.GetVAForLocal(idx);
+        }
+
+        public virtual Type GetArgType(int idx)
+        {
+            return m_variables.GetArgType(idx);
+        }
+
+        public virtual Slot GetArgument(int idx)
+        {
+            return m_variables.GetArg(idx);
+        }
+
+        public virtual void SetArgument(int idx, Slot value)
+        {
+            m_variables.SetArg(idx, value);
+        }
+
+        public virtual VirtualAddress GetVAForArg(int idx)
+        {
+            return m_variables.GetVAForArg(idx);
+        }
+
+        public virtual Slot GetLocalVariableAddress(int idx)
+        {
+            return new LocalAddressSlot(this, idx, m_vm.Host);
+        }
+
+        public virtual Slot GetArgumentAddress(int idx)
+        {
+            return new ArgumentAddressSlot(this, idx, m_vm.Host);
+        }
+
+        protected virtual int GetLocalCount()
+        {
+            return m_variables.GetLocalCount();
+        }
+
+        protected virtual string FormatLocal(int index)
+        {
+            return m_variables.FormatLocal(index);
+        }
+
+        protected virtual string FormatArg(int index)
+        {
+            return m_variables.FormatArg(index);
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
         }
 
         public override string ToString()
@@ -218,6 +300,12 @@ namespace Ilrun
             t_current = this;
             try
             {
+                if (method.IsConstructor && !method.IsStatic && args.This == null)
+                {
+                    args.This = DirectAllocateObject(method.DeclaringType);
+                    Call(method, args, false, true);
+                    return args.This;
+                }
                 return Call(method, args, fVirtual, true);
             }
             finally
@@ -246,6 +334,31 @@ namespace Ilrun
         public Slot ExecuteInspectionQuery(MethodBase method, CallArgs args)
         {
             return ExecuteMethod(method, args);
+        }
+
+        /// <summary>
+        /// Runs a query compiled for a stopped frame: its arguments are the frame's, and the frame
+        /// stands as its caller while it runs.
+        /// </summary>
+        public Slot ExecuteInspectionQuery(MethodBase method, IVirtualStackFrame frame)
+        {
+            var baseFrame = (BaseFrame)frame;
+            int first = method.IsStatic ? 0 : 1;
+            Slot thisSlot = method.IsStatic ? null : baseFrame.GetArgument(0);
+            var args = new Slot[method.GetParameters().Length];
+            for (int i = 0; i < args.Length; i++)
+            {
+                args[i] = baseFrame.GetArgument(first + i);
+            }
+            m_callStack.Push(frame);
+            try
+            {
+                return ExecuteMethod(method, new CallArgs(thisSlot, args));
+            }
+            finally
+            {
+                m_callStack.Pop();
+            }
         }
 
         /// <summary>
@@ -430,7 +543,11 @@ namespace Ilrun
                 }
             }
 
-            var frame = new BaseFrame(this, method, args);
+            var defaultHost = m_host as DefaultHost;
+            var frame = (BaseFrame)(defaultHost == null
+                ? new BaseFrame(this, method)
+                : defaultHost.CreateStackFrameForMethodCall(this, method, CurrentFrame));
+            frame.InitForInterpretation(args);
             m_callStack.Push(frame);
             try
             {
@@ -441,6 +558,7 @@ namespace Ilrun
             finally
             {
                 m_callStack.Pop();
+                frame.Dispose();
             }
         }
 

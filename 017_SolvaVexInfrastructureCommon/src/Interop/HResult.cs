@@ -5,7 +5,7 @@ namespace SolvaVex.Infrastructure.Common.Interop
     /// </summary>
     public static class HResult
     {
-        public static bool Succeeded(int hResult)
+        public static bool Succeeded(this int hResult)
         {
             return hResult >= 0;
         }

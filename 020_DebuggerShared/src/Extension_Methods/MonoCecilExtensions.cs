@@ -23,7 +23,7 @@ namespace DebuggerShared.Extension_Methods
 
         public static MethodDefinition AddConstructor(
                        this TypeDefinition type, MethodAttributes methodAttributes,
-                       TypeReference returnType, TypeReference[] parameters)
+                       TypeReference returnType, params TypeReference[] parameters)
         {
             var method = new MethodDefinition(".ctor", methodAttributes, returnType);
 
@@ -142,12 +142,12 @@ namespace DebuggerShared.Extension_Methods
             return property;
         }
 
-        public static SequencePoint FindLastSequencePoint(this Instruction instruction)
+        public static SequencePoint FindLastSequencePoint(this Instruction instruction, MethodDebugInformation debugInformation)
         {
             do
             {
-                if (instruction.SequencePoint != null)
-                    return instruction.SequencePoint;
+                if (debugInformation.GetSequencePoint(instruction) != null)
+                    return debugInformation.GetSequencePoint(instruction);
                 instruction = instruction.Previous;
             } while (instruction != null);
 

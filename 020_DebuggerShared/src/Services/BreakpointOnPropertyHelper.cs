@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel.Composition;
 using JetBrains.Annotations;
 using Microsoft.CodeAnalysis;
-using SolvaVex.Debugger.OnBreakpointDebugging;
 using ProfilingServerShared;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Helpers.Exceptions;

@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 using System.Runtime.Serialization;
-using SolvaVex.Newtonsoft.Json;
-using SolvaVex.Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace DebuggerShared.Services
 {

@@ -2,7 +2,6 @@ using DebuggerShared;
 using DebuggerShared.Roslyn;
 using DebuggerShared.UI;
 using DebuggerShared.UI.AddSetterBreakpoints;
-using DebuggerShared.Utilities;
 using EnvDTE;
 using JetBrains.Annotations;
 using Microsoft.CodeAnalysis;
@@ -267,7 +266,7 @@ namespace DebuggerShared.Services
     }
 
     [DataContract]
-    public class BreakpointAddedEventArgs<TBreakpointInfo> : EventArgs where TBreakpointInfo : BreakpointInfoBase
+    public class BreakpointAddedEventArgs<TBreakpointInfo> : System.EventArgs where TBreakpointInfo : BreakpointInfoBase
     {
         [DataMember]
         public TBreakpointInfo BreakpointInfo { get; private set; }
@@ -285,7 +284,7 @@ namespace DebuggerShared.Services
     }
 
     [DataContract]
-    public class BreakpointUpdatedEventArgs<TBreakpointInfo> : EventArgs where TBreakpointInfo : BreakpointInfoBase
+    public class BreakpointUpdatedEventArgs<TBreakpointInfo> : System.EventArgs where TBreakpointInfo : BreakpointInfoBase
     {
         [DataMember]
         public TBreakpointInfo NewBreakpointInfo { get; set; }
@@ -308,7 +307,7 @@ namespace DebuggerShared.Services
     }
 
     [DataContract]
-    public class BreakpointDeletedEventArgs<TBreakpointInfo> : EventArgs where TBreakpointInfo : BreakpointInfoBase
+    public class BreakpointDeletedEventArgs<TBreakpointInfo> : System.EventArgs where TBreakpointInfo : BreakpointInfoBase
     {
         [DataMember]
         public TBreakpointInfo BreakpointInfo { get; private set; }
@@ -326,7 +325,7 @@ namespace DebuggerShared.Services
     }
 
     [DataContract]
-    public class BreakpointLocationChangedEventArgs : EventArgs
+    public class BreakpointLocationChangedEventArgs : System.EventArgs
     {
         [DataMember]
         public BreakpointIdentifier Identifier { get; private set; }

@@ -8,7 +8,7 @@ using JetBrains.Annotations;
 
 namespace DebuggerShared.Services
 {
-    public class TracepointAddedEventArgs : EventArgs
+    public class TracepointAddedEventArgs : System.EventArgs
     {
         public TracepointAddedEventArgs([NotNull] TracepointInfo tracepointInfo)
         {

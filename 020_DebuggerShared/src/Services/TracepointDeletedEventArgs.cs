@@ -6,7 +6,7 @@ using JetBrains.Annotations;
 
 namespace DebuggerShared.Services
 {
-    public class TracepointDeletedEventArgs : EventArgs
+    public class TracepointDeletedEventArgs : System.EventArgs
     {
         public TracepointDeletedEventArgs([NotNull] BreakpointIdentifier identifier,
                                           [NotNull] BreakpointLocation location, FileLocation actualLocation)

@@ -7,7 +7,7 @@ using DebuggerShared.Visualizer.Tracepoints;
 
 namespace DebuggerShared.Services
 {
-    public class TracepointEditorChangedEventArgs : EventArgs
+    public class TracepointEditorChangedEventArgs : System.EventArgs
     {
         public TracepointEditorChangedEventArgs(double top, double left, double height, double width, TracepointInfo tp)
         {

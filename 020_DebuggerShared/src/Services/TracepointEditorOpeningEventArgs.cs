@@ -11,7 +11,7 @@ namespace DebuggerShared.Services
     /// <summary>
     /// EventArgs for the event when the Editor is opened
     /// </summary>
-    public class TracepointEditorOpeningEventArgs : EventArgs
+    public class TracepointEditorOpeningEventArgs : System.EventArgs
     {
         /// <summary>
         /// The EventArgs for when a new <see cref="TracepointEditor"/> is Opening

@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using DebuggerShared.UI;
 using DebuggerShared.UI.AddSetterBreakpoints;
-using DebuggerShared.UI.ErrorReusableWindow;
 using DebuggerShared.Visualizer.Tracepoints;
 using EnvDTE;
 using JetBrains.Annotations;

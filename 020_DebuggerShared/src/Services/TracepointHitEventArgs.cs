@@ -3,7 +3,7 @@ using DebuggerShared.Visualizer.Tracepoints;
 
 namespace DebuggerShared.Services
 {
-	public class TracepointHitEventArgs : EventArgs
+	public class TracepointHitEventArgs : System.EventArgs
 	{
 		public TracepointHitEventArgs(TracepointDisplayMessage message)
 		{

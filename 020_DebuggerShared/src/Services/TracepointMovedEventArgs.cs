@@ -4,7 +4,7 @@ using Microsoft.CodeAnalysis;
 
 namespace DebuggerShared.Services
 {
-	public class TracepointMovedEventArgs : EventArgs
+	public class TracepointMovedEventArgs : System.EventArgs
 	{
 		public TracepointMovedEventArgs([NotNull] BreakpointIdentifier identifier, [NotNull] BreakpointLocation location, [NotNull] FileLocation actuaLocation)
 		{

@@ -3,7 +3,7 @@ using DebuggerShared.Visualizer.Tracepoints;
 
 namespace DebuggerShared.Services
 {
-	public class TracepointUpdatedEventArgs : EventArgs
+	public class TracepointUpdatedEventArgs : System.EventArgs
 	{
 		public TracepointUpdatedEventArgs(TracepointInfo newTracepoint, TracepointInfo oldTracepoint)
 		{

@@ -5,8 +5,6 @@
 using System.ComponentModel.Composition;
 using System.Runtime.CompilerServices;
 using log4net;
-using SolvaVex.Infrastructure.Common.Visualization;
-using SolvaVex.Infrastructure.Common.DataValue;
 
 namespace DebuggerShared.Commands.Menus
 {

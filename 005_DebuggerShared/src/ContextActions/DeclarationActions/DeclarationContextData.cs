@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using DebuggerShared.Threading;
 using DebuggerShared.Visualizer.Factory;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;

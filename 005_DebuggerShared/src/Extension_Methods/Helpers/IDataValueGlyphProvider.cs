@@ -3,7 +3,6 @@
  */
 using System.Windows.Controls;
 using DebuggerShared.Visualizer.Glyph;
-using SolvaVex.Infrastructure.Common.DataValue;
 
 namespace DebuggerShared.Extension_Methods.Helpers
 {

@@ -1,7 +1,9 @@
+using SolvaVex.Infrastructure.Common.Services;
 using System;
 using System.Windows;
 using DebuggerShared.Services;
 using Microsoft.VisualStudio;
+using VisualStudioServices = DebuggerShared.Services.VisualStudioServices;
 using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.Text.Editor;

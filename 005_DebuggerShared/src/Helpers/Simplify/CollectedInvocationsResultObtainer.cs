@@ -12,7 +12,6 @@ using DebuggerShared.Visualizer.StatementsVisualization.Utils;
 using EnvDTE90a;
 using Microsoft.CodeAnalysis;
 using ProfilingServerShared;
-using ProfilingServerShared.Expressions.ExpressionValues.DebuggerValues;
 
 namespace DebuggerShared.Helpers.Simplify
 {

@@ -28,6 +28,21 @@ namespace DebuggerShared.Helpers.Simplify {
                 return new DebugValue(new EnumDebugProperty((INamedTypeSymbol)operand.GetConcreteType(), result), false);
         }
 
+
+        /// <summary>
+        /// Applies the operator to both operands' primitive values (enums by their numbers). A
+        /// comparison gives a bool; any other result on an enum operand stays of that enum type.
+        /// </summary>
+        public IDataValue PerformBinaryOperation(Microsoft.CodeAnalysis.CSharp.SyntaxKind binaryOperation, List<IDataValue> operands) {
+            var enumOperand = operands.FirstOrDefault(o => o.IsEnum());
+            var values = operands.Select(ConvertEnumToPrimitiveRepresentation).Select(o => o.PrimitiveValue).ToList();
+            object result = _binaryOps[binaryOperation](values[0], values[1]);
+
+            if (enumOperand == null || result is bool)
+                return new DebugValue(new PrimitiveDebugProperty(result), false);
+            else
+                return new DebugValue(new EnumDebugProperty((INamedTypeSymbol)enumOperand.GetConcreteType(), result), false);
+        }
     
         private IDataValue ConvertEnumToPrimitiveRepresentation(IDataValue dataValue) {
             var t = dataValue.GetConcreteType() as INamedTypeSymbol;

@@ -7,9 +7,7 @@
  * gets bound through BindDeclaratorValue.
  */
 using System.Threading;
-using ElviRio.UI.Helpers;
 using ProfilingServerShared;
-using ProfilingServerShared.Expressions.ExpressionValues.DebuggerValues;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Roslyn;
 using EnvDTE90a;

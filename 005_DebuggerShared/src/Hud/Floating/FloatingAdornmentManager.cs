@@ -9,11 +9,9 @@ using DebuggerShared.Extension_Methods;
 using DebuggerShared.Hud.InterLine;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services.ErrorNotification;
-using Legacy.Microsoft.Expression.Interactivity.Layout;
 using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.Text.Formatting;
-using SolvaVex.VisualStudio.Language.Syntax;
 using System.Windows.Interactivity;
 
 namespace DebuggerShared.Hud.Floating

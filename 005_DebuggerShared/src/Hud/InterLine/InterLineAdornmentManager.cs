@@ -8,8 +8,6 @@ using DebuggerShared.Extension_Methods;
 using DebuggerShared.Hud;
 using DebuggerShared.Hud.Implementation.Identifier;
 using DebuggerShared.Hud.InterLine;
-using DebuggerShared.Hud.Interfaces;
-using DebuggerShared.OptionPages;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel;

@@ -4,7 +4,6 @@
  * TagsChanged for each span they touch. Stored keys are moved to the snapshot in use before they
  * are compared or returned, because spans from different snapshots never match.
  */
-using DebuggerShared.Internal.VSData;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services.ErrorNotification;
 using DataValueSharedInterfaces;

@@ -5,11 +5,8 @@
 using Microsoft.VisualStudio.Text.Editor;
 using DataValueSharedInterfaces;
 using DebuggerShared.Hud.Implementation.Identifier;
-using DebuggerShared.Internal.VSData;
-using DebuggerShared.LocalsPinsShared.PinAnnotation;
 using DebuggerShared.Services;
 using DebuggerShared.Visualizer.Suspendables;
-using DebuggerShared.VsInfra;
 
 namespace DebuggerShared.Hud.InterLine
 {

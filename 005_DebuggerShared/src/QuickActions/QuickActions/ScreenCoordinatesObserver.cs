@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using log4net.Util;
-using SolvaVex.Infrastructure.Common.Providers;
 
 namespace DebuggerShared.QuickActions.QuickActions {
     public static class ScreenCoordinatesObserver {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
-using DebuggerShared.Package.VisualizerShared.DebugController;
 using JetBrains.Annotations;
 using ProfilingServerShared;
 

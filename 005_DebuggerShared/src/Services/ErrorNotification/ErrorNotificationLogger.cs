@@ -7,7 +7,6 @@ using log4net.Appender;
 using log4net.Core;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Services;
-using DataValueSharedInterfaces.Extensions;
 
 namespace DebuggerShared.Services.ErrorNotification {
     public class ErrorNotificationLogger : AppenderSkeleton

@@ -8,7 +8,6 @@ using log4net.Core;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Interop;
 using SolvaVex.Infrastructure.Common.Services;
-using SolvaVex.VisualStudioHelpers.Services;
 using DebuggerShared.Services.EventArgs;
 
 namespace DebuggerShared.Services.ErrorNotification {

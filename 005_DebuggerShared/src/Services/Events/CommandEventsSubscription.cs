@@ -5,6 +5,7 @@
  * receives and raises the event with that command as sender. Exceptions from the lookup or from
  * subscribers are logged and swallowed, so they never reach the caller of the callback.
  */
+using DebuggerShared.Package;
 using System;
 using DebuggerShared.Services.EventArgs;
 using EnvDTE;

@@ -14,7 +14,6 @@ namespace DebuggerShared.Services.Exceptions
     using DebuggerShared.Services.EventArgs;
 
     using SolvaVex.Infrastructure.Common;
-    using SolvaVex.Infrastructure.Common.Utils;
 
     using Microsoft.VisualStudio.Debugger.Interop;
 

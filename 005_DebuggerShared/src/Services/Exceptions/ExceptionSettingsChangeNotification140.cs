@@ -10,6 +10,7 @@ namespace DebuggerShared.Services.Exceptions
     using Microsoft.VisualStudio.Debugger.Interop;
 
     using DebuggerShared.Services.Debugger;
+    using IDebugExceptionSettingsChangeNotification140 = DebuggerShared.Services.Debugger.IDebugExceptionSettingsChangeNotification140;
 
     public class ExceptionSettingsChangeNotification140 : IDebugExceptionSettingsChangeNotification140
     {

@@ -7,7 +7,6 @@ using DebuggerShared.Services;
 using DebuggerShared.Services.Debugger;
 using DebuggerShared.Services.EventArgs;
 using DebuggerShared.Services.Exceptions;
-using DebuggerShared.Services.ProcessNavigations.Debugger;
 using DebuggerShared.Visualizer.Exceptions;
 using DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel;
 using Microsoft.VisualStudio.Debugger.Interop;

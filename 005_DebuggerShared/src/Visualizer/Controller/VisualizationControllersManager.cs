@@ -10,7 +10,6 @@ using DebuggerShared.Visualizer.Suspendables;
 using SolvaVex.Infrastructure.Common.Services;
 using EnvDTE;
 using SafeDebuggerShared.Visualizer.Controller;
-using SafeDebuggerShared.Visualizer.Controller.Cache;
 
 namespace DebuggerShared.Visualizer.Controller
 {

@@ -8,6 +8,7 @@ using DebuggerShared.Visualizer.Factory;
 using DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel;
 using Microsoft.CodeAnalysis;
 using SafeDebuggerShared.Visualizer.DataTip_replacement;
+using DebuggerShared.Visualizer.StatementsVisualization.Model;
 
 namespace DebuggerShared.Visualizer.DataTip_replacement
 {

@@ -8,7 +8,6 @@ using Microsoft.CodeAnalysis.CSharp.Syntax;
 using Microsoft.VisualStudio.Debugger.Interop;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Helpers;
-using DebuggerShared.Package.VisualizerShared.DebugController;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
 using DebuggerShared.Visualizer.WatchTree.Model;

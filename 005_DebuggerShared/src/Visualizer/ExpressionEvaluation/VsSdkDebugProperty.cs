@@ -11,7 +11,6 @@ using DebuggerShared.Services;
 using Microsoft.VisualStudio.Debugger.Interop;
 using SolvaVex.Infrastructure.Common.Interop;
 using SolvaVex.Infrastructure.Common.Services;
-using SolvaVex.Infrastructure.Common.Services.ScreenResolution;
 using DebuggerShared.Services.DebugVisualizers;
 using DebuggerShared.Visualizer.Foresee;
 
@@ -374,7 +373,7 @@ namespace DebuggerShared.Visualizer.ExpressionEvaluation
             {
                 if (_memberNames.IsValueCreated &&
                     (index == Count - 1 ||
-                     GetMemberNames().Length > index + 1 && DebugNodeClassifier.GetSpecialMemberType(GetMemberNames()[index + 1])!=DebugNodeKind.NotSpecial) &&
+                     GetMemberNames().Length > index + 1 && DebugNodeClassifier.GetSpecialMemberType(GetMemberNames()[index + 1])!=SpecialNodeType.NotSpecial) &&
                     !_nonLastItemFetched)
                 {
                     base.GetExpressionByIndex(0);

@@ -8,7 +8,6 @@ using DebuggerShared.Extension_Methods;
 using DebuggerShared.Extension_Methods.Helpers;
 using DebuggerShared.Services.ErrorNotification;
 using EnvDTE;
-using Imports.Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.CodeAnalysis;
 using Microsoft.VisualStudio.Debugger.Interop;
 using Microsoft.VisualStudio.Language.Intellisense;

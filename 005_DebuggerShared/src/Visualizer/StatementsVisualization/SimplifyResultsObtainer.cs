@@ -6,13 +6,11 @@ using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Extension_Methods.Helpers.Simplify;
-using DebuggerShared.Extension_Methods.Simplify;
 using DebuggerShared.Helpers;
 using DebuggerShared.Helpers.Simplify;
 using DebuggerShared.Hud;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
-using DebuggerShared.Visualizer.EnvDTE;
 using DebuggerShared.Visualizer.ExpressionEvaluation;
 using DebuggerShared.Visualizer.StatementsVisualization.Diagnostics;
 using DebuggerShared.Visualizer.StatementsVisualization.Model;
@@ -20,7 +18,6 @@ using DebuggerShared.Visualizer.StatementsVisualization.Utils;
 using Microsoft.VisualStudio.TextManager.Interop;
 using SolvaVex.Infrastructure.Common.Services;
 using ProfilingServerShared;
-using Raygun.Reports;
 using SafeDebuggerShared.Helpers;
 
 namespace DebuggerShared.Visualizer.StatementsVisualization

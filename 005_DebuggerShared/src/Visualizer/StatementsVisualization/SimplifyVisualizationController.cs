@@ -28,6 +28,7 @@ using SafeDebuggerShared.Visualizer.Controller;
 using ClrPrivateHelpers;
 #else
 using System.ComponentModel.Composition;
+using DebuggerShared.Package;
 #endif
 
 namespace DebuggerShared.Visualizer.StatementsVisualization

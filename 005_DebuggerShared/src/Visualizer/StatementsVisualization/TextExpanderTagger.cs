@@ -4,7 +4,6 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Windows;
 using DebuggerShared.Extension_Methods;
-using DebuggerShared.Extension_Methods.Simplify;
 using DebuggerShared.Hud;
 using IntraTextAdornmentSample;
 using Microsoft.VisualStudio.Text;

@@ -22,6 +22,7 @@ using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.TextManager.Interop;
 using SafeDebuggerShared.Visualizer.Controller;
+using DebuggerShared.Visualizer.StatementsVisualization.Payloads;
 
 namespace DebuggerShared.Visualizer.StatementsVisualization
 {

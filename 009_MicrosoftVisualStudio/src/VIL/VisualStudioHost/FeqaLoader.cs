@@ -3,18 +3,12 @@ using System.Collections.Generic;
 using Microsoft.VisualStudio.Debugger;
 using Ilrun;
 using System.Reflection.Adds;
-using Microsoft.VisualStudio.Debugger.Instructions;
 using Microsoft.VisualStudio.VIL.DebuggerHost;
-using Microsoft.VisualStudio.Debugger.CodeGuard.Interfaces.MappingAndInjection;
-using Microsoft.VisualStudio.Debugger.Engine.CSharp;
 using Microsoft.VisualStudio.VIL.Host;
 using System.IO;
 using Microsoft.VisualStudio.Debugger.Metadata;
-using Microsoft.VisualStudio.VIL.Host.SolutionEvaluationHandler;
-using Microsoft.VisualStudio.Debugger.CodeGuard.Interfaces;
 using Microsoft.VisualStudio.VIL;
 using System.Collections;
-using Microsoft.VisualStudio.Debugger.CSharp;
 using Microsoft.VisualStudio.Debugger.Clr;
 using Microsoft.VisualStudio.Debugger.CallStack;
 

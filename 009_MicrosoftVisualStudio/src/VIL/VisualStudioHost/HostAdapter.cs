@@ -28,16 +28,16 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
         int GetDebugProperty(out IDebugProperty2 ppProperty);
 
         [PreserveSig]
-        unsafe int GetMemoryContext([In] Microsoft.VisualStudio.Debugger.InteropEE.DEBUG_ADDRESS* pda, ulong dwConstant, out IDebugMemoryContext2 ppMemCxt);
+        unsafe int GetMemoryContext([In] Microsoft.VisualStudio.Debugger.Interop.DEBUG_ADDRESS* pda, ulong dwConstant, out IDebugMemoryContext2 ppMemCxt);
 
         [PreserveSig]
         int GetAlias([MarshalAs(UnmanagedType.IUnknown)] object pCorValue, out IDebugAlias ppAlias);
 
         [PreserveSig]
-        int IsUserData([In] ref Microsoft.VisualStudio.Debugger.InteropEE.DEBUG_ADDRESS pda, out int pfUser);
+        int IsUserData([In] ref Microsoft.VisualStudio.Debugger.Interop.DEBUG_ADDRESS pda, out int pfUser);
 
         [PreserveSig]
-        int CanDoFuncEval([In] ref Microsoft.VisualStudio.Debugger.InteropEE.DEBUG_ADDRESS pda);
+        int CanDoFuncEval([In] ref Microsoft.VisualStudio.Debugger.Interop.DEBUG_ADDRESS pda);
 
         [PreserveSig]
         int ContinueForFuncEval([MarshalAs(UnmanagedType.IUnknown)] object pCorEval, uint dwEvalFlags, uint dwTimeout);
@@ -132,10 +132,10 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
 
     public interface IDebugExpressionEvaluatorInterp120
     {
-        int GetPropertyForValue(Microsoft.VisualStudio.Debugger.InteropEE.IDebugSymbolProvider pSymbolProvider, Microsoft.VisualStudio.Debugger.InteropEE.IDebugAddress pAddress, Microsoft.VisualStudio.Debugger.InteropEE.IDebugBinder pBinder,
+        int GetPropertyForValue(Microsoft.VisualStudio.Debugger.Interop.IDebugSymbolProvider pSymbolProvider, Microsoft.VisualStudio.Debugger.Interop.IDebugAddress pAddress, Microsoft.VisualStudio.Debugger.Interop.IDebugBinder pBinder,
             Debugger.Clr.DkmManagedReturnValueInfo returnValueInfo,
             string pName, string pFullName, uint dwEvalFlags, uint dwTimeout, out IDebugProperty2 ppProperty);
 
-        int GetMethodProperty120(Microsoft.VisualStudio.Debugger.InteropEE.IDebugSymbolProvider pSymbolProvider, Microsoft.VisualStudio.Debugger.InteropEE.IDebugAddress pAddress, Microsoft.VisualStudio.Debugger.InteropEE.IDebugBinder pBinder, int fIncludeHiddenLocals, uint dwEvalFlags, out IDebugProperty2 ppProperty);
+        int GetMethodProperty120(Microsoft.VisualStudio.Debugger.Interop.IDebugSymbolProvider pSymbolProvider, Microsoft.VisualStudio.Debugger.Interop.IDebugAddress pAddress, Microsoft.VisualStudio.Debugger.Interop.IDebugBinder pBinder, int fIncludeHiddenLocals, uint dwEvalFlags, out IDebugProperty2 ppProperty);
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using Microsoft.VisualStudio.Debugger.DefaultPort;
 using Microsoft.VisualStudio.Debugger;
 using Microsoft.VisualStudio.Debugger.CallStack;
 using Microsoft.VisualStudio.Debugger.Clr;
@@ -78,7 +79,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
 
 		public static bool IsRealRemoteDebugging(DkmProcess process)
 		{
-			return (process.Connection.Flags & DkmTransportConnectionFlags.IsLocal) == 0;
+			return (process.Connection.Flags & DkmTransportConnectionFlags.LocalComputer) == 0;
 		}
   }
 }

@@ -5,7 +5,6 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
     using System.Text;
     using System.Threading.Tasks;
     using System.Collections.ObjectModel;
-    using VIL.Ast;
 
     using Debugger = Microsoft.VisualStudio.Debugger;
     using Task = System.Threading.Tasks.Task;
@@ -384,7 +383,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
                 hrRealFuncEvalError: hrRealFuncEvalError);
         }
 
-        internal static VilEvaluationResult CreateVoid(VilTypeSystem typeSystem, DebuggerHost.AssemblyResolver resolver, CallStack.DkmStackWalkFrame frame, Evaluation.DkmEvaluationResultFlags evalFlags)
+        internal static VilEvaluationResult CreateVoid(VilTypeSystem typeSystem, AssemblyResolver resolver, CallStack.DkmStackWalkFrame frame, Evaluation.DkmEvaluationResultFlags evalFlags)
         {
             var voidType = resolver.GetBuiltInType(CorElementType.Void);
             var clrType = ((object)voidType != null) ? typeSystem.GetDkmType(voidType) : null;

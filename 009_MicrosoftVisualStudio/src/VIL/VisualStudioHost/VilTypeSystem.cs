@@ -11,7 +11,6 @@ using Microsoft.VisualStudio.Debugger.Stepping;
 using Microsoft.VisualStudio.Debugger.Metadata;
 using Microsoft.VisualStudio.Debugger.ComponentInterfaces;
 using Microsoft.VisualStudio.Debugger.Native;
-using Microsoft.VisualStudio.Debugger.Formatters;
 
 using BindingFlags = Microsoft.VisualStudio.Debugger.Metadata.BindingFlags;
 using Type = Microsoft.VisualStudio.Debugger.Metadata.Type;
@@ -26,7 +25,6 @@ using Ilrun;
 using Microsoft.VisualStudio.VIL.DebuggerHost;
 using Microsoft.VisualStudio.Debugger.Interop;
 using System.Diagnostics;
-using Microsoft.VisualStudio.Debugger.Evaluation.RemoteComponent;
 using Microsoft.VisualStudio.Debugger.Evaluation.ClrCompilation;
 using System.Runtime.InteropServices;
 
@@ -324,7 +322,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
 			{
 				CorType[] cParameters;
 
-				if ((frame.Flags & DkmFrameFlags.ReturnStackFrame) != 0)
+				if ((frame.Flags & DkmStackWalkFrameFlags.ReturnStackFrame) != 0)
 				{
 					cParameters = ((AsyncReturnStackFrame)m_context.EngineCallback.GetAsyncReturnStackFrame(frame)).GenericTypeParameters;
 				}
@@ -536,7 +534,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
 			if (dkmType.ElementType != null)
 			{
 				Type containedType = GetLmrTypeInternal(dkmType.ElementType);
-				switch (dkmType.CorElementType)
+				switch ((CorElementType)dkmType.CorElementType)
 				{
 					case CorElementType.Array:
 						return containedType.MakeArrayType(dkmType.ArrayRank);
@@ -549,7 +547,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
 				}
 			}
 
-			if (dkmType.CorElementType == CorElementType.FunctionPointer)
+			if ((CorElementType)dkmType.CorElementType == CorElementType.FunctionPointer)
 			{
 				return GetFunctionPointerType(dkmType);
 			}
@@ -622,6 +620,19 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
 			}
 
 			return managedAppDomainId;
+		}
+
+		// System.AppDomain keeps the address of the runtime's native AppDomain in its _pDomain field.
+		private static ulong GetAddressOfNativeAppDomainStructure(ICorValue cvAppDomain)
+		{
+			FieldInfo pDomain = cvAppDomain.LmrType.GetField("_pDomain", BindingFlags.Instance | BindingFlags.NonPublic);
+			ICorValue fieldValue;
+			if (pDomain == null || HRUtility.Failed(cvAppDomain.CastToObjectValue().TryGetFieldValue(pDomain, out fieldValue)))
+			{
+				throw new InvalidOperationException("AppDomain._pDomain is not available");
+			}
+			byte[] bytes = fieldValue.CastToGenericValue().GetValueAsByteArray();
+			return bytes.Length >= 8 ? BitConverter.ToUInt64(bytes, 0) : BitConverter.ToUInt32(bytes, 0);
 		}
 
 		// Manually evaluate (((AppDomain*) appDomainObject)->m_dwId.m_dwId) as an int.

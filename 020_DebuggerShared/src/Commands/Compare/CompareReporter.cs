@@ -12,7 +12,6 @@ using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.CompareDiffWindow;
 using DebuggerShared.Visualizer.Factory;
-using DebuggerShared.Visualizer.WatchTree.Export;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Extensions;
 using SolvaVex.Infrastructure.Common.Services;

@@ -14,7 +14,7 @@ namespace DebuggerShared.Commands.Compare
 
         protected override bool CanRemove(object o)
         {
-            return this.ComparisonCandidateType == ComparisonCandidateType.Value;
+            return this.ComparisonCandidateType == ComparisonCandidateType.SavedValue;
         }
 
         protected override void RemoveSavedValue(object o)

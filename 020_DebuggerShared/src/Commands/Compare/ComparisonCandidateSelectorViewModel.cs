@@ -1,5 +1,4 @@
 using Microsoft.CodeAnalysis;
-using SolvaVex.Extension_Methods;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

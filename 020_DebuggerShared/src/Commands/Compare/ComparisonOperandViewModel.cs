@@ -10,7 +10,6 @@ using DebuggerShared.Extension_Methods.Helpers;
 using DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues;
 using DebuggerShared.Helpers;
 using DebuggerShared.Services;
-using DebuggerShared.UI.QuickActions;
 using DebuggerShared.Visualizer.ContextMenuProvider.Factory;
 using DebuggerShared.Visualizer.ExpressionEvaluation;
 using DebuggerShared.Visualizer.WatchTree.UI;

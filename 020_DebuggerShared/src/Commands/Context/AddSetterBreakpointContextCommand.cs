@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel.Composition;
-using DebuggerShared.DataAdapter;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;

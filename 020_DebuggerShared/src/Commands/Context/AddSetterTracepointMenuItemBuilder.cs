@@ -1,7 +1,6 @@
 using System.ComponentModel.Composition;
 using DebuggerShared.Commands.Breakpoint;
 using DebuggerShared.Commands.Menus;
-using DebuggerShared.DataAdapter;
 using DebuggerShared.Services;
 using DebuggerShared.Visualizer.ContextActions;
 using DebuggerShared.Visualizer.ContextMenuProvider.Factory;

@@ -1,5 +1,4 @@
 using System.ComponentModel.Composition;
-using DebuggerShared.DataAdapter;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.ContextMenuProvider.Factory;

@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Package;
 using DebuggerShared.Services.ErrorNotification;
-using DebuggerShared.Services.Telemetries;
 using DebuggerShared.Visualizer.ContextMenuProvider.Factory;
 using Microsoft.CodeAnalysis;
 using SafeDebuggerShared.Services.Telemetries;

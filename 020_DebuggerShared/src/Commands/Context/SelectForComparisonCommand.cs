@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
 using DebuggerShared.Services.ErrorNotification;
-using DebuggerShared.Services.Telemetries;
 using DebuggerShared.Visualizer.ContextMenuProvider.Factory;
 using DebuggerShared.Visualizer.Factory;
 using DebuggerShared.Visualizer.WatchTree.UI;

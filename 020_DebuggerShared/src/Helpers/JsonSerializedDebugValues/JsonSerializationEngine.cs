@@ -11,7 +11,7 @@ using DebuggerShared.Visualizer.WatchTree.UI;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Extensions;
 using SolvaVex.Infrastructure.Common.Services;
-using SolvaVex.Newtonsoft.Json;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -252,7 +252,7 @@ namespace DebuggerShared.Helpers.JsonSerializedDebugValues
         {
             stringInternPool = stringInternPool ?? new StringInternPool();
             var jsonDebugPropertyConverter = new JsonDebugPropertyConverter(rootName, stringInternPool, _semanticPosition, indexer, progressReport);
-            var serializer = SolvaVex.Newtonsoft.Json.JsonSerializer.CreateDefault(new JsonSerializerSettings { Converters = new JsonConverter[] { jsonDebugPropertyConverter } });
+            var serializer = Newtonsoft.Json.JsonSerializer.CreateDefault(new JsonSerializerSettings { Converters = new JsonConverter[] { jsonDebugPropertyConverter } });
 
             int retryCounter = 0;
             while (!File.Exists(jsonPath) && retryCounter++ < retries) //hack for wait for serialization

@@ -1,7 +1,7 @@
 using DebuggerShared.Helpers;
 using DebuggerShared.Helpers.Exceptions;
 using DebuggerShared.Helpers.JsonSerializedDebugValues;
-using DebuggerShared.Services.VisualStudioServices;
+using static DebuggerShared.Services.VisualStudioServices;
 using DebuggerShared.Visualizer;
 using DebuggerShared.Visualizer.ExpressionEvaluation;
 using DebuggerShared.Visualizer.WatchTree.Model;

@@ -1,6 +1,7 @@
 using System;
+using System.Numerics;
 using System.Threading;
-using SolvaVex.Newtonsoft.Json;
+using Newtonsoft.Json;
 
 namespace DebuggerShared.Helpers.JsonSerializedDebugValues
 {
@@ -10,107 +11,82 @@ namespace DebuggerShared.Helpers.JsonSerializedDebugValues
 
         public System.IO.TextReader Reader { get; set; }
 
-        public SolvaVexJsonTextReader(System.IO.TextReader reader, EventWaitHandle cancellationRequested) : base(reader)
+        public SolvaVexJsonTextReader(System.IO.TextReader reader, EventWaitHandle cancellationRequested) : base(new WaitingTextReader(reader, cancellationRequested))
         {
             Reader = reader;
             _cancellationRequested = cancellationRequested;
         }
 
-        protected override int ReadData(bool append, int charsRequired)
+        /// <summary>
+        /// The debuggee may still be writing the file: at its end the reader waits for more data until
+        /// cancellation is requested (through WaitingTextReader).
+        /// </summary>
+        private class WaitingTextReader : System.IO.TextReader
         {
-            if (_cancellationRequested.SafeWaitHandle.IsClosed || _cancellationRequested.WaitOne(0)) return base.ReadData(append, charsRequired);
-            if (_isEndOfFile)
-                return 0;
+            private readonly System.IO.TextReader _reader;
+            private readonly EventWaitHandle _cancellationRequested;
 
-            // char buffer is full
-            if (_charsUsed + charsRequired >= _chars.Length - 1)
+            public WaitingTextReader(System.IO.TextReader reader, EventWaitHandle cancellationRequested)
             {
-                if (append)
+                _reader = reader;
+                _cancellationRequested = cancellationRequested;
+            }
+
+            public override int Peek() => _reader.Peek();
+
+            public override int Read(char[] buffer, int index, int count)
+            {
+                if (_cancellationRequested.SafeWaitHandle.IsClosed || _cancellationRequested.WaitOne(0)) return _reader.Read(buffer, index, count);
+
+                int charsRead = _reader.Read(buffer, index, count);
+
+                //hack
+                while (charsRead == 0)
                 {
-                    // copy to new array either double the size of the current or big enough to fit required content
-                    int newArraySize = Math.Max(_chars.Length * 2, _charsUsed + charsRequired + 1);
-
-                    // increase the size of the buffer
-                    char[] dst = new char[newArraySize];
-
-                    BlockCopyChars(_chars, 0, dst, 0, _chars.Length);
-
-                    _chars = dst;
-                }
-                else
-                {
-                    int remainingCharCount = _charsUsed - _charPos;
-
-                    if (remainingCharCount + charsRequired + 1 >= _chars.Length)
+                    if (!_cancellationRequested.SafeWaitHandle.IsClosed && !_cancellationRequested.WaitOne(0))
                     {
-                        // the remaining count plus the required is bigger than the current buffer size
-                        char[] dst = new char[remainingCharCount + charsRequired + 1];
-
-                        if (remainingCharCount > 0)
-                            BlockCopyChars(_chars, _charPos, dst, 0, remainingCharCount);
-
-                        _chars = dst;
+                        Thread.Sleep(100);
+                        charsRead = _reader.Read(buffer, index, count);
                     }
                     else
                     {
-                        // copy any remaining data to the beginning of the buffer if needed and reset positions
-                        if (remainingCharCount > 0)
-                            BlockCopyChars(_chars, _charPos, _chars, 0, remainingCharCount);
+                        break;
                     }
-
-                    _lineStartPos -= _charPos;
-                    _charPos = 0;
-                    _charsUsed = remainingCharCount;
                 }
+
+                return charsRead;
             }
 
-            int attemptCharReadCount = _chars.Length - _charsUsed - 1;
-
-            int charsRead = _reader.Read(_chars, _charsUsed, attemptCharReadCount);
-
-            //hack
-            while (charsRead == 0)
+            public override int Read()
             {
-                if (!_cancellationRequested.SafeWaitHandle.IsClosed && !_cancellationRequested.WaitOne(0))
-                {
-                    Thread.Sleep(100);
-                    charsRead = _reader.Read(_chars, _charsUsed, attemptCharReadCount);
-                }
-                else
-                {
-                    _isEndOfFile = true;
-                    break;
-                }
+                var buffer = new char[1];
+                return Read(buffer, 0, 1) == 0 ? -1 : buffer[0];
             }
-
-            _charsUsed += charsRead;
-
-            _chars[_charsUsed] = '\0';
-            return charsRead;
         }
 
-        protected override void HandleOverflow(out object numberValue, out JsonToken numberType)
+        /// <summary>
+        /// An integer too big for long is read as ulong, or else as decimal, rather than as BigInteger.
+        /// </summary>
+        public override bool Read()
         {
-            var stringValue = this._stringReference.ToString();
-            ulong num;
-            if (ulong.TryParse(stringValue, out num))
+            if (!base.Read())
             {
-                numberValue = num;
-                numberType = JsonToken.Integer;
+                return false;
             }
-            else
+
+            if (TokenType == JsonToken.Integer && Value is BigInteger big)
             {
-                decimal d;
-                if (decimal.TryParse(stringValue, out d))
+                if (big >= ulong.MinValue && big <= ulong.MaxValue)
                 {
-                    numberValue = d;
-                    numberType = JsonToken.Integer;
+                    SetToken(JsonToken.Integer, (ulong)big, false);
                 }
-                else
+                else if (big >= (BigInteger)decimal.MinValue && big <= (BigInteger)decimal.MaxValue)
                 {
-                    base.HandleOverflow(out numberValue, out numberType);
+                    SetToken(JsonToken.Integer, (decimal)big, false);
                 }
             }
+
+            return true;
         }
     }
 }

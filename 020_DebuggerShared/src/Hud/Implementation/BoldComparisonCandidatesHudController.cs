@@ -1,16 +1,13 @@
 using System.Collections.Immutable;
 using System.ComponentModel.Composition;
 using System.Linq;
-using DebuggerShared.DataflowQuery.ModelExtensions;
 using DebuggerShared.Extension_Methods;
-using DebuggerShared.Hud.Implementation.HudController;
 using DebuggerShared.Hud.Implementation.Simplify.Colorizer;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer;
 using DebuggerShared.Visualizer.Suspendables;
 using DebuggerShared.Visualizer.WatchTree.UI;
-using SolvaVex.Modeling.Model.Entities.Context;
 using SafeDebuggerShared.Visualizer.Controller;
 
 namespace DebuggerShared.Hud.Implementation

@@ -20,7 +20,7 @@ namespace DebuggerShared.Services.ToolWindows
 				{typeof(FluentExpressionResultsView), typeof(FluentExpressionResultsToolWindow)}
 			};
 		}
-		public static void Initialize(Package package)
+		public static void Initialize(Microsoft.VisualStudio.Shell.Package package)
 		{
 			if (_package != null)
 			{
@@ -75,7 +75,7 @@ namespace DebuggerShared.Services.ToolWindows
 			return _package.FindToolWindow(typeof(T), 0, false) != null;
 		}
 
-		private static Package _package;
+		private static Microsoft.VisualStudio.Shell.Package _package;
 		private static readonly Dictionary<Type, Type> _creators;
 	}
 }

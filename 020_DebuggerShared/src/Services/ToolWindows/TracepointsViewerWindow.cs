@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Runtime.InteropServices;
-using DebuggerShared.UI.ErrorReusableWindow;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using DebuggerShared.Visualizer.Exceptions;

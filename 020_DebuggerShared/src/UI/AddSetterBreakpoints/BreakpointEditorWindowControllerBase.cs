@@ -7,6 +7,7 @@ using DebuggerShared.Helpers;
 using DebuggerShared.Services;
 using DebuggerShared.Visualizer.DataTip_replacement;
 using Microsoft.VisualStudio.TextManager.Interop;
+using SolvaVex.Infrastructure.Common.Services;
 
 namespace DebuggerShared.UI.AddSetterBreakpoints
 {

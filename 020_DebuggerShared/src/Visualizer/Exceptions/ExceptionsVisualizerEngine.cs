@@ -13,6 +13,7 @@ using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Themes;
 using JetBrains.Annotations;
 using Microsoft.VisualStudio;
+using VisualStudioServices = DebuggerShared.Services.VisualStudioServices;
 using SolvaVex.Infrastructure.Common;
 using ProfilingServerShared;
 using DebuggerShared.Commands.Menus;

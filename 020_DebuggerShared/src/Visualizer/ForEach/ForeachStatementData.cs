@@ -2,11 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using DebuggerShared;
-using DebuggerShared.Custom_Renderers;
 using DebuggerShared.Extension_Methods;
-using DebuggerShared.LoopIterator;
-using DebuggerShared.Native;
-using DebuggerShared.Renderers;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
 using DebuggerShared.Visualizer.ExpressionEvaluation;
@@ -16,11 +12,7 @@ using JetBrains.Annotations;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using ProfilingManagedBridge;
 using ProfilingServerShared;
-using ProfilingServerShared.DataValue;
-using ProfilingServerShared.DataValue.Pure;
-using ProfilingServerShared.DataValue.Pure.Expressions;
 using ReflectionMagic;
 
 namespace DebuggerShared.Visualizer.ForEach

@@ -4,7 +4,6 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using System.Runtime.InteropServices;
-using DebuggerShared.ErrorHandling;
 using DebuggerShared.Helpers;
 using DebuggerShared.Hud.Implementation.Identifier.Foresee;
 using DebuggerShared.Misc;

@@ -6,7 +6,6 @@ using DebuggerShared.Extension_Methods;
 using DebuggerShared.Extension_Methods.Helpers;
 using DebuggerShared.Helpers;
 using DebuggerShared.Services;
-using DebuggerShared.Services.ObjectMapping;
 using ProfilingServerShared;
 
 namespace DebuggerShared.Visualizer.Pinned

@@ -5,7 +5,6 @@ using EnvDTE90a;
 using Microsoft.CodeAnalysis;
 using SolvaVex.Debugger.Probe;
 using SolvaVex.Infrastructure.Common;
-using SolvaVex.ProfilingServerShared;
 using ProfilingServerShared;
 
 namespace DebuggerShared.Visualizer.Tracepoints

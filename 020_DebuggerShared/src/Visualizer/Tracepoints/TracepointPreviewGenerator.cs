@@ -8,11 +8,9 @@ using EnvDTE90a;
 using JetBrains.Annotations;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using Microsoft.Internal.Editor;
 using SolvaVex.Debugger.Probe;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Extensions;
-using SolvaVex.ProfilingServerShared;
 using ProfilingServerShared;
 
 namespace DebuggerShared.Visualizer.Tracepoints

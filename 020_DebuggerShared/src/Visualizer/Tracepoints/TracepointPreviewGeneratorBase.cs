@@ -15,11 +15,9 @@ using EnvDTE90a;
 using JetBrains.Annotations;
 using Lucene.Net.Search;
 using Microsoft.CodeAnalysis;
-using Microsoft.Internal.Editor;
 using Microsoft.VisualStudio.Debugger.Interop;
 using SolvaVex.Debugger.Probe;
 using SolvaVex.Infrastructure.Common;
-using SolvaVex.ProfilingServerShared;
 using ProfilingServerShared;
 
 namespace DebuggerShared.Visualizer.Tracepoints

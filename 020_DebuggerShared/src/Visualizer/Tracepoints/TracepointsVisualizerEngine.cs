@@ -2,7 +2,6 @@ using System.ComponentModel.Composition;
 using DebuggerShared.Services.ToolWindows;
 using DebuggerShared.Visualizer.ContextActions;
 using EnvDTE90a;
-using SolvaVex.Infrastructure.Common.IoC;
 
 namespace DebuggerShared.Visualizer.Tracepoints
 {

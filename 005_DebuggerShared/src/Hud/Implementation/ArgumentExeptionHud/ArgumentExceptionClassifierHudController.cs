@@ -8,7 +8,6 @@
  */
 using System;
 using System.Collections.Immutable;
-using DebuggerShared.AutoVisualization.Newtonsoft;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.Controller;
@@ -16,7 +15,7 @@ using Microsoft.CodeAnalysis;
 using System.ComponentModel.Composition;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using SolvaVex.Infrastructure.Common.Services;
-using DebuggerShared.Package.VisualizerShared;
+using static DebuggerShared.Package.VisualizerShared;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services.ExceptionInterceptor;
 using DebuggerShared.Services.Exceptions;

@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Helpers;
-using DebuggerShared.Hud.Implementation.Common;
-using DebuggerShared.Hud.Implementation.Value;
 using DebuggerShared.Hud.InterLine;
 using DebuggerShared.Services;
 using DebuggerShared.Visualizer.Factory;
 using DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
+using DebuggerShared.Visualizer.StatementsVisualization.Model;
 
 namespace DebuggerShared.Hud.Implementation.Identifier
 {

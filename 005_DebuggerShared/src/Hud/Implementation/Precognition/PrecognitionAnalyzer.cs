@@ -58,5 +58,13 @@ namespace DebuggerShared.Hud.Implementation.Precognition {
         }
 
         protected abstract TAnalysis Analyze(bool succeeded, SemanticModel semanticModel, StatementVisualizationResult result);
+
+        /// <summary>
+        /// A node is analyzed only when there is one: the statement being visualized may have no parent.
+        /// </summary>
+        protected virtual bool ShouldAnalyze(SyntaxNode node)
+        {
+            return node != null;
+        }
     }
 }

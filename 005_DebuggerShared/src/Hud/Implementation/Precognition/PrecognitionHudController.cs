@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Collections.Immutable;
 using DebuggerShared.Helpers;
-using DebuggerShared.Helpers.Rendering;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer;

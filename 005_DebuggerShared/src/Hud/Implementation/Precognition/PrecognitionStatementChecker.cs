@@ -1,7 +1,7 @@
 using Microsoft.CodeAnalysis;
-using Simplify = DebuggerShared.Helpers.Simplify;
 
 namespace DebuggerShared.Hud.Implementation.Precognition {
+    using Simplify = DebuggerShared.Helpers.Simplify;
     sealed class PrecognitionStatementChecker : Simplify.CompositeStatementChecker {
         public PrecognitionStatementChecker(SemanticModel semanticModel) : base(semanticModel, new Simplify.ISimplifyStatementChecker[]
         {

@@ -1,7 +1,7 @@
 using System.ComponentModel.Composition;
 using System.Windows;
 using DebuggerShared.Hud.Floating;
-using DebuggerShared.Package.VisualizerShared;
+using static DebuggerShared.Package.VisualizerShared;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 

@@ -1,7 +1,6 @@
 #region Imports
 
 using System;
-using DebuggerShared.Different_Projects.Literals;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using Microsoft.CodeAnalysis;

@@ -8,7 +8,6 @@ using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Services.EventArgs;
 using DebuggerShared.Hud.Implementation.Shortcut;
-using DebuggerShared.HUD.Implementation.SimplifyExpressionVisualization;
 using DebuggerShared.Visualizer.StatementsVisualization.Model;
 
 namespace DebuggerShared.Hud.Implementation.Simplify {

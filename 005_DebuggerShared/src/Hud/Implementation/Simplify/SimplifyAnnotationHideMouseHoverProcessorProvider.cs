@@ -6,6 +6,7 @@ using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.Utilities;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Services;
+using SafeDebuggerShared.Visualizer.DataTip_replacement;
 
 namespace DebuggerShared.Hud.Implementation.Simplify
 {

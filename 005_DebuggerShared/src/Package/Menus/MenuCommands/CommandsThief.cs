@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
-using DataValueSharedInterfaces.Interaction;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Hud.Implementation.Simplify;
 using DebuggerShared.Services;

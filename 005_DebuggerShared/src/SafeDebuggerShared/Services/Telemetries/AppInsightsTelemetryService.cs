@@ -20,7 +20,7 @@ namespace SafeDebuggerShared.Services.Telemetries {
 		public AppInsightsTelemetryService() {
 			try {
 				TelemetryConfiguration.Active.InstrumentationKey = SolvaVexProductionInsightsResourceKey;
-				TelemetryConfiguration.Active.ContextInitializers.Add(new SolvaVexContextInitializer());
+				TelemetryConfiguration.Active.TelemetryInitializers.Add(new SolvaVexContextInitializer());
 				TelemetryConfiguration.Active.TelemetryInitializers.Add(new SolvaVexTelemetryInitializer());
 				_telemetry = new TelemetryClient();
 			} catch (Exception ex) {
@@ -65,8 +65,9 @@ namespace SafeDebuggerShared.Services.Telemetries {
 			}
 		}
 
-		class SolvaVexContextInitializer : IContextInitializer {
-			public void Initialize(TelemetryContext context) {
+		class SolvaVexContextInitializer : ITelemetryInitializer {
+			public void Initialize(ITelemetry telemetry) {
+				var context = telemetry.Context;
 				context.User.AccountId = ElviRioSettings.Default.ErrorReportUserEmail;
 				context.User.Id = ElviRioSettings.Default.ElviRioIdentifier.ToString();
 				context.Component.Version = Consts.VersionNumeric;

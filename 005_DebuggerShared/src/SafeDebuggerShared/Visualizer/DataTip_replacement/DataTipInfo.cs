@@ -1,3 +1,4 @@
+using SolvaVex.Infrastructure.Common.Services;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.Text;
 using DebuggerShared.ContextActions;

@@ -1,6 +1,5 @@
 using System;
 using System.Security.Cryptography;
-using DebuggerShared.Services.License.Extensions;
 
 namespace DebuggerShared.Services.License.Infra {
     internal class SecureRandom : ISecureRandom, IDisposable {

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel.Composition;
 using System.IO;
 using Microsoft.Win32;
-using SolvaVex.VisualStudio2012.Debugging;
 
 namespace DebuggerShared.Visualizer.Controller.ModuleResolver
 {

@@ -1,6 +1,5 @@
 using System;
-using DebuggerShared.Package.VisualizerShared;
-using SolvaVex.Infrastructure.Common.Consts;
+using static SolvaVex.Infrastructure.Common.Consts;
 
 namespace DebuggerShared.Visualizer.Controller.ModuleResolver
 {

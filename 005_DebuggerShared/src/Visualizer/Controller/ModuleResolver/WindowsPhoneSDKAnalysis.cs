@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
-using DebuggerShared.Package.VisualizerShared;
+using static DebuggerShared.Package.VisualizerShared;
 using DebuggerShared.ProjectModel;
 using DebuggerShared.Services.ErrorNotification;
 using EnvDTE;
 using EnvDTE90;
-using SolvaVex.Infrastructure.Common.Consts;
+using static SolvaVex.Infrastructure.Common.Consts;
 using SafeDebuggerShared.Visualizer.Controller;
 
 namespace DebuggerShared.Visualizer.Controller.ModuleResolver

@@ -1,5 +1,4 @@
-using DebuggerShared.Package.VisualizerShared;
-using SolvaVex.Infrastructure.Common.Consts;
+using static SolvaVex.Infrastructure.Common.Consts;
 
 namespace DebuggerShared.Visualizer.Controller.ModuleResolver
 {

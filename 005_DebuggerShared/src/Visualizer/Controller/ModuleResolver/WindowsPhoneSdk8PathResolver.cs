@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using DebuggerShared.Package.VisualizerShared;
-using SolvaVex.VisualStudio2012.Debugging;
+using static DebuggerShared.Package.VisualizerShared;
 
 namespace DebuggerShared.Visualizer.Controller.ModuleResolver
 {

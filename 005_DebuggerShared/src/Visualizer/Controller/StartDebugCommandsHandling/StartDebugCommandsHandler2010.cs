@@ -2,7 +2,6 @@ using System;
 using DebuggerShared.Package;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
-using DebuggerShared.Visualizer.Controller.State;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Services;
 using SafeDebuggerShared.Services.Telemetries;

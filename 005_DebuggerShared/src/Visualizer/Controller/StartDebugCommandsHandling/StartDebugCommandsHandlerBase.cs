@@ -1,5 +1,6 @@
 using SolvaVex.Infrastructure.Common;
 using DebuggerShared.Services;
+using DebuggerShared.Package;
 
 namespace DebuggerShared.Visualizer.Controller.StartDebugCommandsHandling
 {

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using DebuggerShared.Extension_Methods.Bool;
 using DebuggerShared.Extension_Methods.Helpers;
 using DebuggerShared.Services;
 using DebuggerShared.Themes;

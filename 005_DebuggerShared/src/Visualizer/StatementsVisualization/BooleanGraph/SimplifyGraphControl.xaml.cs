@@ -4,10 +4,8 @@
  */
 using GraphSharp.Controls;
 using DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel;
-using DebuggerShared.Delegates;
 using DebuggerShared.Visualizer.Factory;
 using DebuggerShared.Visualizer.StatementsVisualization.Model;
-using DebuggerShared.Visualizer.ValueInspection;
 using QuickGraph.Serialization;
 using QuickGraph.Algorithms;
 using QuickGraph;

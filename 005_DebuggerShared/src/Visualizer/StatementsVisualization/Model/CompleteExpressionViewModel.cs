@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Input;
 using System.Windows.Media;
 using DebuggerShared.Extension_Methods;
-using DebuggerShared.Extension_Methods.Exceptions;
 using DebuggerShared.Extension_Methods.Helpers;
 using DebuggerShared.Helpers;
 using DebuggerShared.Hud.Implementation.Precognition;

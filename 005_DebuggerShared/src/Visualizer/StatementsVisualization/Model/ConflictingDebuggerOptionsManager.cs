@@ -12,7 +12,6 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Text;
 using System.Windows;
-using DebuggerShared.Hud.Contracts;
 using DebuggerShared.Services;
 using DebuggerShared.Services.Debugger;
 using DebuggerShared.Services.ErrorNotification;

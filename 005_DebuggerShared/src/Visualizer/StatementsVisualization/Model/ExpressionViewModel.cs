@@ -18,7 +18,6 @@ using System.Windows.Input;
 using DebuggerShared.Commands;
 using DebuggerShared.Commands.Menus;
 using DebuggerShared.Extension_Methods;
-using DebuggerShared.Factory;
 using DebuggerShared.Helpers;
 using DebuggerShared.Hud;
 using DebuggerShared.Hud.Implementation.Precognition;
@@ -28,13 +27,13 @@ using DebuggerShared.Services;
 using DebuggerShared.Visualizer.ContextMenuProvider.Factory;
 using DebuggerShared.Visualizer.Dialogs.Options;
 using DebuggerShared.Visualizer.Factory;
-using DebuggerShared.Visualizer.ValueInspection;
 using DebuggerShared.Visualizer.WatchTree.Model;
 using JetBrains.Annotations;
 using Microsoft.CodeAnalysis;
 using ProfilingServerShared;
 using Control = System.Windows.Controls.Control;
 using VisualizerShared = DebuggerShared.Package.VisualizerShared;
+using DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel;
 
 namespace DebuggerShared.Visualizer.StatementsVisualization.Model
 {

@@ -8,6 +8,7 @@ using DebuggerShared.Hud;
 using DebuggerShared.Hud.Implementation.Identifier;
 using DebuggerShared.Services;
 using DebuggerShared.Visualizer.Factory;
+using DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel;
 
 namespace DebuggerShared.Visualizer.StatementsVisualization.Model
 {

@@ -7,9 +7,7 @@
  */
 using System.Collections.Generic;
 using System.Windows;
-using DebuggerInterfacesShared.IDE;
 using DebuggerShared.Extension_Methods;
-using DebuggerShared.Factory;
 using DebuggerShared.Helpers;
 using DebuggerShared.Hud;
 using DebuggerShared.Hud.InterLine;
@@ -22,7 +20,6 @@ using DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel;
 using DebuggerShared.Visualizer.WatchTree.Model;
 using JetBrains.Annotations;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using SolvaVex.Infrastructure.Commands;
 using ProfilingServerShared;
 using SafeDebuggerShared.Visualizer;
 

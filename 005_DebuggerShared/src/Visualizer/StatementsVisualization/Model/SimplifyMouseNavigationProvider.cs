@@ -3,16 +3,12 @@ using System.ComponentModel.Composition;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using CodeAutomation.CodeFlow;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Hud.Implementation.Simplify;
 using DebuggerShared.Hud.InterLine;
-using DebuggerShared.Operations;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
-using DebuggerShared.Visualizer.GraphTooltips;
-using DebuggerShared.Visualizer.Selective;
 using Microsoft.CodeAnalysis;
 using Microsoft.VisualStudio.ComponentModelHost;
 using Microsoft.VisualStudio.Editor;
@@ -24,7 +20,6 @@ using Microsoft.VisualStudio.TextManager.Interop;
 using Microsoft.VisualStudio.Utilities;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Services;
-using SolvaVex.System.Windows.Interactivity.Helpers;
 using SafeDebuggerShared.Visualizer.DataTip_replacement;
 
 namespace DebuggerShared.Visualizer.StatementsVisualization.Model

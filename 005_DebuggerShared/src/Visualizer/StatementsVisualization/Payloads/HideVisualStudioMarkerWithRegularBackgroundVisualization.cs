@@ -6,6 +6,7 @@ using DebuggerShared.Hud.TextBackground;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Themes;
 using DebuggerShared.Visualizer.StatementsVisualization.Model;
+using DebuggerShared.Hud;
 
 namespace DebuggerShared.Visualizer.StatementsVisualization.Payloads
 {

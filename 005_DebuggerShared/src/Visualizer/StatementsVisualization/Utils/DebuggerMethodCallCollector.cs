@@ -15,20 +15,18 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Helpers.Simplify;
-using DebuggerShared.Hud.Contracts;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.Controller;
 using DebuggerShared.Visualizer.ExpressionEvaluation;
-using Engine.CodeEnvironment;
 using JetBrains.Annotations;
 using Microsoft.CodeAnalysis;
 using Microsoft.VisualStudio.Debugger.Interop;
-using SolvaVex.Infrastructure.Common.Extensions;
 using SolvaVex.Infrastructure.Common.Services;
 using ProfilingServerShared;
 using SafeDebuggerShared.Visualizer.Controller;
+using SolvaVex.Infrastructure.Common.Extensions;
 
 namespace DebuggerShared.Visualizer.StatementsVisualization.Utils
 {

@@ -14,7 +14,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Helpers;
-using DebuggerShared.Options;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
 using DebuggerShared.Visualizer.ExpressionEvaluation;

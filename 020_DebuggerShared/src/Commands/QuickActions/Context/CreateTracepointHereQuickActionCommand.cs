@@ -10,6 +10,7 @@ using Microsoft.CodeAnalysis.CSharp.Syntax;
 using Microsoft.VisualStudio.TextManager.Interop;
 using SolvaVex.Infrastructure.Common.Interop;
 using SafeDebuggerShared.Services.Telemetries;
+using SolvaVex.Infrastructure.Common.Services;
 
 namespace DebuggerShared.Commands.QuickActions.Context
 {

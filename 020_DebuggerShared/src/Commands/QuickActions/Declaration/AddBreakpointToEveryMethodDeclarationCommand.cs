@@ -9,6 +9,7 @@ using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
 using SafeDebuggerShared.Services.Telemetries;
 using DebuggerShared.ContextActions.DeclarationActions;
+using SolvaVex.Infrastructure.Common.Services;
 
 namespace DebuggerShared.Commands.QuickActions.Declaration
 {

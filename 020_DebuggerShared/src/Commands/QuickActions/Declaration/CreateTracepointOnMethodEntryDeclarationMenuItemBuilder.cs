@@ -1,6 +1,7 @@
 using System.ComponentModel.Composition;
 using DebuggerShared.Commands.Menus;
 using DebuggerShared.ContextActions.DeclarationActions;
+using DebuggerShared.Visualizer.ContextActions;
 
 namespace DebuggerShared.Commands.QuickActions.Declaration
 {
@@ -15,6 +16,11 @@ namespace DebuggerShared.Commands.QuickActions.Declaration
         protected override string GetIcon(DeclarationContextData context)
         {
             return "WatchMenu_AddToTracepoint";
+        }
+
+        protected override RichText GetHeader(DeclarationContextData context)
+        {
+            return MenuItemBuilder.MakeHeader("_Trace every entry to {0}", false, context.Name);
         }
 
         protected override MenuItemPriority GetPriority(DeclarationContextData context)

@@ -9,6 +9,7 @@ using SafeDebuggerShared.Services.Telemetries;
 using DebuggerShared.ContextActions.DeclarationActions;
 using SolvaVex.Infrastructure.Common.Extensions;
 using Microsoft.VisualStudio.TextManager.Interop;
+using SolvaVex.Infrastructure.Common.Services;
 
 namespace DebuggerShared.Commands.QuickActions.Declaration
 {

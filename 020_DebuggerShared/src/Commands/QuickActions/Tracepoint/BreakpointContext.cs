@@ -11,7 +11,7 @@ namespace DebuggerShared.Commands.QuickActions.Tracepoint
         /// <summary>
         /// Ctor
         /// </summary>
-        public BreakpointContext(BreakpointInfo value) : base(SolvaVexContext.Breakpoints, value)
+        public BreakpointContext(BreakpointInfo value) : base(SolvaVexContext.BreakpointAction, value)
         {
         }
     }

@@ -11,7 +11,7 @@ namespace DebuggerShared.Commands.QuickActions.Tracepoint
         /// <summary>
         /// Ctor
         /// </summary>
-        public TracepointContext(TracepointInfo value) : base(SolvaVexContext.Tracepoints, value)
+        public TracepointContext(TracepointInfo value) : base(SolvaVexContext.TracepointAction, value)
         {
         }
     }

@@ -6,8 +6,6 @@ using Lucene.Net.QueryParsers.Classic;
 using Lucene.Net.Search;
 using Lucene.Net.Store;
 using Lucene.Net.Util;
-using SolvaVex.Debugger.Probe.Facade;
-using SolvaVex.Newtonsoft.Json.Utilities;
 using System;
 using System.Collections.Concurrent;
 

@@ -283,7 +283,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
 
         public void SetInvocationParts(InvocationExpressionSyntax invocationExpressionSyntax, 
                                        SyntaxNode originalLinqQuery, 
-                                       bool invocationThrowException)
+                                       bool invocationThrowException = false)
         {
             var partContianer = new InvocationPartsContainer(new FlowTracerSyntaxRewriter(invocationExpressionSyntax, 
                                                                                           SemanticModel, 

@@ -1,10 +1,9 @@
 using System.ComponentModel.Composition;
 using DebuggerShared.Hud.Implementation.Identifier;
 using DebuggerShared.Services;
-using DebuggerShared.Visualizer.Hud;
 using JetBrains.Annotations;
 using DebuggerShared.Visualizer.Suspendables;
-using DebuggerShared.Package.VisualizerShared;
+using static DebuggerShared.Package.VisualizerShared;
 
 namespace DebuggerShared.Hud.Implementation.PostException
 {

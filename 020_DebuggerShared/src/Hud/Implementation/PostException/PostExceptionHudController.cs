@@ -17,8 +17,8 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using SafeDebuggerShared.Visualizer.Controller;
 using Expression = System.Linq.Expressions.Expression;
-using DebuggerShared.Visualizer.Hud;
 using DebuggerShared.Visualizer.Exceptions;
+using DebuggerShared.Hud.InterLine;
 
 namespace DebuggerShared.Hud.Implementation.PostException
 {

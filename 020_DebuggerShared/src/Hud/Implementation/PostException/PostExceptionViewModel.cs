@@ -7,7 +7,6 @@ using DebuggerShared.Extension_Methods;
 using DebuggerShared.Hud.InterLine;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
-using DebuggerShared.Visualizer.StatementsVisualization.ViewModel;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Extensions;
 using DebuggerShared.Helpers;

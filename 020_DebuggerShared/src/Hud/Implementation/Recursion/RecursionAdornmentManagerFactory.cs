@@ -3,7 +3,6 @@ using JetBrains.Annotations;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.Utilities;
 using DebuggerShared.Hud.Floating;
-using DebuggerShared.Roslyn.Providers;
 using DebuggerShared.Visualizer.Suspendables;
 
 namespace DebuggerShared.Hud.Implementation.Recursion

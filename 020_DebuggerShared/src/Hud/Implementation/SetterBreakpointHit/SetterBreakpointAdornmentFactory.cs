@@ -2,8 +2,7 @@ using System.ComponentModel.Composition;
 using DebuggerShared.Hud.Implementation.Identifier;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
-using DebuggerShared.Visualizer.Hud;
-using DebuggerShared.Package.VisualizerShared;
+using static DebuggerShared.Package.VisualizerShared;
 
 namespace DebuggerShared.Hud.Implementation.SetterBreakpointHit
 {

@@ -11,6 +11,7 @@ using DebuggerShared.UI;
 using DebuggerShared.UI.AddSetterBreakpoints;
 using DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel;
 using Microsoft.CodeAnalysis;
+using DebuggerShared.Visualizer.StatementsVisualization.Model;
 
 namespace DebuggerShared.Hud.Implementation.SetterBreakpointHit
 {
@@ -122,7 +123,7 @@ namespace DebuggerShared.Hud.Implementation.SetterBreakpointHit
 
         public ExpantionMode ExpantionMode
         {
-            get { return ExpantionMode.none; }
+            get { return ExpantionMode.None; }
         }
     }
 }

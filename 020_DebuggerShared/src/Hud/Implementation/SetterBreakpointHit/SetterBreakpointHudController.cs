@@ -9,6 +9,7 @@ using DebuggerShared.Visualizer;
 using DebuggerShared.Visualizer.Suspendables;
 using Microsoft.CodeAnalysis;
 using SafeDebuggerShared.Visualizer.Controller;
+using DebuggerShared.Hud.InterLine;
 
 namespace DebuggerShared.Hud.Implementation.SetterBreakpointHit
 {

@@ -10,6 +10,7 @@ using DebuggerShared.Services.Exceptions;
 using DebuggerShared.Visualizer.Factory;
 
 using Microsoft.VisualStudio;
+using VisualStudioServices = DebuggerShared.Services.VisualStudioServices;
 using Microsoft.VisualStudio.CommandBars;
 using Microsoft.VisualStudio.Shell.Interop;
 

@@ -9,10 +9,9 @@
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Media;
-using DebuggerShared.ExpressionEvaluation;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Extension_Methods.DotNet_Extensions;
-using DebuggerShared.Package.VisualizerShared;
+using static DebuggerShared.Package.VisualizerShared;
 using DebuggerShared.Visualizer.Factory;
 using DebuggerShared.Visualizer.WatchTree.Model;
 using JetBrains.Annotations;

@@ -27,7 +27,7 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
         private readonly bool _isStarred;
         private bool _isEditingNodeText;
 
-        public ExpressionTreeNode(WatchTree tree, WatchTreeNode parent, ObjectPath exp, bool isStarred) : base(tree, parent)
+        public ExpressionTreeNode(WatchTree tree, WatchTreeNode parent, ObjectPath exp, bool isStarred = false) : base(tree, parent)
         {
             _isStarred = isStarred;
             PathToObject = exp;

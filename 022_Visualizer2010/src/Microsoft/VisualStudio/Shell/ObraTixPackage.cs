@@ -12,6 +12,7 @@ using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Package;
 using DebuggerShared.UI;
 using Microsoft.VisualStudio;
+using VisualStudioServices = DebuggerShared.Services.VisualStudioServices;
 using Microsoft.VisualStudio.ComponentModelHost;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;

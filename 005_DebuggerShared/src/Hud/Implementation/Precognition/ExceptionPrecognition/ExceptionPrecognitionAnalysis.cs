@@ -1,6 +1,5 @@
 using DebuggerShared.Helpers;
 using DebuggerShared.Roslyn;
-using DebuggerShared.Visualizer.Model;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.Text;
 using ProfilingServerShared;

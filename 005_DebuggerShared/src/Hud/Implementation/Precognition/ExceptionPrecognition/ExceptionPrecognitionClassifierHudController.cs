@@ -4,7 +4,6 @@ using Microsoft.CodeAnalysis;
 using DebuggerShared.Services.ErrorNotification;
 using SafeDebuggerShared.Visualizer.Controller;
 using DebuggerShared.Visualizer;
-using DebuggerShared.Visualizer.Classification;
 using DebuggerShared.Visualizer.Controller;
 using DebuggerShared.Visualizer.Suspendables;
 

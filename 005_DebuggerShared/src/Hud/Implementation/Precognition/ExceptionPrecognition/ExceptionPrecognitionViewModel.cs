@@ -3,7 +3,6 @@ using DebuggerShared.Services;
 using Microsoft.CodeAnalysis;
 using System.Windows.Input;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using DebuggerShared.Package.VisualizerShared;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Helpers;
 using ProfilingServerShared;

@@ -44,7 +44,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.ExceptionPrecognition
     [Export]
     [Export( typeof( IViewTaggerProvider ) )]
     [TagType( typeof( InterLineAdornmentTag ) )]
-    [TextViewRole( Microsoft.VisualStudio.Text.Editor.PredefinedTextViewRoles.PrimaryDocument )]
+    [Microsoft.VisualStudio.Text.Editor.TextViewRole( Microsoft.VisualStudio.Text.Editor.PredefinedTextViewRoles.PrimaryDocument )]
     [ContentType( "code" )]
     class ExceptionPrecorgnitionTaggerProvider : InterLineHudTaggerProvider
     {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Diagnostics.CodeAnalysis;
 using DebuggerShared.Hud.Implementation.Precognition.BooleanPrecognition;
-using DebuggerShared.Properties;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
 using SafeDebuggerShared.Visualizer.Controller;

@@ -20,6 +20,7 @@ namespace DebuggerShared.Hud.Implementation.Simplify.BackgroundHighlight
     using Microsoft.VisualStudio.TextManager.Interop;
     using SafeDebuggerShared.Visualizer.Controller;
     using Extension_Methods;
+    using DebuggerShared.Visualizer.StatementsVisualization.Payloads;
 
     #endregion
 

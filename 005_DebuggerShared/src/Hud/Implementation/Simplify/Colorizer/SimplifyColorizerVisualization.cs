@@ -4,11 +4,11 @@ namespace DebuggerShared.Hud.Implementation.Simplify.Colorizer
 
     using System;
     using System.Collections.Generic;
+    using Microsoft.Collections.Extensions;
     using System.ComponentModel.Composition;
     using System.Linq;
     using Extension_Methods;
     using Hud.Implementation.Precognition.BooleanPrecognition;
-    using Hud.Implementation.Precognition.PreconditionsHighlight;
     using Microsoft.CodeAnalysis;
     using Microsoft.CodeAnalysis.CSharp;
     using Microsoft.CodeAnalysis.CSharp.Syntax;
@@ -134,7 +134,7 @@ namespace DebuggerShared.Hud.Implementation.Simplify.Colorizer
         private void EmphasizeActiveNode(CompleteExpressionViewModel vm, Microsoft.CodeAnalysis.SyntaxNode node, List<VisualizationTarget> bolds, VisualizationTarget target,
             CompleteExpressionViewModel activeVM, List<VisualizationTarget> semiTransparents)
         {
-            if (_repository.CurrentDisplayType != AggregatorDisplayType.Simple) return;
+            if (_repository.CurrentDisplayType != StatementDisplayType.Simplify) return;
             var vertexNode = vm.ActiveVertex.SyntaxNode;
             if (node == vertexNode)
             {

@@ -6,11 +6,9 @@ namespace DebuggerShared.Hud.Implementation.Simplify.Joystick
     using System.ComponentModel.Composition;
     using Commands.Context;
     using DebuggerShared.Hud.Floating;
-    using DebuggerShared.Hud.Implementation.PenetratingLens;
     using DebuggerShared.Hud.Implementation.Simplify.Lens;
     using DebuggerShared.Services;
     using DebuggerShared.Services.ErrorNotification;
-    using DebuggerShared.Visualizer.SafeTooltip;
     using DebuggerShared.Visualizer.StatementsVisualization;
     using DebuggerShared.Visualizer.StatementsVisualization.Model;
 

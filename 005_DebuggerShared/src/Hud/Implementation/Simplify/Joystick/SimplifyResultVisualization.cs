@@ -1,5 +1,6 @@
 using System.ComponentModel.Composition;
 using DebuggerShared.Hud.Floating;
+using DebuggerShared.Hud.Implementation.Simplify.Lens;
 
 namespace DebuggerShared.Hud.Implementation.Simplify.Joystick
 {

@@ -6,11 +6,8 @@ namespace DebuggerShared.Hud.Implementation.Simplify.Lens
     using System.ComponentModel.Composition;
     using DebuggerShared.Hud.Floating;
     using DebuggerShared.Hud.Implementation.Precognition;
-    using DebuggerShared.Hud.Implementation.Precognition.PreconditionsHighlight;
     using DebuggerShared.Visualizer;
-    using DebuggerShared.Visualizer.SafeTooltip;
     using DebuggerShared.Visualizer.StatementsVisualization;
-    using DebuggerShared.Visualizer.StatementsVisualization.BubblesVisualization;
     using DebuggerShared.Visualizer.StatementsVisualization.Model;
     using DebuggerShared.Services.ErrorNotification;
 

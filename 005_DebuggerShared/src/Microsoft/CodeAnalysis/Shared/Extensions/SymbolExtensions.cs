@@ -1,5 +1,6 @@
 using DebuggerShared.Extension_Methods.Helpers;
 using Microsoft.CodeAnalysis;
+using DebuggerShared.Roslyn;
 
 namespace Microsoft.CodeAnalysis.Shared.Extensions
 {

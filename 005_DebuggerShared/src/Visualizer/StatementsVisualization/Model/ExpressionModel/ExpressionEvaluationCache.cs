@@ -19,7 +19,6 @@ using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer;
 using DebuggerShared.Visualizer.ExpressionEvaluation;
 using DebuggerShared.Visualizer.Factory;
-using DebuggerShared.Visualizer.Foresee;
 using ProfilingServerShared;
 using SafeDebuggerShared.Visualizer.Controller;
 

@@ -209,7 +209,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
             MethodInfo getMessage = Plumbing.GetAssemblyResolver(m_exceptionObject.AppDomain).GetKnownType(KnownType.System_Exception).GetMethod("get_Message",
                 BindingFlags.Public | BindingFlags.Instance);
 
-            VirtualDispatchResolver vdResolver = Plumbing.GetGlobalContext((ICorValue)m_exceptionObject).VirtualDispatchResolver;
+            IVirtualDispatchResolver vdResolver = Plumbing.GetGlobalContext((ICorValue)m_exceptionObject).VirtualDispatchResolver;
             getMessage=vdResolver.ResolveVirtual(exceptionObjectSlot,getMessage);
 
             return SlotDecoder.GetAsString(
@@ -225,7 +225,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
             MethodInfo getStackTrace = Plumbing.GetAssemblyResolver(m_exceptionObject.AppDomain).GetKnownType(KnownType.System_Exception).GetMethod("get_StackTrace",
                 BindingFlags.Public | BindingFlags.Instance);
 
-            VirtualDispatchResolver vdResolver = Plumbing.GetGlobalContext((ICorValue)m_exceptionObject).VirtualDispatchResolver;
+            IVirtualDispatchResolver vdResolver = Plumbing.GetGlobalContext((ICorValue)m_exceptionObject).VirtualDispatchResolver;
             getStackTrace=vdResolver.ResolveVirtual(exceptionObjectSlot, getStackTrace);
 
             return SlotDecoder.GetAsString(

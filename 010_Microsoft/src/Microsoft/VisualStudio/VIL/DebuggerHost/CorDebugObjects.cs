@@ -136,6 +136,11 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
             m_process = process;
         }
 
+        internal ICorDebugThread RawThread
+        {
+            get { return m_thread; }
+        }
+
         public CorProcess Process
         {
             get { return m_process; }
@@ -725,6 +730,19 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
 
         public void CallParameterizedFunction(CorFunction function, CorType[] typeArguments, CorValue[] arguments)
         {
+            CallOrCreate(function, typeArguments, arguments, false);
+        }
+
+        /// <summary>
+        /// Allocates an object of the constructor's class and runs the constructor on it.
+        /// </summary>
+        public void NewParameterizedObject(CorFunction constructor, CorType[] typeArguments, CorValue[] arguments)
+        {
+            CallOrCreate(constructor, typeArguments, arguments, true);
+        }
+
+        private void CallOrCreate(CorFunction function, CorType[] typeArguments, CorValue[] arguments, bool fNewObject)
+        {
             ICorDebugType[] rawTypeArgs = CorType.ToRaw(typeArguments);
             IntPtr[] args = new IntPtr[arguments == null ? 0 : arguments.Length];
             try
@@ -733,7 +751,10 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
                 {
                     args[i] = Marshal.GetComInterfaceForObject(arguments[i].ICorDebugValue, typeof(ICorDebugValue));
                 }
-                Check(((ICorDebugEval2)m_eval).CallParameterizedFunction(function.RawFunction, (uint)rawTypeArgs.Length, rawTypeArgs, (uint)args.Length, args));
+                ICorDebugEval2 eval2 = (ICorDebugEval2)m_eval;
+                Check(fNewObject
+                    ? eval2.NewParameterizedObject(function.RawFunction, (uint)rawTypeArgs.Length, rawTypeArgs, (uint)args.Length, args)
+                    : eval2.CallParameterizedFunction(function.RawFunction, (uint)rawTypeArgs.Length, rawTypeArgs, (uint)args.Length, args));
             }
             finally
             {

@@ -6,6 +6,7 @@ using System.Reflection.Adds;
 using Microsoft.MetadataReader;
 using Microsoft.VisualStudio.Debugger.Metadata;
 using Type = Microsoft.VisualStudio.Debugger.Metadata.Type;
+using Ilrun;
 namespace Microsoft.VisualStudio.VIL.DebuggerHost
 {
     /// <summary>
@@ -255,7 +256,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
             {
                 return Ilrun.Utility.GetRawElementType(type);
             }
-            else if (type.IsFunctionPointer())
+            else if (type.IsFunctionPointer)
             {
                 return CorElementType.ELEMENT_TYPE_FNPTR;
             }

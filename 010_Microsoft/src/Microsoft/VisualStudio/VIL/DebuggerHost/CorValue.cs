@@ -366,6 +366,10 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
                 ReferenceVal.GetValue(out value);
                 return (long)value;
             }
+            set
+            {
+                SetValue(value);
+            }
         }
 
         public void SetValue(long address)

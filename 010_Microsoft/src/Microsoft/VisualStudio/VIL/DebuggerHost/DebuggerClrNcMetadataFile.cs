@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection.Adds;
+using Microsoft.MetadataReader;
 using Microsoft.VisualStudio.Debugger.Metadata;
 
 using Ilrun;

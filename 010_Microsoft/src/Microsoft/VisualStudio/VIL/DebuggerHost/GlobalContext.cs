@@ -422,7 +422,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
 
 #endregion
 
-        private Dictionary<CorAppDomain, VirtualAppDomain> m_appDomains = new Dictionary<DebuggerHost.CorAppDomain, VirtualAppDomain>();
+        private Dictionary<CorAppDomain, VirtualAppDomain> m_appDomains = new Dictionary<CorAppDomain, VirtualAppDomain>();
 
         private LocalContextManager m_lcm = new LocalContextManager();
 
@@ -1000,7 +1000,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
 
         public virtual HResult GetMetadataForCorModule(CorModule module, out IntPtr ipMetadataImport)
         {
-            Guid iidMetaDataImport = typeof(IMetadataImport).GetTypeInfo().GUID;
+            Guid iidMetaDataImport = TypeExtensions.GetTypeInfo(typeof(IMetadataImport)).GUID;
             return (HResult)module.RawModule.GetMetaDataInterface(ref iidMetaDataImport, out ipMetadataImport);
         }
 

@@ -7,6 +7,7 @@ using System.Reflection.Adds;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Ilrun;
+using Contract = Ilrun.Contract;
 using Type = Microsoft.VisualStudio.Debugger.Metadata.Type;
 
 namespace Microsoft.VisualStudio.VIL.DebuggerHost

@@ -432,12 +432,12 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost {
 
       List<ExceptionStackFrame> result = new List<ExceptionStackFrame>(count);
       for (int i = 0; i < count; i++) {
-        int methodToken = (int)stackFrames[i].MethodToken;
+        int methodToken = (int)stackFrames[i].methodDef;
 
         // Frames whose method token has a zero row id are skipped and add nothing to the result.
         if (RidFromToken(methodToken) != 0) {
 
-          CorModule module = new CorModule(stackFrames[i].Module, CorValue.AppDomain.Process);
+          CorModule module = new CorModule(stackFrames[i].pModule, CorValue.AppDomain.Process);
 
           CorFunction function;
           try
@@ -477,7 +477,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost {
             offset = -1;
           }
           else {
-            ulong ipDiff = stackFrames[i].IP - nativeCode.Address;
+            ulong ipDiff = stackFrames[i].ip - nativeCode.Address;
             offset = nativeCode.GetILOffset((int)ipDiff);
           }
 
@@ -498,8 +498,8 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost {
           result.Add(new ExceptionStackFrame(
             methodInfo,
             offset,
-            stackFrames[i].IsLastForeignExceptionFrame,
-            stackFrames[i].IP,
+            stackFrames[i].isLastForeignException,
+            stackFrames[i].ip,
             null));
         }
       }

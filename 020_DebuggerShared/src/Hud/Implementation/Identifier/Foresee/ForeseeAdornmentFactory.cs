@@ -6,11 +6,9 @@ using Microsoft.CodeAnalysis.CSharp.Syntax;
 using DebuggerShared.Helpers;
 using DebuggerShared.Hud.InterLine;
 using DebuggerShared.Roslyn;
-using DebuggerShared.ScopesItems;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.Foresee;
-using IManager;
 using ProfilingServerShared;
 
 namespace DebuggerShared.Hud.Implementation.Identifier.Foresee

@@ -15,7 +15,6 @@ using DebuggerShared.Visualizer.Foresee;
 using DebuggerShared.Visualizer.ForEach;
 using DebuggerShared.Visualizer.ForEach.Control;
 using DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel;
-using IManager;
 using ProfilingServerShared;
 
 namespace DebuggerShared.Hud.Implementation.Identifier.Foresee

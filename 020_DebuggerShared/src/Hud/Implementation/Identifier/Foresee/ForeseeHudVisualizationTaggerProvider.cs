@@ -3,6 +3,7 @@ using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.Text.Tagging;
 using Microsoft.VisualStudio.Utilities;
 using DebuggerShared.Hud.InterLine;
+using InterLineAdornmentTag = DebuggerShared.Hud.InterLine.InterLineAdornmentTag;
 
 namespace DebuggerShared.Hud.Implementation.Identifier.Foresee
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Microsoft.Collections.Extensions;
 using System.ComponentModel.Composition;
 using System.Linq;
 using SolvaVex.Infrastructure.Common;

@@ -1,5 +1,5 @@
 using System.ComponentModel.Composition;
-using DebuggerShared.Services.VisualStudioServices;
+using static DebuggerShared.Services.VisualStudioServices;
 using DebuggerShared.UI;
 using DebuggerShared.UI.CodeEditor;
 using DebuggerShared.Visualizer.Glyph;

@@ -1,0 +1,12 @@
+using System;
+
+namespace DebuggerShared.Extension_Methods
+{
+    public static class StringSearchExtensions
+    {
+        public static bool Contains(this string text, string value, bool caseSensitive)
+        {
+            return text.IndexOf(value, caseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+    }
+}

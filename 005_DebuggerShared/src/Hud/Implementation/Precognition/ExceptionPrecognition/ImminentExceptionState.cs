@@ -1,0 +1,9 @@
+namespace DebuggerShared.Hud.Implementation.Precognition.ExceptionPrecognition
+{
+    public enum ImminentExceptionState
+    {
+        Unknown,
+        Safe,
+        ExceptionImminent
+    }
+}

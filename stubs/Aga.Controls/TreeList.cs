@@ -1,0 +1,256 @@
+// A stand-in for Aga.Controls.Tree (the tree list view), which NuGet doesn't serve: a ListView whose rows are the
+// visible nodes of an ITreeModel, with expanding, filtering and a search mode; only what DebuggerShared calls.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Aga.Controls.Tree
+{
+    public interface ITreeModel
+    {
+        /// <summary>The children of parent; parent is null for the top level.</summary>
+        IEnumerable GetChildren(object parent);
+
+        bool HasChildren(object parent);
+
+        bool GetIsExpanded(object node);
+
+        void SetIsExpanded(object node, bool value);
+    }
+
+    public class NodeEventArgs : EventArgs
+    {
+        public NodeEventArgs(object node, bool scrollIntoView = true)
+        {
+            Node = node;
+            ScrollIntoView = scrollIntoView;
+        }
+
+        public object Node { get; }
+
+        public bool ScrollIntoView { get; }
+    }
+
+    public class FilterEventArgs : EventArgs
+    {
+        public FilterEventArgs(Predicate<object> filter)
+        {
+            Filter = filter;
+        }
+
+        public Predicate<object> Filter { get; }
+    }
+
+    public class TreeNode : INotifyPropertyChanged
+    {
+        private readonly TreeList _tree;
+        private List<TreeNode> _children;
+        private bool _isExpanded;
+
+        internal TreeNode(TreeList tree, TreeNode parent, object tag)
+        {
+            _tree = tree;
+            Parent = parent;
+            Tag = tag;
+            Level = parent == null ? 0 : parent.Level + 1;
+            _isExpanded = tag != null && tree.Model.GetIsExpanded(tag);
+        }
+
+        public object Tag { get; }
+
+        public TreeNode Parent { get; }
+
+        public int Level { get; }
+
+        /// <summary>The row of this node in the tree list; -1 while it isn't shown.</summary>
+        public int Index => _tree.Rows.IndexOf(this);
+
+        public bool IsExpandable => Tag == null || _tree.Model.HasChildren(Tag);
+
+        public bool IsExpanded
+        {
+            get { return _isExpanded; }
+            set
+            {
+                if (_isExpanded == value)
+                {
+                    return;
+                }
+
+                _isExpanded = value;
+                if (Tag != null)
+                {
+                    _tree.Model.SetIsExpanded(Tag, value);
+                }
+
+                _tree.RefreshRows();
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsExpanded)));
+            }
+        }
+
+        public ReadOnlyCollection<TreeNode> Children => GetChildren().ToList().AsReadOnly();
+
+        public IEnumerable<TreeNode> GetChildren()
+        {
+            return _children ?? (_children = _tree.Model.GetChildren(Tag).Cast<object>().Select(c => new TreeNode(_tree, this, c)).ToList());
+        }
+
+        internal void ForgetChildren()
+        {
+            _children = null;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+    }
+
+    public class TreeRows : ObservableCollection<TreeNode>
+    {
+        public void OnReset()
+        {
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        }
+    }
+
+    public class TreeListItem : ListViewItem
+    {
+        public TreeNode Node => DataContext as TreeNode;
+    }
+
+    public class TreeList : ListView
+    {
+        private ITreeModel _model;
+        private TreeNode _root;
+        private Predicate<object> _filter;
+        private readonly HashSet<TreeNode> _unfilteredWhileSearching = new HashSet<TreeNode>();
+
+        public TreeList()
+        {
+            ItemsSource = Rows;
+        }
+
+        public TreeRows Rows { get; } = new TreeRows();
+
+        public ITreeModel Model
+        {
+            get { return _model; }
+            set
+            {
+                _model = value;
+                _root = value == null ? null : new TreeNode(this, null, null);
+                RefreshRows();
+            }
+        }
+
+        /// <summary>Applied to each node's Tag while no search filter is set.</summary>
+        public Predicate<object> DefaultFilter { get; set; }
+
+        public TreeNode PendingKeyboardFocusNode { get; set; }
+
+        public ICollection<TreeNode> SelectedNodes => SelectedItems.Cast<TreeNode>().ToList();
+
+        public event EventHandler SearchStarted;
+
+        protected override DependencyObject GetContainerForItemOverride() => new TreeListItem();
+
+        protected override bool IsItemItsOwnContainerOverride(object item) => item is TreeListItem;
+
+        public void ClearSelection()
+        {
+            SelectedItems.Clear();
+        }
+
+        public void ExpandRootNodes()
+        {
+            if (_root == null)
+            {
+                return;
+            }
+
+            foreach (var node in _root.GetChildren())
+            {
+                node.IsExpanded = true;
+            }
+        }
+
+        /// <summary>Shows only the nodes the filter (given the TreeNode) accepts, with their ancestors.</summary>
+        public void ChangeFilter(Predicate<object> filter)
+        {
+            _filter = filter;
+            _unfilteredWhileSearching.Clear();
+            SearchStarted?.Invoke(this, EventArgs.Empty);
+            RefreshRows();
+        }
+
+        /// <summary>While searching, shows all the children of this node (or hides them again).</summary>
+        public void ToggleUnfilterWhileSearching(TreeNode node)
+        {
+            if (!_unfilteredWhileSearching.Remove(node))
+            {
+                _unfilteredWhileSearching.Add(node);
+            }
+
+            RefreshRows();
+        }
+
+        public void CancelSearchAndShowEverything()
+        {
+            _filter = null;
+            _unfilteredWhileSearching.Clear();
+            RefreshRows();
+        }
+
+        internal void RefreshRows()
+        {
+            Rows.Clear();
+            if (_root == null)
+            {
+                return;
+            }
+
+            foreach (var node in _root.GetChildren())
+            {
+                AddVisible(node, false);
+            }
+        }
+
+        private bool AddVisible(TreeNode node, bool unfiltered)
+        {
+            var position = Rows.Count;
+            var shown = unfiltered || Accepts(node);
+            var showChildren = node.IsExpanded;
+            var anyChildShown = false;
+            if (showChildren && node.IsExpandable)
+            {
+                var childrenUnfiltered = unfiltered || _unfilteredWhileSearching.Contains(node);
+                foreach (var child in node.GetChildren())
+                {
+                    anyChildShown |= AddVisible(child, childrenUnfiltered);
+                }
+            }
+
+            if (shown || (_filter != null && anyChildShown))
+            {
+                Rows.Insert(position, node);
+                return true;
+            }
+
+            return false;
+        }
+
+        private bool Accepts(TreeNode node)
+        {
+            if (_filter != null)
+            {
+                return _filter(node);
+            }
+
+            return DefaultFilter == null || DefaultFilter(node.Tag);
+        }
+    }
+}

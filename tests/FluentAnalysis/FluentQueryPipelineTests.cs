@@ -1,0 +1,236 @@
+using System;
+using System.IO;
+using System.Linq;
+using DebuggerShared.Hud.Implementation.FluentAnalysis;
+using DebuggerShared.Visualizer.FluentAnalysis;
+using GALTEZA;
+using GALTEZA.Debugger.Probe.Interception;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+using Mono.Cecil;
+using SolvaVex.DebuggerShared.Pro.Visualizer.FluentAnalysis.QueryRewriters;
+using Xunit;
+
+namespace Tests.FluentAnalysis
+{
+    /// <summary>
+    /// The host side of the LINQ analysis up to the debuggee: a query under the caret is rewritten to method syntax and
+    /// then to the probe's graph-building form, compiled against the probe, woven, run through the probe's
+    /// InterceptionHelper as the debuggee runs it, and its flow graph read back with the analyzer.
+    /// </summary>
+    [Collection("Probe")]
+    public class FluentQueryPipelineTests
+    {
+        const string UserCode = @"
+using System.Linq;
+static class Numbers
+{
+    static object Query(int[] numbers)
+    {
+        return from n in numbers
+               where n > 1
+               let square = n * n
+               orderby square descending
+               select square + 1;
+    }
+}";
+
+        static readonly MetadataReference[] FrameworkReferences =
+        {
+            MetadataReference.CreateFromFile(typeof(object).Assembly.Location),
+            MetadataReference.CreateFromFile(typeof(Enumerable).Assembly.Location),
+        };
+
+        [Fact]
+        public void QueryIsRewrittenWovenRunThroughTheProbeAndItsFlowGraphReadBack()
+        {
+            var compilation = CSharpCompilation.Create("User", new[] { CSharpSyntaxTree.ParseText(UserCode) }, FrameworkReferences, new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+
+            // Query syntax to method syntax, keeping the way back to the clauses.
+            var model = compilation.GetSemanticModel(compilation.SyntaxTrees[0]);
+            var query = model.SyntaxTree.GetRoot().DescendantNodes().OfType<QueryExpressionSyntax>().Single();
+
+            var comprehensionRewriter = new QueryComprehensionToFluentRewriter(model, new LambdaAnnotations());
+            var fluent = comprehensionRewriter.Visit(query);
+            model = Replace(ref compilation, query, fluent);
+            Assert.Empty(compilation.GetDiagnostics().Where(d => d.Severity == DiagnosticSeverity.Error));
+
+            var invocation = model.SyntaxTree.GetRoot().DescendantNodes().OfType<ReturnStatementSyntax>().Single().Expression as InvocationExpressionSyntax;
+            Assert.Equal("numbers.Where(n=>n>1).Select(n=>new{n=n,square=n*n}).OrderByDescending(__SolvaVexRange=>__SolvaVexRange.square).Select(__SolvaVexRange=>__SolvaVexRange.square+1)",
+                         string.Concat(invocation.ToString().Where(c => !char.IsWhiteSpace(c))));
+            var keywords = comprehensionRewriter.FluentToComprehensionMap.Values.Select(i => i.Keyword?.ValueText).ToArray();
+            Assert.Equal(new[] { "from", "where", "let", "orderby", "select" }, keywords);
+
+            // The flow graph form of the chain, one operation per part.
+            var graphRewriter = new FlowGraphSyntaxRewriter(invocation, model);
+            graphRewriter.Visit(invocation);
+            Assert.Equal(5, graphRewriter.ExtensionsByIndex.Count());
+            Assert.Equal(2, graphRewriter.GetOperationIndex(graphRewriter.ExtensionsByIndex.ElementAt(2)));
+            Assert.StartsWith("GALTEZA.EnumerableWrapperExtensions.BuildGraph(", graphRewriter.BuildGraphNode.ToString());
+
+            string woven = Weave(CompileQueryAssembly(graphRewriter.BuildGraphNode));
+
+            var graph = (FlowGraph)InterceptionHelper.CallInspectionQueryMethod(woven, new object[] { new[] { 3, 1, 2 } }, new Type[0], new Type[0]);
+            var analyzer = new FlowGraphAnalyzer(FlowGraphProxy.DeserializeFromFile(graph.SerializeToFile()));
+
+            Assert.Equal(3, analyzer.Graph.GetResultsCount(0));
+            Assert.Equal(2, analyzer.Graph.GetResultsCount(1));
+            Assert.Equal(2, analyzer.Graph.GetResultsCount(4));
+
+            // The items that passed each operator, read from the graph the probe keeps, as the host asks for them.
+            var kept = EnumerableWrapperExtensions.GetExistingFlowGraph(analyzer.Graph.Id);
+            Assert.Equal(new object[] { 3, 1, 2 }, kept.GetPayloadsResultsByNodeIndexes(NodeIndexes(analyzer, 0)));
+            Assert.Equal(new object[] { 3, 2 }, kept.GetPayloadsResultsByNodeIndexes(NodeIndexes(analyzer, 1)));
+            Assert.Equal(new object[] { 10, 5 }, kept.GetPayloadsResultsByNodeIndexes(NodeIndexes(analyzer, 4)));
+
+            // Where lets 3 and 2 through: the first and third source items lead to its two results, and back.
+            Assert.Equal(new[] { 0 }, analyzer.GetSourceIndexes(analyzer.GetProducedNodeIdentifier(1, 0)));
+            Assert.Equal(new[] { 1 }, analyzer.GetProducedIndexes(0, 2));
+            Assert.Equal(new[] { 2 }, analyzer.GetConsumedIndexes(1, 1));
+            Assert.Empty(analyzer.GetProducedIndexes(0, 1));
+        }
+
+        [Fact]
+        public void FlowTracerCountsEachOperationAndPutsAnExceptionOnTheOperationThatThrew()
+        {
+            const string code = @"
+using System.Linq;
+static class Numbers
+{
+    public static object Query(int[] numbers) => numbers.Where(n => n > 1).Select(n => 10 / (n - 2)).Count();
+}";
+            var compilation = CSharpCompilation.Create("User", new[] { CSharpSyntaxTree.ParseText(code) }, FrameworkReferences, new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+            var tree = compilation.SyntaxTrees[0];
+            var invocation = tree.GetRoot().DescendantNodes().OfType<ArrowExpressionClauseSyntax>().Single().Expression;
+
+            var tracer = new FlowTracerSyntaxRewriter((InvocationExpressionSyntax)invocation, compilation.GetSemanticModel(tree), false).Visit(invocation);
+
+            // The debuggee evaluates the tracer in place of the query.
+            var traced = tree.GetRoot().ReplaceNode(invocation, tracer);
+            compilation = compilation.ReplaceSyntaxTree(tree, tree.WithRootAndOptions(traced, tree.Options));
+            var assembly = System.Reflection.Assembly.Load(Emit(compilation));
+            var trace = (string)assembly.GetType("Numbers").GetMethod("Query").Invoke(null, new object[] { new[] { 3, 1, 2 } });
+
+            var traceInfos = FlowTracer.ParseIndexes(trace);
+            Assert.Equal(new[] { 3, 2, 1, 0 }, traceInfos.OrderBy(t => t.Key).Select(t => t.Value.NumberOfItems));
+            Assert.Equal(new[] { 2 }, traceInfos.Where(t => t.Value.HasException).Select(t => t.Key));
+            Assert.Equal(typeof(DivideByZeroException).FullName, traceInfos[2].ExceptionFullName);
+            Assert.Equal(new DivideByZeroException().Message, traceInfos[2].ExceptionMessage);
+        }
+
+        /// <summary>
+        /// The weaving GraphBuilderModuleWeaver.Weave does, from the same parts: Weave itself can't run under mono, as it
+        /// asks SolvaVex.Infrastructure.Common.Consts for the extension's folder and Consts holds WPF types.
+        /// </summary>
+        static string Weave(string assemblyPath)
+        {
+            string woven = assemblyPath.Replace(".dll", "_Transformed.dll");
+            var resolver = new SolvaVexAssemblyResolver(assemblyPath, new[] { Path.GetDirectoryName(typeof(FlowGraph).Assembly.Location) });
+            using (var assembly = AssemblyDefinition.ReadAssembly(assemblyPath, new ReaderParameters { AssemblyResolver = resolver }))
+            {
+                new StaticProxy.Fody.ModuleWeaver { ModuleDefinition = assembly.MainModule, AssemblyResolver = resolver }.Execute();
+                assembly.Write(woven);
+            }
+
+            return woven;
+        }
+
+        [Fact]
+        public void QueryableChainIsRewrittenToRunInMemoryAndKeepsItsWayBackToTheCode()
+        {
+            const string code = @"
+using System.Linq;
+static class Numbers
+{
+    static object Query(int[] numbers) => numbers.AsQueryable().Where(n => n > 1).Select(n => n * 2);
+}";
+            var compilation = CSharpCompilation.Create("User", new[] { CSharpSyntaxTree.ParseText(code) }, FrameworkReferences, new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+            var model = compilation.GetSemanticModel(compilation.SyntaxTrees[0]);
+            var query = model.SyntaxTree.GetRoot().DescendantNodes().OfType<ArrowExpressionClauseSyntax>().Single().Expression;
+
+            var rewriter = new IQueryableToIEnumerableRewriter(model);
+            Assert.True(rewriter.IsRewriteRequired(query));
+            var rewritten = rewriter.Rewrite(query, null, null);
+
+            model = Replace(ref compilation, query, rewritten);
+            var operators = model.SyntaxTree.GetRoot().DescendantNodes().OfType<InvocationExpressionSyntax>()
+                                 .Select(i => model.GetSymbolInfo(i).Symbol as IMethodSymbol).Where(m => m?.ReducedFrom != null).ToList();
+            Assert.Equal(new[] { "System.Linq.Enumerable.Select", "System.Linq.Enumerable.Where", "System.Linq.Queryable.AsQueryable" },
+                         operators.Select(m => m.ContainingType.ToDisplayString() + "." + m.Name));
+            Assert.False(new IQueryableToIEnumerableRewriter(model).IsRewriteRequired(model.SyntaxTree.GetRoot().DescendantNodes().OfType<ArrowExpressionClauseSyntax>().Single().Expression));
+
+            // The source, both calls and both lambdas lead back to the code they were made from.
+            Assert.Equal(new[] { "numbers.AsQueryable()", "numbers.AsQueryable().Where(n => n > 1)", "numbers.AsQueryable().Where(n => n > 1).Select(n => n * 2)" },
+                         rewriter.FluentToComprehensionMap.Values.Select(i => i.Node.ToString()));
+            Assert.Equal(new[] { "n => n > 1", "n => n * 2" }, rewriter.FluentLambdaToComprehensionNodeMap.Values.Select(i => i.Node.ToString()));
+        }
+
+        static byte[] Emit(Compilation compilation)
+        {
+            using (var stream = new MemoryStream())
+            {
+                var emitted = compilation.Emit(stream);
+                Assert.True(emitted.Success, string.Join(Environment.NewLine, emitted.Diagnostics));
+                return stream.ToArray();
+            }
+        }
+
+        class LambdaAnnotations : ILambdaAnnotationGenerator
+        {
+            public SyntaxAnnotation GenerateLambdaAnnotation() => new SyntaxAnnotation("LambdaAnnontation");
+        }
+
+        static int[] NodeIndexes(FlowGraphAnalyzer analyzer, int operationIndex)
+        {
+            var produced = analyzer.Graph.GetProducedIdentifier(operationIndex);
+            return analyzer.Graph.Vertices.Where(v => v.RealNode && v.OperatorIndex == produced.OperationIndex && v.LambdaIndex == produced.LambdaIndex)
+                           .OrderBy(v => v.Index).Select(v => v.Index).ToArray();
+        }
+
+        static SemanticModel Replace(ref CSharpCompilation compilation, SyntaxNode oldNode, SyntaxNode newNode)
+        {
+            var oldTree = oldNode.SyntaxTree;
+            var newTree = oldTree.WithRootAndOptions(oldTree.GetRoot().ReplaceNode(oldNode, newNode), oldTree.Options);
+            compilation = compilation.ReplaceSyntaxTree(oldTree, newTree);
+            return compilation.GetSemanticModel(newTree);
+        }
+
+        /// <summary>
+        /// What the debugger's expression compiler makes of the graph-building call: type "&lt;&gt;x" whose method
+        /// "&lt;&gt;m0" returns the query as a delegate over the frame's values.
+        /// </summary>
+        static string CompileQueryAssembly(InvocationExpressionSyntax buildGraphNode)
+        {
+            string flowGraph = "global::" + typeof(FlowGraph).FullName;
+            string code = $@"
+using System.Linq;
+static class QueryHolder
+{{
+    static global::System.Func<int[], {flowGraph}> Query()
+    {{
+        return new global::System.Func<int[], {flowGraph}>((int[] numbers) => {{ return {buildGraphNode}; }});
+    }}
+}}";
+            var references = FrameworkReferences.Concat(new[] { MetadataReference.CreateFromFile(typeof(FlowGraph).Assembly.Location) });
+            var compilation = CSharpCompilation.Create("SolvaVex.PE", new[] { CSharpSyntaxTree.ParseText(code) }, references, new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            string compiled = Path.Combine(folder, "Query.dll");
+            var emitted = compilation.Emit(compiled);
+            Assert.True(emitted.Success, string.Join(Environment.NewLine, emitted.Diagnostics));
+
+            string pe = Path.Combine(folder, "SolvaVex.PE.dll");
+            using (var assembly = AssemblyDefinition.ReadAssembly(compiled))
+            {
+                var holder = assembly.MainModule.GetType("QueryHolder");
+                holder.Name = "<>x";
+                holder.Methods.Single(m => m.Name == "Query").Name = "<>m0";
+                assembly.Write(pe);
+            }
+
+            return pe;
+        }
+    }
+}
