@@ -10,7 +10,7 @@ using DebuggerShared.Extension_Methods.Helpers;
 using DebuggerShared.Helpers;
 using DebuggerShared.Helpers.Caching;
 using DebuggerShared.Helpers.JsonSerializedDebugValues;
-using DebuggerShared.Package.VisualizerShared;
+using static DebuggerShared.Package.VisualizerShared;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
 using DebuggerShared.Services.DebugVisualizers;

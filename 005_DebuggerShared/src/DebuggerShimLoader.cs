@@ -9,9 +9,10 @@ namespace DebuggerShared
     using SolvaVex.Infrastructure.Common;
     using SolvaVex.Infrastructure.Common.Interop;
     using SolvaVex.Infrastructure.Common.Services;
-    using Package.VisualizerShared;
+    using static Package.VisualizerShared;
     using ProfilingServerShared;
     using Roslyn;
+    using Services;
     using Services.ErrorNotification;
 
     public static class DebuggerShimLoader

@@ -1,7 +1,5 @@
 namespace DebuggerShared
 {
-    using SolvaVex.Analysis.Triggers.Expressions;
-    using Package.VisualizerShared.Debugging.Adapters;
 
     using ProfilingServerShared;
 

@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Diagnostics;
+using Process = System.Diagnostics.Process;
 using System.Text;
 using Microsoft.Win32;
 using DebuggerShared;

@@ -379,3 +379,15 @@ namespace System.Reflection.Adds
         }
     }
 }
+
+namespace System.Reflection.Adds
+{
+    /// <summary>
+    /// A method the runtime adds to a type without metadata of its own (the array methods Get, Set,
+    /// Address). This stand-in's loader gives those the nil token (0x06000000) and wraps them like
+    /// any other method, so no instance of this class is ever made.
+    /// </summary>
+    public abstract class RuntimeAddedMethodInfo : Microsoft.VisualStudio.Debugger.Metadata.MethodInfo
+    {
+    }
+}

@@ -16,7 +16,7 @@ namespace DebuggerShared.UI
             var manager = VisualStudioServices.GetService<SOleComponentManager, IOleComponentManager>();
             _keystrokeThief = new KeystrokeThief(manager);
 
-            new WindowInteropHelper(this).Owner = new IntPtr(VisualStudioServices.Dte.MainWindow.HWnd);
+            new WindowInteropHelper(this).Owner = VisualStudioServices.Dte.MainWindow.HWnd;
         }
 
         protected override void OnActivated(EventArgs e)

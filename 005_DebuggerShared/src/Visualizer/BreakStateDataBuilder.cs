@@ -10,9 +10,7 @@ using DebuggerShared.Package;
 using DebuggerShared.Services;
 using DebuggerShared.Services.Debugger;
 using DebuggerShared.Extension_Methods;
-using SolvaVex.Infrastructure.Debugging.BreakMode;
 using SolvaVex.Infrastructure.Common.Extensions;
-using SolvaVex.Infrastructure.Common.IntelliSense;
 using SafeDebuggerShared.Visualizer.Controller;
 using Dbg = Microsoft.VisualStudio.Debugger.Interop;
 using IServiceProvider = System.IServiceProvider;
@@ -93,7 +91,7 @@ namespace DebuggerShared.Visualizer
                 return "(Thread is null)";
             }
 
-            return pThread.GetStackFrames(GetStackFramesFilterOptionEnum.None).Select(frame => new Services.StackFrameDocumentInfo(frame.DebugStackFrame)).ToDelimitedString("\n");
+            return pThread.GetStackFrames(GetStackFramesFilterOptionEnum.None).Select(frame => new global::DebuggerShared.Services.StackFrameDocumentInfo(frame.DebugStackFrame)).ToDelimitedString("\n");
         }
 
         private DebuggerBreakStateData Create(Debugger4 debugger, StackFrame2 stackFrame, Dbg.IDebugStackFrame2 vsStackFrame)

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.Text;
 using System.ComponentModel.Composition;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
@@ -48,7 +49,7 @@ namespace DebuggerShared.Visualizer
                     var semanticModel = _roslyn.GetSemanticModel(tree);
                     if (semanticModel != null)
                     {
-                        var stackFrameInfo = new Services.StackFrameDocumentInfo(vsStackFrame);
+                        var stackFrameInfo = new global::DebuggerShared.Services.StackFrameDocumentInfo(vsStackFrame);
                         var debuggerLocation = stackFrameInfo.StartLocation;
                         int debuggerPosition = tree.GetPosition(debuggerLocation);
                         return new DebuggerBreakParseData
@@ -73,7 +74,7 @@ namespace DebuggerShared.Visualizer
 
         internal SyntaxNode GetDebuggedCodeContext(SyntaxTree syntaxTree, int position, bool considerAnonymousCodeContextes = true)
         {
-            SyntaxNode node = syntaxTree.GetRoot().FindNode(position, false, false);
+            SyntaxNode node = syntaxTree.GetRoot().FindNode(new TextSpan(position, 0), false, false);
             return node.AncestorsAndSelf().FirstOrDefault(n =>
                 n is AccessorDeclarationSyntax ||
                 n is BaseMethodDeclarationSyntax ||

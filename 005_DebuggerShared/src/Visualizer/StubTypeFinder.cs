@@ -4,13 +4,10 @@ using EnvDTE90a;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using ProfilingServerShared;
-using ProfilingServerShared.Notifications;
 using SolvaVex.Infrastructure.Common;
 using DebuggerShared.Extension_Methods;
 using System.Collections.Concurrent;
 using Microsoft.CodeAnalysis.CSharp.Symbols;
-using Microsoft.CodeAnalysis.Semantics;
-using SolvaVex.Infrastructure.Common.IntelliSense;
 using SafeDebuggerShared.Visualizer.Controller;
 using TypeInfo = DebuggerShared.Visualizer.TypeInfo;
 

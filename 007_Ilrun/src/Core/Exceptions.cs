@@ -60,6 +60,16 @@ namespace Ilrun
         }
 
         /// <summary>
+        /// The host's stack trace where the interpreter first saw the exception (before any rethrow).
+        /// </summary>
+        internal string OriginalStackTrace { get; set; }
+
+        /// <summary>
+        /// The interpreter's frames (innermost first) when the exception left the interpreted code.
+        /// </summary>
+        internal IVirtualStackFrame[] VirtualCallStack { get; set; } = new IVirtualStackFrame[0];
+
+        /// <summary>
         /// Keeps the stack trace the exception has so far when it is thrown again.
         /// </summary>
         internal void PreserveStackTrace()
@@ -139,5 +149,22 @@ namespace Ilrun
                 throw new AssertedInterpreterExecutionException(message);
             }
         }
+    }
+}
+
+namespace Ilrun
+{
+    /// <summary>
+    /// An assembly's metadata could not be read.
+    /// </summary>
+    internal class InvalidMetadataException : InterpreterExecutionException
+    {
+        internal InvalidMetadataException(Microsoft.VisualStudio.Debugger.Metadata.Assembly assembly, string message)
+            : base(message)
+        {
+            Assembly = assembly;
+        }
+
+        public Microsoft.VisualStudio.Debugger.Metadata.Assembly Assembly { get; private set; }
     }
 }

@@ -26,9 +26,16 @@ namespace Ilrun
         Slot ReadStaticField(FieldInfo field, VirtualMachine vm);
 
         void WriteStaticField(FieldInfo field, Slot value, VirtualMachine vm);
+
+        void EnsureStaticCtorRun(Type type, bool fAccessingStaticField, VirtualMachine vm);
     }
 
     internal delegate Slot MethodHookDelegate(VirtualMachine vm, MethodBase method, CallArgs args);
+
+    /// <summary>
+    /// Turns a slot a caller knows better than the core into a host object; false leaves it to the core.
+    /// </summary>
+    internal delegate bool CustomSlotMarshaler(Slot slot, out object value);
 
     /// <summary>
     /// The host shared by every concrete host: it executes the framework's methods directly in
@@ -77,6 +84,11 @@ namespace Ilrun
         internal StaticFieldRepository StaticFields
         {
             get { return StaticFieldRepository; }
+        }
+
+        public void EnsureStaticCtorRun(Type type, bool fAccessingStaticField, VirtualMachine vm)
+        {
+            StaticFields.EnsureStaticCtorRun(type, fAccessingStaticField, vm);
         }
 
         public virtual bool AreSlotsEqual(Slot s1, Slot s2)

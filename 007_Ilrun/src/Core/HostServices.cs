@@ -358,3 +358,21 @@ namespace Ilrun
         }
     }
 }
+
+namespace Ilrun
+{
+    /// <summary>
+    /// A method of a reflection object that the interpreter cannot run on the host's reflection.
+    /// </summary>
+    [Serializable]
+    internal class ReflectionInvokerException : InterpreterExecutionException
+    {
+        internal ReflectionInvokerException(MethodBase method)
+            : base("Reflection method not supported: " + method.Name)
+        {
+            Method = method;
+        }
+
+        public MethodBase Method { get; private set; }
+    }
+}

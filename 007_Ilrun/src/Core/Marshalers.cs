@@ -353,7 +353,7 @@ namespace Ilrun
                     return ToSlot(vm, result);
                 }
             }
-            throw new InterpreterExecutionException("Reflection method not supported: " + method.Name);
+            throw new ReflectionInvokerException(method);
         }
 
         private static Slot ToSlot(VirtualMachine vm, object result)

@@ -25,6 +25,7 @@ namespace Ilrun
         R8,
         I,
         U,
+        TYPE_UNUSED = Null,
     }
 
     /// <summary>

@@ -21,6 +21,11 @@ namespace Ilrun
             return factory.GetSlotForHostObject(value);
         }
 
+        internal static Slot GetSlotForShort(ISlotFactory factory, short value)
+        {
+            return factory.GetSlotForHostObject(value);
+        }
+
         internal static Slot GetSlotForBool(ISlotFactory factory, bool value)
         {
             return factory.GetSlotForHostObject(value);
@@ -173,6 +178,71 @@ namespace Ilrun
                 return false;
             }
             return type.Equals(LmrPlumbing.GetTypeUniverseForType(type).GetBuiltInType(elementType));
+        }
+
+        /// <summary>
+        /// Whether the type is one the universe builds in: primitives, string, object, System.Type,
+        /// IntPtr/UIntPtr, TypedReference, void.
+        /// </summary>
+        internal static bool IsBuiltInType(Type type)
+        {
+            if (type == null)
+            {
+                return false;
+            }
+            switch (type.GetCorElementType())
+            {
+                case CorElementType.ELEMENT_TYPE_CLASS:
+                    return IsBuiltInType(type, CorElementType.ELEMENT_TYPE_TYPE);
+                case CorElementType.ELEMENT_TYPE_VALUETYPE:
+                case CorElementType.ELEMENT_TYPE_SZARRAY:
+                case CorElementType.ELEMENT_TYPE_ARRAY:
+                case CorElementType.ELEMENT_TYPE_PTR:
+                case CorElementType.ELEMENT_TYPE_BYREF:
+                case CorElementType.ELEMENT_TYPE_FNPTR:
+                case CorElementType.ELEMENT_TYPE_VAR:
+                case CorElementType.ELEMENT_TYPE_MVAR:
+                case CorElementType.ELEMENT_TYPE_GENERICINST:
+                    return false;
+                default:
+                    return true;
+            }
+        }
+
+        internal static bool IsKnownOrBuiltInType(Type type)
+        {
+            KnownType knownType;
+            return IsBuiltInType(type)
+                || (type != null && KnownTypeMap.TryGetByName(type.FullName, out knownType) && type.IsKnownType(knownType));
+        }
+
+        internal static Type[] GetParameterTypes(MethodBase method)
+        {
+            ParameterInfo[] parameters = method.GetParameters();
+            var types = new Type[parameters.Length];
+            for (int i = 0; i < parameters.Length; i++)
+            {
+                types[i] = parameters[i].ParameterType;
+            }
+            return types;
+        }
+
+        /// <summary>
+        /// The value of a literal (const) static field, from its metadata constant.
+        /// </summary>
+        internal static Slot GetSlotForLiteralStaticField(ISlotFactory factory, FieldInfo field)
+        {
+            object value = field.GetRawConstantValue();
+            if (value != null && field.FieldType.IsEnum)
+            {
+                return GetSlotForEnum(factory, field.FieldType, factory.GetSlotForHostObject(value));
+            }
+            return factory.GetSlotForHostObject(value);
+        }
+
+        internal static byte[] GetBytesForPrimitiveSlot(Slot slot)
+        {
+            return PrimitiveImpl.GetBytes(SlotDecoder.GetAsPrimitive(slot));
         }
 
         internal static bool IsKnownType(this Type type, KnownType knownType)
@@ -422,6 +492,11 @@ namespace Ilrun
             return value;
         }
 
+        internal static IntPtr GetAsIntPtr(Slot slot)
+        {
+            return new IntPtr(slot.GetAsPointerWorker());
+        }
+
         internal static long GetAsPointer(Slot slot)
         {
             return slot.GetAsPointerWorker();
@@ -443,6 +518,41 @@ namespace Ilrun
             return buffer;
         }
 
+        internal static Guid GetAsGuid(Slot slot)
+        {
+            return new Guid(GetBytes(slot));
+        }
+
+        /// <summary>
+        /// A byte[] of the interpreter or the host as a host byte array (null stays null).
+        /// </summary>
+        internal static byte[] GetAsByteArray(Slot slot)
+        {
+            object hostObject;
+            if (TryGetAsHostObject(slot, out hostObject) && (hostObject == null || hostObject is byte[]))
+            {
+                return (byte[])hostObject;
+            }
+            var bytes = new byte[slot.GetArrayLength()];
+            for (int i = 0; i < bytes.Length; i++)
+            {
+                bytes[i] = unchecked((byte)slot.GetElement(i).GetAsUInt64());
+            }
+            return bytes;
+        }
+
+        /// <summary>
+        /// As TryGetAsHostObject, asking the caller's marshaler first (when there is one).
+        /// </summary>
+        internal static bool TryGetAsHostObject(Slot slot, CustomSlotMarshaler marshaler, out object value)
+        {
+            if (marshaler != null && marshaler(slot, out value))
+            {
+                return true;
+            }
+            return TryGetAsHostObject(slot, out value);
+        }
+
         internal static ulong GetAsUInt64(this Slot slot)
         {
             return PrimitiveImpl.GetRawBits(GetAsPrimitive(slot).BoxedValue);
@@ -458,7 +568,7 @@ namespace Ilrun
             return PrimitiveImpl.GetRawBits(GetAsPrimitive(slot).BoxedValue) != 0;
         }
 
-        internal static string GetAsString(Slot slot)
+        internal static string GetAsString(this Slot slot)
         {
             if (slot.IsNull())
             {

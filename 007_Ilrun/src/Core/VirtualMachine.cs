@@ -61,6 +61,11 @@ namespace Ilrun
         void SetLocalVariable(int idx, Slot value);
 
         VirtualAddress GetVAForLocal(int idx);
+
+        /// <summary>
+        /// Lines that describe the frame: its method and IL offset, then its arguments and locals if asked.
+        /// </summary>
+        string[] DumpDetailedInformation(bool fIncludeLocation, bool fIncludeArguments, bool fIncludeLocals);
     }
 
     /// <summary>
@@ -180,6 +185,30 @@ namespace Ilrun
         protected virtual string FormatArg(int index)
         {
             return m_variables.FormatArg(index);
+        }
+
+        public string[] DumpDetailedInformation(bool fIncludeLocation, bool fIncludeArguments, bool fIncludeLocals)
+        {
+            var lines = new List<string>();
+            if (fIncludeLocation)
+            {
+                lines.Add(ToString());
+            }
+            if (fIncludeArguments)
+            {
+                for (int i = 0; i < Utility.ParameterCount(Method); i++)
+                {
+                    lines.Add("  arg " + i + ": " + FormatArg(i));
+                }
+            }
+            if (fIncludeLocals)
+            {
+                for (int i = 0; i < GetLocalCount(); i++)
+                {
+                    lines.Add("  local " + i + ": " + FormatLocal(i));
+                }
+            }
+            return lines.ToArray();
         }
 
         public void Dispose()
@@ -334,6 +363,20 @@ namespace Ilrun
         public Slot ExecuteInspectionQuery(MethodBase method, CallArgs args)
         {
             return ExecuteMethod(method, args);
+        }
+
+        /// <summary>
+        /// Notes where the exception left the interpreted code (the innermost frame sees it first);
+        /// never catches it.
+        /// </summary>
+        private bool RecordVirtualCallStack(InterpreterExecutionException e)
+        {
+            if (e.VirtualCallStack.Length == 0)
+            {
+                e.VirtualCallStack = m_callStack.ToArray();
+                e.OriginalStackTrace = e.StackTrace;
+            }
+            return false;
         }
 
         /// <summary>
@@ -554,6 +597,10 @@ namespace Ilrun
                 var interpreter = new MethodInterpreter(this, frame, body);
                 Slot result = interpreter.Run();
                 return Utility.HasReturnValue(method) ? result : null;
+            }
+            catch (InterpreterExecutionException e) when (RecordVirtualCallStack(e))
+            {
+                throw;
             }
             finally
             {

@@ -1,7 +1,5 @@
-using SolvaVex.Infrastructure.Common.Visualization;
 using System.Collections.Generic;
 using DebuggerShared.Visualizer.ContextMenuProvider.Factory;
-using SolvaVex.Infrastructure.Common.Features;
 
 namespace DebuggerShared.Commands.Menus
 {

@@ -63,7 +63,7 @@ namespace DebuggerShared.Services.ErrorNotification {
             Point rightBottomAnchor = default(Point);
             int maxWidth = 500;
             try {
-                var clientInScreen = NativeMethods.GetClientInScreenRect(new IntPtr(VisualStudioServices.Dte.MainWindow.HWnd));
+                var clientInScreen = NativeMethods.GetClientInScreenRect(VisualStudioServices.Dte.MainWindow.HWnd);
                 rightBottomAnchor.Y = clientInScreen.Bottom;
                 rightBottomAnchor.X = (clientInScreen.Left + clientInScreen.Right) / 2;
                 maxWidth = (int)clientInScreen.Width / 2;
@@ -101,7 +101,7 @@ namespace DebuggerShared.Services.ErrorNotification {
         {
             UserReportSubmissionWindow reporterWindow =
                 new UserReportSubmissionWindow(new UserReportSubmissionWindowViewModel(_loggingEvent));
-            NativeMethods.SetActiveWindow(new IntPtr(VisualStudioServices.Dte.MainWindow.HWnd));
+            NativeMethods.SetActiveWindow(VisualStudioServices.Dte.MainWindow.HWnd);
             reporterWindow.Show();
 
         }

@@ -63,7 +63,7 @@ namespace DebuggerShared.Visualizer.Controller
         public static SyntaxNode GetStatement(SemanticModel semanticModel, int debuggerPostion)
         {
             return
-                semanticModel.SyntaxTree.GetRoot().FindNode(debuggerPostion).AncestorsAndSelf(true).FirstOrDefault(
+                semanticModel.SyntaxTree.GetRoot().FindNode(new Microsoft.CodeAnalysis.Text.TextSpan(debuggerPostion, 0)).AncestorsAndSelf(true).FirstOrDefault(
                     n => GetRoslynUtils().CanBeVisualized(n));
         }
 

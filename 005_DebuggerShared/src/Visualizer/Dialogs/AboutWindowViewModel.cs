@@ -16,13 +16,11 @@ using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Services.Usage;
 using DebuggerShared.Visualizer.Dialogs;
 using DebuggerShared.Visualizer.Dialogs.Options;
-using Mindscape.Raygun4Net;
-using DebuggerShared.ActivityLogger.Structure;
 using SolvaVex.Infrastructure.Common;
 
 namespace DebuggerShared.Visualizer.Dialogs
 {
-    public class AboutWindowViewModel : Services.ObservableObject
+    public class AboutWindowViewModel : global::DebuggerShared.Services.ObservableObject
     {
         private readonly ITrialData _trialData;
         private readonly IUsageStatisticsProvider _usageStatisticsProvider;

@@ -6,7 +6,6 @@ using System.Windows;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.UI;
 using DebuggerShared.Visualizer.Dialogs.Options;
-using DebuggerShared.ActivityLogger.Structure;
 
 namespace DebuggerShared.Visualizer.Dialogs
 {

@@ -1,8 +1,6 @@
 using System;
-using DebuggerShared.ExceptionHandling;
 using DebuggerShared.Services;
 using DebuggerShared.Services.EventArgs;
-using DebuggerShared.Telemetry;
 using JetBrains.Annotations;
 using Microsoft.VisualStudio.Debugger.Interop;
 using DebuggerShared.Visualizer.ExpressionEvaluation;

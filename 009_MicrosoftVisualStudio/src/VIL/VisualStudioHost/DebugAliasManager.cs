@@ -57,12 +57,12 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
         {
             m_type = type;
             CustomTypeInfoPayloadTypeId = customTypeInfoPayloadTypeId;
-            CustomTypeInfoPayload = customTypeInfoPayload;
+            CustomTypeInfoPayload = customTypeInfoPayload == null ? null : new System.Collections.ObjectModel.ReadOnlyCollection<byte>(customTypeInfoPayload);
         }
 
         internal Guid CustomTypeInfoPayloadTypeId { get; }
 
-        internal byte[] CustomTypeInfoPayload { get; }
+        internal System.Collections.ObjectModel.ReadOnlyCollection<byte> CustomTypeInfoPayload { get; }
 
         internal Slot Value { get; set; }
 

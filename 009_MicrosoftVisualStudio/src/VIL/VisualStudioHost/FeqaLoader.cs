@@ -11,6 +11,7 @@ using Microsoft.VisualStudio.VIL;
 using System.Collections;
 using Microsoft.VisualStudio.Debugger.Clr;
 using Microsoft.VisualStudio.Debugger.CallStack;
+using Microsoft.VisualStudio.Debugger.Interop;
 
 namespace Microsoft.VisualStudio.VIL.VisualStudioHost
 {

@@ -1,4 +1,7 @@
 using System;
+using Ilrun;
+using Microsoft.VisualStudio.VIL.DebuggerHost.FakeICorDebug;
+using MethodBase = Microsoft.VisualStudio.Debugger.Metadata.MethodBase;
 using Microsoft.VisualStudio.Debugger.CallStack;
 using Microsoft.VisualStudio.Debugger.Clr;
 using Microsoft.VisualStudio.VIL.DebuggerHost;
@@ -16,6 +19,9 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
         private readonly InterpreterOptions m_interpreterOptions;
         private readonly IVilDebugEngineCallback m_engineCallback;
         private readonly DebugAliasManager m_debugAliasManager;
+        private readonly VilTypeSystem m_typeSystem;
+        private HeapValueTracker m_heapValueTracker;
+        private FakeProcess m_fakeProcess;
 
         internal VSGlobalContext(DkmClrRuntimeInstance runtimeInstance, InterpreterOptions options, IVilDebugEngineCallback callback)
             : base(new CorProcess(runtimeInstance.GetCorProcess()), new Options())
@@ -24,6 +30,8 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
             m_interpreterOptions = options;
             m_engineCallback = callback;
             m_debugAliasManager = new DebugAliasManager(this);
+            m_typeSystem = new VilTypeSystem(this);
+            CorDebugExtensions = new VSCorDebugExtensions();
         }
 
         public DkmClrRuntimeInstance RuntimeInstance
@@ -41,9 +49,79 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
             get { return m_engineCallback; }
         }
 
+        internal VilTypeSystem TypeSystem
+        {
+            get { return m_typeSystem; }
+        }
+
         internal DebugAliasManager DebugAliasManager
         {
             get { return m_debugAliasManager; }
+        }
+
+        /// <summary>
+        /// Numbers the debuggee's heap objects the engine's side refers to (until the debuggee runs).
+        /// </summary>
+        internal HeapValueTracker HeapValueTracker
+        {
+            get { return m_heapValueTracker ?? (m_heapValueTracker = new HeapValueTracker(this)); }
+        }
+
+        internal FakeProcess FakeProcess
+        {
+            get { return m_fakeProcess ?? (m_fakeProcess = new FakeProcess(this)); }
+        }
+
+        /// <summary>
+        /// Called before a real function evaluation on the context's thread. The debug engine's
+        /// assert dialog belongs to the host; there is nothing to tell it on this side.
+        /// </summary>
+        internal void NotifyAssertUiControllerOfFuncEval(LocalContextWrapper lcw)
+        {
+        }
+
+        /// <summary>
+        /// The value a returned method left ($ReturnValue), as a slot of the app domain.
+        /// </summary>
+        internal Slot GetSlotForReturnValue(DkmManagedReturnValueInfo returnValueInfo, CorAppDomain appDomain)
+        {
+            var reference = returnValueInfo as DkmManagedReturnValueReference;
+            if (reference == null || reference.CorValue == null)
+            {
+                return null;
+            }
+            return GetSlotForCorValue(new CorValue(reference.CorValue, appDomain));
+        }
+
+        /// <summary>
+        /// The managed exception behind the process's stowed exception; the engine's stowed
+        /// exception records (17.0) carry no managed object, so there is none.
+        /// </summary>
+        internal CorValue GetManagedStowedExceptionAsCorValue()
+        {
+            return null;
+        }
+
+        internal string GetUnableToDecodeTargetReflectionObjectMessage(TargetReflectionObjectException exception)
+        {
+            return String.Format(IsMinidumpDebugging ? VSHostResources.UnableToDecodeTargetReflectionObject_Minidump : VSHostResources.UnableToDecodeTargetReflectionObject_Live,
+                exception.Message);
+        }
+
+        internal string GetStaticFieldNotAvailableMessage(MethodBase rootCall, StaticFieldNotAvailableException exception)
+        {
+            return String.Format(IsMinidumpDebugging ? VSHostResources.StaticVarNotAvailable_Minidump : VSHostResources.StaticVarNotAvailable_Live,
+                exception.Field.Name);
+        }
+
+        internal string GetNativeMethodEvaluatedMessage(MethodBase rootCall, NativeMethodException exception)
+        {
+            if (exception.IsInternalCall)
+            {
+                return VSHostResources.NativeMethodEvaluated_NativeImplementation;
+            }
+            return String.Format(IsMinidumpDebugging ? VSHostResources.NativeMethodEvaluated_Minidump : VSHostResources.NativeMethodEvaluated_Live,
+                (rootCall ?? exception.Method).FullName);
         }
 
         /// <summary>
@@ -69,8 +147,39 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
         internal LocalContextWrapper CreateLocalContext(DkmStackWalkFrame frame)
         {
             DkmClrAppDomain appDomain = VSHostUtilities.GetAppDomain(frame);
-            CorThread thread = new CorThread(m_runtimeInstance.GetCorThread(frame.Thread), CorProcess);
-            return new LocalContextWrapper(this, GetResolver(appDomain), thread, FindCorFrame(thread, frame), appDomain);
+            CorThread thread = GetCorThread(frame);
+            var lcw = new LocalContextWrapper(this, GetResolver(appDomain), thread, FindCorFrame(thread, frame), appDomain);
+            lcw.Thread = frame.Thread;
+            return lcw;
+        }
+
+        internal CorThread GetCorThread(DkmStackWalkFrame frame)
+        {
+            return new CorThread(m_runtimeInstance.GetCorThread(frame.Thread), CorProcess);
+        }
+
+        /// <summary>
+        /// Lets the debuggee run the function evaluation on the context's thread (the engine continues
+        /// the process until it completes or times out); false when the evaluated code threw.
+        /// </summary>
+        public override bool WaitForFuncEvalComplete(CorEval eval, EvaluationFlags funcEvalFlags)
+        {
+            LocalContextWrapper lcw = GetVSLocalContext();
+            int hr = m_runtimeInstance.ContinueForFuncEval(lcw.Thread, eval.RawEval, lcw.FuncEvalFlags, lcw.Timeout, lcw.Expression);
+            if (hr < 0)
+            {
+                throw new FuncEvalException(hr);
+            }
+            return !eval.HasException;
+        }
+
+        /// <summary>
+        /// Calls the interpreter cannot run may run in a live debuggee when the evaluation allows it.
+        /// </summary>
+        internal override bool ShouldDoRealFuncEval()
+        {
+            var lcw = GetLocalContextNoThrow() as LocalContextWrapper;
+            return !IsMinidumpDebugging && lcw != null && lcw.Thread != null && lcw.IsFuncEvalEnabled;
         }
 
         /// <summary>
@@ -90,7 +199,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
         /// The debuggee's frame of a stack walk frame: on the frame's thread, the frame of the same
         /// method whose stack range holds the walk frame's base.
         /// </summary>
-        private CorFrame FindCorFrame(CorThread thread, DkmStackWalkFrame frame)
+        internal CorFrame FindCorFrame(CorThread thread, DkmStackWalkFrame frame)
         {
             var address = frame.InstructionAddress as DkmClrInstructionAddress;
             if (address == null)

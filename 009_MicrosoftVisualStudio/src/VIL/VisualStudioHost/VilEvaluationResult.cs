@@ -479,7 +479,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
                 }
 
                 var vsglobalContext = typeSystem.GlobalContext;
-                var corValue = (valueSlot as DebuggerHost.ICorValueSlot)?.CorValue;
+                var corValue = (valueSlot as ICorValueSlot)?.CorValue;
                 if (corValue != null)
                 {
                     var corHeapValue = corValue.CastToHeapValue();
@@ -491,7 +491,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
                         {
                             evalFlags |= Evaluation.DkmEvaluationResultFlags.HasObjectId;
                         }
-                        var objValue = corHeapValue.CastToObjectValue() as DebuggerHost.CorObjectValue;
+                        var objValue = corHeapValue.CastToObjectValue() as CorObjectValue;
                         if (objValue != null && objValue.IsComObject)
                         {
                             int iUnknown;
@@ -538,7 +538,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
                 }
             }
 
-            if (hasAddress) evalFlags |= Evaluation.DkmEvaluationResultFlags.HasAddress;
+            if (hasAddress) evalFlags |= Evaluation.DkmEvaluationResultFlags.Address;
 
             return new VilEvaluationResult(
                 value: persistentValue,
@@ -578,6 +578,6 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
 
         internal Ilrun.Slot Slot => m_value?.Slot;
         public bool IsNull => m_value == null;
-        public bool HasAddress => (EvalFlags & Debugger.Evaluation.DkmEvaluationResultFlags.HasAddress) != 0;
+        public bool HasAddress => (EvalFlags & Debugger.Evaluation.DkmEvaluationResultFlags.Address) != 0;
     }
 }

@@ -91,7 +91,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
 				{
 					throw new NotSupportedException("Expecting underlying collection to be a DkmReadOnlyByteCollection");
 				}
-				Assembly result = localContext.Resolver.LoadAssemblyFromNativeMemory(dkmAssemblyBytesCollection.ItemsPtr, dkmAssemblyBytesCollection.Count, dkmAssemblyBytesCollection, runOnly: true);
+				Assembly result = localContext.Resolver.LoadAssemblyFromNativeMemory(dkmAssemblyBytesCollection.ItemsPtr, dkmAssemblyBytesCollection.Count, dkmAssemblyBytesCollection, fAllowUnload: true);
 				if (result == null)
 				{
 					throw new ArgumentException("Unable to load synthetic assembly");

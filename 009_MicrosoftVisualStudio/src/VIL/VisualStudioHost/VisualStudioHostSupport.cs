@@ -63,7 +63,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
     /// A debuggee-side visualizer failed; it carries the debuggee's exception as text.
     /// </summary>
     [Serializable]
-    public class DebuggeeVisualizerException : Exception
+    public partial class DebuggeeVisualizerException : Exception
     {
         public DebuggeeVisualizerException(string exceptionType, string exceptionStackTrace, string exceptionMessage)
             : base(exceptionMessage)
@@ -78,18 +78,6 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
         public string ExceptionStackTrace { get; }
 
         public string ExceptionMessage { get; }
-
-        /// <summary>
-        /// The type, stack trace and message of the exception the debuggee threw in a real
-        /// function evaluation.
-        /// </summary>
-        internal static void GetDebuggeeExceptionData(RealFuncEvalException exception, VilEvaluationResult evalResult,
-            out string exceptionType, out string exceptionStackTrace, out string exceptionMessage)
-        {
-            exceptionType = exception.ExceptionObject.LmrType.FullName;
-            exceptionStackTrace = exception.ComputeStackTrace();
-            exceptionMessage = exception.ComputeMessage();
-        }
     }
 
     /// <summary>
@@ -104,19 +92,6 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
         internal string EntryPointClassName { get; set; }
         internal string AssemblyQualifiedEntryPointClassName { get; set; }
         internal string EntryPointMethodName { get; set; }
-    }
-
-    /// <summary>
-    /// An async method's continuation standing in the call stack for the method awaiting it.
-    /// </summary>
-    internal class AsyncReturnStackFrame
-    {
-        internal AsyncReturnStackFrame(CorType[] genericTypeParameters)
-        {
-            GenericTypeParameters = genericTypeParameters;
-        }
-
-        internal CorType[] GenericTypeParameters { get; }
     }
 
     /// <summary>

@@ -1697,7 +1697,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
                         resultType,
                         resultSlot,
                         frame,
-                        DkmEvaluationResultFlags.IsBuiltInReturnValue,
+                        DkmEvaluationResultFlags.ReturnValue,
                         DkmEvaluationResultCategory.Data,
                         DkmEvaluationResultAccessType.None,
                         DkmEvaluationResultStorageType.None,
@@ -2255,7 +2255,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
                     }
                 }
                 
-                ((AbstractObjectHeapValue)CorValueWrapperFactory.GetFakeValue(taskHandleX.Dereference(), m_context.FakeProcess)).CreateHandle(CorDebugHandleType.HandleStrong, out backingFieldOffset);
+                ((AbstractObjectHeapValue)CorValueWrapperFactory.GetFakeValue(taskHandleX.Dereference(), m_context.FakeProcess)).CreateHandle(CorDebugHandleType.HANDLE_STRONG, out backingFieldOffset);
                 return backingFieldOffset;
             }
         }

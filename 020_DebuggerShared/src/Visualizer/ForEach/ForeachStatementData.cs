@@ -14,6 +14,7 @@ using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using ProfilingServerShared;
 using ReflectionMagic;
+using SolvaVex.Infrastructure.Common.Services;
 
 namespace DebuggerShared.Visualizer.ForEach
 {

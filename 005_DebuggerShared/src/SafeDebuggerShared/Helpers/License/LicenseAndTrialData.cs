@@ -333,7 +333,7 @@ namespace SafeDebuggerShared.Helpers.License
 
                 switch (result)
                 {
-                    case LoginAndCheckAuthorizationResult.Success:
+                    case LoginAndCheckAuthorizationResult.AuthorizationOk:
                         IsLoggedInAndLicensed = true;
                         Logger.SolvaVex.Info("User is logged in and licensed to use SolvaVex.");
                         break;
@@ -376,7 +376,7 @@ namespace SafeDebuggerShared.Helpers.License
 
             // Only Success changes state here. Unlike the startup check, NoSubscription and
             // NoAuthorization leave IsLoggedIn as it was.
-            if (result == LoginAndCheckAuthorizationResult.Success)
+            if (result == LoginAndCheckAuthorizationResult.AuthorizationOk)
             {
                 IsLoggedInAndLicensed = true;
             }

@@ -37,6 +37,20 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
         internal GlobalContext GlobalContext { get; set; }
 
         /// <summary>
+        /// Whether the debuggee runs .NET Framework 4.5 or later (4.5 replaces 4.0 in place; its
+        /// mscorlib is the first to hold System.Reflection.TypeInfo).
+        /// </summary>
+        public bool IsCLRv45OrBetter()
+        {
+            foreach (CorAppDomain appDomain in AppDomains)
+            {
+                var mscorlib = GlobalContext.GetVirtualAppDomain(appDomain).AssemblyResolver.GetSystemAssembly();
+                return mscorlib.GetName().Version.Major > 4 || mscorlib.GetType("System.Reflection.TypeInfo", false) != null;
+            }
+            return false;
+        }
+
+        /// <summary>
         /// Bumped on every write into the debuggee, so values that cached their bytes
         /// (CorGenericValue) know when to read them again.
         /// </summary>
@@ -696,6 +710,30 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
         {
             get { return m_thread; }
         }
+
+        internal ICorDebugEval RawEval
+        {
+            get { return m_eval; }
+        }
+
+        /// <summary>
+        /// Whether the evaluated code ended by throwing (its result is then the exception).
+        /// </summary>
+        public bool HasException
+        {
+            get
+            {
+                IntPtr ipResult;
+                int hr = m_eval.GetResult(out ipResult);
+                if (ipResult != IntPtr.Zero)
+                {
+                    Marshal.Release(ipResult);
+                }
+                return hr == CORDBG_S_FUNC_EVAL_HAS_EXCEPTION;
+            }
+        }
+
+        private const int CORDBG_S_FUNC_EVAL_HAS_EXCEPTION = 0x00131303;
 
         private static void Check(int hr)
         {

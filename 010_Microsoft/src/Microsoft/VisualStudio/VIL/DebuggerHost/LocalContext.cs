@@ -17,6 +17,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
     internal enum EvaluationFlags
     {
         None = 0,
+        NoFuncEval = 0x1,
     }
 
     internal class LocalContext

@@ -1,0 +1,10 @@
+namespace DebuggerShared.Commands.Export
+{
+    public partial class ExportProgressView
+    {
+        public ExportProgressView()
+        {
+            InitializeComponent();
+        }
+    }
+}
