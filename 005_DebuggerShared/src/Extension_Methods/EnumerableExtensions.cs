@@ -6,6 +6,13 @@ namespace DebuggerShared.Extension_Methods
 {
     public static class EnumerableExtensions
     {
+        /// <summary>The first item of each distinct key, in order.</summary>
+        public static IEnumerable<T> DistinctBy<T, TKey>(this IEnumerable<T> source, Func<T, TKey> keySelector)
+        {
+            var seen = new HashSet<TKey>();
+            return source.Where(item => seen.Add(keySelector(item)));
+        }
+
         public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
         {
             foreach (var item in items)

@@ -13,6 +13,11 @@ namespace DebuggerShared.Extension_Methods
 {
 	public static class IDataValueExtensions
 	{
+		public static DebuggerShared.Visualizer.DebugTypeInfo GetTypeInfo(this IDataValue value)
+		{
+			return TypeFinder.GetTypeInfo(value);
+		}
+
 		[CanBeNull]
 		public static ITypeSymbol GetDeclaredType(this IDataValue value)
 		{
@@ -49,7 +54,7 @@ namespace DebuggerShared.Extension_Methods
 			return classSet != null
 				&& !value.RepresentsType
 				&& !classSet.Is(typeof(string))
-				&& (classSet.GetTypesOfItemsInIEnumerable() != null || classSet.TypeKind == TypeKind.ArrayType);
+				&& (classSet.GetTypesOfItemsInIEnumerable() != null || classSet.TypeKind == TypeKind.Array);
 		}
 
 		public static bool IsEnum(this IDataValue dataValue)
@@ -64,7 +69,7 @@ namespace DebuggerShared.Extension_Methods
 
 		public static IDataValue GetArrayElement(this IDataValue value, IDataValue[] indices)
 		{
-			if (value.GetDeclaredType().TypeKind == TypeKind.ArrayType &&
+			if (value.GetDeclaredType().TypeKind == TypeKind.Array &&
 				indices.Length == 1 &&
 				indices.First().GetDeclaredType().Is(typeof(int)))
 			{

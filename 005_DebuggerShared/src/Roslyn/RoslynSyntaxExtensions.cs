@@ -106,6 +106,19 @@ namespace DebuggerShared.Roslyn
         }
 
         /// <summary>
+        /// Puts newNode in the tree in place of oldNode; returns the new tree and sets newNode to the
+        /// node as that tree holds it.
+        /// </summary>
+        public static SyntaxTree ReplaceNode<TNode>(this SyntaxTree tree, SyntaxNode oldNode, ref TNode newNode) where TNode : SyntaxNode
+        {
+            var annotation = new SyntaxAnnotation();
+            var root = tree.GetRoot().ReplaceNode(oldNode, newNode.WithAdditionalAnnotations(annotation));
+            var newTree = tree.WithRootAndOptions(root, tree.Options);
+            newNode = (TNode)newTree.GetRoot().GetAnnotatedNodes(annotation).First();
+            return newTree;
+        }
+
+        /// <summary>
         /// Puts a rewritten tree in the compilation in place of the one it was made from; returns
         /// the tree as the compilation now holds it.
         /// </summary>

@@ -53,7 +53,7 @@ namespace DebuggerShared.Services
 
         public static IVsEditorAdaptersFactoryService VsEditorAdaptersFactoryService => ComponentModel.GetService<IVsEditorAdaptersFactoryService>();
 
-        public static IVsTextManager VsTextManager => GetService<SVsTextManager, IVsTextManager>();
+        public static IVsTextManager2 VsTextManager => GetService<SVsTextManager, IVsTextManager2>();
 
         public static IVsShell VsShell => GetService<SVsShell, IVsShell>();
 

@@ -31,7 +31,7 @@ namespace DebuggerShared.Visualizer
             {
                 DataTipWindowBase.DebugVisualizerOpen = false;
             }
-            VisualizerShared.DebugController.RecreateBreakStateData(thenParseCode: false);
+            VisualizerShared.DebugController.RecreateBreakStateData(notifyStateChanged: false);
         }
     }
 }

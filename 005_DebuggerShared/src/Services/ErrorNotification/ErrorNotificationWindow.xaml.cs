@@ -114,7 +114,7 @@ namespace DebuggerShared.Services.ErrorNotification {
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e) {
             if (!closeCompleted) {
-                FormFadeOut.Begin();
+                ((System.Windows.Media.Animation.Storyboard)FindResource("FormFadeOut")).Begin();
                 e.Cancel = true;
             }
         }

@@ -9,6 +9,7 @@ using Microsoft.CodeAnalysis.Text;
 using Microsoft.VisualStudio.TextManager.Interop;
 using DebuggerShared.ContextActions;
 using SolvaVex.Infrastructure.Common;
+using SolvaVex.Infrastructure.Common.Services;
 using TextSpan = Microsoft.CodeAnalysis.Text.TextSpan;
 
 namespace DebuggerShared.Visualizer.Controller

@@ -17,7 +17,6 @@ using DebuggerShared.Extension_Methods;
 using DebuggerShared.Helpers;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.Dialogs.Options;
-using DebuggerShared.ActivityLogger.Structure;
 
 namespace DebuggerShared.Visualizer.Dialogs
 {
@@ -25,7 +24,7 @@ namespace DebuggerShared.Visualizer.Dialogs
     /// Immutable pairing of one inline value display mode with the label shown for it, both fixed
     /// in the constructor.
     /// </summary>
-    public class GlanceModeOptionViewModel : Services.ObservableObject
+    public class GlanceModeOptionViewModel : global::DebuggerShared.Services.ObservableObject
     {
         public GlanceModeOptionViewModel(StatementsVisualization.GlanceModeType glanceMode, string display)
         {
@@ -37,7 +36,7 @@ namespace DebuggerShared.Visualizer.Dialogs
         public string Display { get; }
     }
 
-    class LiteOptionsViewModel : Services.ObservableObject
+    class LiteOptionsViewModel : global::DebuggerShared.Services.ObservableObject
     {
         /// <summary>
         /// Persisted settings object; only CopySettings in the OK and Apply handlers writes to it.

@@ -116,7 +116,7 @@ namespace DebuggerShared.Visualizer.Dialogs
             if (decompressedLicense.Contains("3000-01-01T00:00:00.0000000"))
             {
                 SolvaVexMessageBoxWindow.Show(title: "SolvaVex",
-                                            message: GetUpgradeNotice(),
+                                            text: GetUpgradeNotice(),
                                             button: MessageBoxButton.OK);
             }
             else

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using DebuggerShared.Services;
 using DebuggerShared.Services.DebugVisualizers;
 
+using DebuggerShared.Helpers;
+
 namespace DebuggerShared.Visualizer.ExpressionEvaluation
 {
 	public class TextVisualizers

@@ -106,8 +106,8 @@ namespace DebuggerShared.Visualizer.ExpressionEvaluation
             out IDebugExpression2 expr, out string failureReason)
         {
             var debugStackFrame2 = evalFromInnerMostFrame
-                ? CurrentStackFrameFinder.TopMostVsSdkFrame
-                : CurrentStackFrameFinder.CurrentVsSdkFrame;
+                ? DebuggerShared.Package.VisualizerShared.DebugController.CurrentStackFrameFinder.TopMostVsSdkFrame
+                : DebuggerShared.Package.VisualizerShared.DebugController.CurrentStackFrameFinder.CurrentVsSdkFrame;
             
             if (debugStackFrame2 == null)
             {

@@ -235,7 +235,7 @@ namespace DebuggerShared.Visualizer.ExpressionEvaluation
 
         public bool RequiresAllThreadsToRun
         {
-            get { return _propertyInfo.dwAttrib.HasFlag(enum_DBG_ATTRIB_FLAGS.DBG_ATTRIB_VALUE_ERROR_THREAD_SLIP_REQUIRED); }
+            get { return ((enum_DBG_ATTRIB_FLAGS_100)_propertyInfo.dwAttrib).HasFlag(enum_DBG_ATTRIB_FLAGS_100.DBG_ATTRIB_VALUE_ERROR_THREAD_SLIP_REQUIRED); }
         }
 
         public bool HasDataMembers

@@ -148,7 +148,7 @@ namespace DebuggerShared.Visualizer.StatementsVisualization
             }
             catch (Exception e)
             {
-                Services.ErrorNotification.ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI(e.Message, e);
+                global::DebuggerShared.Services.ErrorNotification.ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI(e.Message, e);
                 return null;    
             }
         }

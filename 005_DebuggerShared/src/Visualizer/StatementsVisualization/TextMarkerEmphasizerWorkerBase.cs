@@ -198,7 +198,7 @@ namespace DebuggerShared.Visualizer.StatementsVisualization
             _wpfTextView.Closed -= OnTextViewClosed;
         }
 
-        private void OnCaretPositionChanged(object sender, ContextActions.CaretPositionEventArgs caretPositionEventArgs)
+        private void OnCaretPositionChanged(object sender, global::DebuggerShared.ContextActions.CaretPositionEventArgs caretPositionEventArgs)
         {
             try
             {

@@ -9,6 +9,7 @@ using DebuggerShared.Services.ExceptionInterceptor;
 using DebuggerShared.Services.Exceptions;
 using DebuggerShared.Visualizer;
 using DebuggerShared.Visualizer.Controller;
+using SafeDebuggerShared.Visualizer.Controller;
 using DebuggerShared.Visualizer.Exceptions;
 using DebuggerShared.Visualizer.Suspendables;
 using Microsoft.CodeAnalysis;

@@ -30,7 +30,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition
         public IDataValue CastToConcreteType() { return Other.CastToConcreteType(); }
         public Dictionary<string, IDataValue> SavedCustomExpressions { get { return Other.SavedCustomExpressions; } }
         public bool HasDataMembers { get { return Other.HasDataMembers; } }
-        public SpecializedDataValue SpecializedDataValue { get { return SpecializedDataValue.None; } }
+        public SpecializedDataValue SpecializedDataValue { get { return SpecializedDataValue.Normal; } }
         public IDataValue ChangeDisplayName(string newName) { return Other.ChangeDisplayName(newName); }
         public IEnumerable<string> GetMembersNames() { return Other.GetMembersNames(); }
         #endregion Forwarding Implementation

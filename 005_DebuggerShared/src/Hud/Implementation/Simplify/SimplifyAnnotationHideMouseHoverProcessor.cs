@@ -9,6 +9,7 @@ using DebuggerShared.Hud.Implementation.Precognition.GreenArrowNextLine;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.Controller;
+using SafeDebuggerShared.Visualizer.Controller;
 using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.Text.Formatting;

@@ -1,6 +1,7 @@
 using System.ComponentModel.Composition;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.Controller;
+using SafeDebuggerShared.Visualizer.Controller;
 using DebuggerShared.Visualizer.DataTip_replacement;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.Utilities;

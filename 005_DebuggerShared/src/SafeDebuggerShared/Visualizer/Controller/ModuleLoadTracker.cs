@@ -230,7 +230,7 @@ namespace SafeDebuggerShared.Visualizer.Controller
         {
             var sdkVersion = p.WindowsPhoneSdkVersion;
             // A process without a phone SDK contributes its own module paths.
-            if (sdkVersion == WindowsPhoneSdk.None)
+            if (sdkVersion == WindowsPhoneSdk.Unknown)
                 return p.Modules.Select(m => m.GetModulePath());
 
             System.IO.DirectoryInfo sdkLocation;

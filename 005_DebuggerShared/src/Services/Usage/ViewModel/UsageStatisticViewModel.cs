@@ -25,7 +25,7 @@ namespace DebuggerShared.Services.Usage.ViewModel
         {
             // The noun follows the count. With HitCount 1 a Subject of value stays the lowercase
             // singular value; with 0 or 3 hits it becomes values.
-            get { return _usageStatistic.HitCount == 1 ? _usageStatistic.Subject.Humanize(LetterCasing.LowerCase).Singularize(Plurality.CouldBeEither) : _usageStatistic.Subject.Humanize(LetterCasing.LowerCase).Pluralize(Plurality.CouldBeEither); }
+            get { return _usageStatistic.HitCount == 1 ? _usageStatistic.Subject.Humanize(LetterCasing.LowerCase).Singularize(false) : _usageStatistic.Subject.Humanize(LetterCasing.LowerCase).Pluralize(false); }
         }
 
         //Creating the property because the binding a property inside binding is a binding not resolved in virtualized grid

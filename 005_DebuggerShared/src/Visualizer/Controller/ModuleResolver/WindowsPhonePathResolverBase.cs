@@ -1,5 +1,6 @@
 using System;
 using static SolvaVex.Infrastructure.Common.Consts;
+using static DebuggerShared.Package.VisualizerShared;
 
 namespace DebuggerShared.Visualizer.Controller.ModuleResolver
 {

@@ -20,7 +20,7 @@ namespace DebuggerShared.Visualizer.Controller.ModuleResolver
                 return WindowsPhoneSdk.Unknown;
             }
 
-            var startupProject = DebugController.GetAllPossibleStartupProjects().FirstOrDefault(IsWindowsPhoneProject);
+            var startupProject = Package.VisualizerShared.DebugController.GetAllPossibleStartupProjects().FirstOrDefault(IsWindowsPhoneProject);
             if (startupProject == null)
             {
                 return WindowsPhoneSdk.Unknown;

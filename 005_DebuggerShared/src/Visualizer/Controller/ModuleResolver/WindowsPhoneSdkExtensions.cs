@@ -6,11 +6,11 @@ namespace DebuggerShared.Visualizer.Controller.ModuleResolver
         {
             switch (sdk)
             {
-                case WindowsPhoneSdk.WinSdk80:
+                case WindowsPhoneSdk.Sdk80:
                 case WindowsPhoneSdk.SilverlightSdk80:
                     return "v8.0";
 
-                case WindowsPhoneSdk.WinSdk81:
+                case WindowsPhoneSdk.Sdk81:
                 case WindowsPhoneSdk.SilverlightSdk81:
                     return "v8.1";
 

@@ -75,8 +75,8 @@ namespace DebuggerShared.Visualizer.Dialogs.Options
         /// </summary>
         public HudOptionPreviewViewModel()
         {
-            _invisibleEditorManager = (IVsInvisibleEditorManager)Package.GetGlobalService(typeof(SVsInvisibleEditorManager));
-            var componentModel = (IComponentModel)Package.GetGlobalService(typeof(SComponentModel));
+            _invisibleEditorManager = (IVsInvisibleEditorManager)Microsoft.VisualStudio.Shell.Package.GetGlobalService(typeof(SVsInvisibleEditorManager));
+            var componentModel = (IComponentModel)Microsoft.VisualStudio.Shell.Package.GetGlobalService(typeof(SComponentModel));
 
             _editorAdapter = componentModel.GetService<IVsEditorAdaptersFactoryService>();
             _editorFactoryService = componentModel.GetService<ITextEditorFactoryService>();
@@ -154,7 +154,7 @@ namespace DebuggerShared.Visualizer.Dialogs.Options
 
             // Disabling the host blocks mouse and keyboard input, which keeps the preview
             // read-only for the user.
-            textViewHost.IsEnabled = false;
+            textViewHost.HostControl.IsEnabled = false;
 
             _completeTextViewHost = textViewHost;
         }

@@ -16,6 +16,7 @@ using Microsoft.CodeAnalysis.CSharp.Syntax;
 using SolvaVex.Infrastructure.Common;
 using ProfilingServerShared;
 using SafeDebuggerShared.Helpers;
+using static DebuggerShared.Package.VisualizerShared;
 
 namespace DebuggerShared.Hud.Implementation.Precognition.BooleanPrecognition
 {
@@ -41,7 +42,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.BooleanPrecognition
             }
             catch (Exception e)
             {
-                ErrorNotification.ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI(e.Message, e);
+                global::DebuggerShared.Services.ErrorNotification.ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI(e.Message, e);
             }
         }
 
@@ -67,7 +68,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.BooleanPrecognition
 
         protected virtual BranchingPrecognitionAnalysis CreateAnalysis(SyntaxNode expressionBeingVisualized, IList<ExpressionWithValue> values)
         {
-            return new DotNet_Extensions.SwitchOnType<SyntaxNode, BranchingPrecognitionAnalysis>(expressionBeingVisualized)
+            return new Extension_Methods.DotNet_Extensions.SwitchOnType<SyntaxNode, BranchingPrecognitionAnalysis>(expressionBeingVisualized)
                 .Case<CatchFilterClauseSyntax>(n => CreateAnalysis(n, GetValueForNode(values, n.FilterExpression)))
                 .Case<IfStatementSyntax>(n => CreateAnalysis(n, GetValueForNode(values, n.Condition)))
                 .Case<SwitchStatementSyntax>(n => CreateAnalysis(n, GetValueForNode(values, n.Expression)))
@@ -186,7 +187,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.BooleanPrecognition
 
         private static SyntaxToken? GetCloseBraceToken(SyntaxNode block)
         {
-            return new DotNet_Extensions.SwitchOnType<SyntaxNode, SyntaxToken?>(block)
+            return new Extension_Methods.DotNet_Extensions.SwitchOnType<SyntaxNode, SyntaxToken?>(block)
                 .Case<BlockSyntax>(n => n.CloseBraceToken)
                 .Case<SwitchSectionSyntax>(n => ((SwitchStatementSyntax) n.Parent).CloseBraceToken)
                 .Default(_ => null);

@@ -21,6 +21,7 @@ using DebuggerShared.Visualizer.ExpressionEvaluation;
 using DebuggerShared.Visualizer.Factory;
 using ProfilingServerShared;
 using SafeDebuggerShared.Visualizer.Controller;
+using DebuggerShared.Visualizer.Foresee;
 
 namespace DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel
 {
@@ -96,7 +97,7 @@ namespace DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionMode
         /// again synchronously, and the result is stored as an already-completed task so
         /// EvaluateOnIdle will reuse it.
         /// </summary>
-        public IDataValue EvaluateNow(string expression, bool evalFromInnerMostFrame, uint? timeoutMilliseconds = null)
+        public IDataValue EvaluateNow(string expression, bool evalFromInnerMostFrame = false, uint? timeoutMilliseconds = null)
         {            
             if (_taskEntries.ContainsKey(expression) && _taskEntries[expression].Task.Status == TaskStatus.RanToCompletion)
             {
