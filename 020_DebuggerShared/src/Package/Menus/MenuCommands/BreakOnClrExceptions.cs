@@ -129,7 +129,7 @@ namespace DebuggerShared.Package.Menus.MenuCommands
 
         private void UpdateBreakOnExceptionsCommandsState()
         {
-            if (_breakOnExceptionsEngine.BreakManager.CurrentState == ExceptionBreakState.All)
+            if (_breakOnExceptionsEngine.BreakManager.CurrentState == ExceptionBreakState.BreakOnAll)
             {
                 _menuCommandBreakOnExceptions.Visible = true;
                 _menuCommandBreakOnExceptionsSome.Visible = false;
@@ -139,7 +139,7 @@ namespace DebuggerShared.Package.Menus.MenuCommands
                 _menuCommandBreakOnExceptionsSome.Enabled = false;
                 _menuCommandBreakOnExceptionsNone.Enabled = false;
             }
-            else if (_breakOnExceptionsEngine.BreakManager.CurrentState == ExceptionBreakState.None)
+            else if (_breakOnExceptionsEngine.BreakManager.CurrentState == ExceptionBreakState.BreakOnNone)
             {
                 _menuCommandBreakOnExceptions.Visible = false;
                 _menuCommandBreakOnExceptionsSome.Visible = false;
