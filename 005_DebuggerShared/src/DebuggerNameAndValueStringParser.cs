@@ -11,7 +11,7 @@ namespace DebuggerShared
     {
         private static readonly Regex CollectionIndexRegex = new Regex(@"^\[\s*\d+(\s*,\s*\d+)*\s*\]$", RegexOptions.Compiled);
 
-        public static bool IsCollectionIndex(string name)
+        public static bool IsCollectionIndex(this string name)
         {
             return name != null && CollectionIndexRegex.IsMatch(name);
         }

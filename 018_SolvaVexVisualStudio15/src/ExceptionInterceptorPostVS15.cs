@@ -44,7 +44,7 @@ namespace SolvaVex.VisualStudio15
             VisualStudioEvents.DebuggerModeChanged += VisualStudioEventsOnDebuggerModeChanged;
         }
 
-        private void VisualStudioEventsOnDebuggerModeChanged(object sender, DebuggerShared.Services.EventArgs.DebugModeChangedEventArgs debugModeChangedEventArgs)
+        private void VisualStudioEventsOnDebuggerModeChanged(object sender, global::DebuggerShared.Services.EventArgs.DebugModeChangedEventArgs debugModeChangedEventArgs)
         {
             if (debugModeChangedEventArgs.NewMode == dbgDebugMode.dbgDesignMode || debugModeChangedEventArgs.NewMode == dbgDebugMode.dbgRunMode)
             {

@@ -119,7 +119,17 @@ namespace Aga.Controls.Tree
 
     public class TreeListItem : ListViewItem
     {
+        public static readonly DependencyProperty IsLastItemToBeHoveredOverProperty = DependencyProperty.Register(
+            nameof(IsLastItemToBeHoveredOver), typeof(bool), typeof(TreeListItem), new PropertyMetadata(false));
+
         public TreeNode Node => DataContext as TreeNode;
+
+        /// <summary>Set on the row the mouse entered last, so a style can keep showing its buttons.</summary>
+        public bool IsLastItemToBeHoveredOver
+        {
+            get { return (bool)GetValue(IsLastItemToBeHoveredOverProperty); }
+            set { SetValue(IsLastItemToBeHoveredOverProperty, value); }
+        }
     }
 
     public class TreeList : ListView

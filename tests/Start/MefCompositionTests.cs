@@ -40,7 +40,7 @@ namespace Tests.Start
                 var types = assemblies.SelectMany(LoadableTypes).ToList();
 
                 var exports = new HashSet<string>(types.SelectMany(ExportedContracts));
-                var ownImports = (from part in types.Where(t => t.IsClass && !t.IsAbstract && ExportedContracts(t).Any())
+                var ownImports = (from part in types.Where(t => t.IsClass && !t.IsAbstract && ExportedContracts(t).Any() && !Attributes(t, "PartNotDiscoverableAttribute").Any())
                                   from import in ImportedContracts(part)
                                   where ownNames.Contains(import.Assembly.GetName().Name)
                                   select new { Part = part.FullName, Contract = Name(import) }).ToList();

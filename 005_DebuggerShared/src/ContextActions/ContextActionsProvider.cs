@@ -22,6 +22,12 @@ namespace DebuggerShared.ContextActions
             return _menuItemBuilders.Select(b => b.Build(context)).Where(m => m.Visibility == Visibility.Visible);
         }
 
+        /// <summary>Only a context that was made (not null) gets a margin item.</summary>
+        protected bool ValidateContext(TContext context)
+        {
+            return context != null;
+        }
+
         protected MarginItem CreateMarginItem(TContext context, int priority, int lineNumber, string documentFullPath, string iconUri, VisualStudioMode visualStudioMode = VisualStudioMode.All)
         {
             return new MarginItem(GetMenuItems(context))

@@ -1,5 +1,6 @@
 /*
- * Bit flags that combine: Design is 1, Run 2, Break 4, so All is 7.
+ * Bit flags that combine: Design is 1, Run 2, Break 4, so All is 7; DebugFocus is Design and Break
+ * (not while the program runs).
  */
 using System;
 
@@ -12,6 +13,7 @@ namespace DebuggerShared.ContextActions
         Design  = 0x1,
         Run     = 0x2,
         Break   = 0x4,
-        All     = Design | Run | Break
+        All     = Design | Run | Break,
+        DebugFocus = Design | Break
     }
 }

@@ -14,5 +14,26 @@ namespace DebuggerShared.Extension_Methods
         {
             return VisualStudioServices.Dte.Solution?.FindProjectItem(codeFilePath)?.ContainingProject;
         }
+
+        /// <summary>
+        /// The value of the property in the project's active configuration (e.g. "DefineConstants"),
+        /// or null when the project has no such configuration property.
+        /// </summary>
+        [CanBeNull]
+        public static string TryReadActiveConfigurationProperty(this Project project, string propertyName)
+        {
+            try
+            {
+                return project.ConfigurationManager?.ActiveConfiguration?.Properties?.Item(propertyName)?.Value as string;
+            }
+            catch (System.ArgumentException)
+            {
+                return null;
+            }
+            catch (System.Runtime.InteropServices.COMException)
+            {
+                return null;
+            }
+        }
     }
 }

@@ -13,11 +13,39 @@ namespace DebuggerShared.Extension_Methods
             return source.Where(item => seen.Add(keySelector(item)));
         }
 
+        /// <summary>The groups flattened in order, with a separator between each two groups.</summary>
+        public static IEnumerable<T> Join<T>(this IEnumerable<IEnumerable<T>> groups, Func<T> separator)
+        {
+            var first = true;
+            foreach (var group in groups)
+            {
+                if (!first)
+                {
+                    yield return separator();
+                }
+                first = false;
+                foreach (var item in group)
+                {
+                    yield return item;
+                }
+            }
+        }
+
         public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
         {
             foreach (var item in items)
             {
                 action(item);
+            }
+        }
+
+        /// <summary>Each item with its index, counted from 0.</summary>
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T, int> action)
+        {
+            var index = 0;
+            foreach (var item in items)
+            {
+                action(item, index++);
             }
         }
 
@@ -39,6 +67,19 @@ namespace DebuggerShared.Extension_Methods
         public static IEnumerable<T> Yield<T>(this T item)
         {
             yield return item;
+        }
+
+        /// <summary>The item, then the rest.</summary>
+        public static IEnumerable<T> Concat<T>(this T head, IEnumerable<T> tail)
+        {
+            return Enumerable.Concat(head.Yield(), tail);
+        }
+
+        /// <summary>The first item with the greatest key.</summary>
+        public static T MaxBy<T, TKey>(this IEnumerable<T> items, Func<T, TKey> keySelector)
+        {
+            var comparer = Comparer<TKey>.Default;
+            return items.Aggregate((best, item) => comparer.Compare(keySelector(item), keySelector(best)) > 0 ? item : best);
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 using System;
 
-namespace DebuggerShared.Extension_Methods
+namespace SolvaVex.Infrastructure.Common.Extensions
 {
     public static class StringSearchExtensions
     {

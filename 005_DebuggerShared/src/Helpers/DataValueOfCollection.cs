@@ -82,7 +82,7 @@ namespace DebuggerShared.Helpers
 
 		public bool RepresentsType { get { return false; } }
 
-		public SpecializedDataValue SpecializedDataValue { get { return SpecializedDataValue.None; } }
+		public SpecializedDataValue SpecializedDataValue { get { return SpecializedDataValue.Normal; } }
 
 		public override string ToString()
 		{

@@ -12,6 +12,7 @@ namespace DebuggerShared.Helpers
         StaticMembers,
         RawView,
         ResultsView,
-        DynamicView
+        DynamicView,
+        NonPublicCollectionMembers
     }
 }

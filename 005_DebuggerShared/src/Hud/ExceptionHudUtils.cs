@@ -3,6 +3,7 @@ using DebuggerShared.Hud.Implementation.Precognition.BooleanPrecognition;
 using Microsoft.CodeAnalysis;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
+using SolvaVex.Infrastructure.Common.Services;
 
 namespace DebuggerShared.Hud
 {
@@ -12,7 +13,7 @@ namespace DebuggerShared.Hud
         {
             var dte2 = VisualStudioServices.Dte;
 
-            TextSelection selection = ((TextDocument)dte2.ActiveDocument.Object("")).Selection;
+            TextSelection selection = ((EnvDTE.TextDocument)dte2.ActiveDocument.Object("")).Selection;
 
             DebuggerPosition nextStatementlocation = (DebuggerPosition)BranchingPrecognitionAnalyzer.FindNextStatementAfter(node).GetLocation().GetLineSpan().StartLinePosition;
             selection.MoveTo(nextStatementlocation.Line, nextStatementlocation.Column, false);

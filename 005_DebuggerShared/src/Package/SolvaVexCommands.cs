@@ -26,7 +26,7 @@ namespace DebuggerShared.Package
             return _elvirioCommands.First(command => command.ID == elvirioCommandId);
         }
 
-        public static bool IsSolvaVexCommand(Command command)
+        public static bool IsSolvaVexCommand(this Command command)
         {
             return new Guid(command.Guid) == GuidList.guidVisualizerCmdSet;
         }

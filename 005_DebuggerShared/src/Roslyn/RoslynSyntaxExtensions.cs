@@ -91,6 +91,14 @@ namespace DebuggerShared.Roslyn
             return node != null && kinds.Contains(node.Kind());
         }
 
+        /// <summary>
+        /// The node, as the given kind of node; null for a token or a node of another kind.
+        /// </summary>
+        public static T AsNode<T>(this SyntaxNodeOrToken nodeOrToken) where T : SyntaxNode
+        {
+            return nodeOrToken.AsNode() as T;
+        }
+
         public static SyntaxNodeOrToken ToSyntaxNodeOrToken(this SyntaxNode node)
         {
             return node;
@@ -165,6 +173,15 @@ namespace DebuggerShared.Roslyn
         public static SyntaxNode GetMostNestedExecutableContext(this SyntaxNode root, int position)
         {
             return root.DescendantAndSelfAtLocation(position).LastOrDefault(n => n.IsExecutableContext());
+        }
+
+        /// <summary>
+        /// As GetMostNestedExecutableContext, past any lambda or anonymous method: the member or local
+        /// function that has a declared symbol.
+        /// </summary>
+        public static SyntaxNode GetMostNestedNonAnonymousExecutableContext(this SyntaxNode root, int position)
+        {
+            return root.DescendantAndSelfAtLocation(position).LastOrDefault(n => n.IsExecutableContext() && !n.IsAnonymousMethod());
         }
 
         public static SpecialType[] ToListTo(this SpecialType first, SpecialType last)

@@ -39,7 +39,7 @@ namespace DebuggerShared.Services
 
         private void ViewModelOnClosed(bool? result)
         {
-            NativeMethods.SetActiveWindow(new IntPtr(VisualStudioServices.Dte.MainWindow.HWnd));
+            NativeMethods.SetActiveWindow(VisualStudioServices.Dte.MainWindow.HWnd);
             _host.Closing -= HostOnClosing;
             _viewModel.Closed -= ViewModelOnClosed;
             _host.Close();

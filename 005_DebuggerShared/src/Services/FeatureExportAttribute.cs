@@ -13,7 +13,7 @@ namespace DebuggerShared.Services
     [MetadataAttribute]
     public class FeatureExportAttribute : ExportAttribute, IFeatureMetaData
     {
-        public FeatureExportAttribute(Type contractType, bool liteVersion) : base(contractType)
+        public FeatureExportAttribute(Type contractType, bool liteVersion = false) : base(contractType)
         {
             LiteVersion = liteVersion;
         }

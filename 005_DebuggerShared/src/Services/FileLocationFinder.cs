@@ -11,6 +11,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.Linq;
 using DebuggerShared.Roslyn;
+using Microsoft.CodeAnalysis.CSharp;
 using DebuggerShared.Services.ErrorNotification;
 using SolvaVex.Infrastructure.Common;
 

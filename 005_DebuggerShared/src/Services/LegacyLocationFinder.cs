@@ -10,7 +10,7 @@ namespace DebuggerShared.Services
     [Obsolete("Not supported on vs 2015, Use FileLocationFinder implementation instead")]
     static class LegacyLocationFinder
     {
-        public static bool TryGetSourceLocation(string memberName, out string fileName, out uint line, uint sreachOptions)
+        public static bool TryGetSourceLocation(string memberName, out string fileName, out uint line, uint sreachOptions = 2)
         {
             IVsSimpleObjectList2 resultList;
             if (TryFindSymbol(memberName, out resultList, _LIB_LISTTYPE.LLT_MEMBERS, sreachOptions))
@@ -69,7 +69,7 @@ namespace DebuggerShared.Services
             {
                 new VSOBSEARCHCRITERIA2
                 {
-                    eSrchType = VSOBSEARCHTYPE.SO_ENTIREPHRASE,
+                    eSrchType = VSOBSEARCHTYPE.SO_ENTIREWORD,
                     grfOptions = sreachOptions,
                     szName = typeOrMemberName
                 }

@@ -11,6 +11,7 @@ using DataValueSharedInterfaces;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer;
+using DebuggerShared.Helpers;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
@@ -39,7 +40,7 @@ namespace DebuggerShared.Services {
 
         public ISymbol FindSymbolByDataValue(ProfilingServerShared.IDataValue dataValue) {
             // Values whose display name is classified as a special member are never looked up.
-            if (DebugNodeClassifier.GetSpecialMemberType(dataValue.DisplayName) != SpecialMemberType.None) {
+            if (DebugNodeClassifier.GetSpecialMemberType(dataValue.DisplayName) != SpecialNodeType.NotSpecial) {
                 return null;
             }
             return FindSymbol(dataValue.InternalName);
@@ -61,7 +62,7 @@ namespace DebuggerShared.Services {
             // Speculative binding treats the expression as if it were written at the break
             // position, so locals and members in scope there resolve. Symbol is null when binding
             // fails or is ambiguous, and candidate symbols are not returned.
-            return semanticModel.GetSpeculativeSymbolInfo(parseData.DebuggerPostion, expExression).Symbol;
+            return semanticModel.GetSpeculativeSymbolInfo(parseData.DebuggerPostion, expExression, SpeculativeBindingOption.BindAsExpression).Symbol;
         }
     }
 }

@@ -30,7 +30,7 @@ namespace DebuggerShared.Services
 
         private void FireOnMatch()
         {
-            OnMatch?.Invoke(this, EventArgs.Empty);
+            OnMatch?.Invoke(this, System.EventArgs.Empty);
         }
 
         private class VSSelectionEventListener : IVsSelectionEvents, IDisposable

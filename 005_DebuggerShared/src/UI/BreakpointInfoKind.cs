@@ -12,6 +12,7 @@ namespace DebuggerShared.UI
         Trace = 0x02,
         Setter = 0x04,
         Skip = 0x08,
-        AbortSkip = 0x10
+        AbortSkip = 0x10,
+        UserCode = 0x20
     }
 }

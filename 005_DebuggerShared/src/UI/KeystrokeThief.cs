@@ -19,6 +19,11 @@ namespace SolvaVex.Infrastructure.Common.UI
             _manager = manager;
         }
 
+        /// <summary>
+        /// Between StartStealing and StopStealing.
+        /// </summary>
+        public bool IsStealing => _componentId != 0;
+
         public void StartStealing()
         {
             if (_componentId == 0)

@@ -25,6 +25,17 @@ namespace DebuggerShared.UI
             base.OnActivated(e);
         }
 
+        protected override void OnContentRendered(EventArgs e)
+        {
+            base.OnContentRendered(e);
+            AfterShow();
+        }
+
+        // Called once the shown window has rendered its content.
+        protected virtual void AfterShow()
+        {
+        }
+
         protected override void OnClosed(EventArgs e)
         {
             _keystrokeThief.StopStealing();

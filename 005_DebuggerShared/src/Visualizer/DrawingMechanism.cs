@@ -10,6 +10,7 @@ using DebuggerShared.Extension_Methods;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Services.EventArgs;
+using SolvaVex.Infrastructure.Common.Services;
 
 namespace DebuggerShared.Visualizer
 {

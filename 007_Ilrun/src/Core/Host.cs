@@ -477,6 +477,10 @@ namespace Ilrun
 
         public virtual Slot GetSlotForRuntimeMethodHandle(MethodBase method)
         {
+            if (m_host.IsClrNativeCompilation())
+            {
+                return m_host.GetClrNcHostService().GetSlotForRuntimeMethodHandle(m_host, method);
+            }
             return new RuntimeHandleSlot(m_host, method, m_host.TypeUniverse.GetKnownType(KnownType.System_RuntimeMethodHandle));
         }
 

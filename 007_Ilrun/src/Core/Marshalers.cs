@@ -229,6 +229,16 @@ namespace Ilrun
         {
             m_host = host;
             HookManager.AddDefaultHooks(m_hooks);
+
+            // A natively compiled program calls its runtime's exports where the CLR has FCalls: the host hooks them.
+            var defaultHost = host as DefaultHost;
+            if (defaultHost != null && defaultHost.IsClrNativeCompilation())
+            {
+                foreach (MethodHookDescriptor descriptor in defaultHost.GetClrNcHostService().GetHostMethodHooks(host.TypeUniverse))
+                {
+                    m_hooks[new HookKey(descriptor.TypeName, descriptor.MethodName)] = new MethodHookDelegate(descriptor.Hook);
+                }
+            }
         }
 
         internal MethodHookDelegate TryGetHook(MethodBase method, CallArgs args)

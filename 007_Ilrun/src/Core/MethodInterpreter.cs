@@ -928,48 +928,7 @@ namespace Ilrun
 
         private void ExecuteNewObj(MethodBase constructor)
         {
-            Slot[] args = PopArguments(constructor);
-            Type type = constructor.DeclaringType;
-            var host = (DefaultHost)m_vm.Host;
-
-            // The host builds objects of its own types through their public constructors; objects of other
-            // types, and those a non-public constructor builds, are the interpreter's.
-            if (Utility.IsDelegateType(type)
-                || (host.IsHostExecuted(type) && !type.IsArray && constructor.IsPublic && !Utility.IsNullableType(type) && DefaultHost.CanPassToHost(constructor, new CallArgs(null, args))))
-            {
-                Slot created = m_vm.CallFromInterpreter(constructor, new CallArgs(null, args), false);
-                if (created == null)
-                {
-                    throw new InterpreterExecutionException("Constructor of " + type + " created no object");
-                }
-                Push(created);
-                return;
-            }
-
-            if (type.IsArray)
-            {
-                var lengths = new int[args.Length];
-                for (int i = 0; i < args.Length; i++)
-                {
-                    lengths[i] = SlotDecoder.GetAsInt32(args[i]);
-                }
-                Push(Factory.CreateArray(type.GetElementType(), lengths, null));
-                return;
-            }
-
-            host.StaticFields.EnsureStaticCtorRun(type, false, m_vm);
-            Slot obj = m_vm.DirectAllocateObject(type);
-            if (type.IsValueType)
-            {
-                var address = new TemporaryAddressSlot(obj);
-                m_vm.CallFromInterpreter(constructor, new CallArgs(address, args), false);
-                Push(address.LoadIndirect());
-            }
-            else
-            {
-                m_vm.CallFromInterpreter(constructor, new CallArgs(obj, args), false);
-                Push(obj);
-            }
+            Push(m_vm.NewObject(constructor, PopArguments(constructor)));
         }
     }
 }

@@ -41,7 +41,14 @@ namespace Ilrun
 
         public override IObjectLayout GetObjectLayout()
         {
-            return m_layout ?? (m_layout = new DefaultObjectLayout(GetTypeX()));
+            if (m_layout == null)
+            {
+                var host = Host as DefaultHost;
+                m_layout = host != null && host.IsClrNativeCompilation()
+                    ? host.GetClrNcHostService().GetObjectLayout(GetTypeX())
+                    : new DefaultObjectLayout(GetTypeX());
+            }
+            return m_layout;
         }
 
         public override IObjectLayout GetArrayElementLayout()
@@ -855,7 +862,10 @@ namespace Ilrun
             : base(host)
         {
             m_target = target;
-            m_method = ((DefaultSlot)method).GetMethodWorker();
+            var defaultHost = host as DefaultHost;
+            m_method = defaultHost != null && defaultHost.IsClrNativeCompilation() && !(method is RuntimeHandleSlot)
+                ? defaultHost.GetClrNcHostService().TryResolveFunctionPointerDestination(method)
+                : ((DefaultSlot)method).GetMethodWorker();
             m_type = delegateType;
         }
 

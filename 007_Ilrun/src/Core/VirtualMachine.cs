@@ -331,9 +331,7 @@ namespace Ilrun
             {
                 if (method.IsConstructor && !method.IsStatic && args.This == null)
                 {
-                    args.This = DirectAllocateObject(method.DeclaringType);
-                    Call(method, args, false, true);
-                    return args.This;
+                    return NewObject(method, args.Args);
                 }
                 return Call(method, args, fVirtual, true);
             }
@@ -410,6 +408,52 @@ namespace Ilrun
         public Slot DirectAllocateObject(Type type)
         {
             return SlotFactory.CreateObject(type);
+        }
+
+        /// <summary>
+        /// Runs a constructor as newobj does: the object it builds (or the host builds) is the result.
+        /// </summary>
+        internal Slot NewObject(MethodBase constructor, Slot[] args)
+        {
+            Type type = constructor.DeclaringType;
+            var host = (DefaultHost)m_host;
+
+            // The host builds objects of its own types through their public constructors; objects of other
+            // types, and those a non-public constructor builds, are the interpreter's.
+            if (Utility.IsDelegateType(type)
+                || (host.IsHostExecuted(type) && !type.IsArray && constructor.IsPublic && !Utility.IsNullableType(type) && DefaultHost.CanPassToHost(constructor, new CallArgs(null, args))))
+            {
+                Slot created = CallFromInterpreter(constructor, new CallArgs(null, args), false);
+                if (created == null)
+                {
+                    throw new InterpreterExecutionException("Constructor of " + type + " created no object");
+                }
+                return created;
+            }
+
+            if (type.IsArray)
+            {
+                var lengths = new int[args.Length];
+                for (int i = 0; i < args.Length; i++)
+                {
+                    lengths[i] = SlotDecoder.GetAsInt32(args[i]);
+                }
+                return SlotFactory.CreateArray(type.GetElementType(), lengths, null);
+            }
+
+            host.StaticFields.EnsureStaticCtorRun(type, false, this);
+            Slot obj = DirectAllocateObject(type);
+            if (type.IsValueType)
+            {
+                var address = new TemporaryAddressSlot(obj);
+                CallFromInterpreter(constructor, new CallArgs(address, args), false);
+                return address.LoadIndirect();
+            }
+            else
+            {
+                CallFromInterpreter(constructor, new CallArgs(obj, args), false);
+                return obj;
+            }
         }
 
         public Slot TryAutoMarshal(Slot value, Type expected)

@@ -21,7 +21,7 @@ using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Services;
 using Microsoft.VisualStudio.TextManager.Interop;
 using SafeDebuggerShared.Visualizer.Controller;
-using ISymbolExtensions = Microsoft.CodeAnalysis.Shared.Extensions.ISymbolExtensions;
+using TextSpan = Microsoft.CodeAnalysis.Text.TextSpan;
 using VariableDeclaratorSyntax = Microsoft.CodeAnalysis.CSharp.Syntax.VariableDeclaratorSyntax;
 
 namespace DebuggerShared.ContextActions
@@ -191,13 +191,13 @@ namespace DebuggerShared.ContextActions
                         if (node is VariableDeclaratorSyntax declarator)
                         {
                             data.SymbolUnderCaret = data.SemanticModel.GetDeclaredSymbol(declarator);
-                            data.SymbolTypeUnderCaret = ISymbolExtensions.GetTypeSymbol(data.SymbolUnderCaret);
+                            data.SymbolTypeUnderCaret = data.SymbolUnderCaret.GetTypeSymbol();
                         }
 
                         if (node is ParameterSyntax param)
                         {
                             data.SymbolUnderCaret = data.SemanticModel.GetDeclaredSymbol(param);
-                            data.SymbolTypeUnderCaret = ISymbolExtensions.GetTypeSymbol((ISymbol) data.SymbolUnderCaret);
+                            data.SymbolTypeUnderCaret = ((ISymbol) data.SymbolUnderCaret).GetTypeSymbol();
                         }
 
                     }

@@ -26,12 +26,14 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues;
+using DebuggerShared.Hud;
 using DebuggerShared.Hud.Implementation.Precognition;
 using DebuggerShared.Hud.Implementation.Precognition.BooleanPrecognition;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Search;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
+using DebuggerShared.Services.EventArgs;
 using DebuggerShared.Themes;
 using DebuggerShared.UI.CodeEditor;
 using DebuggerShared.Visualizer.ContextActions;
@@ -1356,21 +1358,21 @@ namespace DebuggerShared.Search
 
         /// <summary>
         /// Every popup opens below the input border. The suggestion list is placed with
-        /// HorizontalPlacement.Right, the hint and error popups with HorizontalPlacement.Middle.
+        /// HorizontalPlacement.Right, the hint and error popups with HorizontalPlacement.Center.
         /// </summary>
         private void SetCustomPlacementCallbacks()
         {
             NoResultsFoundPopup.CustomPopupPlacementCallback += (Size popupSize, Size targetSize, Point offset)
-                => OnCustomPopupPlacement(popupSize, targetSize, offset, HorizontalPlacement.Middle);
+                => OnCustomPopupPlacement(popupSize, targetSize, offset, HorizontalPlacement.Center);
 
             SearchOnlyFieldsAndAutoPropsInfoPopup.CustomPopupPlacementCallback += (Size popupSize, Size targetSize, Point offset)
-                => OnCustomPopupPlacement(popupSize, targetSize, offset, HorizontalPlacement.Middle);
+                => OnCustomPopupPlacement(popupSize, targetSize, offset, HorizontalPlacement.Center);
 
             ConditionalSearchExplanationPopup.CustomPopupPlacementCallback += (Size popupSize, Size targetSize, Point offset)
-                => OnCustomPopupPlacement(popupSize, targetSize, offset, HorizontalPlacement.Middle);
+                => OnCustomPopupPlacement(popupSize, targetSize, offset, HorizontalPlacement.Center);
 
             ConditionalSearchErrorPopup.CustomPopupPlacementCallback += (Size popupSize, Size targetSize, Point offset)
-                => OnCustomPopupPlacement(popupSize, targetSize, offset, HorizontalPlacement.Middle);
+                => OnCustomPopupPlacement(popupSize, targetSize, offset, HorizontalPlacement.Center);
 
             AutoSuggestPopup.CustomPopupPlacementCallback += (Size popupSize, Size targetSize, Point offset)
                 => OnCustomPopupPlacement(popupSize, targetSize, offset, HorizontalPlacement.Right);

@@ -387,7 +387,7 @@ private bool EnterSerializationMode(int deepLevel, bool serializeOnlyFieldsAndPr
             }
 
             var splittedLocation = location.Split(',');
-            var parent = _watchTree.Root;
+            WatchTreeNode parent = _watchTree.Root;
 
             foreach (var index in splittedLocation.Take(splittedLocation.Length - 1).Skip(1))
             {
@@ -462,7 +462,7 @@ private bool EnterSerializationMode(int deepLevel, bool serializeOnlyFieldsAndPr
                         }
 
                         var splittedLocation = location.Split(',');
-                        var parent = _watchTree.Root;
+                        WatchTreeNode parent = _watchTree.Root;
                         var showItem = false;
 
                         for (int i = 1; i < splittedLocation.Length; i++)

@@ -47,6 +47,22 @@ namespace DebuggerShared.Services
         public event EventHandler<BreakpointDeletedEventArgs<TBreakpointInfo>> Deleted;
         public event EventHandler<BreakpointLocationChangedEventArgs> LocationChanged;
 
+        protected BreakpointsManagerBase(string tag, BreakpointsService service, BreakpointOnPropertyHelper helper, IRoslynServices roslynServices)
+        {
+            Tag = tag;
+            Service = service;
+            Helper = helper;
+            _roslynServices = roslynServices;
+            _breakpoints = new Dictionary<BreakpointIdentifier, TBreakpointInfo>();
+            foreach (var bp in service.GetBreakpointsForSubscriber(this))
+            {
+                _breakpoints[bp.Identifier] = BuildInfo(bp);
+            }
+            service.Subscribe(this);
+            _debuggerEvents = VisualStudioServices.Dte.Events.DebuggerEvents;
+            _debuggerEvents.OnEnterBreakMode += DeleteRedundantSetterBreakpoint;
+        }
+
         public TBreakpointInfo FindBreakpoint(FileLocation fileLocation)
         {
             return Items.FirstOrDefault(bp => bp.ActualLocation != null && bp.ActualLocation.Equals(fileLocation));
@@ -81,7 +97,7 @@ namespace DebuggerShared.Services
                 return false;
             }
 
-            if (addParameters.BreakpointTargetType == BreakpointTargetType.DataValue)
+            if (addParameters.BreakpointTargetType == BreakpointTargetType.SpecificInstance)
             {
                 var newInfo = Helper.GetAdditionalInfoFromDebugValue<T>(d, false);
                 // For an existing breakpoint targeting an object, we need to know whether it can have an object id and if it does - 
@@ -136,11 +152,11 @@ namespace DebuggerShared.Services
                 Conditions.Add($"({condition})");
             }
 
-            if (additionalData.BreakpointKind.HasFlag(BreakpointInfoKind.BreakOnSetProperty))
+            if (additionalData.BreakpointKind.HasFlag(BreakpointInfoKind.Setter))
             {
                 var addInfo = (SetterBreakpointAdditionalData)additionalData;
 
-                if (addInfo.BreakpointTargetType == BreakpointTargetType.DataValue)
+                if (addInfo.BreakpointTargetType == BreakpointTargetType.SpecificInstance)
                 {
                     if (!addInfo.CanHaveObjectId)
                     {
@@ -190,7 +206,7 @@ namespace DebuggerShared.Services
         {
             // Temporal safety measure to make sure the "normal" set+property breakpoints don't fly.
             foreach (var redundantBreakpoint in _breakpoints.Values
-                .Where(bp => bp.AdditionalData.BreakpointKind.HasFlag(BreakpointInfoKind.BreakOnSetProperty))
+                .Where(bp => bp.AdditionalData.BreakpointKind.HasFlag(BreakpointInfoKind.Setter))
                 .Where(bp => !SetterBreakpointPropertyStillExists(bp)).ToList())
             {
                 DeleteBreakpoint(redundantBreakpoint);

@@ -54,7 +54,7 @@ namespace DebuggerShared.Services
             {
                 starredItemsUniqueIDs.Add(expression.GetStarID());
                 // Only starring is tracked in telemetry; unstarring is not.
-                CompositeTelemetryService.Instance.TrackAction(TelemetryAction.Star);
+                CompositeTelemetryService.Instance.TrackAction(TelemetryAction.FeatureStar);
 
             }
             else

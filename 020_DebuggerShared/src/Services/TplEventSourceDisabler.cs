@@ -37,7 +37,7 @@ namespace DebuggerShared.Services
         {
             // Without an attached debugger no listener is created and the source is left as it
             // was.
-            if (Debugger.IsAttached)
+            if (System.Diagnostics.Debugger.IsAttached)
                 this._listener  = new TplEventSourceEventListener();
         }
 

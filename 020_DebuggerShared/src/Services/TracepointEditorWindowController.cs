@@ -55,8 +55,8 @@ namespace DebuggerShared.Services
 				CanHaveObjectId = true,
 				ObjectId = null,
 				FullyQualifiedClassName = propertySymbol.ContainingType.ToDisplayString(SymbolDisplayFormat.CSharpErrorMessageFormat),
-				BreakpointKind = BreakpointInfoKind.Tracepoint | BreakpointInfoKind.AddedSetter,
-				BreakpointTargetType = BreakpointTargetType.OnProperty
+				BreakpointKind = BreakpointInfoKind.Trace | BreakpointInfoKind.Setter,
+				BreakpointTargetType = BreakpointTargetType.AnyInstance
 			};
 			AddTracepoint(location, tracepointInfo, CreateDefaultMessage(tracepointInfo.PropertyName), true);
 		}
@@ -81,7 +81,7 @@ namespace DebuggerShared.Services
 
 			var location = new FunctionBreakpointLocation(Helper.GetPropertySetterMethodName(debugValue), 1, 1);
 			var tracepointInfo = Helper.GetAdditionalInfoFromDebugValue<TracepointAdditionalData>(debugValue, true);
-			tracepointInfo.BreakpointKind |= BreakpointInfoKind.AddedSetter;
+			tracepointInfo.BreakpointKind |= BreakpointInfoKind.Setter;
 			var message = useDefaultMessage ? CreateDefaultMessage(tracepointInfo.PropertyName) : String.Empty;
 			AddTracepoint(location, tracepointInfo, message, isNewlyCreated);
 		}
@@ -135,7 +135,7 @@ namespace DebuggerShared.Services
 			var additionalData = CurrentlyEditedBreakpoint.AdditionalData as TracepointAdditionalData;
 			if (additionalData != null)
 			{
-				if (additionalData.BreakpointKind.Equals(BreakpointInfoKind.AddedSetter))
+				if (additionalData.BreakpointKind.Equals(BreakpointInfoKind.Setter))
 				{
 					return false;
 				}

@@ -276,7 +276,7 @@ namespace DebuggerShared.UI
             var DebuggerInternal = VisualStudioServices.DebuggerInternal;
             // A value of 1 means Just My Code is on. Any other value returns true at once, with no
             // prompt.
-            if (DebuggerInternal.GetDebuggerOption(Services.Debugger.DEBUGGER_OPTIONS.DBGPROP_JustMyCode) == 1u)//JMC
+            if (DebuggerInternal.GetDebuggerOption(Services.Debugger.DEBUGGER_OPTIONS.Option_JustMyCode) == 1u)//JMC
             {
                 // we have to check if we found the source file
                 if (_breakpointLocator.LocateBreakpoint(breakpoint.Location) == null)
@@ -284,12 +284,12 @@ namespace DebuggerShared.UI
                     var result = SolvaVexMessageBoxWindow.Show("Creating a Setter Breakpoint",
                         $"You do not have the source code for '{className}'. \n" +
                         $"'Just My Code' debugger option will be disabled in order to create the breakpoint.", null,
-                        null);
+                        null, System.Windows.MessageBoxButton.OKCancel);
                     if (result == System.Windows.MessageBoxResult.OK)
                     {
                         // Turns off the debugger option itself, not only for this breakpoint, and
                         // then lets creation continue.
-                        DebuggerInternal.SetDebuggerOption(Services.Debugger.DEBUGGER_OPTIONS.DBGPROP_JustMyCode, 0);
+                        DebuggerInternal.SetDebuggerOption(Services.Debugger.DEBUGGER_OPTIONS.Option_JustMyCode, 0);
                         return true;
                     }
                     else

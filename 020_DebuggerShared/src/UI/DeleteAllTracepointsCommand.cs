@@ -40,7 +40,7 @@ namespace DebuggerShared.UI
         {
             // The parameter is ignored. Only an OK answer deletes anything; every other answer
             // leaves the tracepoints as they are.
-            var answer = SolvaVexMessageBoxWindow.Show("Delete all Tracepoints", "Are you sure you want to delete all Tracepoints?", string.Empty, string.Empty);
+            var answer = SolvaVexMessageBoxWindow.Show("Delete all Tracepoints", "Are you sure you want to delete all Tracepoints?", string.Empty, string.Empty, System.Windows.MessageBoxButton.OKCancel);
             if (answer == System.Windows.MessageBoxResult.OK)
             {
                 _tpManager.DeleteAllTracepoints();

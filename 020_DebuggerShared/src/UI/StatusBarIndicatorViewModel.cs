@@ -5,7 +5,6 @@ using SolvaVex.Infrastructure.Common.Services;
 using System.Reactive.Linq;
 
 using DebuggerShared.Commands.QuickActions.Tracepoint;
-using DebuggerShared.Debugging;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 

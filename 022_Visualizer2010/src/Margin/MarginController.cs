@@ -162,7 +162,7 @@ namespace Visualizer2010.Margin
 
         void UpdateMarginItems(Predicate<ContextActionsViewModel> removalPredicate, List<ContextActionsViewModel> itemsToAdd)
         {
-            var numberOfItemsRemoved = ViewModel.MarginItems.RemoveWhere(removalPredicate);
+            var numberOfItemsRemoved = ViewModel.MarginItems.RemoveWhere(removalPredicate.Invoke);
             ViewModel.MarginItems.AddRange(itemsToAdd);
             if (numberOfItemsRemoved > 0 || itemsToAdd.Any())
             {

@@ -9,6 +9,8 @@ using DebuggerShared.Package.Menus;
 using DebuggerShared.QuickActions;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
+using DebuggerShared.Visualizer.ContextActions;
+using SolvaVexCommands = DebuggerShared.Package.Menus.SolvaVexCommands;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.TextManager.Interop;
 using SolvaVex.Infrastructure.Common.Services;

@@ -2,13 +2,11 @@
 
 using System.Collections.ObjectModel;
 using System.Windows;
-using DebuggerShared.Helpers.Collections;
 using DebuggerShared.Helpers.License;
 using DebuggerShared.Package;
 using DebuggerShared.Services;
 using DebuggerShared.Visualizer;
 using DebuggerShared.Visualizer.ContextActions;
-using DebuggerShared.WPFColorSharedInteroperability;
 using Microsoft.VisualStudio.Text.Editor;
 using SolvaVex.Infrastructure.Common.Services;
 using NotNull = JetBrains.Annotations.NotNullAttribute;

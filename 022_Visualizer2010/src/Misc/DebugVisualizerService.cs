@@ -1,4 +1,3 @@
-using DebuggerShared.Help;
 using DebuggerShared.Helpers;
 using DebuggerShared.Services.DebugVisualizers;
 using System.Collections.Generic;

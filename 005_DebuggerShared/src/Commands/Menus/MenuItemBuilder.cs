@@ -143,7 +143,7 @@ namespace DebuggerShared.Commands.Menus
     {
         private static readonly Regex _positionalArgumentRegex = new Regex(@"({\d+})");
 
-        protected static RichText MakeHeader(string format, bool isBold, params string[] args)
+        protected static RichText MakeHeader(string format, bool isBold = false, params string[] args)
         {
             return new RichText(_positionalArgumentRegex.Split(format)
                 .Select(s => MakeFragment(s, args, isBold ? FontWeights.Bold : FontWeights.Regular)));

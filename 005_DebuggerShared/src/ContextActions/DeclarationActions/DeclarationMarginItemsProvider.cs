@@ -17,8 +17,6 @@ using DebuggerShared.Misc;
 using DebuggerShared.QuickActions;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services.ErrorNotification;
-using DebuggerShared.Services_Impl.VisualStudio;
-using DebuggerSharedInterfaces;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
@@ -37,7 +35,7 @@ namespace DebuggerShared.ContextActions.DeclarationActions
         private const int Priority = 2000;
         /// <summary>
         /// Kinds that get the DebugFocus mode in CreateMarginItem; every other declaration gets
-        /// BreakOnly.
+        /// Break.
         /// </summary>
         private static readonly IEnumerable<SyntaxKind> _types = new[]
         {
@@ -112,9 +110,9 @@ namespace DebuggerShared.ContextActions.DeclarationActions
 
         private MarginItem CreateMarginItem(DeclarationContextData context)
         {
-            // Classes and structs get DebugFocus, and all other supported members get BreakOnly;
+            // Classes and structs get DebugFocus, and all other supported members get Break;
             // the fixed Priority is passed through for every item.
-            var mode = context.Declaration.IsKindOf(_types) ? VisualStudioMode.DebugFocus : VisualStudioMode.BreakOnly;
+            var mode = context.Declaration.IsKindOf(_types) ? VisualStudioMode.DebugFocus : VisualStudioMode.Break;
             return CreateMarginItem(context, Priority,
                 GetLineNumber(context.Declaration),
                 context.DocumentFullPath,

@@ -10,6 +10,7 @@ using DebuggerShared.Hud.Implementation.Identifier;
 using DebuggerShared.Hud.InterLine;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
+using DebuggerShared.Visualizer.StatementsVisualization.Model;
 using DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel;
 using EditorUtils;
 using Microsoft.VisualStudio.Text;

@@ -70,7 +70,7 @@ namespace DebuggerShared.Package.Menus
             else
             {
                 _lastSelectedGlanceMode = GlanceModeSettings.Default.GlanceMode;
-                ElviRioSettings.Default.GlanceMode = (int)GlanceModeType.Important;
+                ElviRioSettings.Default.GlanceMode = (int)GlanceModeType.ShowAll;
                 _trialProtectedMenuItem.Checked = true;
                 ElviRioSettings.Default.Save();
                 _repository.RequestUpdate();

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Input;
 using JetBrains.Annotations;
 using ProfilingServerShared;
+using static DebuggerShared.Package.VisualizerShared;
 
 namespace DebuggerShared.Services.DebugVisualizers {
     public class DebuggerVisualizationSource : ObservableObject
@@ -12,7 +13,7 @@ namespace DebuggerShared.Services.DebugVisualizers {
 
         public DebuggerVisualizationSource(IDataValue valueToVisualize)
         {
-            _allVisualizations = DebugVisualizerService.GetVisualizers(valueToVisualize).ToList();
+            _allVisualizations = DebugController.DebugVisualizerService.GetVisualizers(valueToVisualize).ToList();
             _defaultVisualization = _allVisualizations.FirstOrDefault();
         }
 

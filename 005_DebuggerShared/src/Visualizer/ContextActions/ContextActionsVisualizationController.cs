@@ -102,7 +102,7 @@ namespace DebuggerShared.Visualizer.ContextActions
             }
 
             VisualStudioMode = newMode;
-            DebugModeChanged(this, new Services.EventArgs.DebugModeChangedEventArgs());
+            DebugModeChanged(this, new global::DebuggerShared.Services.EventArgs.DebugModeChangedEventArgs());
         }
 
         public VisualStudioMode VisualStudioMode { get; private set; }

@@ -1,6 +1,7 @@
 /*
- * Evaluates expression text to an IDataValue. The timeout defaults to 10000 ms, which is ten
- * seconds, and thread slipping and innermost-frame evaluation are off by default.
+ * Evaluates expression text to an IDataValue. Auto function evaluation defaults to allowed, the
+ * timeout to 10000 ms, which is ten seconds, and thread slipping and innermost-frame evaluation
+ * are off by default.
  */
 using ProfilingServerShared;
 
@@ -8,6 +9,6 @@ namespace DebuggerShared.Visualizer.ExpressionEvaluation
 {
     public interface IExpressionEvaluator
     {
-        IDataValue EvaluateExpression(string expressionText, bool allowAutoFuncEval, uint timeoutMillisec = 10000, bool allowThreadSlipping = false, bool evalFromInnerMostFrame = false);
+        IDataValue EvaluateExpression(string expressionText, bool allowAutoFuncEval = true, uint timeoutMillisec = 10000, bool allowThreadSlipping = false, bool evalFromInnerMostFrame = false);
     }
 }

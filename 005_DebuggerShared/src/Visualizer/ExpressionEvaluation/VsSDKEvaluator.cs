@@ -45,7 +45,7 @@ namespace DebuggerShared.Visualizer.ExpressionEvaluation
         }
 
         Action<IDataValue> _onCompleted;
-        public IDataValue EvaluateExpression(string expressionText, bool allowAutoFuncEval, uint timeoutMillisec = 10000, bool allowThreadSlipping = false, bool evalFromInnerMostFrame = false)
+        public IDataValue EvaluateExpression(string expressionText, bool allowAutoFuncEval = true, uint timeoutMillisec = 10000, bool allowThreadSlipping = false, bool evalFromInnerMostFrame = false)
         {
             using (new TraceStopWatch("Evaluating " + expressionText.RemoveNewLines()))
             {

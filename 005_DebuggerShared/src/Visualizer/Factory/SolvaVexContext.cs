@@ -26,6 +26,12 @@ namespace DebuggerShared.Visualizer.Factory
         PrecognitiveSimplify,
         FluentAnalysis,
         Compare,
-        UnknownContext
+        UnknownContext,
+        ExceptionMessage,
+        TemporaryToggle,
+        QuickInfoTip,
+        QuickExpand,
+        Maximized,
+        CollectionProxy
     }
 }

@@ -18,9 +18,10 @@ namespace DebuggerShared.Visualizer.QuickAttach
     using Helpers.Interfaces;
     using JetBrains.Annotations;
     using Misc;
-    using Services;
-    using Services.ErrorNotification;
+    using DebuggerShared.Services;
+    using DebuggerShared.Services.ErrorNotification;
     using UI;
+    using Process = System.Diagnostics.Process;
 
     /// <summary>
     /// Interaction logic for ConflictsWindow.xaml

@@ -87,7 +87,7 @@ namespace DebuggerShared.Visualizer.QuickAttach
       // to _recentAttachedProcesses a second time.
       AttachListBoxItems.CollectionChanged += OnAttachListBoxItemsCollectionChanged;
       AttachProcessListBox.DataContext = AttachListBoxItems;
-      this.SetUnthemedScrollbars();
+      Pinned.Control.ThemingHack.SetUnthemedScrollbars(this);
     }
 
     /// <summary>

@@ -5,6 +5,8 @@ using MethodBase = Microsoft.VisualStudio.Debugger.Metadata.MethodBase;
 using Microsoft.VisualStudio.Debugger.CallStack;
 using Microsoft.VisualStudio.Debugger.Clr;
 using Microsoft.VisualStudio.VIL.DebuggerHost;
+using Microsoft.VisualStudio.Debugger.Clr.NativeCompilation;
+using Microsoft.VisualStudio.VIL.VisualStudioHost.ClrNc;
 
 namespace Microsoft.VisualStudio.VIL.VisualStudioHost
 {
@@ -22,6 +24,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
         private readonly VilTypeSystem m_typeSystem;
         private HeapValueTracker m_heapValueTracker;
         private FakeProcess m_fakeProcess;
+        private IClrNcHostService m_clrNcHostService;
 
         internal VSGlobalContext(DkmClrRuntimeInstance runtimeInstance, InterpreterOptions options, IVilDebugEngineCallback callback)
             : base(new CorProcess(runtimeInstance.GetCorProcess()), new Options())
@@ -130,6 +133,25 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
         public override bool IsMinidumpDebugging
         {
             get { return m_runtimeInstance.Process.LivePart == null; }
+        }
+
+        /// <summary>
+        /// A .NET Native program: its runtime is the engine's native compilation runtime.
+        /// </summary>
+        public override bool IsClrNativeCompilation()
+        {
+            return m_runtimeInstance is DkmClrNcRuntimeInstance;
+        }
+
+        public override IClrNcHostService GetClrNcHostService()
+        {
+            return m_clrNcHostService ?? (m_clrNcHostService = new ClrNcHostService());
+        }
+
+        public override SourceLocation[] GetSourceLocations(ExceptionStackFrame[] frames)
+        {
+            var ncRuntime = m_runtimeInstance as DkmClrNcRuntimeInstance;
+            return ncRuntime != null ? ClrNcSourceResolver.Execute(ncRuntime, frames) : base.GetSourceLocations(frames);
         }
 
         /// <summary>

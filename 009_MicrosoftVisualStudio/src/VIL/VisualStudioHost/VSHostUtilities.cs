@@ -30,7 +30,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
       return clrModuleInstance;
     }
 
-    public static DkmClrRuntimeInstance GetDkmClrRuntimeInstance(AssemblyResolver resolver)
+    public static DkmClrRuntimeInstance GetDkmClrRuntimeInstance(this AssemblyResolver resolver)
     {
       DkmClrRuntimeInstance runtimeInstance = ((VSGlobalContext)resolver.GlobalContext).RuntimeInstance;
       if (runtimeInstance == null)

@@ -69,7 +69,7 @@ namespace SolvaVex.VisualStudio15.Simplify.Post
                 isMatch = expressionType.IsOrDerivesFrom(declarationType);
             }
 
-            _binder.Bind(node, isMatch.CreateValue());
+            _binder.Bind(node, DebugValue.CreateValue(isMatch));
         }
 
         public override void VisitBinaryExpression(BinaryExpressionSyntax node)
@@ -78,8 +78,8 @@ namespace SolvaVex.VisualStudio15.Simplify.Post
             if (node.Kind() == SyntaxKind.IsExpression && node.Right is QualifiedNameSyntax)
             {
                 var leftOperand = Evaluate(node.Left);
-                var rightOperand = ((QualifiedNameSyntax)node.Right).Right.Identifier.ValueText.TrimEnumNames();
-                _binder.Bind(node, (leftOperand.RenderValueForDisplay() == rightOperand).CreateValue());
+                var rightOperand = IDataValueExtensions.TrimEnumNames(((QualifiedNameSyntax)node.Right).Right.Identifier.ValueText);
+                _binder.Bind(node, DebugValue.CreateValue(leftOperand.RenderValueForDisplay() == rightOperand));
             }
             else
             {

@@ -164,7 +164,7 @@ namespace SolvaVex.VisualStudio15.Simplify.Pre
             if (node.Kind() == SyntaxKind.IsExpression && node.Right is QualifiedNameSyntax typeSyntax)
             {
                 var value = Evaluate(node.Left);
-                var typeString = typeSyntax.Right.Identifier.ValueText.TrimEnumNames();
+                var typeString = IDataValueExtensions.TrimEnumNames(typeSyntax.Right.Identifier.ValueText);
                 _binder.Bind(node, DebugValue.CreateValue(value.RenderValueForDisplay() == typeString));
             }
             else

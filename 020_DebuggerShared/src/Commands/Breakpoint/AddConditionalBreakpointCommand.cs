@@ -7,7 +7,6 @@ using SafeDebuggerShared;
 using DebuggerShared.UI.AddSetterBreakpoints;
 using Microsoft.CodeAnalysis;
 using EnvDTE;
-using SolvaVex.Extension_Methods;
 
 namespace DebuggerShared.Commands.Breakpoint
 {
@@ -52,7 +51,7 @@ namespace DebuggerShared.Commands.Breakpoint
 
         public override TelemetryAction GetTelemetryAction(AddConditionalBreakpointContextData context)
         {
-            return TelemetryAction.OpenBreakpointConditionRiskUi;
+            return TelemetryAction.FeatureAddConditionalBreakpoint;
         }
 
         protected override bool CanExecuteImpl(AddConditionalBreakpointContextData context)

@@ -98,7 +98,7 @@ namespace DebuggerShared.Commands.Compare
                 return dataValue.GetRawString();
             }
 
-            return DiffBuilder.UnescapeHelper.Unescape(value.ToString());
+            return Visualizer.CompareDiffWindow.DiffBuilder.UnescapeHelper.Unescape(value.ToString());
         }
 
         public static void FillOptionalCompareToolsInSettings(ElviRioSettings settings)

@@ -39,7 +39,7 @@ namespace DebuggerShared.Commands.Compare
 
         public override TelemetryAction GetTelemetryAction(ComparisonContextData context)
         {
-            return TelemetryAction.OpenComparisonRiskUi;
+            return TelemetryAction.FeatureCompare;
         }
 
         protected override bool CanExecuteImpl(ComparisonContextData context) => true;

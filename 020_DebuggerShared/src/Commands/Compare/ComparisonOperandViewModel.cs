@@ -202,7 +202,7 @@ namespace DebuggerShared.Commands.Compare
                 var selectedCandidateValue = SelectedCandidate == null ? string.Empty : SelectedCandidate.CandidateValue.InternalName.ShortenStringByRemovingDebuggerTypeProxy();
                 if (SelectedCandidate == null || !selectedCandidateValue.Equals(_expression))
                 {
-                    var newValue = _expressionEvaluator.EvaluateExpression(_expression);
+                    var newValue = _expressionEvaluator.EvaluateExpression(_expression, true);
                     SelectedCandidate = new ComparisonCandidate(ComparisonCandidateType.WatchExpression, _expression, newValue.GetConcreteType(), new Lazy<IDataValue>(() => newValue));
                 }
                 if (Expression.IsNullOrWhiteSpace())

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
+using DebuggerShared.Extension_Methods;
 using DebuggerShared.Helpers.JsonSerializedDebugValues;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Visualizer.WatchTree.UI;

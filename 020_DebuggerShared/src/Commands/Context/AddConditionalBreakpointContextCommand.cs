@@ -5,6 +5,7 @@ using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.UI.AddSetterBreakpoints;
 using DebuggerShared.Visualizer;
 using DebuggerShared.Visualizer.ContextMenuProvider.Factory;
+using DebuggerShared.Visualizer.Factory;
 using ProfilingServerShared;
 using SafeDebuggerShared.Visualizer.Controller;
 using DebuggerShared.Commands.Breakpoint;
@@ -38,7 +39,7 @@ namespace DebuggerShared.Commands.Context
 
         public override TelemetryAction GetTelemetryAction(ExpressionTextAndValue context)
         {
-            return TelemetryAction.AddConditionalBreakpoint;
+            return TelemetryAction.FeatureAddConditionalBreakpoint;
         }
 
         protected override bool CanExecuteImpl(ExpressionTextAndValue context)

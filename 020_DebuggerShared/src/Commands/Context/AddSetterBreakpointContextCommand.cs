@@ -35,7 +35,7 @@ namespace DebuggerShared.Commands.Context
 
         public override TelemetryAction GetTelemetryAction(ExpressionTextAndValue context)
         {
-            return TelemetryAction.AddSetterBreakpoint;
+            return TelemetryAction.FeatureAddSetterBreakpoint;
         }
 
         protected override bool CanExecuteImpl(ExpressionTextAndValue context)

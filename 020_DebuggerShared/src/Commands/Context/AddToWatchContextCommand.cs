@@ -4,6 +4,7 @@ using DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.ContextMenuProvider.Factory;
+using DebuggerShared.Visualizer.Factory;
 using ProfilingServerShared;
 using SafeDebuggerShared.Services.Telemetries;
 
@@ -15,7 +16,7 @@ namespace DebuggerShared.Commands.Context
     {
         public override TelemetryAction GetTelemetryAction(ExpressionTextAndValue context)
         {
-            return TelemetryAction.AddToWatch;
+            return TelemetryAction.FeatureAddToWatch;
         }
 
         protected override bool CanExecuteImpl(ExpressionTextAndValue context)

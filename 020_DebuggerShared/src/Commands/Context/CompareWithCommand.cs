@@ -30,7 +30,7 @@ namespace DebuggerShared.Commands.Context
 
         public override TelemetryAction GetTelemetryAction(ExpressionTextAndValue context)
         {
-            return TelemetryAction.CompareWith;
+            return TelemetryAction.FeatureCompare;
         }
 
         protected override bool CanExecuteImpl(ExpressionTextAndValue context)

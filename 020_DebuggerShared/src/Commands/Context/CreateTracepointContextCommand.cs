@@ -36,7 +36,7 @@ namespace DebuggerShared.Commands.Context
 
         public override TelemetryAction GetTelemetryAction(ExpressionTextAndValue context)
         {
-            return TelemetryAction.AddWhiteboard;
+            return TelemetryAction.FeatureCreateTracepointOnValue;
         }
 
         protected override bool CanExecuteImpl(ExpressionTextAndValue context)

@@ -29,7 +29,7 @@ namespace DebuggerShared.Commands.Context
 
         public override TelemetryAction GetTelemetryAction(ExpressionTextAndValue context)
         {
-            return TelemetryAction.DeleteSetterBreakpoint;
+            return TelemetryAction.FeatureDeleteBreakpoint;
         }
 
         protected override bool CanExecuteImpl(ExpressionTextAndValue context)

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel.Composition;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
-using DebuggerShared.Services.Telemetries;
 using DebuggerShared.UI.AddSetterBreakpoints;
 using DebuggerShared.Visualizer.ContextMenuProvider.Factory;
 using SafeDebuggerShared.Services.Telemetries;
@@ -31,7 +30,7 @@ namespace DebuggerShared.Commands.Context {
 
 		public override TelemetryAction GetTelemetryAction(ExpressionTextAndValue context)
 		{
-			return TelemetryAction.EditBreakpointOnSetter;
+			return TelemetryAction.FeatureEditBreakpoint;
 		}
 
 		protected override bool CanExecuteImpl(ExpressionTextAndValue context)

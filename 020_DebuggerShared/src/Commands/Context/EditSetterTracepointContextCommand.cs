@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel.Composition;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
-using DebuggerShared.Services.Telemetries;
 using DebuggerShared.Visualizer.ContextMenuProvider.Factory;
 using SafeDebuggerShared.Services.Telemetries;
 
@@ -30,7 +29,7 @@ namespace DebuggerShared.Commands.Context {
 
 		public override TelemetryAction GetTelemetryAction(ExpressionTextAndValue context)
 		{
-			return TelemetryAction.EditTracepointOnSetter;
+			return TelemetryAction.FeatureEditTracepoint;
 		}
 
 		protected override bool CanExecuteImpl(ExpressionTextAndValue context)

@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
-using DebuggerShared.Services.Telemetries;
 using DebuggerShared.Visualizer.ContextMenuProvider.Factory;
 using SafeDebuggerShared.Services.Telemetries;
 
@@ -29,7 +28,7 @@ namespace DebuggerShared.Commands.Context {
 
 		public override TelemetryAction GetTelemetryAction(ExpressionTextAndValue context)
 		{
-			return TelemetryAction.EnableTracepointOnSetter;
+			return TelemetryAction.FeatureEnableTracepoint;
 		}
 
 		protected override bool CanExecuteImpl(ExpressionTextAndValue context)

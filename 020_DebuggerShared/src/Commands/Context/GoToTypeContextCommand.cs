@@ -27,7 +27,7 @@ namespace DebuggerShared.Commands.Context {
 		}
 		public override TelemetryAction GetTelemetryAction(ExpressionTextAndValue context)
 		{
-			return TelemetryAction.GoToType;
+			return TelemetryAction.FeatureGoToType;
 		}
 
 		protected override bool CanExecuteImpl(ExpressionTextAndValue context)

@@ -25,12 +25,12 @@ namespace DebuggerShared.Commands.Context {
 
 		public override TelemetryAction GetTelemetryAction(ExpressionTextAndValue context)
 		{
-			return TelemetryAction.SelectForComparison;
+			return TelemetryAction.FeatureSelectLeftSideForCompare;
 		}
 
 		protected override bool CanExecuteImpl(ExpressionTextAndValue context)
 		{
-			if (context.SolvaVexContext == SolvaVexContext.Tooltip || context.SolvaVexContext == SolvaVexContext.Invalid || context.SolvaVexContext == SolvaVexContext.TemporaryToggle)
+			if (context.SolvaVexContext == SolvaVexContext.QuickInfoTip || context.SolvaVexContext == SolvaVexContext.UnknownContext || context.SolvaVexContext == SolvaVexContext.TemporaryToggle)
 				return false;
 
 			if (!CanEvaluateExpressionInTheFuture(context))
@@ -47,7 +47,7 @@ namespace DebuggerShared.Commands.Context {
 
 		protected override void ExecuteImpl(ExpressionTextAndValue context)
 		{
-			_comparisonOrchestrator.ShowComparisonWindow(context.Value);
+			_comparisonOrchestrator.ShowComparisonWindow(context.Value, null);
 		}
 	}
 }

@@ -28,7 +28,7 @@ namespace DebuggerShared.Commands.Context
 
 	    public override TelemetryAction GetTelemetryAction( ExpressionTextAndValue context )
 	    {
-		    return TelemetryAction.ShowAllInstances;
+		    return TelemetryAction.FeatureShowAllInstances;
 	    }
 
 	    protected override bool CanExecuteImpl( ExpressionTextAndValue context )

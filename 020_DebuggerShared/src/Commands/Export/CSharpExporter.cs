@@ -131,7 +131,7 @@ namespace DebuggerShared.Commands.Export
                 return SyntaxFactory.LiteralExpression(kind);
             }
 
-            return new DotNet_Extensions.SwitchOnType<object, ExpressionSyntax>(member.PrimitiveValue)
+            return new Extension_Methods.DotNet_Extensions.SwitchOnType<object, ExpressionSyntax>(member.PrimitiveValue)
                 .Case<char>(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal(m)))
                 .Case<double>(GetCreationForDouble)
                 .Case<float>(GetCreationForFloat)
@@ -275,7 +275,7 @@ namespace DebuggerShared.Commands.Export
                     var underlyingConcreteType = value.GetConcreteType().GetUnderlyingTypeIfNullable() ?? value.GetConcreteType();
 
                     var objectCreationExpressionSyntax = (ObjectCreationExpressionSyntax)creation;
-                    return new DotNet_Extensions.SwitchOnITypeSymbolConcreteType<ObjectCreationExpressionSyntax>(underlyingConcreteType)
+                    return new Extension_Methods.DotNet_Extensions.SwitchOnITypeSymbolConcreteType<ObjectCreationExpressionSyntax>(underlyingConcreteType)
                         .Case<DateTime>(_ => CreateArgumentListFromMembersNames(objectCreationExpressionSyntax, value, DateTimeMembers))
                         .Case<DateTimeOffset>(_ => GetDateTimeOffsetCreation(objectCreationExpressionSyntax, value))
                         .Case<TimeSpan>(_ => CreateArgumentListFromMembersNames(objectCreationExpressionSyntax, value, TimeSpanMembers))
@@ -392,7 +392,7 @@ namespace DebuggerShared.Commands.Export
         private ExpressionSyntax ConvertFromObjectInitializersToAnonymousInitializers(SeparatedSyntaxList<ExpressionSyntax> separatedSyntaxList, ExpressionSyntax creation)
         {
             var castedSyntaxList = new SeparatedSyntaxList<AnonymousObjectMemberDeclaratorSyntax>();
-            separatedSyntaxList.ForEach<ExpressionSyntax, SeparatedSyntaxList<AnonymousObjectMemberDeclaratorSyntax>>(i => castedSyntaxList = castedSyntaxList.Add(SyntaxFactory.AnonymousObjectMemberDeclarator(i)));
+            separatedSyntaxList.ForEach(i => castedSyntaxList = castedSyntaxList.Add(SyntaxFactory.AnonymousObjectMemberDeclarator(i)));
 
             return ((AnonymousObjectCreationExpressionSyntax)creation).WithInitializers(castedSyntaxList);
         }

@@ -46,7 +46,7 @@ namespace DebuggerShared.Commands.Export
             Measure(new Size(double.MaxValue, double.MaxValue));
             var heightThatFitsContent = DesiredSize.Width;
             var currentScreenMaxWidth = wpfCoordinate.Right - Left;
-            double[] sortedDimensions = new[] { heightThatFitsContent, currentScreenMaxWidth, 1000d }.Sort().ToArray();
+            double[] sortedDimensions = new[] { heightThatFitsContent, currentScreenMaxWidth, 1000d }.OrderBy(d => d).ToArray();
 
             var width = Math.Abs(sortedDimensions[2] - currentScreenMaxWidth) < 0.001 ? sortedDimensions[1] : currentScreenMaxWidth;
             if (width >= 0)// number is not NaN

@@ -8,7 +8,6 @@ namespace DebuggerShared.Commands.FluentAnalysis
     using DebuggerShared.Services;
     using DebuggerShared.Services.ErrorNotification;
     using SafeDebuggerShared.Services.Telemetries;
-    using DebuggerShared.Services.VsInterop;
     using DebuggerShared.Services.ToolWindows;
     using DebuggerShared.Visualizer.FluentAnalysis;
     using Microsoft.VisualStudio;
@@ -40,7 +39,7 @@ namespace DebuggerShared.Commands.FluentAnalysis
 
         public override TelemetryAction GetTelemetryAction(OpenFluentFlowPartContextData partContext)
         {
-            return TelemetryAction.Visualizers_Flow_ResultsToggle;
+            return TelemetryAction.FeatureExploreFluentStatement;
         }
 
         protected override bool CanExecuteImpl(OpenFluentFlowPartContextData partContext)

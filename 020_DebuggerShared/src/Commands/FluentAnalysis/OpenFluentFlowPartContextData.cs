@@ -8,7 +8,7 @@ namespace DebuggerShared.Commands.FluentAnalysis
     {
         private readonly FluentPart _fluentPart;
 
-        public OpenFluentFlowPartContextData(FluentPart fluentPart) : base(SolvaVexContext.FluentFlowPart)
+        public OpenFluentFlowPartContextData(FluentPart fluentPart) : base(SolvaVexContext.FluentAnalysis)
         {
             _fluentPart = fluentPart;
         }

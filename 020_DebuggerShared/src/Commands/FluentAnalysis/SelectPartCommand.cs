@@ -33,7 +33,7 @@ namespace DebuggerShared.Commands.FluentAnalysis
 
         public override TelemetryAction GetTelemetryAction(OpenFluentFlowPartContextData partContext)
         {
-            return TelemetryAction.Visualizers_Flow_ResultsToggle;
+            return TelemetryAction.FeatureExploreFluentStatement;
         }
 
         protected override bool CanExecuteImpl(OpenFluentFlowPartContextData partContext)

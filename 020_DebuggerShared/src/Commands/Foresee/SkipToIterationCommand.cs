@@ -54,7 +54,7 @@ namespace DebuggerShared.Commands.Foresee
 
         public override TelemetryAction GetTelemetryAction(WatchContextData context)
         {
-            return TelemetryAction.Visualizers_ForEach_RunToItem;
+            return TelemetryAction.FeatureSkipToIteration;
         }
 
         protected override bool CanExecuteImpl(WatchContextData context)

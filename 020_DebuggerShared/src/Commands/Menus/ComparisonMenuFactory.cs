@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using System.Linq;
 using DebuggerShared.Commands.Compare;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
@@ -48,6 +49,21 @@ namespace DebuggerShared.Commands.Menus
             {
                 ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Error in MEF ctor", ex);
             }
+        }
+
+        /// <summary>
+        /// One "Compare With" item per candidate the break state offers for the value's type; none when
+        /// the value can't be evaluated (no context).
+        /// </summary>
+        public IEnumerable<MenuItemViewModel> GetMenuItems(CompareContextData context)
+        {
+            if (context == null)
+            {
+                return Enumerable.Empty<MenuItemViewModel>();
+            }
+            var subject = new Lazy<IDataValue>(context.GetValue);
+            return _comparisonCandidateFinder.GetCandidates(_debugController.GetUpdatedParseData(), context.SymbolType, context.Exceptions)
+                .Select(candidate => _comparisonCandidate.Build(new ComparisonContextData(context.SolvaVexContext, context.ExpressionText, subject, candidate)));
         }
     }
 }

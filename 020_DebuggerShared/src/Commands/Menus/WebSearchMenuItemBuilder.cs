@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using DebuggerShared.Visualizer.ContextActions;
 using DebuggerShared.Visualizer.Factory;
 using SolvaVex.Infrastructure.Common.Extensions;
@@ -24,6 +26,20 @@ namespace DebuggerShared.Commands.Menus
         public abstract string Icon { get; }
 
         public abstract string Name { get; }
+
+        /// <summary>
+        /// One submenu per search site (its Name and Icon), holding one search per query.
+        /// </summary>
+        public MenuItemViewModel Build(IEnumerable<WebSearchContextData> queries)
+        {
+            return new MenuItemViewModel
+            {
+                Icon = Icon,
+                Header = MakeHeader(Name),
+                MenuItemType = MenuItemType.Submenu,
+                Children = queries.Select(Build).ToList()
+            };
+        }
 
         protected override RichText GetHeader(WebSearchContextData context)
         {

@@ -17,7 +17,7 @@ namespace DebuggerShared.Commands.Watch
         protected override bool CanExecuteImpl(WatchTreeNode node)
         {
             if (
-                node.Tree.Context == SolvaVexContext.ExceptionCaught &&
+                node.Tree.Context == SolvaVexContext.Exception &&
                 node is RootTreeNode)
             {
                 return false;
@@ -29,7 +29,7 @@ namespace DebuggerShared.Commands.Watch
             }
 
             if (!DebugNodeClassifier.GetSpecialMemberType(node.NodeDisplayText)
-                .In(SpecialNodeType.None, SpecialNodeType.NonPublicCollectionMembers))
+                .In(SpecialNodeType.NotSpecial, SpecialNodeType.NonPublicCollectionMembers))
             {
                 return false;
             }
@@ -59,7 +59,7 @@ namespace DebuggerShared.Commands.Watch
 
         public override TelemetryAction GetTelemetryAction(WatchContextData context)
         {
-            return TelemetryAction.MenuItemClick_AddCustomExpression;
+            return TelemetryAction.FeatureCustomExpression;
         }
     }
 }

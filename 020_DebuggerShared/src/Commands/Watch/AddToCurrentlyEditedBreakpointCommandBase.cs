@@ -27,7 +27,7 @@ namespace DebuggerShared.Commands.Watch
 
             return
                 !((DebugValue)node.GetValuesShownInNode().Single()).IsMethodReturnValue()
-                && node.Tree.Context != SolvaVexContext.ExceptionCaught
+                && node.Tree.Context != SolvaVexContext.Exception
                 && CanAdd(node);
         }
 

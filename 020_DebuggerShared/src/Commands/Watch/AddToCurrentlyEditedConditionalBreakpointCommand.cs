@@ -33,7 +33,7 @@ namespace DebuggerShared.Commands.Watch
 
         public override TelemetryAction GetTelemetryAction(WatchContextData context)
         {
-            return TelemetryAction.MenuItemClick_AddToCurrentlyEditedConditionalBreakpoint;
+            return TelemetryAction.FeatureAddToCurrentlyEditedConditionalBreakpoint;
         }
     }
 }

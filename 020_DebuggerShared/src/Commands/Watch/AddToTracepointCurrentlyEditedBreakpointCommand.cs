@@ -38,7 +38,7 @@ namespace DebuggerShared.Commands.Watch
 
         public override TelemetryAction GetTelemetryAction(WatchContextData context)
         {
-            return TelemetryAction.MenuItemClick_AddToCurrentlyEditedConditionalBreakpoint;
+            return TelemetryAction.FeatureAddToCurrentlyEditedTracepoint;
         }
     }
 }

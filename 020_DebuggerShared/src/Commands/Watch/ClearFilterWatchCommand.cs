@@ -21,7 +21,7 @@ namespace DebuggerShared.Commands.Watch
 
         public override TelemetryAction GetTelemetryAction(WatchContextData context)
         {
-            return TelemetryAction.MenuItemClick_ClearFilter;
+            return TelemetryAction.FeatureClearFilter;
         }
     }
 }

@@ -39,7 +39,7 @@ namespace DebuggerShared.Commands.Watch
 
         public override TelemetryAction GetTelemetryAction(WatchContextData context)
         {
-            return TelemetryAction.MenuItemClick_CopyExpression;
+            return TelemetryAction.FeatureCopyExpression;
         }
     }
 }

@@ -47,7 +47,7 @@ namespace DebuggerShared.Commands.Watch
 
         public override TelemetryAction GetTelemetryAction(WatchContextData context)
         {
-            return TelemetryAction.MenuItemClick_CopyWatchData;
+            return TelemetryAction.FeatureCopy;
         }
     }
 }

@@ -12,7 +12,7 @@ namespace DebuggerShared.Commands.Watch
     {
         public override TelemetryAction GetTelemetryAction(WatchContextData context)
         {
-            return TelemetryAction.Tree_DeleteCustomExpressionCommand;
+            return TelemetryAction.FeatureDeleteCustomExpression;
         }
 
         protected override bool CanExecuteImpl(WatchContextData context)

@@ -27,7 +27,7 @@ namespace DebuggerShared.Commands.Watch
 
         public override TelemetryAction GetTelemetryAction(WatchContextData context)
         {
-            return TelemetryAction.Tree_DeleteObjectIdCommand;
+            return TelemetryAction.FeatureDeleteObjectId;
         }
     }
 }

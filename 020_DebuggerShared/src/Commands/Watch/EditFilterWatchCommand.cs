@@ -31,7 +31,7 @@ namespace DebuggerShared.Commands.Watch
         {
             string name = node.GetValuesShownInNode().Single().InternalName;
             var nodeType = DebugNodeClassifier.GetSpecialMemberType(node.NodeDisplayText);
-            if (nodeType == SpecialNodeType.EnumerableProxy)
+            if (nodeType == SpecialNodeType.ResultsView)
             {
                 name = $"System.Linq.Enumerable.ToList({name})";
             }
@@ -41,7 +41,7 @@ namespace DebuggerShared.Commands.Watch
 
         public override TelemetryAction GetTelemetryAction(WatchContextData context)
         {
-            return TelemetryAction.Tree_EditFilterCommand;
+            return TelemetryAction.FeatureFilter;
         }
     }
 }

@@ -4,6 +4,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using DebuggerShared.Commands.Context;
 using DebuggerShared.Extension_Methods;
+using DebuggerShared.Helpers;
 using DebuggerShared.Package;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
@@ -40,7 +41,7 @@ namespace DebuggerShared.Commands.Watch
             var debugValue = (DebugValue) etv.Value;
             if (debugValue == null)
                 return false;
-            if (debugValue.MemberType != SpecialNodeType.None)
+            if (debugValue.MemberType != SpecialNodeType.NotSpecial)
                 return false;
             if (DebuggerNameAndValueStringParser.IsCollectionIndex(debugValue.DisplayName))
                 return false;
@@ -73,7 +74,7 @@ namespace DebuggerShared.Commands.Watch
 
         public override TelemetryAction GetTelemetryAction(ExpressionTextAndValue context)
         {
-            return TelemetryAction.Contextmenu_GoToMemberDefinition;
+            return TelemetryAction.FeatureGoToDefinition;
         }
     }
 

@@ -20,7 +20,7 @@ namespace DebuggerShared.Commands.Watch
 
         public override TelemetryAction GetTelemetryAction(WatchContextData context)
         {
-            return TelemetryAction.Tree_HexadecimalDisplayToggle;
+            return TelemetryAction.FeatureHexadecimalDisplay;
         }
 
         protected override bool CanExecuteImpl(WatchContextData context)

@@ -13,7 +13,7 @@ namespace DebuggerShared.Commands.Watch
     {
         public override TelemetryAction GetTelemetryAction(WatchContextData context)
         {
-            return TelemetryAction.Tree_CompareWindowToggle;
+            return TelemetryAction.FeatureOpenDiffCompareWindow;
         }
 
         protected override bool CanExecuteImpl(WatchContextData context)

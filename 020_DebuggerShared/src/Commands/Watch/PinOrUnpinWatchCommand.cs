@@ -43,7 +43,26 @@ namespace DebuggerShared.Commands.Watch
 
         public override TelemetryAction GetTelemetryAction(WatchContextData context)
         {
-            return TelemetryAction.Tree_PinUnpin;
+            return TelemetryAction.FeaturePinOrUnpin;
+        }
+
+        /// <summary>
+        /// One shown debug value, under a root that holds one; the row's button goes to the
+        /// currently edited tracepoint or condition, or to the exception trail, where one of those applies.
+        /// </summary>
+        protected override bool CanExecuteImpl(WatchContextData context)
+        {
+            var watchTreeNode = context.GetSingleNodeOrNull();
+            if (watchTreeNode == null || context.SelectedNodes.Count() != 1
+                || !(watchTreeNode.Tree.Root.GetValuesShownInNode().SingleOrDefault() is DebugValue))
+            {
+                return false;
+            }
+
+            var etav = context.GetSingleExpressionTextAndValue();
+            return !_addToTracepointCurrentlyEditedBreakpointCommand.CanExecute(context)
+                && !_addToCurrentlyEditedConditionalBreakpointCommand.CanExecute(context)
+                && (etav == null || !_showExceptionTrailContextCommand.CanExecute(etav));
         }
 
         protected override void ExecuteImpl(WatchContextData context)

@@ -1,6 +1,7 @@
 using System.ComponentModel.Composition;
 using DebuggerShared.Commands.Context;
 using DebuggerShared.Extension_Methods;
+using DebuggerShared.Helpers;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.ContextMenuProvider.Factory;
@@ -35,19 +36,19 @@ namespace DebuggerShared.Commands.Watch
 
         public override TelemetryAction GetTelemetryAction(ExpressionTextAndValue context)
         {
-            return TelemetryAction.Contextmenu_ExceptionTrail;
+            return TelemetryAction.FeatureExceptionTrail;
         }
 
         protected override bool CanExecuteImpl(ExpressionTextAndValue etav)
         {
             IDataValue value = etav.Value;
-            if (etav.SolvaVexContext == SolvaVexContext.QuickWatch)
+            if (etav.SolvaVexContext == SolvaVexContext.Quickwatch)
             {
                 return false;
             }
 
             var specialMemberType = DebugNodeClassifier.GetSpecialMemberType(value.DisplayName);
-            if (value.RepresentsType || value.IsNull || value is BlankDataValue || specialMemberType != SpecialNodeType.None)
+            if (value.RepresentsType || value.IsNull || value is BlankDataValue || specialMemberType != SpecialNodeType.NotSpecial)
             {
                 return false;
             }

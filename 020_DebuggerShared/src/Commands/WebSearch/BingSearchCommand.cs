@@ -31,7 +31,7 @@ namespace DebuggerShared.Commands.WebSearch
     {
         public override TelemetryAction GetTelemetryAction(WebSearchContextData context)
         {
-            return TelemetryAction.MenuItemClick_BingSearch;
+            return TelemetryAction.FeatureBingSearch;
         }
 
         private const string url = "https://bing.com/search?q={0}";

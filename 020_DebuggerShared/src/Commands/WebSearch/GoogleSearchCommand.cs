@@ -30,7 +30,7 @@ namespace DebuggerShared.Commands.WebSearch
     {
         public override TelemetryAction GetTelemetryAction(WebSearchContextData context)
         {
-            return TelemetryAction.MenuItemClick_GoogleSearch;
+            return TelemetryAction.FeatureGoogleSearch;
         }
 
         private const string url = "https://www.google.com/search?q={0}";

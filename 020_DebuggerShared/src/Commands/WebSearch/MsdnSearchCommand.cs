@@ -31,7 +31,7 @@ namespace DebuggerShared.Commands.WebSearch
     {
         public override TelemetryAction GetTelemetryAction(WebSearchContextData context)
         {
-            return TelemetryAction.MenuItemClick_MsdnSearch;
+            return TelemetryAction.FeatureMsdnSearch;
         }
 
         private const string url = "https://social.msdn.microsoft.com/search?query={0}";

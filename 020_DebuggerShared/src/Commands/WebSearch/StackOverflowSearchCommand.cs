@@ -31,7 +31,7 @@ namespace DebuggerShared.Commands.WebSearch
     {
         public override TelemetryAction GetTelemetryAction(WebSearchContextData context)
         {
-            return TelemetryAction.MenuItemClick_StackOverflowSearch;
+            return TelemetryAction.FeatureStackOverflowSearch;
         }
         private const string url = "https://stackoverflow.com/search?q={0}";
 

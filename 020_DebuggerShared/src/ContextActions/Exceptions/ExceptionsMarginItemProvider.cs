@@ -51,7 +51,7 @@ namespace DebuggerShared.ContextActions.Exceptions
 
         private void OnCaretContextCreated(object sender, CaretContextChangedEventArgs e)
         {
-            _context = new ExceptionContextData(SolvaVexContext.Exceptions) { DebugMode = e.Context.Mode };
+            _context = new ExceptionContextData(SolvaVexContext.ExceptionTrail) { DebugMode = e.Context.Mode };
             _lineNumber = e.Context.CaretLocation.Line;
         }
 

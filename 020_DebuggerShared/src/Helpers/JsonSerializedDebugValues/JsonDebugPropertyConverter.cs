@@ -138,7 +138,7 @@ namespace DebuggerShared.Helpers.JsonSerializedDebugValues
                     // A JSON null becomes a node typed System.Object whose value is the text
                     // "null"; it skips the semantic lookup and the string pool but is still
                     // indexed.
-                    if (JsonReader.IsPrimitiveToken(reader.TokenType))
+                    if (IsPrimitiveToken(reader.TokenType))
                     {
                         if (reader.Value != null)
                         {
@@ -391,12 +391,12 @@ namespace DebuggerShared.Helpers.JsonSerializedDebugValues
         {
             if (parent == null)
             {
-                _typeNameToTypeSymbol.GetOrCreateValue(value.Type, _ => GetTypeSymbolByInternalName(value.InternalName) ?? TypeFinder.GetTypeInfo(value.Type).Symbol);
+                _typeNameToTypeSymbol.GetOrCreateValue(value.Type, _ => GetTypeSymbolByInternalName(value.InternalName) ?? DebuggerShared.Package.VisualizerShared.TypeFinder.GetTypeInfo(value.Type).Symbol);
 
             }
             else
             {
-                _typeNameToTypeSymbol.GetOrCreateValue(value.Type, _ => GetMemberType(parent, value.DisplayName) ?? TypeFinder.GetTypeInfo(value.Type).Symbol);
+                _typeNameToTypeSymbol.GetOrCreateValue(value.Type, _ => GetMemberType(parent, value.DisplayName) ?? DebuggerShared.Package.VisualizerShared.TypeFinder.GetTypeInfo(value.Type).Symbol);
             }
         }
 
@@ -657,6 +657,27 @@ namespace DebuggerShared.Helpers.JsonSerializedDebugValues
 
             // The stream ended before the object's closing brace, so the JSON is truncated.
             throw new Exception("Unexpected end when reading ExpandoObject.");
+        }
+
+        /// <summary>
+        /// The tokens that carry a value of their own (Json.NET's reader keeps its test for them internal).
+        /// </summary>
+        private static bool IsPrimitiveToken(JsonToken token)
+        {
+            switch (token)
+            {
+                case JsonToken.Integer:
+                case JsonToken.Float:
+                case JsonToken.String:
+                case JsonToken.Boolean:
+                case JsonToken.Undefined:
+                case JsonToken.Null:
+                case JsonToken.Date:
+                case JsonToken.Bytes:
+                    return true;
+                default:
+                    return false;
+            }
         }
     }
 }

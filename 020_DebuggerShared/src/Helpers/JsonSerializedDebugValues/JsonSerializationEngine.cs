@@ -378,8 +378,8 @@ namespace DebuggerShared.Helpers.JsonSerializedDebugValues
         {
             _windowController.CloseWindow();
             var result = isHtml ?
-                SolvaVexMessageBoxWindow.ShowHtml(title, text, buttons: buttons) :
-                SolvaVexMessageBoxWindow.Show(title, text, buttons: buttons);
+                SolvaVexMessageBoxWindow.ShowHtml(title, text, null, null, buttons) :
+                SolvaVexMessageBoxWindow.Show(title, text, buttons);
             _windowController = new FetchProgressWindowController();
             return result;
         }

@@ -8,7 +8,6 @@ using System.Windows.Threading;
 using DebuggerShared.Discoverability;
 using DebuggerShared.Extension_Methods.DotNet_Extensions;
 using System.Threading.Tasks;
-using DebuggerShared.Services.Hotkeys;
 using DebuggerShared.Services.ErrorNotification;
 using SolvaVex.Infrastructure.Common.UI;
 using SolvaVex.Infrastructure.Common.Extensions;

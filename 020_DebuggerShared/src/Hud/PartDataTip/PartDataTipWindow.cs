@@ -40,8 +40,8 @@ namespace DebuggerShared.Hud.PartDataTip
         protected internal Func<Key, bool> HandleKeyPressed;
         protected internal Func<bool> CallerAllowsClosing;
 
-        private readonly SystemHook _mouseHook = new SystemHook(Win32HookTypeEnum.Mouse);
-        private readonly SystemHook _keyboardHook = new SystemHook(Win32HookTypeEnum.Keyboard);
+        private readonly SystemHook _mouseHook = new SystemHook(Win32HookTypeEnum.WH_MOUSE);
+        private readonly SystemHook _keyboardHook = new SystemHook(Win32HookTypeEnum.WH_KEYBOARD);
         private readonly DisposableBooleanFlag _listenToChanges = true;
         private bool _keepDataTipOpenForDebugging = Debugger.IsAttached;
         private Rect _boundsWithAura;
@@ -111,7 +111,7 @@ namespace DebuggerShared.Hud.PartDataTip
             WatchControl = watchControl;
             Keyboard.Focus(WatchControl.txtSearchBox);
             WatchControl.txtSearchBox.IsKeyboardFocusedChanged += txtSearchBox_IsKeyboardFocusedChanged;
-            WatchControl.ContextType = SolvaVexContext.PartAnalysis;
+            WatchControl.ContextType = SolvaVexContext.FluentAnalysis;
             ReusablePinnedControl = reusablePinnedControl;
         }
 

@@ -1,9 +1,10 @@
 using System;
 using System.ComponentModel.Composition;
 using DebuggerShared.Extension_Methods;
+using DebuggerShared.Package;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
-using DebuggerShared.UI.Operations;
+using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Services;
 using EnvDTE;
 using Microsoft.VisualStudio.TextManager.Interop;
@@ -40,7 +41,7 @@ namespace DebuggerShared.UI.AddSetterBreakpoints
 
         public void Start()
         {
-
+            VisualStudioEvents.GetCommandEventsSubscription(Consts.CmdBreakpointCondition).BeforeCommandExecuted += OnBreakpointConditionEdited;
         }
 
         private void OnBreakpointConditionEdited(object sender, BeforeCommandExecutionEventArg e)
@@ -66,7 +67,7 @@ namespace DebuggerShared.UI.AddSetterBreakpoints
             }
             else
             {
-                if (breakpointToEditCondition.AdditionalData.BreakpointKind == BreakpointInfoKind.ConditionalBreakpoint)
+                if (breakpointToEditCondition.AdditionalData.BreakpointKind == BreakpointInfoKind.Conditional)
                 {
                     _conditionalController.OpenEditor(breakpointToEditCondition, false);
                 }

@@ -5,6 +5,7 @@ using System.Windows;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Helpers;
 using DebuggerShared.Services;
+using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.DataTip_replacement;
 using Microsoft.VisualStudio.TextManager.Interop;
 using SolvaVex.Infrastructure.Common.Services;
@@ -264,7 +265,7 @@ namespace DebuggerShared.UI.AddSetterBreakpoints
             }
             catch (Exception)
             {
-                ErrorNotification.ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Setter Breakpoint Window Is Failed");
+                ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Setter Breakpoint Window Is Failed");
             }
             finally
             {
@@ -280,7 +281,7 @@ namespace DebuggerShared.UI.AddSetterBreakpoints
             }
             catch (Exception)
             {
-                ErrorNotification.ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Breakpoint Window Is Failed");
+                ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Breakpoint Window Is Failed");
             }
         }
 
@@ -292,7 +293,7 @@ namespace DebuggerShared.UI.AddSetterBreakpoints
             }
             catch (Exception)
             {
-                ErrorNotification.ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Breakpoint Window Is Failed");
+                ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Breakpoint Window Is Failed");
             }
         }
 

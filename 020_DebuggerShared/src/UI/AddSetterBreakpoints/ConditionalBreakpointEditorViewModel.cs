@@ -2,8 +2,9 @@ using System;
 using System.ComponentModel.Composition;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Services;
+using DebuggerShared.Services.ErrorNotification;
 using System.Windows;
-using DebuggerShared.Package.VisualizerShared;
+using static DebuggerShared.Package.VisualizerShared;
 
 namespace DebuggerShared.UI.AddSetterBreakpoints
 {
@@ -29,7 +30,7 @@ namespace DebuggerShared.UI.AddSetterBreakpoints
 
                 Sentence = "Enter a condition. The breakpoint will only be hit if the condition is true.";
             }catch (Exception ex) {
-                ErrorNotification.ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Error in MEF ctor",ex);
+                ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Error in MEF ctor",ex);
             }
 
         }
@@ -52,12 +53,12 @@ namespace DebuggerShared.UI.AddSetterBreakpoints
 
         protected override void UpdateBreakpointAndClose()
         {
-            SafeDebuggerShared.Services.Telemetries.CompositeTelemetryService.Instance.TrackAction(SafeDebuggerShared.Services.Telemetries.TelemetryAction.Tracepoint_Changed_Condition_And_Location);
+            SafeDebuggerShared.Services.Telemetries.CompositeTelemetryService.Instance.TrackAction(SafeDebuggerShared.Services.Telemetries.TelemetryAction.FeatureApprovedBreakpoint);
 
             BreakpointInfoAdditionalDataBase additionalData = _controller.CurrentlyEditedBreakpoint.AdditionalData;
 
 
-            additionalData.RemoveOnEnterDesignMode = SelectedTargetType == BreakpointTargetType.DesignTime;
+            additionalData.RemoveOnEnterDesignMode = SelectedTargetType == BreakpointTargetType.SpecificInstance;
 
             additionalData.IsConditionEnabled = IsConditionEnabled;
             additionalData.UserDefinedCondition = Condition;

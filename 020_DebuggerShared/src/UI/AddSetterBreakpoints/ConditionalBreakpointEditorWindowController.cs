@@ -35,7 +35,7 @@ namespace DebuggerShared.UI.AddSetterBreakpoints
        
         }
 
-        public void AddConditionalBreakpoint(string file, int line, int column, string condition, bool isNewlyCreated)
+        public void AddConditionalBreakpoint(string file, int line, int column, string condition, bool isNewlyCreated = true)
         {
             FileBreakpointLocation location = new FileBreakpointLocation(file, line, column);
             ConditionalBreakpointAdditionalData additionalData = new ConditionalBreakpointAdditionalData();

@@ -1,3 +1,4 @@
+using DebuggerShared.Helpers;
 using DebuggerShared.Services;
 
 namespace DebuggerShared.UI.AddSetterBreakpoints

@@ -1,6 +1,7 @@
 using System.ComponentModel.Composition;
 using DebuggerShared.Visualizer.TracePoints;
 using System;
+using DebuggerShared.Services;
 
 namespace DebuggerShared.UI.AddSetterBreakpoints
 {

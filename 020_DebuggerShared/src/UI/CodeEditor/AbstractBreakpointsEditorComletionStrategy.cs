@@ -1,3 +1,4 @@
+using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
 using DebuggerShared.Visualizer;
 using DebuggerShared.Visualizer.Glyph;

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using DebuggerShared.Services;
 using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.Text.Editor;
@@ -51,6 +52,24 @@ namespace DebuggerShared.UI.CodeEditor
         public string TextToEdit => TextView != null ? TextView.TextBuffer.CurrentSnapshot.GetText() : Text;
 
         public IWpfTextView TextView { get; private set; }
+
+        /// <summary>
+        /// Puts the keyboard focus in the text view (in the control itself until the view exists).
+        /// </summary>
+        public void SetFocus()
+        {
+            if (TextView != null)
+                Keyboard.Focus(TextView.VisualElement);
+            else
+                Focus();
+        }
+
+        public void MoveCaretToEnd()
+        {
+            if (TextView == null)
+                return;
+            TextView.Caret.MoveTo(new SnapshotPoint(TextView.TextSnapshot, TextView.TextSnapshot.Length));
+        }
 
         private static void OnEditorSpecificationChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

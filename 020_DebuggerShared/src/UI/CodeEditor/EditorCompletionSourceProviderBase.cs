@@ -9,16 +9,17 @@ namespace DebuggerShared.UI.CodeEditor
     /// </summary>
     public abstract class EditorCompletionSourceProviderBase : ICompletionSourceProvider
     {
-        private readonly DefaultEditorCompletionStrategy _strategy;
-
         protected EditorCompletionSourceProviderBase(DefaultEditorCompletionStrategy strategy)
         {
-            _strategy = strategy;
+            CompletionStrategy = strategy;
         }
+
+        /// <summary>The strategy filling this provider's completion sets (its owner may tune it).</summary>
+        public DefaultEditorCompletionStrategy CompletionStrategy { get; }
 
         public ICompletionSource TryCreateCompletionSource(ITextBuffer textBuffer)
         {
-            return new EditorCompletionSource(_strategy);
+            return new EditorCompletionSource(CompletionStrategy);
         }
 
         private sealed class EditorCompletionSource : ICompletionSource

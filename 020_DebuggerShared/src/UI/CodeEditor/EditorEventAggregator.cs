@@ -55,3 +55,18 @@ namespace DebuggerShared.UI.CodeEditor
         }
     }
 }
+
+namespace DebuggerShared.UI.CodeEditor
+{
+    public static class EditorEventAggregatorExtensions
+    {
+        /// <summary>
+        /// The IntelliSense key events of one editor's text view, for as long as the view lives.
+        /// </summary>
+        public static IObservable<IntellisenseSessionEventData> GetIntellisenseSessionEvents(this ITextView textView)
+        {
+            return Services.VisualStudioServices.ComponentModel.GetService<EditorEventAggregator>()
+                .GetEvent<IntellisenseSessionEventData>(textView).AsWeakEventStreamFor(textView);
+        }
+    }
+}

@@ -80,7 +80,7 @@ namespace DebuggerShared.UI.CodeEditor
             if ((expression as ParenthesizedExpressionSyntax).MapFromValue(pes => pes.Expression.Kind() == SyntaxKind.CastExpression).ValueOrDefault() ||
                 IsCSharpLiteralExpression(expression))
             {
-                var typeInfo = semanticModel.GetSpeculativeTypeInfo(modelPosition, expression);
+                var typeInfo = semanticModel.GetSpeculativeTypeInfo(modelPosition, expression, SpeculativeBindingOption.BindAsExpression);
                 if (typeInfo.Type != null)
                 {
                     return GetTypeSymbolInstanceSymbols(semanticModel, modelPosition, typeInfo.Type);
@@ -88,7 +88,7 @@ namespace DebuggerShared.UI.CodeEditor
                 return Enumerable.Empty<ISymbol>();
             }
 
-            var speculativeSymbolInfo = semanticModel.GetSpeculativeSymbolInfo(modelPosition, expression);
+            var speculativeSymbolInfo = semanticModel.GetSpeculativeSymbolInfo(modelPosition, expression, SpeculativeBindingOption.BindAsExpression);
             return ((Option<IEnumerable<ISymbol>>)speculativeSymbolInfo.Symbol.Match().For<IEnumerable<ISymbol>>()
                 .Case<IMethodSymbol>(Roslyn.Symbol.Is<IMethodSymbol>(ms => ms.IsConstructor())).Then(ms => GetTypeSymbolInstanceSymbols(semanticModel, modelPosition, ms.ContainingType))
                 .Case<IMethodSymbol>(Roslyn.Symbol.Is<IMethodSymbol>()).Then(ms => GetTypeSymbolInstanceSymbols(semanticModel, modelPosition, ms.ReturnType))

@@ -1,11 +1,8 @@
 using System;
 using System.ComponentModel.Composition;
-using DebuggerShared.ElviRioExportable.ContextMenu;
 using DebuggerShared.Extension_Methods;
-using DebuggerShared.Extension_Methods.ElviRioExportable.ContextMenu;
 using DebuggerShared.Extension_Methods.IVsTextViewEx;
 using DebuggerShared.Helpers;
-using DebuggerShared.MainVsix;
 using DebuggerShared.QuickActions;
 using DebuggerShared.Services;
 using DebuggerShared.UI;

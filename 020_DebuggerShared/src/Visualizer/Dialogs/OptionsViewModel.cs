@@ -37,9 +37,9 @@ namespace DebuggerShared.Visualizer.Dialogs
             CalculateSolvaVexEnabled();
             GlanceModeOptions = new ObservableCollection<GlanceModeOptionViewModel>
             {
-                new GlanceModeOptionViewModel(GlanceModeType.GlanceAll, "Show values everywhere"),
-                new GlanceModeOptionViewModel(GlanceModeType.GlanceCurrentLine, "Show values only on yellow line"),
-                new GlanceModeOptionViewModel(GlanceModeType.DontGlance, "Don't show values"),
+                new GlanceModeOptionViewModel(GlanceModeType.ShowAll, "Show values everywhere"),
+                new GlanceModeOptionViewModel(GlanceModeType.ShowOne, "Show values only on yellow line"),
+                new GlanceModeOptionViewModel(GlanceModeType.Hide, "Don't show values"),
             };
             if (_tempGlanceModeSettings.GlanceAll)
             {
@@ -99,13 +99,13 @@ namespace DebuggerShared.Visualizer.Dialogs
                 _isSolvaVexEnabled = value ?? !_isSolvaVexEnabled;
                 if (_isSolvaVexEnabled == true)
                 {
-                    _tempSettings.GlanceMode = (int) GlanceModeType.GlanceAll;
-                    _selectedGlanceMode = GlanceModeOptions.First(vm => vm.GlanceMode == GlanceModeType.GlanceAll);
+                    _tempSettings.GlanceMode = (int) GlanceModeType.ShowAll;
+                    _selectedGlanceMode = GlanceModeOptions.First(vm => vm.GlanceMode == GlanceModeType.ShowAll);
                 }
                 else
                 {
-                    _tempSettings.GlanceMode = (int)GlanceModeType.DontGlance;
-                    _selectedGlanceMode = GlanceModeOptions.First(vm => vm.GlanceMode == GlanceModeType.DontGlance);
+                    _tempSettings.GlanceMode = (int)GlanceModeType.Hide;
+                    _selectedGlanceMode = GlanceModeOptions.First(vm => vm.GlanceMode == GlanceModeType.Hide);
                 }
                 IsHudEnabled =
                     IsElviRioQuickWatchEnabled =

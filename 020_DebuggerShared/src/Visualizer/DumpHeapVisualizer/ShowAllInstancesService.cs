@@ -13,6 +13,7 @@ using System.Windows;
 using DebuggerShared.Helpers.Exceptions;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
+using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.UI;
 using DebuggerShared.Visualizer.ExpressionEvaluation;
 using DebuggerShared.Visualizer.WatchTree.UI;
@@ -46,7 +47,7 @@ namespace DebuggerShared.Visualizer.DumpHeapVisualizer
             catch (Exception ex)
             {
 
-                ErrorNotification.ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Error in MEF ctor", ex);
+                ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Error in MEF ctor", ex);
             }
         }
 
@@ -95,19 +96,19 @@ namespace DebuggerShared.Visualizer.DumpHeapVisualizer
             // Reasons without a case here return without showing anything.
             switch (reason)
             {
-                case DebuggerShimLoader.CantLoadShimReason.CrashDump:
+                case DebuggerShimLoader.CantLoadShimReason.DumpDebugging:
                     SolvaVexMessageBoxWindow.Show("Not Supported", "'Show all Instances' is not available in crash dump debugging.", MessageBoxButton.OK);
                     break;
-                case DebuggerShimLoader.CantLoadShimReason.WindowsPhone:
+                case DebuggerShimLoader.CantLoadShimReason.WinPhoneAppNotSupported:
                     SolvaVexMessageBoxWindow.Show("Not Supported", "'Show all Instances' is not available in Windows Phone apps.", MessageBoxButton.OK);
                     break;
-                case DebuggerShimLoader.CantLoadShimReason.WindowsStore:
+                case DebuggerShimLoader.CantLoadShimReason.MetroAppNotSupported:
                     SolvaVexMessageBoxWindow.Show("Not Supported", "'Show all Instances' is not available in Windows Store apps.", MessageBoxButton.OK);
                     break;
-                case DebuggerShimLoader.CantLoadShimReason.Silverlight:
+                case DebuggerShimLoader.CantLoadShimReason.SilverlightNotSupport:
                     SolvaVexMessageBoxWindow.Show("Not Supported", "'Show all Instances' is not available in Silverlight projects.", MessageBoxButton.OK);
                     break;
-                case DebuggerShimLoader.CantLoadShimReason.NotInBreakMode:
+                case DebuggerShimLoader.CantLoadShimReason.NotInDebugMode:
                     SolvaVexMessageBoxWindow.Show("Show all Instances", "Show all Instances can only be used in a break mode, you must first break execution in the debugger by hitting a breakpoint, or pausing execution.", MessageBoxButton.OK);
                     break;
             }

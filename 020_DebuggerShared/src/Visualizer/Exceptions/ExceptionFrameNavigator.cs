@@ -1,10 +1,18 @@
 using System;
+using System.ComponentModel.Composition;
+using DebuggerShared.Services;
 
 namespace DebuggerShared.Visualizer.Exceptions
 {
+    [Export]
     public class ExceptionFrameNavigator
     {
         private readonly ICommandHandler<NavigateToFileCommand> _navigateCommand;
+
+        [ImportingConstructor]
+        public ExceptionFrameNavigator() : this(new NavigateToFileCommandHandler(VisualStudioServices.Dte))
+        {
+        }
 
         public ExceptionFrameNavigator(ICommandHandler<NavigateToFileCommand> navigateCommand)
         {

@@ -57,9 +57,9 @@ namespace DebuggerShared.Visualizer.Exceptions
         private  void UpdateColorsByTheme()
         {
             //Getting current brush resources
-            _classBrush = (Brush)Application.Current.Resources[ThemeResourcesStackTraceView.StackTraceClassBrushBrushKey];
-            _methodBrush = (Brush)Application.Current.Resources[ThemeResourcesStackTraceView.StackTraceMethodBrushBrushKey];
-            _nonUserCodeBrush = (Brush)Application.Current.Resources[ThemeResourcesStackTraceView.StackTraceNonUserCodeBrushBrushKey];
+            _classBrush = (Brush)Application.Current.Resources["StackTraceClassBrush"];
+            _methodBrush = (Brush)Application.Current.Resources["StackTraceMethodBrush"];
+            _nonUserCodeBrush = (Brush)Application.Current.Resources["StackTraceNonUserCodeBrush"];
             _defaultBrush = (Brush)Application.Current.Resources[ThemeResourcesText.MainTextForegroundBrushKey];
         }
 
@@ -111,7 +111,7 @@ namespace DebuggerShared.Visualizer.Exceptions
                 Foreground = foreground
             };
 
-            var fullClassNames = element.MethodSignature.IndicesOf(".")
+            var fullClassNames = element.MethodSignature.IndicesOf(".", true)
                 .Where(i => i > namespaceName.Length)
                 .Select(i => element.MethodSignature.Substring(0, i))
                 .Where(i => !i.EndsWith("."));

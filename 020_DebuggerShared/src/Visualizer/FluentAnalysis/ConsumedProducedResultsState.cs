@@ -1,5 +1,4 @@
 using DebuggerShared;
-using DebuggerShared.Common.DataValues;
 using DebuggerShared.Visualizer.WatchTree.Model;
 using SolvaVex.Infrastructure.Common.Services;
 using ProfilingServerShared;

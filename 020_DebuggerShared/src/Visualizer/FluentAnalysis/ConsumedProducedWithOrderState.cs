@@ -1,4 +1,3 @@
-using DebuggerShared.Common.DataValues;
 using DebuggerShared.Visualizer.WatchTree.Model;
 using SolvaVex.Infrastructure.Common.Services;
 using ProfilingServerShared;

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using DebuggerShared.FlowExecution;
-using DebuggerShared.Visualizer.Fluent.ControlHelpers;
-using SolvaVex.Infrastructure.Common.ExtensionMethods;
 using SolvaVex.Infrastructure.Common.Services;
 using ProfilingServerShared;
 

@@ -6,7 +6,6 @@ using System.Collections.Immutable;
 using System.ComponentModel.Composition;
 using System.Linq;
 using DebuggerShared;
-using DebuggerShared.Common;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Helpers;
 using DebuggerShared.Hud.Implementation.FluentAnalysis;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using DebuggerShared.DebugDataReceivers.LinqData;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Hud.Implementation.FluentAnalysis;
 using DebuggerShared.Roslyn;
@@ -162,7 +161,7 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
                 return;
             if (index.HasValue)
             {
-                watchTree.Root.Children.Where((item, i) => i == index.Value).ForEach(epxNode => epxNode.Select());
+                watchTree.Root.Children.Where((item, i) => i == index.Value).ForEach(epxNode => watchTree.RaiseShouldBeSelected(epxNode, false));
             }
             else
             {
@@ -232,11 +231,11 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
                 var columnElementsType = valueShownInColumn.DataMembers[0].GetConcreteType();
                 if (columnElementsType.Is(typeof(bool)))
                 {
-                    return SpecializedDataValue.ColumnValueIsBoolFlagForRowsToHighlight;
+                    return SpecializedDataValue.BooleanRedGreen;
                 }
             }
 
-            return SpecializedDataValue.None;
+            return SpecializedDataValue.Normal;
         }
     }
 }

@@ -190,7 +190,7 @@ namespace DebuggerShared.Visualizer.ForEach
 			var breakpointLocation = new FileBreakpointLocation(state.CodeFileName, loc.Line, loc.Column);
 			var skipToIterationBreakpointAdditionalData = new SkipToIterationBreakpointAdditionalData();
 
-			skipToIterationBreakpointAdditionalData.BreakpointKind = BreakpointInfoKind.SkipToIteration;
+			skipToIterationBreakpointAdditionalData.BreakpointKind = BreakpointInfoKind.Skip;
             // The condition string ties every temporary breakpoint to the Win32 thread id of the
             // thread that is stopped now.
             string conditionalExpression = "ThreadId = " + state.Win32ThreadId;
@@ -214,7 +214,7 @@ namespace DebuggerShared.Visualizer.ForEach
 					returnAndBreakNode.GetStartLocation().Line, returnAndBreakNode.GetStartLocation().Column);
 				var returnBreakpointAdditionalData = new SkipToIterationBreakpointAdditionalData()
 				{
-					BreakpointKind = BreakpointInfoKind.SkipToEndOfIteration
+					BreakpointKind = BreakpointInfoKind.AbortSkip
 				};
 				var retunrBp = _breakpointsManager.AddOrUpdateBreakpoint(Guid.NewGuid(), returnBreakpointLocation,
 					returnBreakpointAdditionalData, null, conditionalExpression, 0, dbgHitCountType.dbgHitCountTypeNone);

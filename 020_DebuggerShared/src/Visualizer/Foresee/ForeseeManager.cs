@@ -145,7 +145,7 @@ namespace DebuggerShared.Visualizer.Foresee {
 				Marshal.ThrowExceptionForHR(VisualStudioServices.DebuggerInternal.CurrentStackFrame.GetDebugProperty(out prpLocal));
 				IEnumDebugPropertyInfo2 propEnumThis;
 				Guid memberTypeID = SolvaVex.Infrastructure.Common.Consts.MemberTypeGuids.AllLocals;
-				Marshal.ThrowExceptionForHR(prpLocal.EnumChildren((enum_DEBUGPROP_INFO_FLAGS)uint.MaxValue,
+				Marshal.ThrowExceptionForHR(prpLocal.EnumChildren(unchecked((enum_DEBUGPROP_INFO_FLAGS)uint.MaxValue),
 				10, // i.e., how far are you willing to go...
 				ref memberTypeID, // locals
 				(enum_DBG_ATTRIB_FLAGS)2031616,
@@ -207,7 +207,7 @@ namespace DebuggerShared.Visualizer.Foresee {
 
 
 		IDataValue EvalUsingObjectId(string expression, string collectionObjectId) {
-			var result = _evaluator.EvaluateExpression(string.Format(expression, collectionObjectId), evaluateInEnumeratedContext: false);
+			var result = _evaluator.EvaluateExpression(string.Format(expression, collectionObjectId));
 			Guard.Assert(result.PrimitiveValue != null);
 			return result;
 		}
@@ -239,7 +239,7 @@ namespace DebuggerShared.Visualizer.Foresee {
 				IsArray = isArray;
 			}
 
-			public IDataValue GetCollection() => new VsSDKExpressionEvaluator().EvaluateExpression(_collectionObjectId, shouldGetDataMembers: true);
+			public IDataValue GetCollection() => new VsSDKExpressionEvaluator().EvaluateExpression(_collectionObjectId);
 		}
 
 		static readonly CollectionInfo[] _collectionList = new[]

@@ -7,6 +7,7 @@ using DebuggerShared.Hud.Implementation.Simplify;
 using DebuggerShared.Hud.TextBackground;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Services.EventArgs;
+using DebuggerShared.Visualizer.StatementsVisualization.Payloads;
 using Microsoft.CodeAnalysis;
 using SafeDebuggerShared.Visualizer.Controller;
 

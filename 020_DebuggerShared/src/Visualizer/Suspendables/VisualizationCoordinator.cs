@@ -5,8 +5,8 @@ namespace DebuggerShared.Visualizer.Suspendables
 	using System.ComponentModel.Composition;
 	using System.Linq;
 	using Microsoft.CodeAnalysis;
-	using Services;
-	using ApprovalUtilities.Utilities;
+	using global::DebuggerShared.Services;
+	using global::DebuggerShared.Extension_Methods;
 
 	[Export(typeof (IVisualizationCoordinatorInitializer))]
 	[FeatureExport(typeof (IVisualizationCoordinator))]

@@ -42,7 +42,7 @@ namespace DebuggerShared.Visualizer.TracePoints
 
                 ConditionCheckBoxVisibility = Visibility.Visible;
                 IsConditionEnabled = true;
-                SelectedTargetType = BreakpointTargetType.Instance;
+                SelectedTargetType = BreakpointTargetType.AnyInstance;
                 Sentence =
                     "Use the 'value' keyword to refer to the value being set on the property, and\nthe 'this' keyword to refer to the object that contains the property.";
             }
@@ -60,7 +60,7 @@ namespace DebuggerShared.Visualizer.TracePoints
 
         protected override void UpdateBreakpointAndClose()
         {
-            CompositeTelemetryService.Instance.TrackAction(TelemetryAction.UpdatedSetterBreakpoint);
+            CompositeTelemetryService.Instance.TrackAction(TelemetryAction.FeatureApprovedBreakpoint);
             var breakpointInfo = _windowController.CurrentlyEditedBreakpoint;
             var currentAdditionalData = breakpointInfo.AdditionalData as SetterBreakpointAdditionalData;
             // The update is skipped when ConfirmCreatingSetterBreakpointIfNonUserCode returns
@@ -90,8 +90,8 @@ namespace DebuggerShared.Visualizer.TracePoints
         private void UpdateBreakpoint([NotNull] SetterBreakpointAdditionalData additionalData)
         {
             // Only the specific-instance target is flagged for removal on entering design mode;
-            // Instance and other targets persist.
-            additionalData.RemoveOnEnterDesignMode = SelectedTargetType == BreakpointTargetType.SpecifcInstance;
+            // AnyInstance and other targets persist.
+            additionalData.RemoveOnEnterDesignMode = SelectedTargetType == BreakpointTargetType.SpecificInstance;
             additionalData.IsConditionEnabled = IsConditionEnabled;
             additionalData.UserDefinedCondition = Condition;
             additionalData.BreakpointTargetType = SelectedTargetType;
@@ -107,10 +107,10 @@ namespace DebuggerShared.Visualizer.TracePoints
             if (IsASetterBreakpoint)
             {
                 IsSpecificInstanceSelectionEnabled = setterBreakpointAdditionalData.CanHaveObjectId;
-                // A stored Default target is shown as Instance, so the form never presents
-                // Default.
-                SelectedTargetType = setterBreakpointAdditionalData.BreakpointTargetType == BreakpointTargetType.Default
-                    ? BreakpointTargetType.Instance
+                // A stored Unknown target is shown as AnyInstance, so the form never presents
+                // Unknown.
+                SelectedTargetType = setterBreakpointAdditionalData.BreakpointTargetType == BreakpointTargetType.Unknown
+                    ? BreakpointTargetType.AnyInstance
                     : setterBreakpointAdditionalData.BreakpointTargetType;
                 ClassName = setterBreakpointAdditionalData.ClassName;
                 PropertyName = setterBreakpointAdditionalData.PropertyName;

@@ -27,7 +27,7 @@ namespace DebuggerShared.Visualizer.Tracepoints
     {
         #region constants
         private static readonly TimeSpan MessagePreviewUpdateDelay = TimeSpan.FromMilliseconds(150);
-        private static readonly string ExpressionPopertyName = DotNet_Extensions.GetString.Of(()=>((TracepointEditorViewModel)null).Expression);
+        private static readonly string ExpressionPopertyName = Extension_Methods.DotNet_Extensions.GetString.Of(()=>((TracepointEditorViewModel)null).Expression);
         #endregion
 
         #region members
@@ -105,7 +105,7 @@ namespace DebuggerShared.Visualizer.Tracepoints
                 if (!Equals(_messagePreview, value))
                 {
                     _messagePreview = value;
-                    RaisePropertyChanged(DotNet_Extensions.GetString.Of(() => MessagePreview));
+                    RaisePropertyChanged(Extension_Methods.DotNet_Extensions.GetString.Of(() => MessagePreview));
                 }
             }
         }
@@ -151,7 +151,7 @@ namespace DebuggerShared.Visualizer.Tracepoints
 
         protected override void UpdateBreakpointAndClose()
         {
-            CompositeTelemetryService.Instance.TrackAction(TelemetryAction.TracePointClosingChangesDialog);
+            CompositeTelemetryService.Instance.TrackAction(TelemetryAction.FeatureApprovedTracepoint);
 
             var bp = _controller.CurrentlyEditedBreakpoint;
             var additionalData = (TracepointAdditionalData)bp.AdditionalData;
@@ -187,8 +187,8 @@ namespace DebuggerShared.Visualizer.Tracepoints
             if (IsASetterBreakpoint)
             {
                 this.IsSpecificInstanceSelectionEnabled = additionalData.CanHaveObjectId && additionalData.ObjectId != null;
-                this.SelectedTargetType = additionalData.BreakpointTargetType == BreakpointTargetType.NeverSet
-                                              ? BreakpointTargetType.ClassOnly
+                this.SelectedTargetType = additionalData.BreakpointTargetType == BreakpointTargetType.Unknown
+                                              ? BreakpointTargetType.AnyInstance
                                               : additionalData.BreakpointTargetType;
                 this.ClassName = additionalData.ClassName;
                 this.PropertyName = additionalData.PropertyName;
@@ -200,7 +200,7 @@ namespace DebuggerShared.Visualizer.Tracepoints
             }
             this._expression = infoBreakpoint.RawMessage;
             RaisePropertyChanged(ExpressionPopertyName);
-            RaisePropertyChanged(DotNet_Extensions.GetString.Of(() => MessagePreview));
+            RaisePropertyChanged(Extension_Methods.DotNet_Extensions.GetString.Of(() => MessagePreview));
         }
 
         public override BreakpointInfoBase CurrentlyEditedBreakpoint => _controller.CurrentlyEditedBreakpoint;

@@ -8,7 +8,6 @@ using System.ComponentModel.Composition;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using SafeDebuggerShared.Services.Telemetries;
-using DebuggerSharedInterfaces;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Services;
 

@@ -10,7 +10,6 @@ using System.ComponentModel.Composition;
 using DebuggerShared.ContextActions;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.ContextActions;
-using DebuggerSharedInterfaces;
 using DebuggerShared.Commands.Menus;
 
 namespace DebuggerShared.Commands.QuickActions.Context

@@ -62,7 +62,7 @@ namespace DebuggerShared.Hud.Implementation.ArgumentExeptionHud
 
             if (currentException != null)
             {
-                var exceptionTypeSymbol = TypeFinder.GetTypeInfo(currentException.ExceptionFullName).Symbol;
+                var exceptionTypeSymbol = Package.VisualizerShared.TypeFinder.GetTypeInfo(currentException.ExceptionFullName).Symbol;
                 // IsOrDerivesFrom accepts ArgumentException itself and its subclasses, so
                 // ArgumentNullException and ArgumentOutOfRangeException also pass.
                 if (exceptionTypeSymbol.IsOrDerivesFrom(typeof(ArgumentException)))

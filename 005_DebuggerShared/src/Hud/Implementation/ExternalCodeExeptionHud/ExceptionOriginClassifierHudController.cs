@@ -153,7 +153,7 @@ namespace DebuggerShared.Hud.Implementation.ExternalCodeExeptionHud
                                       .ToList()
                                       .Where(
                                           invocation =>
-                                          currFrame.StackFrameMatchesSymbol(GetMethodSymbol(invocation, debuggerBreakParseData)))
+                                          currFrame.StackFrameMatchesSymbol((ISymbol)GetMethodSymbol(invocation, debuggerBreakParseData)))
                                       .ToList();
             var finalList =
                 candidates.Where(

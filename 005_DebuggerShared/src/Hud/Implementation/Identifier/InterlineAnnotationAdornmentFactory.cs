@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Data;
 using DebuggerShared.Hud.InterLine;
 using DebuggerShared.Services;
+using DebuggerShared.Visualizer.StatementsVisualization.Model;
 using DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 

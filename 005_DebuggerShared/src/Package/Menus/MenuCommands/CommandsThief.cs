@@ -28,7 +28,7 @@ namespace DebuggerShared.Package.Menus.MenuCommands
 
             public Command GetSolvaVexCommand()
             {
-                return SolvaVexCommands.GetSolvaVexCommandById(AlternateSolvaVexCommand);
+                return Package.SolvaVexCommands.GetSolvaVexCommandById(AlternateSolvaVexCommand);
             }
         }
 

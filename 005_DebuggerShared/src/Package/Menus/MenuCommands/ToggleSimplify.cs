@@ -8,6 +8,7 @@ using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.StatementsVisualization.Model;
+using SolvaVex.Infrastructure.Common.Services;
 
 namespace DebuggerShared.Package.Menus.MenuCommands
 {

@@ -8,6 +8,7 @@ using DebuggerShared;
 using DebuggerShared.Misc;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Services;
+using Guard = DebuggerShared.Misc.Guard;
 
 namespace SafeDebuggerShared.Helpers.License
 {

@@ -122,6 +122,11 @@ namespace SafeDebuggerShared.Services.Telemetries
         EvaluateSideEffectOnce,
         Export,
         FeatureActivateFluentFeature,
-        FeatureExploreFluentStatement
+        FeatureExploreFluentStatement,
+        JsonSerializationTerminatedWithStackOverflowException,
+        JsonSerializationTerminatedWithError,
+        JsonSerializationCanceled,
+        JsonSerializationTimedOut,
+        SetFilterExpressionForCollection
     }
 }

@@ -9,6 +9,8 @@ namespace DebuggerShared.Visualizer.ContextMenuProvider.Factory
         Field,
         LocalVariable,
         SavedValue,
-        LeftSide
+        LeftSide,
+        Selection,
+        WatchExpression
     }
 }

@@ -27,7 +27,7 @@ namespace DebuggerShared.Visualizer.Controller.StartDebugCommandsHandling
                 if (VisualStudioServices.DteDebugger.CurrentMode == dbgDebugMode.dbgDesignMode)
                 {
 
-                    CompositeTelemetryService.Instance.TrackAction(ElviRioSettings.Default.SolvaVexMode == SolvaVexMode.FullMode ? TelemetryAction.DebugFullMode : TelemetryAction.DebugStandardMode);
+                    CompositeTelemetryService.Instance.TrackAction(ElviRioSettings.Default.SolvaVexMode == SolvaVexMode.Enhanced ? TelemetryAction.FeatureEnhancedMode : TelemetryAction.FeatureStandardMode);
                 }
             }
             catch (Exception ex)

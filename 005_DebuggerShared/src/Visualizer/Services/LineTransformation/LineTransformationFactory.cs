@@ -6,7 +6,6 @@ using Microsoft.VisualStudio.Utilities;
 using DebuggerShared.Misc;
 using DebuggerShared.Services.ErrorNotification;
 using JetBrains.Annotations;
-using DebuggerShared.ExceptionHandling;
 
 namespace DebuggerShared.Visualizer.Services.LineTransformation
 {

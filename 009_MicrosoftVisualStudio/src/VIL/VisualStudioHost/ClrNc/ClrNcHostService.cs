@@ -155,7 +155,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost.ClrNc
                     workList = DkmWorkList.Create(null);
                     var rva = (uint)((long)functionPointer - (long)nativeModule.BaseAddress);
                     // On ARM, clear the low bit of the rva.
-                    if (runtime.Process.SystemInformation.ProcessorArchitecture == DkmProcessorArchitecture.Arm)
+                    if (runtime.Process.SystemInformation.ProcessorArchitecture == DkmProcessorArchitecture.PROCESSOR_ARCHITECTURE_ARM)
                     {
                         rva &= ~(uint)0x1;
                     }

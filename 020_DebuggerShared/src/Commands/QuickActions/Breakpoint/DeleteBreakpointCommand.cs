@@ -27,7 +27,7 @@ namespace DebuggerShared.Commands.QuickActions.Breakpoint
 
         public override TelemetryAction GetTelemetryAction(BreakpointContext context)
         {
-            return TelemetryAction.DeleteBreakpoint;
+            return TelemetryAction.FeatureDeleteBreakpoint;
         }
 
         protected override bool CanExecuteImpl(BreakpointContext context)

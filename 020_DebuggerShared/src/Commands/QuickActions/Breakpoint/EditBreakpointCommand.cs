@@ -29,7 +29,7 @@ namespace DebuggerShared.Commands.QuickActions.Breakpoint
 
         public override TelemetryAction GetTelemetryAction(BreakpointContext context)
         {
-            return TelemetryAction.EditBreakpoint;
+            return TelemetryAction.FeatureEditBreakpoint;
         }
 
         protected override bool CanExecuteImpl(BreakpointContext context)

@@ -31,7 +31,7 @@ namespace DebuggerShared.Commands.QuickActions.Context
 
         public override TelemetryAction GetTelemetryAction(CaretContextData context)
         {
-            return TelemetryAction.AddToTracepointFromQuickActionsMenu;
+            return TelemetryAction.FeatureAddToCurrentlyEditedTracepoint;
         }
 
         protected override bool CanExecuteImpl(CaretContextData context)

@@ -40,7 +40,7 @@ namespace DebuggerShared.Commands.QuickActions.Context
 
         public override TelemetryAction GetTelemetryAction(CaretContextData context)
         {
-            return TelemetryAction.CreateTracepointQuickAction;
+            return TelemetryAction.FeatureCreateTracepointHere;
         }
 
         protected override bool CanExecuteImpl(CaretContextData context)

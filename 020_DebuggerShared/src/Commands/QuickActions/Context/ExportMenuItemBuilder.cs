@@ -77,7 +77,7 @@ namespace DebuggerShared.Commands.QuickActions.Context
 
             public override TelemetryAction GetTelemetryAction(ExpressionTextAndValue context)
             {
-                return TelemetryAction.ExportMenuItem;
+                return TelemetryAction.Export;
             }
         }
     }

@@ -6,8 +6,6 @@ using DebuggerShared.Commands.Context;
 using DebuggerShared.Commands.Export;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues;
-using DebuggerShared.Remote;
-using DebuggerShared.Services.Telemetries;
 using DebuggerShared.Visualizer.ContextMenuProvider.Factory;
 using SolvaVex.Infrastructure.Common;
 using SafeDebuggerShared.Services.Telemetries;
@@ -25,7 +23,7 @@ namespace DebuggerShared.Commands.QuickActions.Context
         public override TelemetryAction GetTelemetryAction(ExpressionTextAndValue context)
         {
 
-            return TelemetryAction.ExportToExcel;
+            return TelemetryAction.Export;
         }
 
         protected override bool CanExecuteImpl(ExpressionTextAndValue context)

@@ -34,7 +34,12 @@ namespace DebuggerShared.Commands.QuickActions.Context
 
         public override TelemetryAction GetTelemetryAction(CaretContextData context)
         {
-            return TelemetryAction.ShowAllInstances;
+            return TelemetryAction.FeatureShowAllInstances;
+        }
+
+        protected override bool CanExecuteImpl(CaretContextData context)
+        {
+            return context.SymbolTypeUnderCaret != null && _service.CanShowAllInstances(context.SymbolTypeUnderCaret);
         }
 
         protected override void ExecuteImpl(CaretContextData context)

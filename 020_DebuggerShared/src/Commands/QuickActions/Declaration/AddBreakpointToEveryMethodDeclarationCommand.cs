@@ -23,7 +23,7 @@ namespace DebuggerShared.Commands.QuickActions.Declaration
 
         public override TelemetryAction GetTelemetryAction(DeclarationContextData context)
         {
-            return TelemetryAction.RadAddAllBreakpointInClass;
+            return TelemetryAction.FeatureAddBreakpointToEveryMethodInClass;
         }
 
         protected override bool CanExecuteImpl(DeclarationContextData context)

@@ -38,7 +38,7 @@ namespace DebuggerShared.Commands.QuickActions.Declaration
 
         public override TelemetryAction GetTelemetryAction(DeclarationContextData context)
         {
-            return TelemetryAction.TracepointOnMethodEntryDeclaration;
+            return TelemetryAction.FeatureCreateTracepointOnMethodEntry;
         }
 
         protected override bool CanExecuteImpl(DeclarationContextData context)

@@ -40,7 +40,7 @@ namespace DebuggerShared.Commands.QuickActions.Declaration
 
         public override TelemetryAction GetTelemetryAction(DeclarationContextData context)
         {
-            return TelemetryAction.TracepointOnPropertySetDeclaration;
+            return TelemetryAction.FeatureCreateTracepointOnPropertySet;
         }
 
         protected override bool CanExecuteImpl(DeclarationContextData context)

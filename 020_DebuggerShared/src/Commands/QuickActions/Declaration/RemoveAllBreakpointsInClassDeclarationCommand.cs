@@ -23,7 +23,7 @@ namespace DebuggerShared.Commands.QuickActions.Declaration
 
         public override TelemetryAction GetTelemetryAction(DeclarationContextData context)
         {
-            return TelemetryAction.RemoveAllBreakpointsInClassDeclaration;
+            return TelemetryAction.FeatureRemoveAllBreakpointsInClass;
         }
 
         protected override bool CanExecuteImpl(DeclarationContextData context)

@@ -34,7 +34,13 @@ namespace DebuggerShared.Commands.QuickActions.Declaration
 
         public override TelemetryAction GetTelemetryAction(DeclarationContextData context)
         {
-            return TelemetryAction.ShowAllInstancesMenuItem;
+            return TelemetryAction.FeatureShowAllInstances;
+        }
+
+        protected override bool CanExecuteImpl(DeclarationContextData context)
+        {
+            // Only a type that can have instances, while the debugger is stopped.
+            return context.Declaration is TypeDeclarationSyntax && !context.IsStatic && _debugController.CanEvaluateExpressionsNow();
         }
 
         protected override void ExecuteImpl(DeclarationContextData context)

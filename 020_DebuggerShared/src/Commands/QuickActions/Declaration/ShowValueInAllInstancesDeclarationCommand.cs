@@ -4,6 +4,7 @@ using DebuggerShared.ContextActions.DeclarationActions;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.DumpHeapVisualizer;
+using Microsoft.CodeAnalysis.CSharp.Syntax;
 using SafeDebuggerShared.Services.Telemetries;
 using SafeDebuggerShared.Visualizer.Controller;
 
@@ -32,7 +33,14 @@ namespace DebuggerShared.Commands.QuickActions.Declaration
 
         public override TelemetryAction GetTelemetryAction(DeclarationContextData context)
         {
-            return TelemetryAction.ColumnMenuShowValuesInAllInstances;
+            return TelemetryAction.FeatureShowValueInAllInstances;
+        }
+
+        protected override bool CanExecuteImpl(DeclarationContextData context)
+        {
+            // Only an instance property or field of a type, while the debugger is stopped.
+            return (context.Declaration is PropertyDeclarationSyntax || context.Declaration is FieldDeclarationSyntax)
+                   && context.ContainingType != null && !context.IsStatic && _debugController.CanEvaluateExpressionsNow();
         }
 
         protected override void ExecuteImpl(DeclarationContextData context)

@@ -12,7 +12,6 @@ using SafeDebuggerShared.Services.Telemetries;
 using DebuggerShared.Visualizer.ContextActions;
 using DebuggerShared.Visualizer.Controller;
 using DebuggerShared.Visualizer.Exceptions;
-using SafeDebuggerShared.Services.Ide;
 
 namespace DebuggerShared.Commands.QuickActions.Exceptions
 {
@@ -62,7 +61,7 @@ namespace DebuggerShared.Commands.QuickActions.Exceptions
 
         public override TelemetryAction GetTelemetryAction(ExceptionContextData context)
         {
-            return TelemetryAction.ShowExceptionTrailQuickActionInvoked;
+            return TelemetryAction.FeatureExceptionTrail;
         }
 
         protected override bool CanExecuteImpl(ExceptionContextData context)

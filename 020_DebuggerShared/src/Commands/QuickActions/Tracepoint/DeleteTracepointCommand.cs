@@ -31,7 +31,7 @@ namespace DebuggerShared.Commands.QuickActions.Tracepoint
 
         public override TelemetryAction GetTelemetryAction(TracepointContext context)
         {
-            return TelemetryAction.QuickActions_DeleteTracepoint;
+            return TelemetryAction.FeatureDeleteTracepoint;
         }
 
         protected override bool CanExecuteImpl(TracepointContext context)

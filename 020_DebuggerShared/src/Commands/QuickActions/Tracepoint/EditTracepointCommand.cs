@@ -29,7 +29,7 @@ namespace DebuggerShared.Commands.QuickActions.Tracepoint
 
         public override TelemetryAction GetTelemetryAction(TracepointContext context)
         {
-            return TelemetryAction.QuickActions_EditTracepoint;
+            return TelemetryAction.FeatureEditTracepoint;
         }
 
         protected override bool CanExecuteImpl(TracepointContext context)

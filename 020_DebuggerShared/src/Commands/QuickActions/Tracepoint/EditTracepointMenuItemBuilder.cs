@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using DebuggerShared.Commands.Menus;
 using DebuggerShared.Visualizer.Factory;
 using SafeDebuggerShared.Visualizer.Controller;
-using DebuggerShared.Visualizer.UserControls.FileView;
 using DebuggerShared.Visualizer.ContextActions;
 
 namespace DebuggerShared.Commands.QuickActions.Tracepoint

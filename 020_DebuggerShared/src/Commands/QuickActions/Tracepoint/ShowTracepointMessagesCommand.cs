@@ -5,7 +5,6 @@ using DebuggerShared.UI;
 using DebuggerShared.Visualizer.Factory;
 using DebuggerShared.Visualizer.Tracepoints;
 using JetBrains.Annotations;
-using SafeDebuggerShared.Services.Ide;
 
 namespace DebuggerShared.Commands.QuickActions.Tracepoint
 {

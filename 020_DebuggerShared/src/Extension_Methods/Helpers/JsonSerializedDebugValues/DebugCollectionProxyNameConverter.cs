@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
 namespace DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues
 {
     /// <summary>
@@ -19,7 +23,7 @@ namespace DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues
             int start;
             while ((start = FindProxyCreation(expression, 0)) >= 0)
             {
-                var shortened = RemoveProxy(expression, start);
+                var shortened = RemoveProxy(expression, start, inner => inner);
                 if (shortened == null)
                 {
                     break;
@@ -31,9 +35,58 @@ namespace DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues
             return expression;
         }
 
+        /// <summary>
+        /// The value and its parents, root first: each one's expression and the type the debugger
+        /// shows for it (the concrete one where it names two).
+        /// </summary>
+        public static List<KeyValuePair<string, string>> GetHirarchyOfNameAndTypeInValue(DebugValue value)
+        {
+            var hirarchy = new List<KeyValuePair<string, string>>();
+            for (var current = value; current != null; current = current.Parent)
+            {
+                DebugValue.ParseDebuggerTypeString(current.DebuggerTypeString ?? string.Empty, out var concreteType, out _);
+                hirarchy.Insert(0, new KeyValuePair<string, string>(current.InternalName, concreteType));
+            }
+
+            return hirarchy;
+        }
+
+        /// <summary>
+        /// The expression of the last value in the hierarchy, each debugger type proxy replaced by
+        /// the collection it shows, cast to that collection's type as the hierarchy names it:
+        /// "(new X.Mscorlib_CollectionDebugView&lt;int&gt;(list)).Items[0]" becomes
+        /// "((System.Collections.Generic.List&lt;int&gt;)list)[0]", which the debuggee can evaluate.
+        /// </summary>
+        public static string GetProxtWithCastedCollection(List<KeyValuePair<string, string>> hirarchyOfNameAndTypes)
+        {
+            if (hirarchyOfNameAndTypes.Count == 0)
+            {
+                return null;
+            }
+
+            var expression = hirarchyOfNameAndTypes.Last().Key;
+            int start;
+            while ((start = FindProxyCreation(expression, 0)) >= 0)
+            {
+                var casted = RemoveProxy(expression, start, inner =>
+                {
+                    var type = hirarchyOfNameAndTypes.FirstOrDefault(nameAndType => nameAndType.Key == inner).Value;
+                    return string.IsNullOrEmpty(type) || type.StartsWith("<") ? inner : $"(({type}){inner})";
+                });
+                if (casted == null)
+                {
+                    break;
+                }
+
+                expression = casted;
+            }
+
+            return expression;
+        }
+
         private static int FindProxyCreation(string expression, int from)
         {
-            var index = expression.IndexOf("new ", from, System.StringComparison.Ordinal);
+            var index = expression.IndexOf("new ", from, StringComparison.Ordinal);
             while (index >= 0)
             {
                 var open = expression.IndexOf('(', index);
@@ -42,7 +95,7 @@ namespace DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues
                     return index;
                 }
 
-                index = expression.IndexOf("new ", index + 4, System.StringComparison.Ordinal);
+                index = expression.IndexOf("new ", index + 4, StringComparison.Ordinal);
             }
 
             return -1;
@@ -51,7 +104,7 @@ namespace DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues
         /// <summary>
         /// Replaces "[(]new XDebugView&lt;T&gt;(inner)[)].Items" at start with "inner"; null when it doesn't have that form.
         /// </summary>
-        private static string RemoveProxy(string expression, int start)
+        private static string RemoveProxy(string expression, int start, Func<string, string> replaceCollection)
         {
             var open = expression.IndexOf('(', start);
             var close = FindClosingParenthesis(expression, open);
@@ -74,7 +127,7 @@ namespace DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues
                 end += ItemsAccess.Length;
             }
 
-            return expression.Substring(0, from) + inner + expression.Substring(end);
+            return expression.Substring(0, from) + replaceCollection(inner) + expression.Substring(end);
         }
 
         private static int FindClosingParenthesis(string expression, int open)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DebuggerShared.Hud.FluentAnalysis.Data;
 
 namespace DebuggerShared.Hud.Implementation.FluentAnalysis
 {

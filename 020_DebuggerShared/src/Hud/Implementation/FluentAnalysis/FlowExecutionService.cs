@@ -7,7 +7,6 @@ using GALTEZA;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.ExpressionEvaluation;
 using ProfilingServerShared;
-using DebuggerShared.Hud.FluentAnalysis.Data;
 using DebuggerShared.Visualizer.FluentAnalysis;
 
 namespace DebuggerShared.Hud.Implementation.FluentAnalysis
@@ -111,7 +110,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
                 var exp = ParseGetExistingGraphMethod(graphId)+ string.Format(
                        ".GetPayloadsByOperationAndLambdaIndex({0}, {1})",
                        operationIndex, lambdaIndex);
-                var evaluateResult = new VsSDKExpressionEvaluator().EvaluateExpression(exp);
+                var evaluateResult = new VsSDKExpressionEvaluator().EvaluateExpression(exp, true);
                 var errorResult = evaluateResult as InvalidDataValue;
                 if (evaluateResult is InvalidDataValue || evaluateResult.RepresentsThrownException)
                 {
@@ -140,7 +139,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
                 var exp = ParseGetExistingGraphMethod(graphId) + string.Format(
                     ".GetEdgesPayloadByOperationAndLambdaIndexOrderedBySourceIndex({0}, {1})",
                     operationIndex, lambdaIndex);
-                var evaluateResult = new VsSDKExpressionEvaluator().EvaluateExpression(exp);
+                var evaluateResult = new VsSDKExpressionEvaluator().EvaluateExpression(exp, true);
                 var errorResult = evaluateResult as InvalidDataValue;
                 if (errorResult != null)
                 {
@@ -167,7 +166,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
                 var exp = ParseGetExistingGraphMethod(graphId) + string.Format(
                     ".GetEdgesPayloadByOperationAndLambdaIndexOrderedByTargetIndex({0}, {1})",
                     operationIndex, lambdaIndex);
-                var evaluateResult = new VsSDKExpressionEvaluator().EvaluateExpression(exp);
+                var evaluateResult = new VsSDKExpressionEvaluator().EvaluateExpression(exp, true);
                 var errorResult = evaluateResult as InvalidDataValue;
                 if (errorResult != null)
                 {
@@ -204,7 +203,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
             {
                 var graphGuidString = ParseGetExistingGraphMethod(graphId);
                 var exp = string.Format("{0}.GetPayloadsResultsByEdgeIndexes({1})", graphGuidString, indexesAsString);
-                var evaluateResult = new VsSDKExpressionEvaluator().EvaluateExpression(exp);
+                var evaluateResult = new VsSDKExpressionEvaluator().EvaluateExpression(exp, true);
                 var errorResult = evaluateResult as InvalidDataValue;
                 if (errorResult != null)
                 {
@@ -241,7 +240,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
             {
                 var graphGuidString = ParseGetExistingGraphMethod(graphId);
                 var exp = string.Format("{0}.GetPayloadsResultsByNodeIndexes({1})", graphGuidString, indexesAsString);
-                var evaluateResult = new VsSDKExpressionEvaluator().EvaluateExpression(exp);
+                var evaluateResult = new VsSDKExpressionEvaluator().EvaluateExpression(exp, true);
                 var errorResult = evaluateResult as InvalidDataValue;
                 if (errorResult != null)
                 {

@@ -162,7 +162,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis {
       if (_sourceIsCoditionalAccess) {
         funcAsString = funcAsString.Replace("GALTEZA.EnumerableWrapperExtensions.WrapSource(.", "GALTEZA.EnumerableWrapperExtensions.WrapSource(");
       }
-      var result = new VsSDKExpressionEvaluator().EvaluateExpression(funcAsString);
+      var result = new VsSDKExpressionEvaluator().EvaluateExpression(funcAsString, true);
       if (result.ToString() != "Internal error in the expression evaluator.") {
         if (VisualStudioServices.Dte.LocaleID.ToString() == English) {
           var ex = new FluentInjectionException($"Failed to evaluate: \"{invocation}\" \r\n" +
@@ -632,7 +632,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis {
 
       private IDataValue EvaluateWithErrorHandling(string expression) {
         try {
-          return _evaluator.EvaluateExpression(expression, buildPreviews: false); 
+          return _evaluator.EvaluateExpression(expression, true); 
         }
         catch (Exception e) {
           var message = $"Failed to evaluate: \"{expression}\"";

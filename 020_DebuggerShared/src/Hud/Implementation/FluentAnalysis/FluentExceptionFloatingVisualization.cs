@@ -5,8 +5,6 @@
  */
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Primitives;
-using DebuggerShared.BugReportModel;
-using DebuggerShared.Features;
 using DebuggerShared.Hud.Implementation.Identifier;
 using DebuggerShared.Hud.InterLine;
 using EnvDTE;
@@ -17,7 +15,6 @@ using Microsoft.VisualStudio.Text.Tagging;
 using DebuggerShared.Hud.Implementation.Precognition.ExceptionPrecognition;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.Suspendables;
-using SafeDebuggerShared.FluentTypes;
 using SafeDebuggerShared.Helpers;
 using SyntaxNode = Microsoft.CodeAnalysis.SyntaxNode;
 

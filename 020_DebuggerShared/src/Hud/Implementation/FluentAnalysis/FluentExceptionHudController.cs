@@ -11,7 +11,6 @@ using System;
 using System.Collections.Immutable;
 using System.ComponentModel.Composition;
 using System.Linq;
-using DebuggerShared.Features;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Visualizer;
 using DebuggerShared.Visualizer.Controller;
@@ -25,7 +24,6 @@ using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.Text.Tagging;
 using DebuggerShared.Hud.Implementation.Precognition.ExceptionPrecognition;
 using DebuggerShared.Hud.InterLine;
-using SafeDebuggerShared.FluentTypes;
 using Task = System.Threading.Tasks.Task;
 
 
@@ -95,7 +93,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
             // The parse data is refreshed first so the position matches the current tree. With
             // findInsideTrivia and getInnermostNodeForTie both false, the result is the outermost
             // node whose span covers the debugger position.
-            SyntaxNode statement = root.FindNode(parseData.DebuggerPostion, false, false);
+            SyntaxNode statement = root.FindNode(new Microsoft.CodeAnalysis.Text.TextSpan(parseData.DebuggerPostion, 0), false, false);
             return new VisualizationTarget(statement);
         }
     }

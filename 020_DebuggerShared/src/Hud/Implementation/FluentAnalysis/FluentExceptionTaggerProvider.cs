@@ -4,6 +4,7 @@
  */
 using System.ComponentModel.Composition;
 using DebuggerShared.Hud.InterLine;
+using InterLineAdornmentTag = DebuggerShared.Hud.InterLine.InterLineAdornmentTag;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.Text.Tagging;
 using Microsoft.VisualStudio.Utilities;

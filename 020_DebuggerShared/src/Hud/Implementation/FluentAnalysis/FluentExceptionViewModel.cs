@@ -13,7 +13,6 @@ using System.Windows.Controls;
 using DebuggerShared.Hud.InterLine;
 using DebuggerShared.Services;
 using ICSharpCode.AvalonEdit.Document;
-using SafeDebuggerShared.FluentTypes;
 using SafeDebuggerShared.Helpers;
 
 namespace DebuggerShared.Hud.Implementation.FluentAnalysis
@@ -76,6 +75,6 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
         public bool ShouldExpandWidthBasedOnItemsBelowIt => false;
         public ExpantionMode ExpantionMode => ExpantionMode.OnlyRight;
         public ICommand SkipCommand { get; set; }
-        private bool CanExcecuteSkip(object o) => IsInsideBlock(_fluentPart.EntireLinqQuery);
+        private bool CanExcecuteSkip(object o) => Precognition.ExceptionPrecognition.ExceptionPrecognitionViewModel.IsInsideBlock(_fluentPart.EntireLinqQuery);
     }
 }

@@ -2,23 +2,14 @@ using System;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Windows.Input;
-using Common;
 using DebuggerShared.Commands;
 using DebuggerShared.Commands.FluentAnalysis;
 using DebuggerShared.Extension_Methods.Helpers;
 using DebuggerShared.Helpers;
 using DebuggerShared.Hud.InterLine;
-using DebuggerShared.Hud.InterLine.ValueInjection;
-using DebuggerShared.Hud.InterLine.Wpf;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
-using DebuggerShared.Services.Indexing;
-using DebuggerShared.Settings;
-using DebuggerShared.Visualizer.ExpressionVisualizer;
 using DebuggerShared.Visualizer.FluentAnalysis;
-using DebuggerShared.Visualizer.FluentAnalysis.RunSpecialMethod;
-using DebuggerShared.Visualizer.FluentAnalysis.RunSpecialMethod.Exceptions;
-using DebuggerShared.Visualizer.FluentAnalysis.RunSpecialMethod.Implementation;
 using SolvaVex.Infrastructure.Common.Events;
 
 namespace DebuggerShared.Hud.Implementation.FluentAnalysis

@@ -14,12 +14,7 @@ using Microsoft.CodeAnalysis.CSharp.Syntax;
 using SolvaVex.DebuggerShared;
 using SolvaVex.Infrastructure.Common.Services;
 using Microsoft.VisualStudio.Text.Formatting;
-using SolvaVex.Infrastructure.Presentation.ToolTips;
 using SolvaVex.Infrastructure.Common.UI.Controls.Toast;
-using SolvaVex.Infrastructure.Presentation.ThemeServices;
-using SolvaVex.Infrastructure.Common.Services.Telemetries;
-using SolvaVex.Infrastructure.Common.UI.Controls.Visualizer;
-using SolvaVex.Infrastructure.Common.UI.Factory.CanvasEntities;
 using SafeDebuggerShared.Services.Telemetries;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Extension_Methods;
@@ -116,7 +111,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
         {
             if (Active)
             {
-                CompositeTelemetryService.Instance.TrackAction(TelemetryAction.ShowPanelDuringStepOut, SolvaVexContext.LinqAnalysis);
+                CompositeTelemetryService.Instance.TrackAction(TelemetryAction.FeatureActivateFluentFeature, SolvaVexContext.FluentAnalysis);
             }
         }
 

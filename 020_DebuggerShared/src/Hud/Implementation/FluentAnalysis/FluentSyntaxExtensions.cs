@@ -52,5 +52,41 @@ namespace DebuggerShared.Roslyn
             compilation = compilation.ReplaceSyntaxTree(oldTree, tree);
             return tree;
         }
+
+        /// <summary>
+        /// A name that is a reserved C# keyword, so code that names it needs the @ prefix.
+        /// </summary>
+        public static bool IsCSharpKeyword(this SyntaxToken token) => SyntaxFacts.GetKeywordKind(token.ValueText) != SyntaxKind.None;
+
+        /// <summary>
+        /// An expression whose type is IQueryable or implements it.
+        /// </summary>
+        public static bool IsIQueryableType(this SyntaxNode node, SemanticModel semanticModel)
+        {
+            var type = semanticModel.GetTypeInfo(node).Type;
+            return type.Is(typeof(IQueryable)) || type.ImplementsInterface(typeof(IQueryable));
+        }
+
+        /// <summary>
+        /// A call of one of the System.Linq.Queryable operators.
+        /// </summary>
+        public static bool IsIQueryableInvocationExpression(this SyntaxNode node, SemanticModel semanticModel) =>
+            node is InvocationExpressionSyntax invocation &&
+            (semanticModel.GetSymbolInfo(invocation).Symbol as IMethodSymbol)?.IsIQueryableMethod() == true;
+
+        /// <summary>
+        /// The type of a local, parameter, field or property, or the symbol itself when it is a type.
+        /// </summary>
+        public static ITypeSymbol GetTypeSymbol(this ISymbol symbol)
+        {
+            switch (symbol)
+            {
+                case ILocalSymbol local: return local.Type;
+                case IParameterSymbol parameter: return parameter.Type;
+                case IFieldSymbol field: return field.Type;
+                case IPropertySymbol property: return property.Type;
+                default: return symbol as ITypeSymbol;
+            }
+        }
     }
 }

@@ -51,7 +51,7 @@ namespace DebuggerShared.Hud.Implementation.PostException
             var ex = _exceptionInterceptor.GetCurrentException();
             if (ex != null)
             {
-                var nodeAtCurrentLocation = parseData.SyntaxTree.GetRoot().FindNode(parseData.DebuggerPostion,
+                var nodeAtCurrentLocation = parseData.SyntaxTree.GetRoot().FindNode(new Microsoft.CodeAnalysis.Text.TextSpan(parseData.DebuggerPostion, 0),
                     getInnermostNodeForTie: false);
                 var debugNode = nodeAtCurrentLocation;
                 if (nodeAtCurrentLocation != null)

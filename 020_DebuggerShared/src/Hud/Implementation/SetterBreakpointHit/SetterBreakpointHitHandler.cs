@@ -62,13 +62,13 @@ namespace DebuggerShared.Hud.Implementation.SetterBreakpointHit
         private void SetShowExternalCode(bool newStatus)
         {
             Dispatcher.CurrentDispatcher.BeginInvoke(() =>
-                _debugger.SetDebuggerOption(DEBUGGER_OPTIONS.SHOW_EXTERNAL_CODE, (uint) (newStatus ? 1 : 0)),
+                _debugger.SetDebuggerOption(DEBUGGER_OPTIONS.Option_ShowExternalCode, (uint) (newStatus ? 1 : 0)),
                 DispatcherPriority.Input);
         }
 
         private void OnSetterBreakpointHit()
         {
-            if (_debugger.GetDebuggerOption(DEBUGGER_OPTIONS.SHOW_EXTERNAL_CODE) == 0)
+            if (_debugger.GetDebuggerOption(DEBUGGER_OPTIONS.Option_ShowExternalCode) == 0)
             {
                 SetShowExternalCode(true);
                 _restoreShowExternalCodeNextTime = true;
@@ -93,7 +93,7 @@ namespace DebuggerShared.Hud.Implementation.SetterBreakpointHit
             if (freezeOnLine == null)
                 return null;
 
-            if (!freezeOnLine.BreakpointKind.Equals(BreakpointInfoKind.SetterBreakpoint))
+            if (!freezeOnLine.BreakpointKind.Equals(BreakpointInfoKind.Setter))
                 return null;
 
             return freezeOnLine;
@@ -109,7 +109,7 @@ namespace DebuggerShared.Hud.Implementation.SetterBreakpointHit
             if (freezeOnLine == null)
                 return null;
 
-            if (!freezeOnLine.BreakpointKind.Equals(BreakpointInfoKind.SetterBreakpoint))
+            if (!freezeOnLine.BreakpointKind.Equals(BreakpointInfoKind.Setter))
                 return null;
 
             return bpInfo.Location;
@@ -121,7 +121,7 @@ namespace DebuggerShared.Hud.Implementation.SetterBreakpointHit
             if (freezeOnLine == null)
                 return false;
 
-            var isFrozen = (freezeOnLine).BreakpointKind == BreakpointInfoKind.SetterBreakpoint;
+            var isFrozen = (freezeOnLine).BreakpointKind == BreakpointInfoKind.Setter;
             if (isFrozen)
                 return true;
 

@@ -54,19 +54,19 @@ namespace DebuggerShared.Package.Menus.MenuCommands
 
                 _menuCommandBreakOnExceptions = GetTrialProtectedMenuItem(SolvaVexCommands.BreakOnExceptions, () =>
                 {
-                    CompositeTelemetryService.Instance.TrackAction(TelemetryAction.SetAllExceptionsStopMode, SolvaVexContext.None);
+                    CompositeTelemetryService.Instance.TrackAction(TelemetryAction.FeatureToggleBreakOnAllExceptions, SolvaVexContext.UnknownContext);
                     _breakOnExceptionsEngine.ToggleExceptions();
                 }, (s, e) => UpdateButtonState());
 
                 _menuCommandBreakOnExceptionsSome = GetTrialProtectedMenuItem(SolvaVexCommands.BreakOnExceptionsSome, () =>
                 {
-                    CompositeTelemetryService.Instance.TrackAction(TelemetryAction.SetAllExceptionsStopMode, SolvaVexContext.None);
+                    CompositeTelemetryService.Instance.TrackAction(TelemetryAction.FeatureToggleBreakOnAllExceptions, SolvaVexContext.UnknownContext);
                     _breakOnExceptionsEngine.ToggleExceptions();
                 }, (s, e) => UpdateButtonState());
 
                 _menuCommandBreakOnExceptionsNone = GetTrialProtectedMenuItem(SolvaVexCommands.BreakOnExceptionsNone, () =>
                 {
-                    CompositeTelemetryService.Instance.TrackAction(TelemetryAction.SetAllExceptionsStopMode, SolvaVexContext.None);
+                    CompositeTelemetryService.Instance.TrackAction(TelemetryAction.FeatureToggleBreakOnAllExceptions, SolvaVexContext.UnknownContext);
                     _breakOnExceptionsEngine.ToggleExceptions();
                 }, (s, e) => UpdateButtonState());
 

@@ -5,6 +5,7 @@ using System.ComponentModel.Design;
 using System.IO;
 
 using DebuggerShared.Services;
+using DebuggerShared.Visualizer.Factory;
 
 using EnvDTE80;
 
@@ -32,7 +33,7 @@ namespace DebuggerShared.Package.Menus.MenuCommands
         {
             yield return GetEnabledOnlyInDebugMenuItem(SolvaVexCommands.CreateDumpFile, () =>
             {
-                CompositeTelemetryService.Instance.TrackAction(TelemetryAction.CreateDump, SolvaVexContext.None);
+                CompositeTelemetryService.Instance.TrackAction(TelemetryAction.FeatureCreateDump, SolvaVexContext.UnknownContext);
                 var filePath = CreateDump();
                 System.Diagnostics.Process.Start(System.Diagnostics.Process.GetCurrentProcess().Modules[0].FileName, filePath.SurroundWithQuotes());
             });

@@ -33,7 +33,7 @@ namespace DebuggerShared.Package.Menus.MenuCommands
         {
             yield return GetTrialProtectedMenuItem(SolvaVexCommands.ExceptionsViewer, () =>
             {
-                CompositeTelemetryService.Instance.TrackAction(TelemetryAction.ViewExceptions, SolvaVexContext.None);
+                CompositeTelemetryService.Instance.TrackAction(TelemetryAction.FeatureExceptionTrail, SolvaVexContext.UnknownContext);
                 _exceptionsVisualizerEngine.Show();
             });
         }

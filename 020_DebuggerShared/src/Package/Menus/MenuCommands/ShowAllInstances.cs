@@ -46,7 +46,7 @@ namespace DebuggerShared.Package.Menus.MenuCommands
         {
             yield return GetEnabledOnlyInDebugMenuItem(SolvaVexCommands.ShowAllInstances, () =>
             {
-                CompositeTelemetryService.Instance.TrackAction(TelemetryAction.ShowAllInstances, SolvaVexContext.None);
+                CompositeTelemetryService.Instance.TrackAction(TelemetryAction.FeatureShowAllInstances, SolvaVexContext.UnknownContext);
                 _showAllInstancesService.Show(string.Empty, null);
             });
         }

@@ -33,7 +33,7 @@ namespace DebuggerShared.Package.Menus.MenuCommands
         {
             yield return GetTrialProtectedMenuItem(SolvaVexCommands.TracepointsViewer, () =>
             {
-                CompositeTelemetryService.Instance.TrackAction(TelemetryAction.ViewTracepoints, SolvaVexContext.None);
+                CompositeTelemetryService.Instance.TrackAction(TelemetryAction.FeatureTracepointsViewer, SolvaVexContext.UnknownContext);
                 _tracepointsVisualizerEngine.Show();
             });
         }

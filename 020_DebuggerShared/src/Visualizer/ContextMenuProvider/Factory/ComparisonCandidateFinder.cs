@@ -1,8 +1,6 @@
 using ProfilingServerShared;
-using DebuggerShared.ElviRioExportable.ContextMenu;
 using DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues;
 using DebuggerShared.Helpers.JsonSerializedDebugValues;
-using DebuggerShared.MainVsix;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer;
@@ -19,7 +17,6 @@ using Microsoft.CodeAnalysis.CSharp.Syntax;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Extension_Methods.DotNet_Extensions;
 using DebuggerShared.Roslyn;
-using DebuggerShared.Extension_Methods.ElviRioExportable.ContextMenu;
 using System.ComponentModel.Composition;
 using System.Collections.Immutable;
 using System.Windows;
@@ -69,7 +66,7 @@ namespace DebuggerShared.Visualizer.ContextMenuProvider.Factory
                 GetLocals(parseData.SemanticModel, currentExecutableContext, parseData.DebuggerPostion, compareToType, except, parseData.SymbolsAvailableAtDebuggerPosition),
                 GetFields(parseData.SemanticModel, currentExecutableContext, compareToType, except),
                 GetSavedValues(compareToType)
-            }.Concat();
+            }.SelectMany(candidates => candidates);
         }
 
         private ComparisonCandidate CreateCandidateFromSettings(SavedValueUniques savedValueUniques)

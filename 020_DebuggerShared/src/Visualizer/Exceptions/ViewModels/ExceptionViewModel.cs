@@ -122,8 +122,8 @@ namespace DebuggerShared.Visualizer.Exceptions.ViewModels
             // Two queries are built. One uses the full type name. The other uses the message
             // escaped for a URI, while the raw message is kept for display.
             return new [] {
-                new WebSearchContextData(SolvaVexContext.Exceptions) {Query = model.ExceptionFullName, Message = model.ExceptionFullName},
-                new WebSearchContextData(SolvaVexContext.Exceptions) {Query = Uri.EscapeUriString(model.ExceptionMessage), Message = model.ExceptionMessage},
+                new WebSearchContextData(SolvaVexContext.ExceptionTrail) {Query = model.ExceptionFullName, Message = model.ExceptionFullName},
+                new WebSearchContextData(SolvaVexContext.ExceptionTrail) {Query = Uri.EscapeUriString(model.ExceptionMessage), Message = model.ExceptionMessage},
             };
         }
 
@@ -160,7 +160,7 @@ namespace DebuggerShared.Visualizer.Exceptions.ViewModels
         public void NavigateToFrame(FrameToNavigateTo requestedFrame)
         {
             var callstack = _exceptionModel.CallStack;
-            var path = requestedFrame == FrameToNavigateTo.FirstSourceFileCall
+            var path = requestedFrame == FrameToNavigateTo.Thrown
                 ? _locationWhereExceptionWasThrown
                 : _locationWhereExceptionWasCaught;
             if (path != null)
@@ -175,7 +175,7 @@ namespace DebuggerShared.Visualizer.Exceptions.ViewModels
         /// </summary>
         public StackTraceElement GetPathToNavigateTo(FrameToNavigateTo requestedFrame)
         {
-            return requestedFrame == FrameToNavigateTo.FirstSourceFileCall
+            return requestedFrame == FrameToNavigateTo.Thrown
                 ? _locationWhereExceptionWasThrown
                 : _locationWhereExceptionWasCaught;
         }

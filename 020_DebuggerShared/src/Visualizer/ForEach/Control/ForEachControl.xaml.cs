@@ -30,7 +30,7 @@ namespace DebuggerShared.Visualizer.ForEach.Control
         public ForEachControl()
         {
             InitializeComponent();
-            this.SetUnthemedScrollbars();
+            Pinned.Control.ThemingHack.SetUnthemedScrollbars(this);
         }
 
         public event EventHandler OnLoadAllItemsRequest;

@@ -122,7 +122,7 @@ namespace DebuggerShared.Visualizer.ForEach.Control
 			if (_data.CollectionBeingIterated != null)
 			{
 				var watchTreeView = ViewModelLocator.ResolveViewModel<WatchTree.Model.WatchTree>();
-				watchTreeView.Context = SolvaVexContext.Foreach;
+				watchTreeView.Context = SolvaVexContext.Foresee;
 				watchTreeView.SetVariablesBeingPresented(_data.CollectionBeingIterated);
 				// The current iteration is clamped to at least 0, so -1 highlights the first child
 				// and iteration 3 highlights the fourth.

@@ -2,7 +2,9 @@
  * Margin item provider exported as a single shared MEF part. It handles only breakpoints whose
  * additional data is conditional-breakpoint data and wraps each one in a BreakpointContext.
  */
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using DebuggerShared.Commands.Menus;
 using DebuggerShared.Commands.QuickActions.Tracepoint;
 using DebuggerShared.Services;
 using DebuggerShared.UI;
@@ -14,6 +16,12 @@ namespace DebuggerShared.Visualizer.Tracepoints.ContextActions
     [Export]
     public class ConditionalBreakpointMarginItemsProvider: BreakpointMarginItemsProviderBase<BreakpointInfo, BreakpointContext>
     {
+        [ImportingConstructor]
+        public ConditionalBreakpointMarginItemsProvider(BreakpointsManager manager, [ImportMany] IEnumerable<IMenuItemBuilder<BreakpointContext>> menuItemBuilders)
+            : base(manager, menuItemBuilders)
+        {
+        }
+
         protected override bool FilterBreakpoint(BreakpointInfo breakpoint)
         {
             return breakpoint.AdditionalData is ConditionalBreakpointAdditionalData;
@@ -26,9 +34,9 @@ namespace DebuggerShared.Visualizer.Tracepoints.ContextActions
 
         internal override string GetContextActionIconUri(BreakpointInfo value)
         {
-            // On-entry breakpoints get the plain breakpoint icon, and every other kind gets the
+            // Setter breakpoints get the plain breakpoint icon, and every other kind gets the
             // add-condition icon.
-            return value.AdditionalData.BreakpointKind.Equals(BreakpointInfoKind.OnEntry) ? "QuickActions_Breakpoint" : "QuickActionsAddBreakpointCondition";
+            return value.AdditionalData.BreakpointKind.Equals(BreakpointInfoKind.Setter) ? "QuickActions_Breakpoint" : "QuickActionsAddBreakpointCondition";
         }
     }
 }

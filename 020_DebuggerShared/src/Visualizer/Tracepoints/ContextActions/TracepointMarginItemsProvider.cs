@@ -2,8 +2,11 @@
  * Shared MEF margin item provider for tracepoints. It keeps the base class's filtering, wraps each
  * tracepoint in a TracepointContext and gives every one the same tracepoint icon.
  */
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using DebuggerShared.Commands.Menus;
 using DebuggerShared.Commands.QuickActions.Tracepoint;
+using DebuggerShared.Services;
 using DebuggerShared.Visualizer.TracePoints.ContextActions;
 
 namespace DebuggerShared.Visualizer.Tracepoints.ContextActions
@@ -12,6 +15,12 @@ namespace DebuggerShared.Visualizer.Tracepoints.ContextActions
     [Export]
     public class TracepointMarginItemsProvider : BreakpointMarginItemsProviderBase<TracepointInfo, TracepointContext>
     {
+        [ImportingConstructor]
+        public TracepointMarginItemsProvider(TracepointsManager manager, [ImportMany] IEnumerable<IMenuItemBuilder<TracepointContext>> menuItemBuilders)
+            : base(manager, menuItemBuilders)
+        {
+        }
+
         protected override TracepointContext CreateBreakpointContext(TracepointInfo value)
         {
             return new TracepointContext(value);

@@ -81,7 +81,7 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
                    PathToObject.RelatedToType != null &&
                    !_parent.NodeRepresentsType &&
                    GetValuesCommonBaseClass().SpecialType != SpecialType.System_Object &&
-                   DebugNodeClassifier.GetSpecialMemberType(PathToObject.DisplayName) == SpecialNodeType.None;
+                   DebugNodeClassifier.GetSpecialMemberType(PathToObject.DisplayName) == SpecialNodeType.NotSpecial;
 
         protected override TreeNodeTextState GetRegularNodeTextColor()
         {
@@ -129,7 +129,7 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
                 // This is only valid on custom expression nodes (see IsEditable), and blank input
                 // is stored as "[obj]".
                 var expression = ((CustomExpressionObjectPath)PathToObject);
-                expression.InternalName = value.IsNullOrWhiteSpace() ? "[obj]" : value;
+                expression.InternalName = string.IsNullOrWhiteSpace(value) ? "[obj]" : value;
                 expression.Save();
                 Tree.ReloadTree();
             }

@@ -34,8 +34,9 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
             // Example: ids [c, b, r] look for b under the root, then for c under b.
             for (var i = _uniqueIdentifiers.Length - 2; i >= 0; i--)
             {
+                var identifier = _uniqueIdentifiers[i];
                 var found =
-                    curNode.Children.Cast<WatchTreeNode>().FirstOrDefault(n => n.GetUniqueIdentfier() == _uniqueIdentifiers[i]);
+                    curNode.Children.Cast<WatchTreeNode>().FirstOrDefault(n => n.GetUniqueIdentfier() == identifier);
                 if (null != found)
                 {
                     curNode = found;

@@ -85,7 +85,7 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
                 }
                 catch (Exception e)
                 {
-                    Services.ErrorNotification.ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Can't show visualizers", e);
+                    DebuggerShared.Services.ErrorNotification.ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Can't show visualizers", e);
                     return null;
                 }
             }
@@ -113,7 +113,7 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
                 if (ContainingNode.IsInCompareMode)
                     return ValueCellDisplayTemplate.CompareWithInlineDiff;
 
-                if (_specializedDataValue == SpecializedDataValue.Bool)
+                if (_specializedDataValue == SpecializedDataValue.BooleanRedGreen)
                     return ValueCellDisplayTemplate.BooleanRedXGreenV;
 
                 return ValueCellDisplayTemplate.Regular;

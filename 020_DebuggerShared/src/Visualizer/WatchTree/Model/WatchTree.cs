@@ -215,7 +215,7 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
 
         public bool CanShowMagicWand
         {
-            get { return Context != SolvaVexContext.QuickExpand && Context != SolvaVexContext.DataTip && Context != SolvaVexContext.Maximized && Context != SolvaVexContext.DiffWindow && !IsInConditionalSearchMode; }
+            get { return Context != SolvaVexContext.QuickExpand && Context != SolvaVexContext.DataTip && Context != SolvaVexContext.Maximized && Context != SolvaVexContext.Compare && !IsInConditionalSearchMode; }
         }
 
         public bool IsShowingCollectionAtRoot { get { return Context == SolvaVexContext.QuickExpand || Context == SolvaVexContext.Maximized; } }
@@ -223,7 +223,7 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
         [UsedImplicitly]
         public bool IsCompareMode
         {
-            get { return Context == SolvaVexContext.DiffWindow; }
+            get { return Context == SolvaVexContext.Compare; }
         }
 
         public MemberReferenceObjectPath MemberToEmphasize { get; set; }
@@ -539,7 +539,7 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
                 return new ConditionSearchResult(false,  "Error: No items in collection.");
 
             var expression = CreateExpressionToGetConditionalFiltering(predicate);
-            var res = new VsSDKExpressionEvaluator().EvaluateExpression(expression, serializeDataMembers:true, timeout:10000);
+            var res = new VsSDKExpressionEvaluator().EvaluateExpression(expression, timeoutMillisec: 10000);
 
             ConditionSearchResult result;
             if(CheckErrorsInConditionalSearchEvaluation(res, out result))
@@ -548,7 +548,7 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
             IsInConditionalSearchMode = true;
             ConditionalSearchResult = res.DataMembers.Select(dm => (bool) dm.PrimitiveValue).ToList();
             res = res.ChangeDisplayName(" ");
-            res = res.ChangeSpecializedDataValue(SpecializedDataValue.RedXGreenVBooleanResults);
+            res = res.ChangeSpecializedDataValue(SpecializedDataValue.BooleanRedGreen);
             var existingBoolCollection = ItemsBeingCompared.FirstOrDefault(col => col.InternalName.Contains(OZ_LAMBDA_IDENTIFIER));
             if(existingBoolCollection == null)
                 SetVariablesToPresentInternal(ItemsBeingCompared.Concat(new[] {res}).ToList());
@@ -563,7 +563,7 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
             Root.Expand();
             UpdateSearchMatchesForConditionalSearch();
 
-            return new ConditionSearchResult(true);
+            return new ConditionSearchResult(true, new RichText[0]);
         }
 
         private bool CheckErrorsInConditionalSearchEvaluation(IDataValue res, out ConditionSearchResult result)

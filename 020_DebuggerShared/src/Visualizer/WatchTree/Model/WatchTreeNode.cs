@@ -229,6 +229,11 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
             _tree.SetIsExpanded(this, true);
         }
 
+        public void Collapsed()
+        {
+            _tree.SetIsExpanded(this, false);
+        }
+
         /// <summary>
         /// Forgets the values and children, so they are computed again from the values being presented.
         /// </summary>

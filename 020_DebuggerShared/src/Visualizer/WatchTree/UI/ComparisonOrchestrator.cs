@@ -303,7 +303,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
             var candidates = _comparisonCandidateFinder.GetCandidates(_debugController.GetUpdatedParseData(), type, Enumerable.Empty<string>());
             // The subject is wrapped as a candidate whose value is produced lazily from the given
             // subject.
-            var selfCandidate = new ComparisonCandidate(ComparisonCandidateType.Subject, subject.DisplayName, subject.GetConcreteType(), new Lazy<IDataValue>(() => subject));
+            var selfCandidate = new ComparisonCandidate(ComparisonCandidateType.LeftSide, subject.DisplayName, subject.GetConcreteType(), new Lazy<IDataValue>(() => subject));
             var viewModel = new ComparisonCandidateSelectorViewModel(new VsSDKExpressionEvaluator(), selfCandidate, this, candidates, _savedSnapshotsManager);
             // The view model must be set before anything reads operands, because
             // ComparisonOperands and the labels depend on it.

@@ -22,14 +22,14 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
         /// Both end-visibility flags default to true, so callers pass them only to hide an end of
         /// the line.
         /// </summary>
-        public ConnectorItem(Point start, Point end, bool selected, bool highlighted, bool startVisisble = true, bool endVisible = true)
+        public ConnectorItem(Point start, Point end, bool selected, bool highlighted, bool isStartNodeVisible = true, bool isEndNodeVisible = true)
         {
             _start = start;
             _end = end;
             _selected = selected;
             _highlighted = highlighted;
-            _startVisible = startVisisble;
-            _endVisible = endVisible;
+            _startVisible = isStartNodeVisible;
+            _endVisible = isEndNodeVisible;
         }
 
         public Point Start => _start;

@@ -255,14 +255,14 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
             {
                 if (e.OldValue is WatchTree model)
                 {
-                    model.ItemsBeingCompared.CollectionChanged -= view.GenericWatchControl_ComparedObjectsCollectionChanged;
+                    ((INotifyCollectionChanged)model.ItemsBeingCompared).CollectionChanged -= view.GenericWatchControl_ComparedObjectsCollectionChanged;
                     model.CollectionFilteringChanged -= view.TreeModel_CollectionFilteringChanged;
                     model.NodeExpanded -= view.TreeModel_NodeExpanded;
                     model.ClearSelection -= view.TreeModel_ClearSelection;
                     model.SearchOrchestrator.SearchingWithSerialization -= view.OnSearchingWithSerialization;
                 }
 
-                view.Model.ItemsBeingCompared.CollectionChanged += view.GenericWatchControl_ComparedObjectsCollectionChanged;
+                ((INotifyCollectionChanged)view.Model.ItemsBeingCompared).CollectionChanged += view.GenericWatchControl_ComparedObjectsCollectionChanged;
                 view.Model.CollectionFilteringChanged += view.TreeModel_CollectionFilteringChanged;
                 view.ResetComparedItems(view.Model.ItemsBeingCompared);
                 view.AddComparedItems(view.Model.ItemsBeingCompared, view.Model.ItemsBeingCompared);
@@ -684,7 +684,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
             view.Model.Context = (SolvaVexContext)e.NewValue;
         }
 
-        public static readonly DependencyProperty ContextTypeProperty = DependencyProperty.Register(nameof(ContextType), typeof(SolvaVexContext), typeof(FluentGenericWatchControl), new PropertyMetadata(SolvaVexContext.Invalid, OnContextTypeChanged));
+        public static readonly DependencyProperty ContextTypeProperty = DependencyProperty.Register(nameof(ContextType), typeof(SolvaVexContext), typeof(FluentGenericWatchControl), new PropertyMetadata(SolvaVexContext.UnknownContext, OnContextTypeChanged));
 
         public SolvaVexContext ContextType
         {
@@ -705,7 +705,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
             var dependencyObject = e.OriginalSource as DependencyObject;
             if (dependencyObject != null)
             {
-                var column = dependencyObject.TryFindColumnAncestor();
+                var column = FindColumnAncestor.TryFindColumnAncestor(dependencyObject);
                 if (column != null)
                 {
                     GridView.ResetMeasureFromColumnOn(column);

@@ -21,7 +21,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.Commands
         protected override Visualizer.ContextActions.RichText GetHeader(ExpressionTextAndValue context)
         {
             var valueWithSideEffect = (SideEffectCausingValue) context.Value;
-            return MenuItemBuilder.MakeHeader("Evaluate {0}", isUnderlined: true,
+            return MenuItemBuilder.MakeHeader("Evaluate {0}", isBold: true,
                 args: valueWithSideEffect.Symbol.Name);
         }
 

@@ -21,7 +21,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.Commands
         protected override Visualizer.ContextActions.RichText GetHeader(ExpressionTextAndValue context)
         {
             var valueWithSideEffect = (SideEffectCausingValue) context.Value;
-            return MenuItemBuilder.MakeHeader("Always Evaluate {0} Without Asking Me", isUnderlined: false,
+            return MenuItemBuilder.MakeHeader("Always Evaluate {0} Without Asking Me", isBold: false,
                 args: valueWithSideEffect.Symbol.Name);
         }
     }

@@ -174,7 +174,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.ExceptionPrecognition
 
         public ExceptionCausingExpression DetectArgumentException(SemanticModel model, SyntaxNode expression, ISolvaVexExceptionDetails exception)
         {
-            var argumentException = TypeFinder.GetTypeInfo(exception.ExceptionFullName);
+            var argumentException = Package.VisualizerShared.TypeFinder.GetTypeInfo(exception.ExceptionFullName);
             if (argumentException.Symbol.IsOrDerivesFrom(typeof(ArgumentException)))
             {
                 var invocation = expression as InvocationExpressionSyntax;

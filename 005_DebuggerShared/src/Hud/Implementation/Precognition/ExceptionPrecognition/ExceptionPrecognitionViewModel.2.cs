@@ -9,7 +9,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.ExceptionPrecognition
         /// <summary>
         /// Skipping moves the next statement past this one, so the statement must sit in a block.
         /// </summary>
-        private static bool IsInsideBlock(SyntaxNode node)
+        internal static bool IsInsideBlock(SyntaxNode node)
         {
             return node.AncestorsAndSelf().OfType<StatementSyntax>().FirstOrDefault()?.Parent is BlockSyntax;
         }

@@ -1,6 +1,7 @@
 using System.ComponentModel.Composition;
 using DebuggerShared.Hud.InterLine;
 using DebuggerShared.Services;
+using DebuggerShared.Visualizer.StatementsVisualization.Model;
 using DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel;
 
 namespace DebuggerShared.Hud.Implementation.Simplify.Interline

@@ -10,6 +10,7 @@ using DebuggerShared.Hud.TextBackground;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using Microsoft.CodeAnalysis;
+using Microsoft.Collections.Extensions;
 using Microsoft.CodeAnalysis.Text;
 
 namespace DebuggerShared.Hud.Implementation.FluentAnalysis.Colorizer

@@ -2,13 +2,11 @@ using System;
 using System.ComponentModel.Composition;
 using System.Linq;
 using DebuggerShared.Extension_Methods;
-using DebuggerShared.Hud.Coordinators;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Themes;
 using SafeDebuggerShared.Visualizer.Controller;
 using DebuggerShared.Visualizer.Suspendables;
 using SolvaVex.Infrastructure.Common.Events;
-using SolvaVex.Infrastructure.Common.Reactive;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 

@@ -7,6 +7,7 @@ using DebuggerShared.Hud.Implementation.Simplify.Colorizer;
 using DebuggerShared.Hud.TextBackground;
 using DebuggerShared.Services.ErrorNotification;
 using Microsoft.CodeAnalysis;
+using Microsoft.Collections.Extensions;
 
 namespace DebuggerShared.Hud.Implementation.FluentAnalysis.Hover
 {

@@ -48,13 +48,13 @@ namespace DebuggerShared.Hud.Implementation.Identifier.Foresee
         {
             get
             {
-                return ExpressionViewModelType.Foreach;
+                return ExpressionViewModelType.ForeseeAnnotation;
             }
         }
 
         protected override SolvaVexContext GetContext()
         {
-            return SolvaVexContext.Foreach;
+            return SolvaVexContext.Foresee;
         }
         private static readonly Dictionary<ForeseeAnalisysResult, string> ResultsMapping = new Dictionary<ForeseeAnalisysResult, string>
         {

@@ -58,7 +58,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI.FilterCreation
 
             // Handle the intellisense session end.
             VisualStudioServices.ComponentModel.GetService<EditorEventAggregator>().GetEvent<IntellisenseSessionEventData>(txtEditor.TextView).AsWeakEventStreamFor(this)
-                .Where(eventData => eventData.EventKind == IntellisenseEventKind.SessionEnd &&
+                .Where(eventData => eventData.EventKind == IntellisenseSessionEventData.Kind.PreviewKeyDown &&
                                     !eventData.Handled && !eventData.HasActiveCompletionSession &&
                                     (eventData.Key == Key.Return || eventData.Key == Key.Return))
                 .Subscribe(_ => { ApplyFilterAndClose(); });

@@ -30,6 +30,6 @@ namespace DebuggerShared.Visualizer.WatchTree.UI.ViewModels
 
         public override ObservableCollection<CodeEditorComboBoxItemViewModel> RecentExpressions => _recentExpressions;
 
-        public override SolvaVexContext ContextType => _isComparison ? SolvaVexContext.DiffWindow : SolvaVexContext.QuickWatch;
+        public override SolvaVexContext ContextType => _isComparison ? SolvaVexContext.Compare : SolvaVexContext.Quickwatch;
     }
 }

@@ -60,7 +60,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI.ViewModels
 
         public virtual bool ShowOnlyTypesInCompletionWindow => false;
 
-        public virtual SolvaVexContext ContextType => SolvaVexContext.QuickWatch;
+        public virtual SolvaVexContext ContextType => SolvaVexContext.Quickwatch;
 
         public virtual bool ShowTypeColumn => false;
 

@@ -5,6 +5,7 @@ using System.Reflection;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services.ErrorNotification;
+using DebuggerShared.Services;
 using static DebuggerShared.Services.VisualStudioServices;
 using DebuggerShared.UI;
 using DebuggerShared.Visualizer.DumpHeapVisualizer;

@@ -39,7 +39,7 @@ namespace SolvaVex.DebuggerShared.Pro.Visualizer.FluentAnalysis.QueryRewriters
             return newInitialParent;
         }
 
-        public Dictionary<SyntaxNode, NodeInfo> UpdateOrCreateNodeInfoMappingToOriginalNodes(SyntaxNode parentNode, Dictionary<SyntaxNode, NodeInfo> oldNodeInfoMapping, Dictionary<SyntaxNode, NodeInfo> newNodeInfoMapping, bool isLambdaMapping)
+        public Dictionary<SyntaxNode, NodeInfo> UpdateOrCreateNodeInfoMappingToOriginalNodes(SyntaxNode parentNode, Dictionary<SyntaxNode, NodeInfo> oldNodeInfoMapping, Dictionary<SyntaxNode, NodeInfo> newNodeInfoMapping, bool isLambdaMapping = false)
         {
             Dictionary<SyntaxNode, NodeInfo> mapping;
             if (newNodeInfoMapping != null)

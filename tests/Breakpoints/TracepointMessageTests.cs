@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using DebuggerShared.Visualizer.Tracepoints;
+using Xunit;
+
+namespace Tests.Breakpoints
+{
+    /// <summary>
+    /// A tracepoint's message is handed to Visual Studio in the generator's printed form; Visual Studio
+    /// replaces each {expression} by its value and $CALLSTACK by the call stack, and the printed line is
+    /// read back into the tracepoint's revision, the message's parts and the call stack.
+    /// </summary>
+    public class TracepointMessageTests
+    {
+        private static readonly Dictionary<string, string> Values = new Dictionary<string, string> { { "order.Id", "42" }, { "total", "9.5" } };
+
+        private static string PrintedByVisualStudio(string expression)
+        {
+            var withValues = Regex.Replace(expression, @"(?<!\\)\{([^{}]*)\}", m => Values[m.Groups[1].Value]);
+            return withValues.Replace("$CALLSTACK", "Shop.Checkout()\r\n");
+        }
+
+        [Fact]
+        public void PrintedMessageIsReadBackIntoTextAndValues()
+        {
+            var expression = DebuggerExpressionGenerator.GetExpression(7, "order {order.Id} costs {total}");
+            var printed = PrintedByVisualStudio(expression);
+
+            Assert.True(DebuggerExpressionGenerator.IsTracepointMessage(printed));
+            Assert.Equal(7, DebuggerExpressionGenerator.GetIdFromMessage(printed));
+            Assert.Equal("Shop.Checkout()\r\n", DebuggerExpressionGenerator.GetCallStackFromMessage(printed));
+            var segments = DebuggerExpressionGenerator.BuildMessage(DebuggerExpressionGenerator.ExtractMessageFromRecievedMessage(printed)).ToList();
+            Assert.Equal(new[] { "order ", "42", " costs ", "9.5" }, segments.Select(s => s.Text));
+            Assert.Equal(new[] { false, true, false, true }, segments.Select(s => s.IsValue));
+        }
+
+        [Fact]
+        public void RawMessageIsRecoveredFromTheBreakpointsMessage()
+        {
+            var expression = DebuggerExpressionGenerator.GetExpression(3, "x = {x}");
+
+            Assert.Equal("x = {x}", DebuggerExpressionGenerator.ConvertParsedMessageToRawMessage(expression));
+        }
+
+        [Fact]
+        public void EscapedBraceIsTextNotAValue()
+        {
+            var printed = PrintedByVisualStudio(DebuggerExpressionGenerator.GetExpression(1, @"set \{total} to {total}"));
+
+            var segments = DebuggerExpressionGenerator.BuildMessage(DebuggerExpressionGenerator.ExtractMessageFromRecievedMessage(printed)).ToList();
+            Assert.Equal(new[] { @"set \{total} to ", "9.5" }, segments.Select(s => s.Text));
+            Assert.Equal(new[] { false, true }, segments.Select(s => s.IsValue));
+        }
+
+        [Fact]
+        public void OtherDebuggerOutputIsNoTracepointMessage()
+        {
+            const string output = "Loaded 'System.dll'. Symbols loaded.";
+
+            Assert.False(DebuggerExpressionGenerator.IsTracepointMessage(output));
+            Assert.Null(DebuggerExpressionGenerator.GetIdFromMessage(output));
+            Assert.Equal(output, DebuggerExpressionGenerator.ConvertParsedMessageToRawMessage(output));
+        }
+    }
+}
