@@ -16,11 +16,6 @@ namespace DebuggerShared.Extension_Methods
             return string.IsNullOrEmpty(text);
         }
 
-        public static bool None<T>(this IEnumerable<T> items)
-        {
-            return !items.Any();
-        }
-
         public static bool None<T>(this IEnumerable<T> items, Func<T, bool> predicate)
         {
             return !items.Any(predicate);
@@ -42,11 +37,6 @@ namespace DebuggerShared.Extension_Methods
         public static IEnumerable<T?> WhereNotNull<T>(this IEnumerable<T?> items) where T : struct
         {
             return items.Where(item => item.HasValue);
-        }
-
-        public static IEnumerable<T> Enumerate<T>(this T item)
-        {
-            yield return item;
         }
 
         public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)

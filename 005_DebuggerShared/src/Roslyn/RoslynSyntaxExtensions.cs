@@ -128,11 +128,16 @@ namespace DebuggerShared.Roslyn
 
         /// <summary>
         /// Puts a rewritten tree in the compilation in place of the one it was made from; returns
-        /// the tree as the compilation now holds it.
+        /// the tree as the compilation now holds it. Without keepFilePath (a tree of generated code)
+        /// the tree leaves the file of the tree it was made from.
         /// </summary>
-        public static SyntaxTree UpdateCompilation(this SyntaxTree newTree, SyntaxTree oldTree, ref Compilation compilation)
+        public static SyntaxTree UpdateCompilation(this SyntaxTree newTree, SyntaxTree oldTree, ref Compilation compilation, bool keepFilePath = true)
         {
-            var tree = newTree.WithRootAndOptions(newTree.GetRoot(), oldTree.Options).WithFilePath(oldTree.FilePath);
+            var tree = newTree.WithRootAndOptions(newTree.GetRoot(), oldTree.Options);
+            if (keepFilePath)
+            {
+                tree = tree.WithFilePath(oldTree.FilePath);
+            }
             compilation = compilation.ReplaceSyntaxTree(oldTree, tree);
             return tree;
         }

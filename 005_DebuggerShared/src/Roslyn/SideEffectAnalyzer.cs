@@ -124,7 +124,7 @@ namespace DebuggerShared.Roslyn
 
                     var isVirtual = symbol.IsOverride || symbol.IsVirtual || symbol.IsAbstract;
                     var body = methodSyntax.DescendantNodes().OfType<BlockSyntax>();
-                    if (body.None() || isVirtual)
+                    if (body.IsEmpty() || isVirtual)
                     {
                         //There's nothing in the method, it's just an interface method. If it's virtual we don't care.
                         if (!symbol.IsSealed)

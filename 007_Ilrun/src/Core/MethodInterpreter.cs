@@ -10,41 +10,6 @@ using ExceptionHandlingClauseOptions = System.Reflection.ExceptionHandlingClause
 namespace Ilrun
 {
     /// <summary>
-    /// The address of a slot that lives only on the evaluation stack ("this" of a value type
-    /// being constructed, the value inside a box).
-    /// </summary>
-    internal class TemporaryAddressSlot : BaseAddressSlot
-    {
-        private Slot m_value;
-
-        internal TemporaryAddressSlot(Slot value)
-            : base(value.Host)
-        {
-            m_value = value;
-        }
-
-        public override Type GetTypeX()
-        {
-            return m_value.GetTypeX().MakeByRefType();
-        }
-
-        internal override ICollection<Slot> ChildSlots
-        {
-            get { return new[] { m_value }; }
-        }
-
-        public override Slot LoadIndirect()
-        {
-            return m_value;
-        }
-
-        public override void StoreIndirect(Slot value)
-        {
-            m_value = value;
-        }
-    }
-
-    /// <summary>
     /// Interprets the IL of one method in its frame: the evaluation stack, branches, calls,
     /// and the exception handling clauses (catch, filter, finally, fault).
     /// </summary>
@@ -579,7 +544,8 @@ namespace Ilrun
                             ResolveType(ReadInt32(ref pc));
                             Slot obj = Pop();
                             CheckNotNull(obj);
-                            Push(new TemporaryAddressSlot(obj.IsBox ? obj.GetUnboxValue() : obj));
+                            Slot value = obj.IsBox ? obj.GetUnboxValue() : obj;
+                            Push(new PlaceholderSlot(value.GetTypeX(), value, false));
                         }
                         break;
                     case "unbox.any":

@@ -445,7 +445,7 @@ namespace Ilrun
             Slot obj = DirectAllocateObject(type);
             if (type.IsValueType)
             {
-                var address = new TemporaryAddressSlot(obj);
+                var address = new PlaceholderSlot(obj.GetTypeX(), obj, false);
                 CallFromInterpreter(constructor, new CallArgs(address, args), false);
                 return address.LoadIndirect();
             }

@@ -160,7 +160,7 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
                                     .OriginalPartVisualizationTargetWithEndTextSpan.SyntaxNodeOrToken.AsNode();
 
             return (CreateCompleteExpressionViewModelForExtension(syntaxNode, values[0] as DebugValue))
-                        .Enumerate();
+                        .Yield();
         }
 
         private CompleteExpressionViewModel CreateCompleteExpressionViewModelForExtension(SyntaxNode syntaxNode,

@@ -82,7 +82,7 @@ namespace DebuggerShared.Visualizer.StatementsVisualization
                         _hiddenTextMarkers.Clear();
                         HideVsTextMarkers();
                         HideCurrentLineHighlight();
-                        _highlightLineOfCodeBackground.Visualize(new VisualizationTarget(node).Enumerate());
+                        _highlightLineOfCodeBackground.Visualize(new VisualizationTarget(node).Yield());
                     }
                 }
                 else
@@ -118,7 +118,7 @@ namespace DebuggerShared.Visualizer.StatementsVisualization
                     HideVsTextMarkers();
                     HideCurrentLineHighlight();
 
-                    _highlightLineOfCodeBackground.Visualize(new VisualizationTarget(_syntaxNodeUnderMarker).Enumerate());
+                    _highlightLineOfCodeBackground.Visualize(new VisualizationTarget(_syntaxNodeUnderMarker).Yield());
                 }
             }
         }

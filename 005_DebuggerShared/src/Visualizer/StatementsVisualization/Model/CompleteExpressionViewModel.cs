@@ -512,7 +512,7 @@ namespace DebuggerShared.Visualizer.StatementsVisualization.Model {
         }
 
         private int CalcDisplayedLevels(IEnumerable<BooleanVertex> vertices) {
-            if (vertices.None()) {
+            if (vertices.IsEmpty()) {
                 return 0;
             }
             var displayDepths = vertices.Select(BooleanGraph.GetDisplayDepth).ToList();

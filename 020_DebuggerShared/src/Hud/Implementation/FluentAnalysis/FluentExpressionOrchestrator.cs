@@ -1118,7 +1118,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
 				}
 
 				var expressionToEvaluate = _operationCounterSyntaxNode.ToFullString() + " ,nse";
-				_expressionValuesObtainer = _expressionValuesObtainerFactory.Create(filePath, expressionToEvaluate.Enumerate(), false, 400);
+				_expressionValuesObtainer = _expressionValuesObtainerFactory.Create(filePath, expressionToEvaluate.Yield(), false, 400);
 				_expressionValuesObtainer.ExpressionValuesObtained += ExpressionValuesObtainerOnExpressionValuesObtained;
 			}
 

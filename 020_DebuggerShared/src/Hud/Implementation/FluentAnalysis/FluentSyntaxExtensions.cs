@@ -27,30 +27,11 @@ namespace DebuggerShared.Roslyn
         /// </summary>
         public static SyntaxTree InsertAtBeginningOfClass(this SyntaxNode node, ref SyntaxNode member)
         {
-            var annotation = new SyntaxAnnotation();
             var classDeclaration = node.AncestorsAndSelf().OfType<ClassDeclarationSyntax>().First();
-            var newClass = classDeclaration.WithMembers(classDeclaration.Members.Insert(0, (MemberDeclarationSyntax)member.WithAdditionalAnnotations(annotation)));
-            var tree = node.SyntaxTree;
-            var newRoot = tree.GetRoot().ReplaceNode(classDeclaration, newClass);
-            var newTree = tree.WithRootAndOptions(newRoot, tree.Options);
-            member = newTree.GetRoot().GetAnnotatedNodes(annotation).Single();
+            var newClass = classDeclaration.WithMembers(classDeclaration.Members.Insert(0, (MemberDeclarationSyntax)member));
+            var newTree = node.SyntaxTree.ReplaceNode(classDeclaration, ref newClass);
+            member = newClass.Members[0];
             return newTree;
-        }
-
-        /// <summary>
-        /// <see cref="RoslynSyntaxExtensions.UpdateCompilation(SyntaxTree, SyntaxTree, ref Compilation)"/>, where a tree of
-        /// generated code can leave the file of the tree it was made from.
-        /// </summary>
-        public static SyntaxTree UpdateCompilation(this SyntaxTree newTree, SyntaxTree oldTree, ref Compilation compilation, bool keepFilePath)
-        {
-            if (keepFilePath)
-            {
-                return newTree.UpdateCompilation(oldTree, ref compilation);
-            }
-
-            var tree = newTree.WithRootAndOptions(newTree.GetRoot(), oldTree.Options);
-            compilation = compilation.ReplaceSyntaxTree(oldTree, tree);
-            return tree;
         }
 
         /// <summary>

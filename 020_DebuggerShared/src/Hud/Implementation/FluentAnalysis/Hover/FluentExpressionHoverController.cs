@@ -57,7 +57,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis.Hover
 
         private void HighlightInternal(FluentPart partToHighlight)
         {
-            var enumerable = (partToHighlight?.Enumerate() ?? Enumerable.Empty<FluentPart>()).Select(p =>
+            var enumerable = (partToHighlight?.Yield() ?? Enumerable.Empty<FluentPart>()).Select(p =>
             {
                 if (p.OperationIndex == 0)
                 {
