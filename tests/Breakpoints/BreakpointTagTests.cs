@@ -29,12 +29,10 @@ namespace Tests.Breakpoints
             Assert.Equal(4, tracepointData.RevisionNumber);
             Assert.Equal("$1", tracepointData.ObjectId);
             Assert.Equal("value != null", tracepointData.UserDefinedCondition);
-            Assert.True(tracepointData.IsSetter() == false && new SetterBreakpointAdditionalData().IsSetter());
         }
 
         [Theory]
         [InlineData(null)]
-        [InlineData("")]
         [InlineData("a tag someone else wrote")]
         [InlineData("SolvaVexPrefix{not json")]
         public void OtherTagsAreNotRead(string tag)

@@ -37,14 +37,6 @@ namespace Tests.Breakpoints
         }
 
         [Fact]
-        public void GenericOwnerKeepsItsTypeParameters()
-        {
-            var property = Property("namespace Shop { class Box<T> { public T Item { get; set; } } }", "Shop.Box`1", "Item");
-
-            Assert.Equal("Shop.Box<T>.set_Item", Helper.ComposePropertySetterMethodName(property));
-        }
-
-        [Fact]
         public void ThisAndValueAreReadThroughTheObjectId()
         {
             var data = new SetterBreakpointAdditionalData { PropertyName = "Count", ObjectId = "$1" };

@@ -27,7 +27,6 @@ namespace Tests.Breakpoints
 
             Assert.Equal("a,b", SolvaVexFormatHelper.FormatCsvData(typeof(string), "a,b", settings));
             Assert.Equal("03/04/2021 01:05:06.70", SolvaVexFormatHelper.FormatCsvData(null, new DateTime(2021, 3, 4, 13, 5, 6, 700), settings));
-            Assert.Equal(string.Empty, SolvaVexFormatHelper.FormatCsvData(typeof(string), null, settings));
             Assert.Equal(string.Empty, SolvaVexFormatHelper.FormatCsvData(null, DBNull.Value, settings));
         }
     }

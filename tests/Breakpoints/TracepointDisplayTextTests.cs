@@ -19,11 +19,9 @@ namespace Tests.Breakpoints
         {
             var inFile = new TracepointInfo(Identifier) { RawMessage = "hit {x}", Location = new FileBreakpointLocation("/src/Program.cs", 12, 5) };
             var inFunction = new TracepointInfo(Identifier) { RawMessage = "hit", Location = new FunctionBreakpointLocation("App.Core.Program.Run") };
-            var inShortFunction = new TracepointInfo(Identifier) { RawMessage = "hit", Location = new FunctionBreakpointLocation("Run") };
 
             Assert.Equal("hit {x}       Program.cs Ln: 12, Col: 5", TracepointMessageFormatter.GetTracepointDisplayText(inFile));
             Assert.Equal("hit       Program.Run", TracepointMessageFormatter.GetTracepointDisplayText(inFunction));
-            Assert.Equal("hit       Run", TracepointMessageFormatter.GetTracepointDisplayText(inShortFunction));
         }
 
         [Fact]

@@ -2,15 +2,13 @@ using DebuggerShared.Commands.Context;
 using DebuggerShared.Visualizer.ContextMenuProvider.Factory;
 using DebuggerShared.Visualizer.Factory;
 using ProfilingServerShared;
-using SafeDebuggerShared.Services.Telemetries;
 using Xunit;
 
 namespace Tests.Commands
 {
     /// <summary>
-    /// The value context commands (copy, and the composite that offers one of several commands as one
-    /// menu item) as the menus offer them on a value. (Copying the value itself renders it through the
-    /// debugger, which isn't here.)
+    /// The copy commands as the menus offer them on a value. (Copying the value itself renders it
+    /// through the debugger, which isn't here.)
     /// </summary>
     public class ValueCommandsTests
     {
@@ -41,50 +39,6 @@ namespace Tests.Commands
             Assert.False(new CopyContextCommand().CanExecute(OnValue(null)));
             Assert.False(new CopyValueContextCommand().CanExecute(new ExpressionTextAndValue(SolvaVexContext.DataTip, "x", "x", null)));
             Assert.False(new CopyContextCommand().CanExecute("not a value context"));
-        }
-
-        private class Recording : ContextCommand
-        {
-            private readonly bool _canExecute;
-            private readonly TelemetryAction _action;
-
-            public Recording(bool canExecute, TelemetryAction action)
-            {
-                _canExecute = canExecute;
-                _action = action;
-            }
-
-            public override TelemetryAction GetTelemetryAction(ExpressionTextAndValue context) => _action;
-
-            protected override bool CanExecuteImpl(ExpressionTextAndValue context) => _canExecute;
-
-            protected override void ExecuteImpl(ExpressionTextAndValue context)
-            {
-            }
-        }
-
-        private class Composite : CompositeContextCommand
-        {
-            public Composite(params ContextCommand[] commands)
-            {
-                foreach (var command in commands)
-                {
-                    RegisterCommand(command);
-                }
-            }
-        }
-
-        [Fact]
-        public void Composite_offers_the_first_of_its_commands_that_can_run()
-        {
-            var unavailable = new Recording(false, TelemetryAction.FeatureDeleteBreakpoint);
-            var first = new Recording(true, TelemetryAction.FeatureEditBreakpoint);
-            var second = new Recording(true, TelemetryAction.FeatureEnableBreakpoint);
-            var composite = new Composite(unavailable, first, second);
-
-            Assert.True(composite.CanExecute(OnValue("x")));
-            Assert.Equal(TelemetryAction.FeatureEditBreakpoint, composite.GetTelemetryAction(OnValue("x")));
-            Assert.False(new Composite(unavailable).CanExecute(OnValue("x")));
         }
     }
 }

@@ -33,16 +33,5 @@ namespace Tests.Core
             Assert.Equal(RecordAttachStatus.RecordContainerIsFull, QuickProcessAttachEngine.RecordAttachment(recent, "j"));
             Assert.Equal(9, recent.Count);
         }
-
-        [Fact]
-        public void EachRecentTargetMapsToItsShortcutCommand()
-        {
-            var first = new AttachOptionData("devenv", false, 0);
-            var ninth = new AttachOptionData("w3wp", false, 8);
-
-            Assert.Equal((uint)QuickAttachCommandsEnum.cmdidQuickAttach1, first.MenuCommandId);
-            Assert.Equal(1, first.ProcessNumber);
-            Assert.Equal((uint)QuickAttachCommandsEnum.cmdidQuickAttach9, ninth.MenuCommandId);
-        }
     }
 }

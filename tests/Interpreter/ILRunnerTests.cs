@@ -63,7 +63,7 @@ class Program {
         /// <summary>
         /// Compiles a C# program to an exe in a temporary folder (once per source).
         /// </summary>
-        private static string Compile(string source)
+        internal static string Compile(string source)
         {
             lock (s_compiled)
             {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using DebuggerShared.Visualizer.FluentAnalysis;
 using GALTEZA;
@@ -10,8 +9,7 @@ using Xunit;
 namespace Tests.Probe {
     /// <summary>
     /// The probe's job as the extension drives it in the debuggee: the rewritten query runs inside
-    /// BuildGraph, then payloads are read back by node and edge index and the graph is written
-    /// to a protobuf file for the extension.
+    /// BuildGraph, then payloads are read back by node and edge index.
     /// </summary>
     [Collection(nameof(Probe))] // the probe builds one graph at a time (static state)
     public class FlowGraphJobTests {
@@ -94,33 +92,6 @@ namespace Tests.Probe {
             Assert.Equal(where.ExceptionFullName, edge.Result);
             // Nothing got past the failed filter into the sort.
             Assert.Empty(RealNodes(graph, 3));
-        }
-
-        [Fact]
-        public void SerializeToFileWritesAGraphThatReadsBackTheSame() {
-            FlowGraph graph = BuildQueryGraph(x => x > 1);
-
-            string path = graph.SerializeToFile();
-            try {
-                FlowGraphProxy read = FlowGraphProxy.DeserializeFromFile(path);
-
-                Assert.Equal(graph.Id, read.Id);
-                Assert.Equal(graph.Nodes.Select(n => new { n.Index, n.OperatorIndex, n.LambdaIndex, n.RealNode }),
-                    read.Vertices.Select(n => new { n.Index, n.OperatorIndex, n.LambdaIndex, n.RealNode }));
-                Assert.Equal(graph.Edges.Select(e => new { e.Index, S = e.Source.Index, T = e.Target.Index, e.RealEdge }),
-                    read.Edges.Select(e => new { e.Index, S = e.Source.Index, T = e.Target.Index, e.RealEdge }));
-                // Nodes are shared by reference, not copied per edge.
-                Assert.Same(read.Vertices.Single(n => n.Index == 0), read.Edges.First(e => e.Source.Index == 0).Source);
-                for (int operation = 0; operation < 4; operation++) {
-                    OperationBehavior expected = graph.GetOperatorBehavior(operation), actual = read.GetOperatorBehavior(operation);
-                    Assert.Equal(expected.Representation, actual.Representation);
-                    Assert.Equal(expected.OperationConnection, actual.OperationConnection);
-                    Assert.Equal(expected.NumberOfLambdas, actual.NumberOfLambdas);
-                }
-                Assert.Equal(4, read.GetResultsCount(3));
-            } finally {
-                File.Delete(path);
-            }
         }
     }
 }

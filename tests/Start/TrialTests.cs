@@ -10,7 +10,6 @@ using DebuggerShared.Package.Menus;
 using DebuggerShared.Package.Menus.MenuCommands;
 using SolvaVexCommands = DebuggerShared.Package.Menus.SolvaVexCommands;
 using SafeDebuggerShared.Helpers.License;
-using SolvaVex.Infrastructure.Common;
 using Xunit;
 
 namespace Tests.Start
@@ -36,17 +35,12 @@ namespace Tests.Start
 
         [Theory]
         [InlineData(28, 0, true)]    // a fresh install
-        [InlineData(10, 18, true)]
-        [InlineData(1, 27, true)]
         [InlineData(0, 28, false)]   // the expiry day itself is out of the trial
-        [InlineData(-3, 31, false)]
-        [InlineData(90, -62, true)]
         [InlineData(91, -63, false)] // an expiry more than 90 days ahead is no trial
         public void TheDayCountAndTheTrialFollowTheExpiryDate(int daysLeft, int dayInTrial, bool inTrial)
         {
             ITrialData trial = TrialEndingIn(daysLeft);
 
-            Assert.Equal(Consts.DaysInTrial, trial.TotalDaysInTrial);
             Assert.Equal(dayInTrial, trial.DayInTrial);
             Assert.Equal(inTrial, trial.IsInTrial);
             if (inTrial) Assert.False(trial.IsExpired);

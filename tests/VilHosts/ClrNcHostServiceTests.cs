@@ -1,6 +1,3 @@
-using System;
-using System.CodeDom.Compiler;
-using System.IO;
 using CmdTests;
 using Ilrun;
 using LmrHost;
@@ -68,14 +65,7 @@ class P {
         [Fact]
         public void RuntimeExportsRunAsTheHostsHooks()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "clrnc-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            string exe = Path.Combine(dir, "program.exe");
-            using (var provider = new Microsoft.CSharp.CSharpCodeProvider())
-            {
-                CompilerResults results = provider.CompileAssemblyFromSource(new CompilerParameters { GenerateExecutable = true, OutputAssembly = exe }, Program);
-                Assert.False(results.Errors.HasErrors, results.Errors.Count > 0 ? results.Errors[0].ToString() : "");
-            }
+            string exe = Interpreter.ILRunnerTests.Compile(Program);
 
             using (var host = new NativeCompiledHost())
             using (var vm = new VirtualMachine(host))

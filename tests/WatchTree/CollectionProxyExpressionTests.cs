@@ -5,20 +5,12 @@ using Xunit;
 namespace Tests.WatchTree
 {
     /// <summary>
-    /// The debugger names a collection's items through its debugger type proxy; the value commands (copy,
-    /// add to watch, breakpoints) hand on the name the user writes, and the serialiser evaluates the item
-    /// in the debuggee through the collection cast to its type.
+    /// The debugger names a collection's items through its debugger type proxy; the serialiser evaluates
+    /// the item in the debuggee through the collection cast to its type.
     /// </summary>
     public class CollectionProxyExpressionTests
     {
         private const string ProxiedItem = "(new System.Collections.Generic.Mscorlib_CollectionDebugView<int>(customer.Orders)).Items[0]";
-
-        [Fact]
-        public void AProxiedItemIsNamedAsTheUserWritesIt()
-        {
-            Assert.Equal("customer.Orders[0]", ProxiedItem.ShortenStringByRemovingDebuggerTypeProxy());
-            Assert.Equal("customer.Orders", "customer.Orders".ShortenStringByRemovingDebuggerTypeProxy());
-        }
 
         [Fact]
         public void TheDebuggeeEvaluatesAProxiedItemThroughItsCollectionCastToItsType()

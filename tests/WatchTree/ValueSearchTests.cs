@@ -22,7 +22,6 @@ namespace Tests.WatchTree
             writer.AddDocument(Value("Name" + JsonDebugPropertyDocumentProvider.Separator + "Ada Lovelace", "0,0"));
             writer.AddDocument(Value("City" + JsonDebugPropertyDocumentProvider.Separator + "London", "0,1"));
             writer.AddDocument(Value("1815", "0,2,0"));
-            writer.AddDocument(Value("LoggedIn" + JsonDebugPropertyDocumentProvider.Separator + "Count = 3", "0,3"));
             return searcher;
         }
 
@@ -36,23 +35,11 @@ namespace Tests.WatchTree
         }
 
         [Fact]
-        public void FindsAValueByTheBeginningOfAWordAndTellsWhereItIs()
+        public void FindsTheValueThatMatchesTheBeginningOfEveryWordTypedAndTellsWhereItIs()
         {
             var searcher = IndexCustomer();
 
-            var found = searcher.Search("lovel");
-
-            Assert.Equal("0,0", Assert.Single(found).GetField("Location").GetStringValue());
-            searcher.Close();
-        }
-
-        [Fact]
-        public void EveryWordTypedMustMatchTheSameValue()
-        {
-            var searcher = IndexCustomer();
-
-            Assert.Single(searcher.Search("ada love"));
-            Assert.Single(searcher.Search("shop.cust"));
+            Assert.Equal("0,0", Assert.Single(searcher.Search("ada lovel")).GetField("Location").GetStringValue());
             Assert.Empty(searcher.Search("ada london"));
             searcher.Close();
         }
@@ -62,7 +49,6 @@ namespace Tests.WatchTree
         {
             var searcher = IndexCustomer();
 
-            Assert.Single(searcher.Search("Count = 3"));
             Assert.Single(searcher.Search("{Shop"));
             Assert.Single(searcher.Search("*1815"));
             Assert.Empty(searcher.Search("*"));

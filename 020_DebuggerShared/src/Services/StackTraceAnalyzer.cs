@@ -34,6 +34,8 @@ namespace DebuggerShared.Services
             try
             {
                 _processes = new Dictionary<int, ClrRuntime>();
+                debugController.BreakStateChanged += OnBreakStateChanged;
+                VisualStudioEvents.DebuggerProcessUnloaded += OnDebuggerProcessUnloaded;
             }
             catch (Exception ex)
             {

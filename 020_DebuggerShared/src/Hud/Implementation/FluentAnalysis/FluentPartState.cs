@@ -26,6 +26,7 @@ using SolvaVex.DebuggerShared.Pro.Visualizer.FluentAnalysis.QueryRewriters;
 namespace DebuggerShared.Hud.Implementation.FluentAnalysis
 {
     [Export(typeof(IFluentPartState))]
+    [Export(typeof(Simplify.IExceptionHudAware))]
     [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]
     class FluentPartState : IFluentPartState, Simplify.IExceptionHudAware

@@ -114,6 +114,7 @@ namespace Visualizer2010.Microsoft.VisualStudio.Shell
             try
             {
                 VisualStudioServices.Initialize((IServiceProvider)this);
+                VisualStudioVersionService.Initialize(this);
                 var _ = LicenseAndTrialData.Instance; //preheat license
                 if (!_menuAndBootstrapInitialized)
                 {
