@@ -78,6 +78,7 @@ class Program {
                 using (var provider = new Microsoft.CSharp.CSharpCodeProvider())
                 {
                     var parameters = new CompilerParameters { GenerateExecutable = true, OutputAssembly = path };
+                    parameters.ReferencedAssemblies.Add("System.Core.dll");
                     CompilerResults results = provider.CompileAssemblyFromSource(parameters, source);
                     Assert.False(results.Errors.HasErrors, results.Errors.Count > 0 ? results.Errors[0].ToString() : "");
                 }
@@ -117,6 +118,31 @@ class Program {
             Assert.Equal(direct.ToString(), interpreted.ToString());
             Assert.Equal(42, directResult);
             Assert.Equal(directResult, SlotDecoder.GetAsInt32(result));
+        }
+
+        /// <summary>
+        /// Framework code outside mscorlib, lambdas handed to framework objects' methods, the
+        /// MemberInfo getters of a Type and string pointers handed to host code (String.Join over
+        /// an interpreted sequence) run as they do directly.
+        /// </summary>
+        [Fact]
+        public void FrameworkCallsLambdasReflectionAndStringPointersGiveTheDirectOutput()
+        {
+            string exe = Compile(@"
+using System; using System.Linq; using System.Collections.Generic;
+class P {
+  static IEnumerable<int> Gen() { yield return 1; yield return 2; }
+  static void Main() {
+    var l = new List<int> { 3, 1, 2, 5 };
+    Console.WriteLine(l.Max() + "" "" + string.Join("";"", l.GroupBy(i => i % 2).Select(g => g.Key + "":"" + g.Count())));
+    l.Sort((p, q) => q.CompareTo(p));
+    Console.WriteLine(string.Join("","", l) + "" "" + l.ConvertAll(i => ""v"" + i)[0]);
+    Console.WriteLine(typeof(List<int>).Name + "" "" + typeof(P).Name + "" "" + string.Join(""-"", Gen()));
+} }");
+            var interpreted = new StringWriter();
+            RunInterpreted(exe, new string[0], interpreted);
+
+            Assert.Equal("5 1:3;0:1\n5,3,2,1 v5\nList`1 P 1-2\n".Replace("\n", Environment.NewLine), interpreted.ToString());
         }
 
         [Fact]

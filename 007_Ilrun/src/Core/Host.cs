@@ -249,15 +249,7 @@ namespace Ilrun
                     return null;
                 }
             }
-            ParameterInfo[] parameters = method.GetParameters();
-            for (int i = 0; i < args.Args.Length && i < parameters.Length; i++)
-            {
-                var delegateSlot = args.Args[i] as DelegateSlot;
-                if (delegateSlot != null && IsHostDelegateType(parameters[i].ParameterType))
-                {
-                    args.Args[i] = delegateSlot.GetHostDelegate(virtualMachine, parameters[i].ParameterType);
-                }
-            }
+            ConvertDelegateArguments(virtualMachine, method, args);
             if (!CanPassToHost(method, args) && DefaultHostUtility.GetMethodBodyNoThrow(method) != null)
             {
                 return null;
@@ -273,6 +265,18 @@ namespace Ilrun
                 }
                 return ReflectionSubsystem.InvokeGenericMethod(virtualMachine, method, args);
             }
+            if (DirectExecuteHook.ConvertToHostType(method.DeclaringType) == null)
+            {
+                // The direct execute finds types only in the assembly holding System.Object.
+                if (method is MethodInfo)
+                {
+                    return ReflectionSubsystem.InvokeGenericMethod(virtualMachine, method, args);
+                }
+                if (DefaultHostUtility.GetMethodBodyNoThrow(method) != null)
+                {
+                    return null;
+                }
+            }
             if (method.IsConstructor && args.This != null && args.This.GetTypeX().IsByRef)
             {
                 // A value constructed in place: the host builds it, and it is stored at the address.
@@ -282,6 +286,22 @@ namespace Ilrun
             }
             Slot result = ProxyMarshaller.Execute(virtualMachine, method, args);
             return result ?? Utility.GetSlotForNull(virtualMachine.SlotFactory);
+        }
+
+        /// <summary>
+        /// Interpreted delegates passed where the framework takes its own delegate type become host delegates.
+        /// </summary>
+        internal void ConvertDelegateArguments(VirtualMachine virtualMachine, MethodBase method, CallArgs args)
+        {
+            ParameterInfo[] parameters = method.GetParameters();
+            for (int i = 0; i < args.Args.Length && i < parameters.Length; i++)
+            {
+                var delegateSlot = args.Args[i] as DelegateSlot;
+                if (delegateSlot != null && IsHostDelegateType(parameters[i].ParameterType))
+                {
+                    args.Args[i] = delegateSlot.GetHostDelegate(virtualMachine, parameters[i].ParameterType);
+                }
+            }
         }
 
         /// <summary>

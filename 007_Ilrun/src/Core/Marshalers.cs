@@ -252,6 +252,13 @@ namespace Ilrun
             {
                 return hook;
             }
+            // The getters every reflection object inherits from MemberInfo (Name, DeclaringType...)
+            // run on the universe's object the slot stands for.
+            if (method.DeclaringType.FullName == "System.Reflection.MemberInfo" && method.IsPublic && !method.IsStatic
+                && method.Name.StartsWith("get_", StringComparison.Ordinal))
+            {
+                return (vm, m, a) => ReflectionSubsystem.InvokeReflection(vm, ClrVersionUtility.GetReflectionObject(a.This), m, a);
+            }
             // Reflection methods run on the universe's reflection objects; the methods of plain
             // values (strings, numbers) run as any other method.
             if (GetReflectionObjectType(method.DeclaringType) == ReflectionObjectType.None)
@@ -378,6 +385,7 @@ namespace Ilrun
 
         /// <summary>
         /// A generic framework method without IL: run through host reflection with its type arguments.
+        /// Also runs the non-generic methods of framework types outside the assembly holding System.Object.
         /// </summary>
         internal static Slot InvokeGenericMethod(VirtualMachine vm, MethodBase method, CallArgs args)
         {
@@ -392,12 +400,12 @@ namespace Ilrun
             ParameterInfo[] parameters = method.GetParameters();
             foreach (System.Reflection.MethodInfo candidate in declaringType.GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance))
             {
-                if (candidate.Name != method.Name || !candidate.IsGenericMethodDefinition
+                if (candidate.Name != method.Name || candidate.IsGenericMethodDefinition != mi.IsGenericMethod
                     || candidate.GetGenericArguments().Length != typeArgs.Length || candidate.GetParameters().Length != parameters.Length)
                 {
                     continue;
                 }
-                System.Reflection.MethodInfo closed = candidate.MakeGenericMethod(hostTypeArgs);
+                System.Reflection.MethodInfo closed = mi.IsGenericMethod ? candidate.MakeGenericMethod(hostTypeArgs) : candidate;
                 if (!SameParameterTypes(closed, parameters))
                 {
                     continue;

@@ -371,8 +371,33 @@ namespace Ilrun
         internal override Slot TryExecute(VirtualMachine virtualMachine, MethodBase method, CallArgs callArguments, out bool useInterpreter)
         {
             useInterpreter = false;
-            Slot ret = ProxyMarshaller.Execute(virtualMachine, method, callArguments);
-            return ret ?? Utility.GetSlotForNull(virtualMachine.SlotFactory);
+            ((DefaultHost)virtualMachine.Host).ConvertDelegateArguments(virtualMachine, method, callArguments);
+            if (method.IsGenericMethod || (method is MethodInfo && DirectExecuteHook.ConvertToHostType(method.DeclaringType) == null))
+            {
+                return ReflectionSubsystem.InvokeGenericMethod(virtualMachine, method, callArguments);
+            }
+            // Pointers into the interpreter's strings reach host code as pointers to the pinned strings' characters.
+            var pinned = new List<System.Runtime.InteropServices.GCHandle>();
+            try
+            {
+                for (int i = 0; i < callArguments.Args.Length; i++)
+                {
+                    var stringPointer = callArguments.Args[i] as StringPointerSlot;
+                    if (stringPointer != null && stringPointer.GetType() == typeof(StringPointerSlot) && method.GetParameters()[i].ParameterType.IsPointer)
+                    {
+                        callArguments.Args[i] = stringPointer.PinForHost(pinned);
+                    }
+                }
+                Slot ret = ProxyMarshaller.Execute(virtualMachine, method, callArguments);
+                return ret ?? Utility.GetSlotForNull(virtualMachine.SlotFactory);
+            }
+            finally
+            {
+                foreach (System.Runtime.InteropServices.GCHandle handle in pinned)
+                {
+                    handle.Free();
+                }
+            }
         }
 
         protected Slot ThrowMethodNotHooked(MethodBase method)
@@ -784,6 +809,17 @@ namespace Ilrun
         public override Slot ConvertToPointer(Type pointerType)
         {
             return ConvertToPointer(pointerType, m_string, 0, m_offsetInBytes);
+        }
+
+        /// <summary>
+        /// The address of these characters in the pinned string, as host reflection takes a pointer;
+        /// the handle joins the list for the caller to free.
+        /// </summary>
+        internal Slot PinForHost(List<System.Runtime.InteropServices.GCHandle> pinned)
+        {
+            var handle = System.Runtime.InteropServices.GCHandle.Alloc(SlotDecoder.GetAsString(m_string), System.Runtime.InteropServices.GCHandleType.Pinned);
+            pinned.Add(handle);
+            return Utility.GetSlotForObject(SlotFactory, handle.AddrOfPinnedObject() + m_offsetInBytes);
         }
 
         protected virtual void SetArrayElement(Slot sArray, int index, Slot value)
