@@ -122,27 +122,34 @@ class Program {
 
         /// <summary>
         /// Framework code outside mscorlib, lambdas handed to framework objects' methods, the
-        /// MemberInfo getters of a Type and string pointers handed to host code (String.Join over
-        /// an interpreted sequence) run as they do directly.
+        /// MemberInfo getters of a Type, string pointers handed to host code (String.Join over
+        /// an interpreted sequence), ValueType.Equals and Type comparisons on the program's types
+        /// and an array's IEnumerable&lt;T&gt; run as they do directly.
         /// </summary>
         [Fact]
         public void FrameworkCallsLambdasReflectionAndStringPointersGiveTheDirectOutput()
         {
             string exe = Compile(@"
 using System; using System.Linq; using System.Collections.Generic;
+struct S { public int X; public string N; }
+class C { }
 class P {
   static IEnumerable<int> Gen() { yield return 1; yield return 2; }
+  static bool Eq<T>(T a, T b) { return a.Equals(b); }
   static void Main() {
     var l = new List<int> { 3, 1, 2, 5 };
     Console.WriteLine(l.Max() + "" "" + string.Join("";"", l.GroupBy(i => i % 2).Select(g => g.Key + "":"" + g.Count())));
     l.Sort((p, q) => q.CompareTo(p));
     Console.WriteLine(string.Join("","", l) + "" "" + l.ConvertAll(i => ""v"" + i)[0]);
     Console.WriteLine(typeof(List<int>).Name + "" "" + typeof(P).Name + "" "" + string.Join(""-"", Gen()));
+    S s = new S { X = 1, N = ""a"" }; S t = s; t.X = 2;
+    Console.WriteLine(s.Equals(new S { X = 1, N = ""a"" }) + "" "" + s.Equals(t) + "" "" + Eq(s, s) + "" "" + (new C().GetType() == typeof(C)) + "" "" + (typeof(C) == typeof(P)));
+    foreach (C c in (IEnumerable<C>)new[] { new C() }) Console.WriteLine(c.GetType().Name);
 } }");
             var interpreted = new StringWriter();
             RunInterpreted(exe, new string[0], interpreted);
 
-            Assert.Equal("5 1:3;0:1\n5,3,2,1 v5\nList`1 P 1-2\n".Replace("\n", Environment.NewLine), interpreted.ToString());
+            Assert.Equal("5 1:3;0:1\n5,3,2,1 v5\nList`1 P 1-2\nTrue False True True False\nC\n".Replace("\n", Environment.NewLine), interpreted.ToString());
         }
 
         [Fact]

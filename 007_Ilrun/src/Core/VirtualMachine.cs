@@ -655,7 +655,8 @@ namespace Ilrun
 
         /// <summary>
         /// The methods the interpreter answers itself: System.Object's methods on the objects it
-        /// built, the console when its output is redirected, and array initialization.
+        /// built (ValueType.Equals on its values, Type comparisons of its types, an array's
+        /// IEnumerable&lt;T&gt;), the console when its output is redirected, and array initialization.
         /// </summary>
         private bool TryExecuteBuiltIn(MethodBase method, CallArgs args, out Slot result)
         {
@@ -697,6 +698,36 @@ namespace Ilrun
             if (args.This is ArraySlot && (declaringType.IsArray || typeName == "System.Array"))
             {
                 return TryExecuteArrayMethod(method, args, out result);
+            }
+            if (args.This is ArraySlot && declaringType.IsInterface && declaringType.IsGenericType && method.Name == "GetEnumerator")
+            {
+                // An array's IEnumerable<T>: the runtime's generic helper on System.Array makes the enumerator.
+                Type arrayType = args.This.GetTypeX();
+                MethodInfo helper = arrayType.BaseType.GetMethod("InternalArray__IEnumerable_GetEnumerator", BindingFlags.Instance | BindingFlags.NonPublic);
+                if (helper != null)
+                {
+                    result = Call(helper.MakeGenericMethod(arrayType.GetElementType()), args, false, true);
+                    return true;
+                }
+            }
+            if (typeName == "System.ValueType" && method.Name == "Equals" && args.This != null)
+            {
+                Slot thisSlot = args.This.GetTypeX().IsByRef ? args.This.LoadIndirect() : args.This;
+                if (Utility.IsInterpretedObject(thisSlot))
+                {
+                    result = Utility.GetSlotForBool(SlotFactory, AreFieldsEqual(thisSlot, args.Args[0]));
+                    return true;
+                }
+            }
+            if ((typeName == "System.Type" || typeName == "System.RuntimeType") && (method.Name == "op_Equality" || method.Name == "op_Inequality")
+                && (args.Args[0] is TypeSlot || args.Args[0].IsNull()) && (args.Args[1] is TypeSlot || args.Args[1].IsNull()))
+            {
+                // Types of the program's assemblies are compared here: the host can't load them.
+                bool fEqual = args.Args[0].IsNull() || args.Args[1].IsNull()
+                    ? args.Args[0].IsNull() && args.Args[1].IsNull()
+                    : ((TypeSlot)args.Args[0]).TypeX.Equals(((TypeSlot)args.Args[1]).TypeX);
+                result = Utility.GetSlotForBool(SlotFactory, fEqual == (method.Name == "op_Equality"));
+                return true;
             }
             if (typeName == "System.Object" && method.IsStatic && method.Name == "ReferenceEquals")
             {
@@ -756,6 +787,9 @@ namespace Ilrun
                 case "Address":
                     result = array.GetElementAddress(indices);
                     return true;
+                case "GetGenericValueImpl":
+                    args.Args[1].StoreIndirect(array.GetElement(indices));
+                    return true;
                 case "get_Length":
                     result = Utility.GetSlotForInteger(SlotFactory, array.GetArrayLength());
                     return true;
@@ -773,6 +807,38 @@ namespace Ilrun
                     return true;
             }
             return false;
+        }
+
+        /// <summary>
+        /// ValueType.Equals on a value the interpreter built: the same type, and each field's
+        /// Equals true (both null for references).
+        /// </summary>
+        private bool AreFieldsEqual(Slot value, Slot other)
+        {
+            if (other.IsNull() || !value.GetTypeX().Equals(other.GetTypeX()))
+            {
+                return false;
+            }
+            Type objectType = TypeUniverse.GetBuiltInType(CorElementType.ELEMENT_TYPE_OBJECT);
+            MethodBase equals = objectType.GetMethod("Equals", new[] { objectType });
+            foreach (FieldInfo field in value.GetTypeX().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                Slot a = value.GetField(field);
+                Slot b = other.GetField(field);
+                if (a.IsNull() || b.IsNull())
+                {
+                    if (!a.IsNull() || !b.IsNull())
+                    {
+                        return false;
+                    }
+                    continue;
+                }
+                if (!SlotDecoder.GetAsBoolean(ExecuteMethod(equals, new CallArgs(Utility.Box(this, a), new[] { Utility.Box(this, b) }), true)))
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         /// <summary>
