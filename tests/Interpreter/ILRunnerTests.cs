@@ -123,8 +123,9 @@ class Program {
         /// <summary>
         /// Framework code outside mscorlib, lambdas handed to framework objects' methods, the
         /// MemberInfo getters of a Type, string pointers handed to host code (String.Join over
-        /// an interpreted sequence), ValueType.Equals and Type comparisons on the program's types
-        /// and an array's IEnumerable&lt;T&gt; run as they do directly.
+        /// an interpreted sequence), ValueType.Equals and GetHashCode (a Dictionary keyed by a
+        /// struct), Type comparisons on the program's types and an array's IEnumerable&lt;T&gt; run as
+        /// they do directly.
         /// </summary>
         [Fact]
         public void FrameworkCallsLambdasReflectionAndStringPointersGiveTheDirectOutput()
@@ -145,11 +146,13 @@ class P {
     S s = new S { X = 1, N = ""a"" }; S t = s; t.X = 2;
     Console.WriteLine(s.Equals(new S { X = 1, N = ""a"" }) + "" "" + s.Equals(t) + "" "" + Eq(s, s) + "" "" + (new C().GetType() == typeof(C)) + "" "" + (typeof(C) == typeof(P)));
     foreach (C c in (IEnumerable<C>)new[] { new C() }) Console.WriteLine(c.GetType().Name);
+    var d = new Dictionary<S, int>(); d[s] = 1; d[new S { X = 1, N = ""a"" }] = 2; d[t] = 3;
+    Console.WriteLine(d.Count + "" "" + d[s] + "" "" + d.ContainsKey(new S { X = 2 }));
 } }");
             var interpreted = new StringWriter();
             RunInterpreted(exe, new string[0], interpreted);
 
-            Assert.Equal("5 1:3;0:1\n5,3,2,1 v5\nList`1 P 1-2\nTrue False True True False\nC\n".Replace("\n", Environment.NewLine), interpreted.ToString());
+            Assert.Equal("5 1:3;0:1\n5,3,2,1 v5\nList`1 P 1-2\nTrue False True True False\nC\n2 2 False\n".Replace("\n", Environment.NewLine), interpreted.ToString());
         }
 
         [Fact]

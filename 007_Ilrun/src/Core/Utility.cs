@@ -745,6 +745,11 @@ namespace Ilrun
             {
                 return true;
             }
+            if (slot is TypeSlot && type.FullName == "System.RuntimeType")
+            {
+                // A Type the interpreter answers stands for the runtime's own Type class.
+                return true;
+            }
             if (type.IsEnum && slotType.IsPrimitive)
             {
                 return Utility.GetUnderlyingEnumType(type).Equals(slotType);

@@ -655,8 +655,8 @@ namespace Ilrun
 
         /// <summary>
         /// The methods the interpreter answers itself: System.Object's methods on the objects it
-        /// built (ValueType.Equals on its values, Type comparisons of its types, an array's
-        /// IEnumerable&lt;T&gt;), the console when its output is redirected, and array initialization.
+        /// built (ValueType.Equals and GetHashCode on its values, Type comparisons of its types, an
+        /// array's IEnumerable&lt;T&gt;), the console when its output is redirected, and array initialization.
         /// </summary>
         private bool TryExecuteBuiltIn(MethodBase method, CallArgs args, out Slot result)
         {
@@ -710,12 +710,14 @@ namespace Ilrun
                     return true;
                 }
             }
-            if (typeName == "System.ValueType" && method.Name == "Equals" && args.This != null)
+            if (typeName == "System.ValueType" && (method.Name == "Equals" || method.Name == "GetHashCode") && args.This != null)
             {
                 Slot thisSlot = args.This.GetTypeX().IsByRef ? args.This.LoadIndirect() : args.This;
                 if (Utility.IsInterpretedObject(thisSlot))
                 {
-                    result = Utility.GetSlotForBool(SlotFactory, AreFieldsEqual(thisSlot, args.Args[0]));
+                    result = method.Name == "Equals"
+                        ? Utility.GetSlotForBool(SlotFactory, AreFieldsEqual(thisSlot, args.Args[0]))
+                        : Utility.GetSlotForInteger(SlotFactory, GetFieldsHashCode(thisSlot));
                     return true;
                 }
             }
@@ -839,6 +841,23 @@ namespace Ilrun
                 }
             }
             return true;
+        }
+
+        /// <summary>
+        /// ValueType.GetHashCode on a value the interpreter built: its fields' GetHashCode combined
+        /// (0 for a null reference), so equal values (AreFieldsEqual) hash alike.
+        /// </summary>
+        private int GetFieldsHashCode(Slot value)
+        {
+            Type objectType = TypeUniverse.GetBuiltInType(CorElementType.ELEMENT_TYPE_OBJECT);
+            MethodBase getHashCode = objectType.GetMethod("GetHashCode");
+            int hash = 0;
+            foreach (FieldInfo field in value.GetTypeX().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                Slot a = value.GetField(field);
+                hash = hash * 31 + (a.IsNull() ? 0 : SlotDecoder.GetAsInt32(ExecuteMethod(getHashCode, new CallArgs(Utility.Box(this, a)), true)));
+            }
+            return hash;
         }
 
         /// <summary>
