@@ -270,7 +270,7 @@ namespace Ilrun
 			}
 		}
 
-		private static Slot ExecuteReflectionMethod(VirtualMachine vm, MethodBase method, CallArgs args)
+		internal static Slot ExecuteReflectionMethod(VirtualMachine vm, MethodBase method, CallArgs args)
 		{
 			var obj = ClrVersionUtility.GetReflectionObject(args.This);
 			var prefix = "System.Runtime.InteropServices._MethodBase";

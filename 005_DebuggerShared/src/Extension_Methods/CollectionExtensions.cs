@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DebuggerShared.Helpers;
 
 namespace DebuggerShared.Extension_Methods
 {
@@ -79,21 +80,8 @@ namespace DebuggerShared.Extension_Methods
         /// </summary>
         public static IEnumerable<T> Traverse<T>(this T root, Func<T, IEnumerable<T>> getChildren)
         {
-            var visited = new HashSet<T> { root };
-            var queue = new Queue<T>();
-            queue.Enqueue(root);
-            while (queue.Count > 0)
-            {
-                var item = queue.Dequeue();
-                yield return item;
-                foreach (var child in getChildren(item) ?? Enumerable.Empty<T>())
-                {
-                    if (visited.Add(child))
-                    {
-                        queue.Enqueue(child);
-                    }
-                }
-            }
+            return BreadthFirstSearch.GetBreadthFirstEnumerable(root, 0, item => getChildren(item) ?? Enumerable.Empty<T>(), int.MaxValue, int.MaxValue)
+                                     .Select(node => node.Node);
         }
 
         /// <summary>

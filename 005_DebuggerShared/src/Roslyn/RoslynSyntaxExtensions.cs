@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
+using Microsoft.CodeAnalysis.CSharp.Extensions;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using Microsoft.CodeAnalysis.Text;
 using SolvaVex.Infrastructure.Common.Services;
@@ -21,13 +22,7 @@ namespace DebuggerShared.Roslyn
         /// </summary>
         public static ConditionalAccessExpressionSyntax AugmentConditional(this ElementBindingExpressionSyntax node)
         {
-            return GetConditionalOfBinding(node);
-        }
-
-        private static ConditionalAccessExpressionSyntax GetConditionalOfBinding(SyntaxNode binding)
-        {
-            return binding.Ancestors().OfType<ConditionalAccessExpressionSyntax>()
-                .FirstOrDefault(c => c.WhenNotNull.Span.Contains(binding.Span));
+            return node.GetParentConditionalAccessExpression();
         }
 
         /// <summary>
@@ -38,7 +33,7 @@ namespace DebuggerShared.Roslyn
         {
             var binding = node.DescendantNodesAndSelf()
                 .FirstOrDefault(n => (n is MemberBindingExpressionSyntax || n is ElementBindingExpressionSyntax) && n.SpanStart == node.SpanStart);
-            var conditional = binding == null ? null : GetConditionalOfBinding(binding);
+            var conditional = binding?.GetParentConditionalAccessExpression();
             if (conditional == null)
             {
                 return node.ToString();

@@ -1,7 +1,7 @@
 /*
  * The IDE's services in one static place. The package that loads first hands its service provider
  * to Initialize; every property then resolves its service through that provider on each read.
- * The IDE version is read once from the DTE.
+ * The IDE version is VisualStudioVersionService's, read once from the DTE.
  */
 using System;
 using System.IO;
@@ -15,6 +15,7 @@ using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio.TextManager.Interop;
 using SolvaVex.Infrastructure.Common;
+using SolvaVex.Infrastructure.Common.Services;
 using IServiceProvider = System.IServiceProvider;
 using IOleServiceProvider = Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
 
@@ -24,7 +25,6 @@ namespace DebuggerShared.Services
     {
         private static readonly Guid CSharpLanguageServiceGuid = new Guid("694DD9B6-B865-4C5B-AD85-86356E9C88DC");
         private static IServiceProvider _serviceProvider;
-        private static Version _visualStudioVersion;
         private static IDebuggerInternalAdapter _debuggerInternal;
         private static Window _dummyInvokeWindow;
 
@@ -101,7 +101,7 @@ namespace DebuggerShared.Services
 
         public static Version GetVisualStudioVersion()
         {
-            return _visualStudioVersion ?? (_visualStudioVersion = new Version(Dte.Version));
+            return VisualStudioVersionService.VisualStudioVersion;
         }
 
         public static bool PreVS14 => GetVisualStudioVersion().Major < 14;

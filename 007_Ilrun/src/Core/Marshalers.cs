@@ -257,7 +257,7 @@ namespace Ilrun
             if (method.DeclaringType.FullName == "System.Reflection.MemberInfo" && method.IsPublic && !method.IsStatic
                 && method.Name.StartsWith("get_", StringComparison.Ordinal))
             {
-                return (vm, m, a) => ReflectionSubsystem.InvokeReflection(vm, ClrVersionUtility.GetReflectionObject(a.This), m, a);
+                return HookManager.ExecuteReflectionMethod;
             }
             // Reflection methods run on the universe's reflection objects; the methods of plain
             // values (strings, numbers) run as any other method.

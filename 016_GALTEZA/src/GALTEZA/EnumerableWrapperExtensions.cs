@@ -349,7 +349,7 @@ namespace GALTEZA
                {
                    if (_flowGraphBeingBuilt == null)
                        throw new Exception("Flowgraph is not set");
-                   FlowNode sourceFlowNode = _flowGraphBeingBuilt.GetNode(item);
+                   FlowNode sourceFlowNode = GetWrapperNode(item);
                    bool markAsReturned;
                    if (targetFlowNode == null)
                    {
@@ -365,7 +365,7 @@ namespace GALTEZA
                        markAsReturned = targetFlowNode.Payload == sourceFlowNode.Payload;
                    }
 
-                   AddEdge(sourceFlowNode, targetFlowNode??_flowGraphBeingBuilt.GetNode(item), Resources.PayloadLabel, markAsReturned);
+                   AddEdge(sourceFlowNode, targetFlowNode??GetWrapperNode(item), Resources.PayloadLabel, markAsReturned);
                }
            }
        	AddNode(distinctWrappers,lambdaMetaData);
@@ -518,7 +518,7 @@ namespace GALTEZA
        }
        public static IEnumerable<IWrapperWithPart<TSource>> WrapAsEnumerable<TSource>(this IEnumerable<IWrapperWithPart<TSource>> source, OperatorLambdaMetaData operatorLambdaMetaData)
        {
-           foreach (var wrapper in source.AsEnumerable_WrapperWithPart(operatorLambdaMetaData)) yield return wrapper;
+           return source.AsEnumerable_WrapperWithPart(operatorLambdaMetaData);
        }
        public static IWrapperWithPart<TSource>[] WrapToArray<TSource>(this IEnumerable<IWrapperWithPart<TSource>> source, OperatorLambdaMetaData operatorLambdaMetaData)
        {

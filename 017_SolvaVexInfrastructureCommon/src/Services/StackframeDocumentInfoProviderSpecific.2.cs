@@ -1,5 +1,5 @@
 using Microsoft.VisualStudio.Debugger.Interop;
-using SolvaVex.Infrastructure.Common.Extensions;
+using SolvaVex.CloudDebugger.Protocol.State;
 using SolvaVex.Infrastructure.Common.Interop;
 
 namespace SolvaVex.Infrastructure.Common.Services
@@ -19,7 +19,10 @@ namespace SolvaVex.Infrastructure.Common.Services
                 return null;
             }
 
-            var localFilePath = DocumentLocalFilePath(frame.GetFrameInfo().ToStackFrameInfo());
+            string originalFilePath;
+            documentContext.GetName(enum_GETNAME_TYPE.GN_FILENAME, out originalFilePath);
+
+            var localFilePath = DocumentLocalFilePath(new StackFrameInfo { FilePath = originalFilePath });
             if (localFilePath == null)
             {
                 return null;
@@ -28,9 +31,6 @@ namespace SolvaVex.Infrastructure.Common.Services
             var start = new TEXT_POSITION[1];
             var end = new TEXT_POSITION[1];
             documentContext.GetStatementRange(start, end);
-
-            string originalFilePath;
-            documentContext.GetName(enum_GETNAME_TYPE.GN_FILENAME, out originalFilePath);
 
             return new StackFrameDocumentInfo(frame, localFilePath, ToPosition(start[0]), ToPosition(end[0]), originalFilePath);
         }

@@ -3,7 +3,7 @@
 using System;
 using System.ComponentModel.Composition;
 using DebuggerShared.Extension_Methods;
-using DebuggerShared.Extension_Methods.IVsTextViewEx;
+using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
 using DebuggerShared.Services.EventArgs;
 using Microsoft.VisualStudio.Text.Editor;

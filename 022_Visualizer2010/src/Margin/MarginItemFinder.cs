@@ -1,5 +1,5 @@
 using DebuggerShared.Extension_Methods;
-using DebuggerShared.Extension_Methods.IVsTextViewEx;
+using DebuggerShared.Roslyn;
 using System.ComponentModel.Composition;
 using DebuggerShared.QuickActions;
 using DebuggerShared.Services;

@@ -8,7 +8,7 @@ using System.Windows.Interactivity;
 using DebuggerShared.Commands.QuickActions.Context;
 using DebuggerShared.ContextActions;
 using DebuggerShared.Extension_Methods;
-using DebuggerShared.Extension_Methods.IVsTextViewEx;
+using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using Microsoft.VisualStudio.Text;

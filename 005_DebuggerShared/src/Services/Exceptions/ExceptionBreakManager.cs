@@ -54,7 +54,7 @@ namespace DebuggerShared.Services.Exceptions
 
         public bool GetBreakOnCurrentException()
         {
-            var setting = FindCurrentExceptionSetting();
+            var setting = FindExceptionSetting(CurrentExceptionTypeName);
             return setting != null && setting.BreakWhenThrown;
         }
 
@@ -66,7 +66,7 @@ namespace DebuggerShared.Services.Exceptions
                 return;
             }
             var settings = ClrExceptionSettings;
-            var setting = FindCurrentExceptionSetting() ?? settings.NewException(typeName, 0);
+            var setting = FindExceptionSetting(typeName) ?? settings.NewException(typeName, 0);
             settings.SetBreakWhenThrown(breakWhenThrown, setting);
             RefreshCurrentState();
         }
@@ -82,9 +82,8 @@ namespace DebuggerShared.Services.Exceptions
             }
         }
 
-        private static ExceptionSetting FindCurrentExceptionSetting()
+        private static ExceptionSetting FindExceptionSetting(string typeName)
         {
-            var typeName = CurrentExceptionTypeName;
             return typeName == null ? null : ClrExceptionSettings.Cast<ExceptionSetting>().FirstOrDefault(s => s.Name == typeName);
         }
     }

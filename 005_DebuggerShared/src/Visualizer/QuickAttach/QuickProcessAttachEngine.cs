@@ -53,6 +53,7 @@ namespace DebuggerShared.Visualizer.QuickAttach
         public void PresentAttachOptions()
         {
             var recentAttachments = GetRecentAttachments();
+            recentAttachments.ForEach(option => option.IsAlive = Process.GetProcessesByName(option.ProcessName).Any());
             var window = new RecentAttachmentsWindow(recentAttachments, _activeProcessesInspector);
             window.Closed += (sender, args) => SaveRecentAttachments(recentAttachments.Select(option => option.ProcessName));
             window.UserChoseProcessInRecentProcessesList += (sender, args) => AttachToProcessByName(args.ProcessName);
@@ -189,10 +190,7 @@ namespace DebuggerShared.Visualizer.QuickAttach
         private static List<AttachOptionData> GetRecentAttachments()
         {
             return GetRecentProcessNames()
-                .Select((processName, index) => new AttachOptionData(processName, false, index)
-                {
-                    IsAlive = Process.GetProcessesByName(processName).Any()
-                })
+                .Select((processName, index) => new AttachOptionData(processName, false, index))
                 .ToList();
         }
 

@@ -34,24 +34,16 @@ namespace DebuggerShared.Helpers.JsonSerializedDebugValues
 
             public override int Peek() => _reader.Peek();
 
+            private bool IsCancellationRequested => _cancellationRequested.SafeWaitHandle.IsClosed || _cancellationRequested.WaitOne(0);
+
             public override int Read(char[] buffer, int index, int count)
             {
-                if (_cancellationRequested.SafeWaitHandle.IsClosed || _cancellationRequested.WaitOne(0)) return _reader.Read(buffer, index, count);
-
-                int charsRead = _reader.Read(buffer, index, count);
+                int charsRead;
 
                 //hack
-                while (charsRead == 0)
+                while ((charsRead = _reader.Read(buffer, index, count)) == 0 && !IsCancellationRequested)
                 {
-                    if (!_cancellationRequested.SafeWaitHandle.IsClosed && !_cancellationRequested.WaitOne(0))
-                    {
-                        Thread.Sleep(100);
-                        charsRead = _reader.Read(buffer, index, count);
-                    }
-                    else
-                    {
-                        break;
-                    }
+                    Thread.Sleep(100);
                 }
 
                 return charsRead;

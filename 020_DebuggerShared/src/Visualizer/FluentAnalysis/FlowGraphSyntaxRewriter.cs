@@ -45,14 +45,7 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
                 return base.VisitInvocationExpression(node);
             }
 
-            var operators = new Stack<InvocationExpressionSyntax>();
-            ExpressionSyntax source = node;
-
-            while (source is InvocationExpressionSyntax invocation && IsLinqOperator(invocation))
-            {
-                operators.Push(invocation);
-                source = ((MemberAccessExpressionSyntax)invocation.Expression).Expression;
-            }
+            var operators = node.GetEnumerableOperatorChain(_semanticModel, out var source);
 
             _extensionsByIndex.Clear();
             _extensionsByIndex.Add(source);
@@ -61,9 +54,8 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
                 SyntaxFactory.ParseExpression(ProbeExtensions + ".WrapSource"),
                 SyntaxFactory.ArgumentList(SyntaxFactory.SeparatedList(new[] { SyntaxFactory.Argument(source.WithoutTrivia()), MetaData(0, SourceOperatorName) })));
 
-            while (operators.Count > 0)
+            foreach (var invocation in operators)
             {
-                var invocation = operators.Pop();
                 _extensionsByIndex.Add(invocation);
                 chain = WrapOperator(chain, invocation, _extensionsByIndex.Count - 1);
             }
@@ -73,17 +65,6 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
                 SyntaxFactory.ArgumentList(SyntaxFactory.SingletonSeparatedList(SyntaxFactory.Argument(SyntaxFactory.ParenthesizedLambdaExpression(chain)))));
 
             return BuildGraphNode;
-        }
-
-        bool IsLinqOperator(InvocationExpressionSyntax invocation)
-        {
-            if (!(invocation.Expression is MemberAccessExpressionSyntax))
-            {
-                return false;
-            }
-
-            var method = _semanticModel.GetSymbolInfo(invocation).Symbol as IMethodSymbol;
-            return method?.ReducedFrom != null && method.ContainingType.ToDisplayString() == typeof(Enumerable).FullName;
         }
 
         ExpressionSyntax WrapOperator(ExpressionSyntax chain, InvocationExpressionSyntax invocation, int operationIndex)

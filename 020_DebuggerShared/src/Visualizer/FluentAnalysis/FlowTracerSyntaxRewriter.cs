@@ -40,17 +40,7 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
                 return base.VisitInvocationExpression(node);
             }
 
-            var operators = new Stack<InvocationExpressionSyntax>();
-            ExpressionSyntax source = node;
-            while (source is InvocationExpressionSyntax invocation && invocation.Expression is MemberAccessExpressionSyntax memberAccess &&
-                   _semanticModel.GetSymbolInfo(invocation).Symbol is IMethodSymbol method && method.ReducedFrom != null &&
-                   method.ContainingType.ToDisplayString() == "System.Linq.Enumerable")
-            {
-                operators.Push(invocation);
-                source = memberAccess.Expression;
-            }
-
-            var calls = operators.ToList();
+            var calls = node.GetEnumerableOperatorChain(_semanticModel, out var source);
             var operationsCount = calls.Count + 1;
             // The operation whose count stands for an operation that is not counted (one followed by ThenBy keeps its order).
             var countedAs = Enumerable.Range(0, operationsCount).ToArray();

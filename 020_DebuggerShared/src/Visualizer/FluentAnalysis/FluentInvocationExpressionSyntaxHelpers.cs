@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using DebuggerShared.Roslyn;
 using Microsoft.CodeAnalysis;
@@ -41,6 +43,31 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
             return methodInvocationOriginalSymbol.ReturnType.IsGenericIEnumerable() ||
                     methodInvocationOriginalSymbol.ReturnType.AllInterfaces.Any(i => i.IsGenericIEnumerable()); // IOrderedEnumerable<>
         }
+
+        /// <summary>
+        /// The calls of a chain of LINQ operators that ends in invocation, from the innermost out, and the source they
+        /// start from: a call belongs to the chain while it is an extension-method call whose method and receiver isOperator accepts.
+        /// </summary>
+        public static List<InvocationExpressionSyntax> GetOperatorChain(this InvocationExpressionSyntax invocation, SemanticModel semanticModel,
+            Func<IMethodSymbol, ExpressionSyntax, bool> isOperator, out ExpressionSyntax source)
+        {
+            var calls = new List<InvocationExpressionSyntax>();
+            source = invocation;
+            while (source is InvocationExpressionSyntax call && call.Expression is MemberAccessExpressionSyntax memberAccess &&
+                   semanticModel.GetSymbolInfo(call).Symbol is IMethodSymbol method && method.ReducedFrom != null && isOperator(method, memberAccess.Expression))
+            {
+                calls.Insert(0, call);
+                source = memberAccess.Expression;
+            }
+
+            return calls;
+        }
+
+        /// <summary>
+        /// <see cref="GetOperatorChain"/> for the operators of System.Linq.Enumerable.
+        /// </summary>
+        public static List<InvocationExpressionSyntax> GetEnumerableOperatorChain(this InvocationExpressionSyntax invocation, SemanticModel semanticModel, out ExpressionSyntax source) =>
+            invocation.GetOperatorChain(semanticModel, (method, receiver) => method.ContainingType.ToDisplayString() == "System.Linq.Enumerable", out source);
 
         public static InvocationExpressionSyntax GetParentInvocation(InvocationExpressionSyntax invocationNode)
         {

@@ -86,14 +86,6 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
             _edges.Add(edge);
         }
 
-        /// <summary>
-        /// The node recorded for the wrapper, or null when it has none yet.
-        /// </summary>
-        public FlowNode GetNode(IWrapper wrapper)
-        {
-            return wrapper.FlowNode;
-        }
-
         public IEnumerable<FlowEdge> GetTargetEdgesForSourceNode(FlowNode sourceNode)
         {
             return _edges.Where(e => e.Source == sourceNode);

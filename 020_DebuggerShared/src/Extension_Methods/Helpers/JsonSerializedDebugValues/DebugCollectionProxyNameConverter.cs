@@ -15,24 +15,7 @@ namespace DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues
 
         public static string ShortenStringByRemovingDebuggerTypeProxy(this string expression)
         {
-            if (expression == null)
-            {
-                return null;
-            }
-
-            int start;
-            while ((start = FindProxyCreation(expression, 0)) >= 0)
-            {
-                var shortened = RemoveProxy(expression, start, inner => inner);
-                if (shortened == null)
-                {
-                    break;
-                }
-
-                expression = shortened;
-            }
-
-            return expression;
+            return expression == null ? null : RemoveProxies(expression, inner => inner);
         }
 
         /// <summary>
@@ -64,29 +47,36 @@ namespace DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues
                 return null;
             }
 
-            var expression = hirarchyOfNameAndTypes.Last().Key;
-            int start;
-            while ((start = FindProxyCreation(expression, 0)) >= 0)
+            return RemoveProxies(hirarchyOfNameAndTypes.Last().Key, inner =>
             {
-                var casted = RemoveProxy(expression, start, inner =>
-                {
-                    var type = hirarchyOfNameAndTypes.FirstOrDefault(nameAndType => nameAndType.Key == inner).Value;
-                    return string.IsNullOrEmpty(type) || type.StartsWith("<") ? inner : $"(({type}){inner})";
-                });
-                if (casted == null)
+                var type = hirarchyOfNameAndTypes.FirstOrDefault(nameAndType => nameAndType.Key == inner).Value;
+                return string.IsNullOrEmpty(type) || type.StartsWith("<") ? inner : $"(({type}){inner})";
+            });
+        }
+
+        /// <summary>
+        /// Replaces each debugger type proxy in the expression, from the first on, by what replaceCollection makes of the collection it shows.
+        /// </summary>
+        private static string RemoveProxies(string expression, Func<string, string> replaceCollection)
+        {
+            int start;
+            while ((start = FindProxyCreation(expression)) >= 0)
+            {
+                var replaced = RemoveProxy(expression, start, replaceCollection);
+                if (replaced == null)
                 {
                     break;
                 }
 
-                expression = casted;
+                expression = replaced;
             }
 
             return expression;
         }
 
-        private static int FindProxyCreation(string expression, int from)
+        private static int FindProxyCreation(string expression)
         {
-            var index = expression.IndexOf("new ", from, StringComparison.Ordinal);
+            var index = expression.IndexOf("new ", StringComparison.Ordinal);
             while (index >= 0)
             {
                 var open = expression.IndexOf('(', index);

@@ -27,6 +27,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
 
         private readonly TextBlock _textBlock = new TextBlock();
         private readonly TextBox _textBox = new TextBox();
+        private bool _editDropped;
 
         public TextBlockWithCodeEditingMode()
         {
@@ -73,12 +74,12 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
             }
             else
             {
-                if (control._textBox.Tag == null)
+                if (!control._editDropped)
                 {
                     control.Text = control._textBox.Text;
                 }
 
-                control._textBox.Tag = null;
+                control._editDropped = false;
                 control.Content = control._textBlock;
             }
 
@@ -87,14 +88,9 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
 
         private void TextBox_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Escape)
-            {
-                // Marks the edit as dropped for OnIsEditingChanged.
-                _textBox.Tag = this;
-            }
-
             if (e.Key == Key.Return || e.Key == Key.Escape)
             {
+                _editDropped = e.Key == Key.Escape;
                 IsEditing = false;
                 e.Handled = true;
             }

@@ -71,9 +71,11 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost.ClrNc.Hooks
         [MethodHook]
         internal static Slot RhHandleFree(VirtualMachine vm, MethodBase method, CallArgs args)
         {
-            HandleTable table = s_handles.GetOrCreateValue(vm.Host);
-            GetHandle(vm, method, args.Args[0]);
-            table.Handles.Remove(SlotDecoder.GetAsIntPtr(args.Args[0]).ToInt64());
+            // Handles the debuggee made are not in the table (see GetHandle).
+            if (!s_handles.GetOrCreateValue(vm.Host).Handles.Remove(SlotDecoder.GetAsIntPtr(args.Args[0]).ToInt64()))
+            {
+                throw new NativeMethodException(method, false);
+            }
             return Utility.GetSlotForNull(vm.SlotFactory);
         }
 
@@ -164,23 +166,9 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost.ClrNc.Hooks
             return Utility.GetSlotForNull(vm.SlotFactory);
         }
 
-        [MethodHook]
-        internal static Slot RhTypeCast_IsInstanceOf(VirtualMachine vm, MethodBase method, CallArgs args)
-        {
-            return IsInstanceOf(vm, method, args);
-        }
-
-        [MethodHook]
-        internal static Slot RhTypeCast_IsInstanceOfClass(VirtualMachine vm, MethodBase method, CallArgs args)
-        {
-            return IsInstanceOf(vm, method, args);
-        }
-
-        [MethodHook]
-        internal static Slot RhTypeCast_IsInstanceOfInterface(VirtualMachine vm, MethodBase method, CallArgs args)
-        {
-            return IsInstanceOf(vm, method, args);
-        }
+        internal static readonly MethodHook RhTypeCast_IsInstanceOf = IsInstanceOf;
+        internal static readonly MethodHook RhTypeCast_IsInstanceOfClass = IsInstanceOf;
+        internal static readonly MethodHook RhTypeCast_IsInstanceOfInterface = IsInstanceOf;
 
         // Allocation, boxing and copies
 
@@ -505,12 +493,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost.ClrNc.Hooks
 
         internal static readonly MethodHook floor = Unary(Math.Floor);
 
-        [MethodHook]
-        internal static Slot fmod(VirtualMachine vm, MethodBase method, CallArgs args)
-        {
-            return ReturnValue(vm, method, GetDouble(args, 0) % GetDouble(args, 1));
-        }
-
+        internal static readonly MethodHook fmod = Binary((x, y) => x % y);
         internal static readonly MethodHook pow = Binary(Math.Pow);
         internal static readonly MethodHook sqrt = Unary(Math.Sqrt);
         internal static readonly MethodHook ceil = Unary(Math.Ceiling);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using DebuggerShared.Visualizer.FluentAnalysis;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
@@ -84,18 +85,8 @@ namespace SolvaVex.DebuggerShared.Pro.Visualizer.FluentAnalysis.QueryRewriters
         /// </summary>
         static List<SyntaxNode> GetChain(InvocationExpressionSyntax invocation, SemanticModel semanticModel)
         {
-            var chain = new List<SyntaxNode>();
-            ExpressionSyntax current = invocation;
-
-            while (current is InvocationExpressionSyntax call && call.Expression is MemberAccessExpressionSyntax memberAccess &&
-                   semanticModel.GetSymbolInfo(call).Symbol is IMethodSymbol method && method.ReducedFrom != null && IsOperatorOfChain(method.ContainingType, memberAccess.Expression))
-            {
-                chain.Insert(0, call);
-                current = memberAccess.Expression;
-            }
-
-            chain.Insert(0, current);
-            return chain;
+            var calls = invocation.GetOperatorChain(semanticModel, (method, receiver) => IsOperatorOfChain(method.ContainingType, receiver), out var source);
+            return new SyntaxNode[] { source }.Concat(calls).ToList();
 
             // A Queryable operator belongs to the chain when it works on a query (AsQueryable over a collection is the source).
             bool IsOperatorOfChain(INamedTypeSymbol type, ExpressionSyntax receiver) =>
