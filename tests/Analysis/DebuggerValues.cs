@@ -6,17 +6,6 @@ using ProfilingServerShared;
 
 namespace Tests.Analysis
 {
-    /// <summary>
-    /// The type finder the package sets at start, over the types known where the debugger stopped.
-    /// </summary>
-    internal class TypesAtBreak : ITypeFinder
-    {
-        private readonly IDebuggerTypeStringAnalyzer _analyzer;
-        public TypesAtBreak(IDebuggerTypeStringAnalyzer analyzer) { _analyzer = analyzer; }
-        public DebugTypeInfo GetTypeInfo(IDataValue value) => _analyzer.GetTypeInfo(value.ConcreteTypeReference, value.DeclaredTypeReference);
-        public DebuggerShared.Visualizer.TypeInfo GetTypeInfo(string typeInCSharp) => _analyzer.GetTypeInfo(typeInCSharp);
-    }
-
     /// <summary>A value as the debugger gives it: a primitive, or null.</summary>
     internal class Known : IDataValue
     {

@@ -70,7 +70,7 @@ class C
                 new[] { MetadataReference.CreateFromFile(typeof(object).Assembly.Location) });
             _model = compilation.GetSemanticModel(tree);
             _root = tree.GetRoot();
-            VisualizerShared.TypeFinder = new TypesAtBreak(new CachingDebuggerTypeStringAnalyzer(_model, _root.ToString().IndexOf("if (ready)")));
+            VisualizerShared.TypeFinder = new StubTypeFinder(_model, _root.ToString().IndexOf("if (ready)"));
         }
 
         private T Node<T>(string text) where T : SyntaxNode =>

@@ -47,7 +47,7 @@ class C
                 new[] { MetadataReference.CreateFromFile(typeof(object).Assembly.Location) });
             _model = compilation.GetSemanticModel(tree);
             _root = tree.GetRoot();
-            VisualizerShared.TypeFinder = new TypesAtBreak(new CachingDebuggerTypeStringAnalyzer(_model, _root.ToString().IndexOf("var pick")));
+            VisualizerShared.TypeFinder = new StubTypeFinder(_model, _root.ToString().IndexOf("var pick"));
         }
 
         private StatementVisualizationResult Simplify(string statement, params (string name, IDataValue value)[] before)

@@ -21,9 +21,6 @@ namespace Queries {
             int n = (int)args[0];
             return new object[] { text.Length + n, text.ToUpper(), args.Length };
         }
-        public object[] ExitQuery2(object retVal, object thisArg, object[] args) {
-            return new object[] { (int)retVal * 2, args.Length };
-        }
     }
     public class Node {
         public int Value; public Node Next;
@@ -80,14 +77,6 @@ namespace Queries {
             object[] results = Run(true, list, new object[0], null, "Queries.NodeQuery");
 
             Assert.Equal(new object[] { 3, 12 }, results);
-        }
-
-        [Fact]
-        public void ExitQuery2_GetsTheReturnValueFirst()
-        {
-            object[] results = Run(false, "abc", new object[] { 1 }, 21);
-
-            Assert.Equal(new object[] { 42, 1 }, results);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Net;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using IdentityModel.Client;
@@ -100,8 +101,8 @@ namespace SolvaVex.Infrastructure.Common.Extensions
         {
             // Uses the client-credentials grant with basic authentication against the token
             // endpoint of the identity server in effect.
-            var tokenClient = new TokenClient(ServerConsts.GetIdentityServer() + "/connect/token", "<client-id>", "<client-secret>", AuthenticationStyle.BasicAuthentication);
-            var tokenResponse = await tokenClient.RequestClientCredentialsAsync("CloudDebuggerWebApi", null, default(CancellationToken)).ConfigureAwait(false);
+            var tokenClient = new TokenClient(new HttpClient(), new TokenClientOptions { Address = ServerConsts.GetIdentityServer() + "/connect/token", ClientId = "<client-id>", ClientSecret = "<client-secret>", ClientCredentialStyle = ClientCredentialStyle.AuthorizationHeader });
+            var tokenResponse = await tokenClient.RequestClientCredentialsTokenAsync("CloudDebuggerWebApi", null, default(CancellationToken)).ConfigureAwait(false);
             return tokenResponse.AccessToken;
         }
     }

@@ -56,7 +56,7 @@ namespace DebuggerShared.Services
 				ObjectId = null,
 				FullyQualifiedClassName = propertySymbol.ContainingType.ToDisplayString(SymbolDisplayFormat.CSharpErrorMessageFormat),
 				BreakpointKind = BreakpointInfoKind.Trace | BreakpointInfoKind.Setter,
-				BreakpointTargetType = BreakpointTargetType.AnyInstance
+				BreakpointTargetType = BreakpointTargetType.OnProperty
 			};
 			AddTracepoint(location, tracepointInfo, CreateDefaultMessage(tracepointInfo.PropertyName), true);
 		}

@@ -70,7 +70,7 @@ namespace DebuggerShared.Package.Menus
             else
             {
                 _lastSelectedGlanceMode = GlanceModeSettings.Default.GlanceMode;
-                ElviRioSettings.Default.GlanceMode = (int)GlanceModeType.ShowAll;
+                ElviRioSettings.Default.GlanceMode = (int)GlanceModeType.Important;
                 _trialProtectedMenuItem.Checked = true;
                 ElviRioSettings.Default.Save();
                 _repository.RequestUpdate();

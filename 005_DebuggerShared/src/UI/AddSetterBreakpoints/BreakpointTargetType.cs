@@ -1,5 +1,5 @@
 /*
- * States whether a breakpoint targets any instance or one object by Object Id. Unknown is 0, so a
+ * States what a breakpoint targets: any instance, one object by Object Id, or how it was created. Unknown is 0, so a
  * fresh field starts there.
  */
 namespace DebuggerShared.UI.AddSetterBreakpoints
@@ -19,6 +19,16 @@ namespace DebuggerShared.UI.AddSetterBreakpoints
         /// <summary>
         /// Breakpoint was created with an Object Id
         /// </summary>
-        SpecificInstance
+        SpecificInstance,
+
+        /// <summary>
+        /// Breakpoint was created at design time
+        /// </summary>
+        DesignTime,
+
+        /// <summary>
+        /// Tracepoint was created on a property's setter, from its declaration
+        /// </summary>
+        OnProperty
     }
 }

@@ -8,6 +8,7 @@ namespace DebuggerShared.Visualizer.StatementsVisualization
 		NotSet,
 		ShowAll,
 		ShowOne,
-		Hide
+		Hide,
+		Important
 	}
 }

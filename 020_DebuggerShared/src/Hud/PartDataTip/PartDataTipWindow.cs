@@ -19,6 +19,7 @@ using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Services.EventArgs;
 using DebuggerShared.UI;
 using DebuggerShared.Visualizer;
+using DebuggerShared.Visualizer.DataTip_replacement;
 using DebuggerShared.Visualizer.Factory;
 using DebuggerShared.Visualizer.FluentAnalysis;
 using DebuggerShared.Visualizer.Pinned.Control;

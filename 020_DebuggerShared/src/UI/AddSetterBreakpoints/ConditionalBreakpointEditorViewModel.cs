@@ -58,7 +58,7 @@ namespace DebuggerShared.UI.AddSetterBreakpoints
             BreakpointInfoAdditionalDataBase additionalData = _controller.CurrentlyEditedBreakpoint.AdditionalData;
 
 
-            additionalData.RemoveOnEnterDesignMode = SelectedTargetType == BreakpointTargetType.SpecificInstance;
+            additionalData.RemoveOnEnterDesignMode = SelectedTargetType == BreakpointTargetType.DesignTime;
 
             additionalData.IsConditionEnabled = IsConditionEnabled;
             additionalData.UserDefinedCondition = Condition;

@@ -374,8 +374,8 @@ namespace SafeDebuggerShared.Helpers.License
             cancellationToken.ThrowIfCancellationRequested();
             var result = await _licenseClient.PerformInitialLoginAndCheck(email, password, cancellationToken);
 
-            // Only Success changes state here. Unlike the startup check, NoSubscription and
-            // NoAuthorization leave IsLoggedIn as it was.
+            // Only AuthorizationOk changes state here. Unlike the startup check, NoSubscription and
+            // NoAuthorization leave IsLoggedInAndLicensed as it was.
             if (result == LoginAndCheckAuthorizationResult.AuthorizationOk)
             {
                 IsLoggedInAndLicensed = true;
