@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 
 namespace DebuggerShared
@@ -32,7 +33,7 @@ namespace DebuggerShared
 
         /// <summary>
         /// Converts a value as the debugger shows it to the given type: strings lose their quotes, chars are
-        /// read from "97 'a'", hexadecimal numbers ("0x1A") are read as such.
+        /// read from "97 'a'", hexadecimal numbers ("0x1A") are read as the type's bit pattern ("0xffffffff" is an int's -1).
         /// </summary>
         public static object ConvertTo(Type type, string value)
         {
@@ -63,7 +64,14 @@ namespace DebuggerShared
 
             if (value.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
             {
-                return Convert.ChangeType(Convert.ToUInt64(value.Substring(2), 16), type, CultureInfo.InvariantCulture);
+                var bits = Convert.ToUInt64(value.Substring(2), 16);
+                if (type == typeof(sbyte) || type == typeof(short) || type == typeof(int) || type == typeof(long))
+                {
+                    var unusedBits = 64 - 8 * Marshal.SizeOf(type);
+                    return Convert.ChangeType(unchecked((long)bits << unusedBits >> unusedBits), type, CultureInfo.InvariantCulture);
+                }
+
+                return Convert.ChangeType(bits, type, CultureInfo.InvariantCulture);
             }
 
             return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);

@@ -11,7 +11,8 @@ namespace DebuggerShared.Commands.Export
 {
     /// <summary>
     /// Exports a value as a C# initializer: the debuggee serialises it, ObjectExporter turns the JSON into C#
-    /// (with a progress window that can cancel), and the text is shown in the export window.
+    /// (with a progress window that can cancel), and the text is shown in the export window; changing the
+    /// "Fully qualified" setting exports again.
     /// </summary>
     public class ExportObjectViewModel : ObservableObject
     {
@@ -19,6 +20,7 @@ namespace DebuggerShared.Commands.Export
         private readonly IThemingManager _themingManager;
         private readonly Action _close;
         private readonly ObjectExporter _exporter;
+        private readonly SemanticPosition _semanticPosition;
         private string _text = string.Empty;
 
         public ExportObjectViewModel(IDataValue value, IThemingManager themingManager, Action close, SemanticPosition semanticPosition)
@@ -27,9 +29,24 @@ namespace DebuggerShared.Commands.Export
             _themingManager = themingManager;
             _close = close;
             _exporter = new ObjectExporter(semanticPosition);
+            _semanticPosition = semanticPosition;
+            Export();
+        }
 
+        public bool ShowingFullyQualified
+        {
+            get { return ElviRioSettings.Default.ShowingFullyQualified; }
+            set
+            {
+                ElviRioSettings.Default.ShowingFullyQualified = value;
+                Export();
+            }
+        }
+
+        private void Export()
+        {
             string jsonPath;
-            if (new JsonSerializationEngine(semanticPosition).Serialize(value.InternalName, ElviRioSettings.Default.SearchDepth, out jsonPath))
+            if (new JsonSerializationEngine(_semanticPosition).Serialize(_value.InternalName, ElviRioSettings.Default.SearchDepth, out jsonPath))
             {
                 ExportAsync(jsonPath);
             }

@@ -8,6 +8,7 @@ using DebuggerShared.Roslyn;
 using DebuggerShared.Visualizer.Controller;
 using DebuggerShared.Visualizer.Factory;
 using DebuggerShared.Visualizer.WatchTree.Model;
+using DebuggerShared.Visualizer.WatchTree.UI.FilterCreation;
 using ProfilingServerShared;
 using SafeDebuggerShared.Services.Telemetries;
 using SafeDebuggerShared.Visualizer.Controller;
@@ -36,7 +37,8 @@ namespace DebuggerShared.Commands.Watch
                 name = $"System.Linq.Enumerable.ToList({name})";
             }
 
-            QuickWatchInterceptor.ShowQuickWatch(name, true);
+            var expressionToEdit = node.FilterExpression ?? new CustomExpressionObjectPath(node.GetValuesCommonBaseClass().GetTypesOfItemsInIEnumerable().GetFullyQualifiedMetadataName());
+            new CreateFilterWindow(expressionToEdit, node.Tree.RootExpressionHasSideEffects, name, node).Show();
         }
 
         public override TelemetryAction GetTelemetryAction(WatchContextData context)

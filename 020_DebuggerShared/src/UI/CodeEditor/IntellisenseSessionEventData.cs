@@ -11,7 +11,8 @@ namespace DebuggerShared.UI.CodeEditor
             KeyDown,
             KeyUp,
             PreviewKeyUp,
-            PreviewKeyDown
+            PreviewKeyDown,
+            SessionEnd
         }
 
         private readonly bool _hasActiveCompletionSession;

@@ -24,6 +24,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services.DebugVisualizers;
+using DebuggerShared.Visualizer.Factory;
 
 namespace DebuggerShared.Visualizer.WatchTree.Model
 {
@@ -190,10 +191,12 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
 
         /// <summary>
         /// The menus are rebuilt on every read from the node's current context data, with 14 by 14
-        /// icons.
+        /// icons; in the Foresee context the context menu also holds the Foresee items.
         /// </summary>
         [UsedImplicitly]
-        public ObservableCollection<Control> ContextMenuItems => new ObservableCollection<Control>(ContainingNode.Tree.WatchControlMenuFactory.GetMenuItems(ContainingNode.GetContextData()).Select(vm => vm.CreateControl(14, 14)));
+        public ObservableCollection<Control> ContextMenuItems => new ObservableCollection<Control>(ContainingNode.Tree.WatchControlMenuFactory.GetMenuItems(ContainingNode.GetContextData())
+            .Concat(ContainingNode.Tree.Context == SolvaVexContext.Foresee ? ContainingNode.Tree.ForeseeMenuFactory.GetMenuItems(ContainingNode.GetContextData()) : Enumerable.Empty<MenuItemViewModel>())
+            .Select(vm => vm.CreateControl(14, 14)));
 
         [UsedImplicitly]
         public ObservableCollection<Control> MagicWandMenuItems => new ObservableCollection<Control>(ContainingNode.Tree.WatchControlMenuFactory.GetWandMenuItems(ContainingNode.GetContextData()).Select(vm => vm.CreateControl(14, 14)));

@@ -576,6 +576,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
 
         private void TreeViewItem_Selected(object sender, RoutedEventArgs e)
         {
+            Model.SetSelectedNodes(_Tree.SelectedNodes);
             RaiseEvent(new RoutedEventArgs(ItemSelectedEvent, e.Source));
         }
 

@@ -15,6 +15,7 @@ using DebuggerShared.Visualizer.WatchTree.UI.FilterCreation.Editor;
 using Microsoft.CodeAnalysis;
 using ProfilingServerShared;
 using SafeDebuggerShared.Services.Telemetries;
+using IntellisenseEventKind = DebuggerShared.UI.CodeEditor.IntellisenseSessionEventData.Kind;
 
 namespace DebuggerShared.Visualizer.WatchTree.UI.FilterCreation
 {
@@ -46,6 +47,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI.FilterCreation
                 }
             };
 
+            DataContext = this;
             InitializeComponent();
 
             TypeOfObjsInCollectionText.Text = typeOfObjsInCollection.Name; // Use the user friendly "dynamic" here
@@ -58,7 +60,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI.FilterCreation
 
             // Handle the intellisense session end.
             VisualStudioServices.ComponentModel.GetService<EditorEventAggregator>().GetEvent<IntellisenseSessionEventData>(txtEditor.TextView).AsWeakEventStreamFor(this)
-                .Where(eventData => eventData.EventKind == IntellisenseSessionEventData.Kind.PreviewKeyDown &&
+                .Where(eventData => eventData.EventKind == IntellisenseEventKind.SessionEnd &&
                                     !eventData.Handled && !eventData.HasActiveCompletionSession &&
                                     (eventData.Key == Key.Return || eventData.Key == Key.Return))
                 .Subscribe(_ => { ApplyFilterAndClose(); });
