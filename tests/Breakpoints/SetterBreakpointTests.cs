@@ -46,12 +46,16 @@ namespace Tests.Breakpoints
             // Only the lone 'value': a member called value and a named argument stay.
             Assert.Equal("x.value == Max(value: 2)",
                 SetterExperessionCalculator.CalculateSimulatedSetterExpression("x.value == Max(value: 2)", data));
+            // A lambda's parameter called value stays.
+            Assert.Equal("Items.Any(value => value > 0) && ($1).Count > 0",
+                SetterExperessionCalculator.CalculateSimulatedSetterExpression("Items.Any(value => value > 0) && value > 0", data));
         }
 
         [Fact]
         public void WithoutObjectIdOnlyExpressionsFreeOfThisAndValueCanBeEvaluated()
         {
-            var anyInstance = new SetterBreakpointAdditionalData { PropertyName = "Count" };
+            // BreakpointOnPropertyHelper stores an empty object id for a breakpoint on every instance.
+            var anyInstance = new SetterBreakpointAdditionalData { PropertyName = "Count", ObjectId = string.Empty };
 
             Assert.Null(SetterExperessionCalculator.CalculateSimulatedSetterExpression("value > 3", anyInstance));
             Assert.Equal("Limit > 3", SetterExperessionCalculator.CalculateSimulatedSetterExpression("Limit > 3", anyInstance));

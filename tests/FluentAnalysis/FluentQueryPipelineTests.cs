@@ -92,13 +92,57 @@ static class Numbers
         }
 
         [Fact]
+        public void DistinctRecordsTheItemsItKeepsAndEnumeratesItsSourceOnce()
+        {
+            var analyzer = RunThroughProbe("numbers.Select((x, i) => x * i).Where(y => y % 2 == 0).Distinct().OrderBy(y => -y).Take(3)", 4, 1, 3, 2, 2, 5, 0);
+            var kept = EnumerableWrapperExtensions.GetExistingFlowGraph(analyzer.Graph.Id);
+
+            Assert.Equal(new object[] { 0, 6, 6, 8, 0 }, kept.GetPayloadsResultsByNodeIndexes(NodeIndexes(analyzer, 2)));
+            Assert.Equal(new object[] { 0, 6, 8 }, kept.GetPayloadsResultsByNodeIndexes(NodeIndexes(analyzer, 3)));
+            Assert.Equal(new object[] { 8, 6, 0 }, kept.GetPayloadsResultsByNodeIndexes(NodeIndexes(analyzer, 4)));
+            Assert.Equal(new object[] { 8, 6, 0 }, kept.GetPayloadsResultsByNodeIndexes(NodeIndexes(analyzer, 5)));
+            // The first 6 is kept, the second leads nowhere.
+            Assert.Equal(new[] { 1 }, analyzer.GetProducedIndexes(2, 1));
+            Assert.Empty(analyzer.GetProducedIndexes(2, 2));
+        }
+
+        [Fact]
+        public void ExceptAndUnionRecordTheItemsTheyKeep()
+        {
+            var analyzer = RunThroughProbe("numbers.Except(new[] { 2 }).Union(new[] { 5, 3, 7 })", 3, 1, 3, 2, 1);
+            var kept = EnumerableWrapperExtensions.GetExistingFlowGraph(analyzer.Graph.Id);
+
+            Assert.Equal(new object[] { 3, 1 }, kept.GetPayloadsResultsByNodeIndexes(NodeIndexes(analyzer, 1)));
+            Assert.Equal(new object[] { 3, 1, 5, 7 }, kept.GetPayloadsResultsByNodeIndexes(NodeIndexes(analyzer, 2)));
+            Assert.Equal(new[] { 1 }, analyzer.GetProducedIndexes(0, 1));
+            Assert.Empty(analyzer.GetProducedIndexes(0, 2));
+        }
+
+        [Fact]
         public void FlowTracerCountsEachOperationAndPutsAnExceptionOnTheOperationThatThrew()
         {
-            const string code = @"
+            var traceInfos = Trace("numbers.Where(n => n > 1).Select(n => 10 / (n - 2)).Count()", 3, 1, 2);
+            Assert.Equal(new[] { 3, 2, 1, 0 }, traceInfos.OrderBy(t => t.Key).Select(t => t.Value.NumberOfItems));
+            Assert.Equal(new[] { 2 }, traceInfos.Where(t => t.Value.HasException).Select(t => t.Key));
+            Assert.Equal(typeof(DivideByZeroException).FullName, traceInfos[2].ExceptionFullName);
+            Assert.Equal(new DivideByZeroException().Message, traceInfos[2].ExceptionMessage);
+        }
+
+        [Fact]
+        public void FlowTracerPutsTheExceptionOfATerminalOperatorOnAnExhaustedSequenceOnThatOperator()
+        {
+            var traceInfos = Trace("numbers.Where(n => n > 10).Select(n => n * 2).First()", 1, 2);
+            Assert.Equal(new[] { 3 }, traceInfos.Where(t => t.Value.HasException).Select(t => t.Key));
+            Assert.Equal(typeof(InvalidOperationException).FullName, traceInfos[3].ExceptionFullName);
+        }
+
+        static System.Collections.Generic.Dictionary<int, TraceInfo> Trace(string query, params int[] numbers)
+        {
+            string code = @"
 using System.Linq;
 static class Numbers
 {
-    public static object Query(int[] numbers) => numbers.Where(n => n > 1).Select(n => 10 / (n - 2)).Count();
+    public static object Query(int[] numbers) => " + query + @";
 }";
             var compilation = CSharpCompilation.Create("User", new[] { CSharpSyntaxTree.ParseText(code) }, FrameworkReferences, new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
             var tree = compilation.SyntaxTrees[0];
@@ -110,13 +154,28 @@ static class Numbers
             var traced = tree.GetRoot().ReplaceNode(invocation, tracer);
             compilation = compilation.ReplaceSyntaxTree(tree, tree.WithRootAndOptions(traced, tree.Options));
             var assembly = System.Reflection.Assembly.Load(Emit(compilation));
-            var trace = (string)assembly.GetType("Numbers").GetMethod("Query").Invoke(null, new object[] { new[] { 3, 1, 2 } });
+            return FlowTracer.ParseIndexes((string)assembly.GetType("Numbers").GetMethod("Query").Invoke(null, new object[] { numbers }));
+        }
 
-            var traceInfos = FlowTracer.ParseIndexes(trace);
-            Assert.Equal(new[] { 3, 2, 1, 0 }, traceInfos.OrderBy(t => t.Key).Select(t => t.Value.NumberOfItems));
-            Assert.Equal(new[] { 2 }, traceInfos.Where(t => t.Value.HasException).Select(t => t.Key));
-            Assert.Equal(typeof(DivideByZeroException).FullName, traceInfos[2].ExceptionFullName);
-            Assert.Equal(new DivideByZeroException().Message, traceInfos[2].ExceptionMessage);
+        /// <summary>
+        /// A method-syntax query over numbers rewritten to the probe's form, compiled, woven and run as the first test does.
+        /// </summary>
+        static FlowGraphAnalyzer RunThroughProbe(string query, params int[] numbers)
+        {
+            string code = @"
+using System.Linq;
+static class Numbers
+{
+    static object Query(int[] numbers) => " + query + @";
+}";
+            var compilation = CSharpCompilation.Create("User", new[] { CSharpSyntaxTree.ParseText(code) }, FrameworkReferences, new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+            var tree = compilation.SyntaxTrees[0];
+            var invocation = (InvocationExpressionSyntax)tree.GetRoot().DescendantNodes().OfType<ArrowExpressionClauseSyntax>().Single().Expression;
+
+            var graphRewriter = new FlowGraphSyntaxRewriter(invocation, compilation.GetSemanticModel(tree));
+            graphRewriter.Visit(invocation);
+            var graph = (FlowGraph)InterceptionHelper.CallInspectionQueryMethod(Weave(CompileQueryAssembly(graphRewriter.BuildGraphNode)), new object[] { numbers }, new Type[0], new Type[0]);
+            return new FlowGraphAnalyzer(FlowGraphProxy.DeserializeFromFile(graph.SerializeToFile()));
         }
 
         /// <summary>

@@ -323,56 +323,7 @@ namespace GALTEZA
        }
        public static IEnumerable<IWrapperWithPart<TSource>> WrapDistinct<TSource>(this IEnumerable<IWrapperWithPart<TSource>> source, IEqualityComparer<TSource> comparer, OperatorLambdaMetaData lambdaMetaData)
        {
-           if (comparer == null) { comparer = EqualityComparer<TSource>.Default; }
-           Func<IWrapperWithPart<TSource>,bool> isntPrevWrapper=delegate(IWrapperWithPart<TSource> item)
-                                                                                {
-																					AuditLastSourceWrapper(lambdaMetaData, item);//wrapping the source wrapper first
-                                                                                	int itemCount = source.TakeWhile(item2 => item2 != item).Count(item2 => comparer.Equals(item2.Part, item.Part));
-                                                                               	 	return itemCount<1;//each wrapper represents a unique item by that comparer
-                                                                                };
-
-           IEnumerable<IWrapperWithPart<TSource>> distinctWrappers = source.Where(isntPrevWrapper);
-
-           //we need to reorganize the flow graph.
-           foreach (var item in source)
-           {
-               FlowNode targetFlowNode=null;
-               try
-               {
-                   targetFlowNode= GetWrapperNode(distinctWrappers.Single(item1 => comparer.Equals(item1.Part, item.Part)));
-               }
-               catch (Exception)
-               {
-                   //do nothing, this wrapper reperesents a item that is not distinct
-               }
-               finally
-               {
-                   if (_flowGraphBeingBuilt == null)
-                       throw new Exception("Flowgraph is not set");
-                   FlowNode sourceFlowNode = GetWrapperNode(item);
-                   bool markAsReturned;
-                   if (targetFlowNode == null)
-                   {
-                   	//this item doesnt have a target wrapper
-                   	markAsReturned = false;
-                       if (_flowGraphBeingBuilt.GetTargetEdgesForSourceNode(sourceFlowNode).Count()>0)
-                       {
-                       	throw new Exception("This item has a target flow node and is requested to be an item that doesn't have a target.");
-                   	}
-                   }
-                   else
-                   {
-                       markAsReturned = targetFlowNode.Payload == sourceFlowNode.Payload;
-                   }
-
-                   AddEdge(sourceFlowNode, targetFlowNode??GetWrapperNode(item), Resources.PayloadLabel, markAsReturned);
-               }
-           }
-       	AddNode(distinctWrappers,lambdaMetaData);
-           foreach (IWrapperWithPart<TSource> wrapper in distinctWrappers)
-           {
-               yield return wrapper;
-           }
+           return WrapSetOperator(source, items => items.Distinct(new WrapperEqualiztyComparer<TSource>(comparer)), lambdaMetaData);
        }
        public static IEnumerable<IWrapperWithPart<TSource>> WrapUnion<TSource>(this IEnumerable<IWrapperWithPart<TSource>> first, IEnumerable<TSource> second, OperatorLambdaMetaData lambdaMetaData)
        {
@@ -380,12 +331,7 @@ namespace GALTEZA
        }
        public static IEnumerable<IWrapperWithPart<TSource>> WrapUnion<TSource>(this IEnumerable<IWrapperWithPart<TSource>> first, IEnumerable<TSource> second, IEqualityComparer<TSource> comparer, OperatorLambdaMetaData lambdaMetaData)
        {
-           IEnumerable<IWrapperWithPart<TSource>> concatItems= first.WrapConcat<TSource>(second,lambdaMetaData);
-           IEnumerable<IWrapperWithPart<TSource>> distinctItems=concatItems.WrapDistinct(comparer, lambdaMetaData);
-           foreach (IWrapperWithPart<TSource> item in distinctItems)
-           {
-               yield return item;
-           }
+           return WrapSetOperator(first, items => items.Union(second.Select(item => Wrap(item)), new WrapperEqualiztyComparer<TSource>(comparer)), lambdaMetaData);
        }
        public static IEnumerable<IWrapperWithPart<TSource>> WrapIntersect<TSource>(this IEnumerable<IWrapperWithPart<TSource>> first, IEnumerable<TSource> second, OperatorLambdaMetaData lambdaMetaData)
        {
@@ -393,18 +339,7 @@ namespace GALTEZA
        }
        public static IEnumerable<IWrapperWithPart<TSource>> WrapIntersect<TSource>(this IEnumerable<IWrapperWithPart<TSource>> first, IEnumerable<TSource> second, IEqualityComparer<TSource> comparer, OperatorLambdaMetaData lambdaMetaData)
        {
-           Func<IWrapperWithPart<TSource>, bool> firstPredicate = delegate(IWrapperWithPart<TSource> wrapper1)
-           {
-			   AuditLastSourceWrapper(lambdaMetaData, wrapper1);//wrapping the source wrapper first
-               return comparer == null ? second.Contains(wrapper1.Part) : second.Contains(wrapper1.Part, comparer);
-           };
-           IEnumerable<IWrapperWithPart<TSource>> intersectingItemsFromFirst = first.Where(firstPredicate);
-           IEnumerable<IWrapperWithPart<TSource>> intersectingItemsFromSecond = first.WrapDistinct(comparer,lambdaMetaData);
-
-           foreach (IWrapperWithPart<TSource> item in intersectingItemsFromFirst.Concat(intersectingItemsFromSecond))
-           {
-               yield return item;
-           }
+           return WrapSetOperator(first, items => items.Intersect(second.Select(item => Wrap(item)), new WrapperEqualiztyComparer<TSource>(comparer)), lambdaMetaData);
        }
        public static IEnumerable<IWrapperWithPart<TSource>> WrapExcept<TSource>(this IEnumerable<IWrapperWithPart<TSource>> first, IEnumerable<TSource> second, OperatorLambdaMetaData lambdaMetaData)
        {
@@ -412,23 +347,33 @@ namespace GALTEZA
        }
        public static IEnumerable<IWrapperWithPart<TSource>> WrapExcept<TSource>(this IEnumerable<IWrapperWithPart<TSource>> first, IEnumerable<TSource> second, IEqualityComparer<TSource> comparer, OperatorLambdaMetaData lambdaMetaData)
        {
-           Func<IWrapperWithPart<TSource>, bool> firstPredicate = delegate(IWrapperWithPart<TSource> wrapper1)
-           {
-			   AuditLastSourceWrapper(lambdaMetaData, wrapper1);//wrapping the source wrapper first
-               return comparer == null ? second.Contains(wrapper1.Part) : second.Contains(wrapper1.Part, comparer);
-           };
-           IEnumerable<IWrapperWithPart<TSource>> intersectingItemsFromFirst = first.Where(firstPredicate);
-           IEnumerable<IWrapperWithPart<TSource>> intersectingItemsFromSecond = first.WrapDistinct(comparer, lambdaMetaData);
-           Func<IWrapperWithPart<TSource>, bool> exceptPredicate = delegate(IWrapperWithPart<TSource> wrapper1)
-                                                                                   {
-																					   AuditLastSourceWrapper(lambdaMetaData, wrapper1);//wrapping the source wrapper first
-                                                                                       return
-                                                                                           !intersectingItemsFromFirst.Contains(wrapper1);
-                                                                                   };
-           foreach (IWrapperWithPart<TSource> item in intersectingItemsFromSecond.Where(exceptPredicate))
-           {
-               yield return item;
-           }
+           return WrapSetOperator(first, items => items.Except(second.Select(item => Wrap(item)), new WrapperEqualiztyComparer<TSource>(comparer)), lambdaMetaData);
+       }
+       //runs LINQ's set operator once over the wrappers of first: a kept item of first gets a node with an edge from its own, a kept item of second (Union) a node only
+       private static IEnumerable<IWrapperWithPart<TSource>> WrapSetOperator<TSource>(IEnumerable<IWrapperWithPart<TSource>> first, Func<IEnumerable<IWrapperWithPart<TSource>>, IEnumerable<IWrapperWithPart<TSource>>> setOperator, OperatorLambdaMetaData lambdaMetaData)
+       {
+           //declare how this extension method operates
+           AuditOperationRepresentation(lambdaMetaData, ExtensionRepresentationType.ConsumedProduced, 0, OperationConnectionType.OneToZeroOrOne);
+
+           Func<IWrapperWithPart<TSource>, IWrapperWithPart<TSource>> audit =
+               delegate(IWrapperWithPart<TSource> wrapper)
+               {
+                   AuditLastSourceWrapper(lambdaMetaData, wrapper);//wrapping the source wrapper first
+                   return wrapper;
+               };
+           Func<IWrapperWithPart<TSource>, IWrapperWithPart<TSource>> func =
+               delegate(IWrapperWithPart<TSource> wrapper)
+               {
+                   if (GetWrapperNode(wrapper) == null)
+                   {
+                       AddNode(wrapper, lambdaMetaData, true);
+                       return wrapper;
+                   }
+                   IWrapperWithPart<TSource> rebrappedWrapper = Wrap(wrapper);
+                   AddRealTarget(GetWrapperNode(wrapper), rebrappedWrapper, lambdaMetaData,true);
+                   return rebrappedWrapper;
+               };
+           return setOperator(first.Select(audit)).Select(func);
        }
        public static IEnumerable<IWrapperWithPart<TSource>> WrapReverse<TSource>(this IEnumerable<IWrapperWithPart<TSource>> source, OperatorLambdaMetaData lambdaMetaData)
        {

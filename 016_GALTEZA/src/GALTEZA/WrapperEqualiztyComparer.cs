@@ -32,8 +32,8 @@ namespace GALTEZA
 
         public int GetHashCode(IWrapperWithPart<TPart> obj)
         {
-            // A wrapper whose item is null hashes by the wrapper itself.
-            return obj.Part?.GetHashCode() ?? obj.GetHashCode();
+            // A null item hashes to 0, as LINQ's own sets do; others by the supplied comparer when there is one.
+            return obj.Part == null ? 0 : _comparer?.GetHashCode(obj.Part) ?? obj.Part.GetHashCode();
         }
     }
 }

@@ -10,7 +10,8 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
     /// <summary>
     /// Rewrites a chain of LINQ to Objects calls into one expression the debuggee evaluates to count what each
     /// operation produced: after the source and after each operator a pass-through Select counts the items and
-    /// marks the next operation as the one at work, so an exception is put on the operation that was running.
+    /// marks the next operation as the one at work (a terminal operator also when its source ends), so an exception is
+    /// put on the operation that was running.
     /// The expression gives the text that <see cref="FlowTracer.ParseIndexes"/> reads. It uses the framework only,
     /// so it runs before the probe is loaded.
     /// </summary>
@@ -67,6 +68,12 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
                 {
                     chain.Insert(0, "global::System.Linq.Enumerable.Select(")
                          .Append($", __item => {{ {Counts}[{operationIndex}]++; {Operation} = {operationIndex + 1}; return __item; }})");
+                    if (next != null && !ReturnsSequence(calls[operationIndex]))
+                    {
+                        // The terminal operator is also at work once its source ends (First on an empty sequence throws then).
+                        chain.Insert(0, "global::System.Linq.Enumerable.SelectMany(new[] { ")
+                             .Append($" }}, __items => global::System.Linq.Enumerable.Concat(__items, global::System.Linq.Enumerable.SelectMany(new[] {{ 0 }}, __end => {{ {Operation} = {operationIndex + 1}; return global::System.Linq.Enumerable.Take(__items, 0); }})))");
+                    }
                 }
             }
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using DebuggerShared.Services;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
@@ -27,7 +28,7 @@ namespace DebuggerShared.Visualizer.Tracepoints
             {
                 return expression;
             }
-            return additionalData.ObjectId == null ? null : rewritten.ToFullString();
+            return string.IsNullOrEmpty(additionalData.ObjectId) ? null : rewritten.ToFullString();
         }
 
         private class SetterKeywordsRewriter : CSharpSyntaxRewriter
@@ -51,9 +52,11 @@ namespace DebuggerShared.Visualizer.Tracepoints
 
             public override SyntaxNode VisitIdentifierName(IdentifierNameSyntax node)
             {
-                // Only the 'value' that stands alone: not a member named value (x.value) nor a named argument.
+                // Only the setter's own 'value': not a member named value (x.value), a named argument nor a lambda's parameter.
                 var isMemberName = node.Parent is MemberAccessExpressionSyntax memberAccess && memberAccess.Name == node;
-                if (node.Identifier.ValueText != "value" || isMemberName || node.Parent is NameColonSyntax)
+                var isLambdaParameter = node.Ancestors().Any(a => a is SimpleLambdaExpressionSyntax simple && simple.Parameter.Identifier.ValueText == "value" ||
+                    a is ParenthesizedLambdaExpressionSyntax parenthesized && parenthesized.ParameterList.Parameters.Any(p => p.Identifier.ValueText == "value"));
+                if (node.Identifier.ValueText != "value" || isMemberName || node.Parent is NameColonSyntax || isLambdaParameter)
                 {
                     return base.VisitIdentifierName(node);
                 }

@@ -34,7 +34,7 @@ namespace DebuggerShared.Visualizer.Tracepoints
 
         protected override bool CanShowPreview(string expression)
         {
-            return _additionalData.ObjectId != null;
+            return !string.IsNullOrEmpty(_additionalData.ObjectId);
         }
 
     }
