@@ -368,6 +368,14 @@ namespace Ilrun
         {
             ITypeUniverse tu = s.TypeUniverse;
             Microsoft.VisualStudio.Debugger.Metadata.Type foundType = s.GetTypeX();
+            if (expectedType.IsInterface && ((DefaultHost)m_vm.Host).IsHostExecuted(expectedType))
+            {
+                object proxy = InterfaceProxy.TryCreate(m_vm, s, HostObjectSlot.HostAdapter.GetHostTypeFromLmrType(expectedType));
+                if (proxy != null)
+                {
+                    return proxy;
+                }
+            }
             bool isPrimitive;
             if (Utility.IsBuiltInType(expectedType, CorElementType.Object) || Utility.IsKnownType(expectedType, KnownType.System_IFormattable))
             {

@@ -125,7 +125,9 @@ class Program {
         /// MemberInfo getters of a Type, string pointers handed to host code (String.Join over
         /// an interpreted sequence), ValueType.Equals and GetHashCode (a Dictionary keyed by a
         /// struct), Type comparisons on the program's types and an array's IEnumerable&lt;T&gt; run as
-        /// they do directly.
+        /// they do directly. So do the program's values and objects handed to framework code: an
+        /// enum printed, an IEquatable struct as a key, a comparer, combined delegates, iterators
+        /// (ToArray, String.Join) yielding 0, and a boxed 0 tested for null.
         /// </summary>
         [Fact]
         public void FrameworkCallsLambdasReflectionAndStringPointersGiveTheDirectOutput()
@@ -134,10 +136,20 @@ class Program {
 using System; using System.Linq; using System.Collections.Generic;
 struct S { public int X; public string N; }
 class C { }
+enum Color { Red, Green, Blue }
+struct K : IEquatable<K> { public int A; public bool Equals(K o) { return A == o.A; } public override int GetHashCode() { return A; } }
+class ByLen : IComparer<string> { public int Compare(string a, string b) { return a.Length.CompareTo(b.Length); } }
 class P {
   static IEnumerable<int> Gen() { yield return 1; yield return 2; }
+  static IEnumerable<int> Zeros() { yield return 0; yield return 0; yield return 7; }
   static bool Eq<T>(T a, T b) { return a.Equals(b); }
+  static string Set<T>(T v) { if (v != null) return ""set""; return ""null""; }
   static void Main() {
+    Console.WriteLine(Color.Blue);
+    var k = new Dictionary<K, string>(); k[new K { A = 1 }] = ""x""; k[new K { A = 2 }] = ""y""; Console.WriteLine(k[new K { A = 2 }] + k.Count);
+    var words = new List<string> { ""ccc"", ""a"", ""bb"" }; words.Sort(new ByLen()); Console.WriteLine(string.Join("","", words));
+    int tot = 0; Action<int> ev = null; ev += x => tot += x; ev += x => tot += 2 * x; ev(5); Console.WriteLine(tot);
+    Console.WriteLine(string.Join(""/"", Zeros().ToArray()) + "" "" + string.Join("" "", Zeros()) + "" "" + Set(0));
     var l = new List<int> { 3, 1, 2, 5 };
     Console.WriteLine(l.Max() + "" "" + string.Join("";"", l.GroupBy(i => i % 2).Select(g => g.Key + "":"" + g.Count())));
     l.Sort((p, q) => q.CompareTo(p));
@@ -152,7 +164,7 @@ class P {
             var interpreted = new StringWriter();
             RunInterpreted(exe, new string[0], interpreted);
 
-            Assert.Equal("5 1:3;0:1\n5,3,2,1 v5\nList`1 P 1-2\nTrue False True True False\nC\n2 2 False\n".Replace("\n", Environment.NewLine), interpreted.ToString());
+            Assert.Equal("Blue\ny2\na,bb,ccc\n15\n0/0/7 0 0 7 set\n5 1:3;0:1\n5,3,2,1 v5\nList`1 P 1-2\nTrue False True True False\nC\n2 2 False\n".Replace("\n", Environment.NewLine), interpreted.ToString());
         }
 
         [Fact]

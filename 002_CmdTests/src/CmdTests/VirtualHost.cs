@@ -252,7 +252,8 @@ namespace CmdTests
         public Assembly LoadAssemblyFromFile(string fileName)
         {
             // Loading goes straight to the universe, so the assembly becomes visible to later
-            // resolution through it.
+            // resolution through it; the host loads it too, for host code handed its types.
+            System.Reflection.Assembly.LoadFrom(fileName);
             return m_universe.LoadAssemblyFromFile(fileName);
         }
     }

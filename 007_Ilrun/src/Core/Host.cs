@@ -289,7 +289,7 @@ namespace Ilrun
         }
 
         /// <summary>
-        /// Interpreted delegates passed where the framework takes its own delegate type become host delegates.
+        /// Interpreted delegates of the framework's delegate types become host delegates of their type.
         /// </summary>
         internal void ConvertDelegateArguments(VirtualMachine virtualMachine, MethodBase method, CallArgs args)
         {
@@ -297,16 +297,16 @@ namespace Ilrun
             for (int i = 0; i < args.Args.Length && i < parameters.Length; i++)
             {
                 var delegateSlot = args.Args[i] as DelegateSlot;
-                if (delegateSlot != null && IsHostDelegateType(parameters[i].ParameterType))
+                if (delegateSlot != null && IsHostDelegateType(delegateSlot.GetTypeX()))
                 {
-                    args.Args[i] = delegateSlot.GetHostDelegate(virtualMachine, parameters[i].ParameterType);
+                    args.Args[i] = delegateSlot.GetHostDelegate(virtualMachine, delegateSlot.GetTypeX());
                 }
             }
         }
 
         /// <summary>
-        /// Objects the interpreter built reach host code only as proxies (for object, IFormattable,
-        /// IComparable parameters); a call that passes them otherwise is interpreted.
+        /// Objects the interpreter built reach host code only as proxies (for object parameters and
+        /// those of the host's interfaces); a call that passes them otherwise is interpreted.
         /// </summary>
         internal static bool CanPassToHost(MethodBase method, CallArgs args)
         {
@@ -316,13 +316,12 @@ namespace Ilrun
                 Slot arg = args.Args[i];
                 Type parameterType = parameters[i].ParameterType;
                 if (arg.IsNull() || arg is ArraySlot || !Utility.IsInterpretedObject(arg)
-                    || (arg is DelegateSlot && ((DefaultHost)arg.Host).IsHostDelegateType(parameterType)))
+                    || (arg is DelegateSlot && ((DefaultHost)arg.Host).IsHostDelegateType(arg.GetTypeX())))
                 {
                     continue;
                 }
                 if (!Utility.IsBuiltInType(parameterType, CorElementType.ELEMENT_TYPE_OBJECT)
-                    && !Utility.IsKnownType(parameterType, KnownType.System_IFormattable)
-                    && !Utility.IsKnownType(parameterType, KnownType.System_IComparable))
+                    && !(parameterType.IsInterface && ((DefaultHost)arg.Host).IsHostExecuted(parameterType)))
                 {
                     return false;
                 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection.Adds;
+using System.Reflection.Emit;
 using Microsoft.VisualStudio.Debugger.Metadata;
 using Type = Microsoft.VisualStudio.Debugger.Metadata.Type;
 
@@ -162,6 +163,36 @@ namespace Ilrun
             return SlotDecoder.GetAsString(CallVirtual(KnownType.Null, CorElementType.ELEMENT_TYPE_OBJECT, "ToString"));
         }
 
+        /// <summary>
+        /// A method of a host interface called on a proxy InterfaceProxy made: it runs in the
+        /// interpreter, virtually on the object.
+        /// </summary>
+        internal object CallInterfaceMethod(int index, object[] args)
+        {
+            System.Reflection.MethodInfo hostMethod = InterfaceProxy.GetMethod(index);
+            Type declaringType = HostObjectSlot.HostAdapter.GetLmrTypeFromHostType(m_vm.TypeUniverse, hostMethod.DeclaringType);
+            foreach (MethodInfo method in declaringType.GetMethods())
+            {
+                ParameterInfo[] parameters = method.GetParameters();
+                if (method.Name != hostMethod.Name || parameters.Length != args.Length || !ReflectionSubsystem.SameParameterTypes(hostMethod, parameters))
+                {
+                    continue;
+                }
+                var slots = new Slot[args.Length];
+                for (int i = 0; i < args.Length; i++)
+                {
+                    slots[i] = m_vm.TryAutoMarshal(Utility.GetSlotForObject(m_vm, args[i]), parameters[i].ParameterType);
+                }
+                Slot result = m_vm.ExecuteMethod(method, new CallArgs(m_slot, slots), true);
+                if (hostMethod.ReturnType == typeof(void))
+                {
+                    return null;
+                }
+                return InterfaceProxy.TryCreate(m_vm, result, hostMethod.ReturnType) ?? new DirectExecuteMarshaller(true, m_vm).ConvertSlotToValue(result);
+            }
+            throw new InterpreterExecutionException("No method " + hostMethod.Name + " on " + declaringType);
+        }
+
         public override bool Equals(object obj)
         {
             var other = obj as ProxyBase;
@@ -172,6 +203,103 @@ namespace Ilrun
         public override int GetHashCode()
         {
             return SlotDecoder.GetAsInt32(CallVirtual(KnownType.Null, CorElementType.ELEMENT_TYPE_OBJECT, "GetHashCode"));
+        }
+    }
+
+    /// <summary>
+    /// Interpreted objects handed to host code that takes an interface of the host: a type made at run
+    /// time, derived from ProxyBase, implements the interface by calling ProxyBase.CallInterfaceMethod.
+    /// </summary>
+    internal static class InterfaceProxy
+    {
+        internal const string AssemblyName = "Ilrun.InterfaceProxies";
+
+        private static readonly Dictionary<System.Type, System.Type> s_types = new Dictionary<System.Type, System.Type>();
+        private static readonly List<System.Reflection.MethodInfo> s_methods = new List<System.Reflection.MethodInfo>();
+        private static System.Reflection.Emit.ModuleBuilder s_module;
+
+        /// <summary>
+        /// A proxy for an object the interpreter built, where the host expects the interface; null for
+        /// other values and types.
+        /// </summary>
+        internal static ProxyBase TryCreate(VirtualMachine vm, Slot slot, System.Type hostType)
+        {
+            if (!hostType.IsInterface || slot.IsNull() || slot is ArraySlot || !Utility.IsInterpretedObject(slot))
+            {
+                return null;
+            }
+            System.Type proxyType;
+            lock (s_types)
+            {
+                if (!s_types.TryGetValue(hostType, out proxyType))
+                {
+                    proxyType = DefineType(hostType);
+                    s_types.Add(hostType, proxyType);
+                }
+            }
+            return (ProxyBase)Activator.CreateInstance(proxyType, vm, slot);
+        }
+
+        internal static System.Reflection.MethodInfo GetMethod(int index)
+        {
+            lock (s_types)
+            {
+                return s_methods[index];
+            }
+        }
+
+        private static System.Type DefineType(System.Type hostType)
+        {
+            if (s_module == null)
+            {
+                s_module = AppDomain.CurrentDomain.DefineDynamicAssembly(new System.Reflection.AssemblyName(AssemblyName), AssemblyBuilderAccess.Run).DefineDynamicModule(AssemblyName);
+            }
+            var interfaces = new List<System.Type>(hostType.GetInterfaces()) { hostType };
+            TypeBuilder type = s_module.DefineType("Proxy" + s_types.Count, System.Reflection.TypeAttributes.Sealed, typeof(ProxyBase), interfaces.ToArray());
+            var constructorParameters = new[] { typeof(VirtualMachine), typeof(Slot) };
+            ILGenerator il = type.DefineConstructor(System.Reflection.MethodAttributes.Public, System.Reflection.CallingConventions.Standard, constructorParameters).GetILGenerator();
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Ldarg_1);
+            il.Emit(OpCodes.Ldarg_2);
+            il.Emit(OpCodes.Call, typeof(ProxyBase).GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, constructorParameters, null));
+            il.Emit(OpCodes.Ret);
+            foreach (System.Type face in interfaces)
+            {
+                foreach (System.Reflection.MethodInfo method in face.GetMethods())
+                {
+                    System.Type[] parameterTypes = Array.ConvertAll(method.GetParameters(), p => p.ParameterType);
+                    MethodBuilder implementation = type.DefineMethod(face.FullName + "." + method.Name,
+                        System.Reflection.MethodAttributes.Private | System.Reflection.MethodAttributes.Virtual | System.Reflection.MethodAttributes.Final | System.Reflection.MethodAttributes.HideBySig | System.Reflection.MethodAttributes.NewSlot,
+                        method.ReturnType, parameterTypes);
+                    // return (R)CallInterfaceMethod(index, new object[] { (object)arg1, ... });
+                    il = implementation.GetILGenerator();
+                    il.Emit(OpCodes.Ldarg_0);
+                    il.Emit(OpCodes.Ldc_I4, s_methods.Count);
+                    il.Emit(OpCodes.Ldc_I4, parameterTypes.Length);
+                    il.Emit(OpCodes.Newarr, typeof(object));
+                    for (int i = 0; i < parameterTypes.Length; i++)
+                    {
+                        il.Emit(OpCodes.Dup);
+                        il.Emit(OpCodes.Ldc_I4, i);
+                        il.Emit(OpCodes.Ldarg, i + 1);
+                        il.Emit(OpCodes.Box, parameterTypes[i]);
+                        il.Emit(OpCodes.Stelem_Ref);
+                    }
+                    il.Emit(OpCodes.Call, typeof(ProxyBase).GetMethod("CallInterfaceMethod", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic));
+                    if (method.ReturnType == typeof(void))
+                    {
+                        il.Emit(OpCodes.Pop);
+                    }
+                    else
+                    {
+                        il.Emit(OpCodes.Unbox_Any, method.ReturnType);
+                    }
+                    il.Emit(OpCodes.Ret);
+                    type.DefineMethodOverride(implementation, method);
+                    s_methods.Add(method);
+                }
+            }
+            return type.CreateType();
         }
     }
 
@@ -414,7 +542,8 @@ namespace Ilrun
                 var hostArgs = new object[parameters.Length];
                 for (int i = 0; i < hostArgs.Length; i++)
                 {
-                    hostArgs[i] = marshaller.ConvertSlotToValue(vm.TryAutoMarshal(args.Args[i], parameters[i].ParameterType));
+                    Slot arg = vm.TryAutoMarshal(args.Args[i], parameters[i].ParameterType);
+                    hostArgs[i] = InterfaceProxy.TryCreate(vm, arg, closed.GetParameters()[i].ParameterType) ?? marshaller.ConvertSlotToValue(arg);
                 }
                 object thisObject = args.This == null ? null : marshaller.ConvertSlotToValue(args.This);
                 object result;
@@ -444,7 +573,7 @@ namespace Ilrun
             throw new InterpreterExecutionException("Cannot run generic method " + method.Name);
         }
 
-        private static bool SameParameterTypes(System.Reflection.MethodInfo hostMethod, ParameterInfo[] parameters)
+        internal static bool SameParameterTypes(System.Reflection.MethodInfo hostMethod, ParameterInfo[] parameters)
         {
             System.Reflection.ParameterInfo[] hostParameters = hostMethod.GetParameters();
             for (int i = 0; i < parameters.Length; i++)

@@ -782,7 +782,7 @@ namespace Ilrun
                 return false;
             }
             PrimitiveValue value = SlotDecoder.TryGetAsPrimitive(slot);
-            if (value == null)
+            if (value == null || slot.IsBox)
             {
                 return true;
             }

@@ -372,6 +372,12 @@ namespace Ilrun
         {
             useInterpreter = false;
             ((DefaultHost)virtualMachine.Host).ConvertDelegateArguments(virtualMachine, method, callArguments);
+            if (!DefaultHost.CanPassToHost(method, callArguments) && DefaultHostUtility.GetMethodBodyNoThrow(method) != null)
+            {
+                // Objects the interpreter built can't reach the host method: its IL runs in the interpreter.
+                useInterpreter = true;
+                return null;
+            }
             if (method.IsGenericMethod || (method is MethodInfo && DirectExecuteHook.ConvertToHostType(method.DeclaringType) == null))
             {
                 return ReflectionSubsystem.InvokeGenericMethod(virtualMachine, method, callArguments);

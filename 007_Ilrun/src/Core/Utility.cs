@@ -64,6 +64,11 @@ namespace Ilrun
                 }
                 return slot;
             }
+            var proxy = value as ProxyBase;
+            if (proxy != null)
+            {
+                return proxy.Slot;
+            }
             return vm.SlotFactory.GetSlotForHostObject(value);
         }
 
