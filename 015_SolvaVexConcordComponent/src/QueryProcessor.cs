@@ -170,7 +170,10 @@ namespace SolvaVex.ConcordComponent
                 using (new TransitionToClrInspectorComponent())
                 {
                     var solvaVexValue = GetAppropriateValue(clrValue);
-                    
+
+                    if (solvaVexValue is SolvaVexClrValue ozValue)
+                        return ozValue.GetArrayElement(indices, inspectionContext);
+
                     return (DkmClrValue) Utils.GetClrInspectorEntrypoint().GetArrayElement(solvaVexValue, indices,
                         inspectionContext);
                 }
@@ -189,8 +192,13 @@ namespace SolvaVex.ConcordComponent
             {
                 using (new TransitionToClrInspectorComponent())
                 using (new ResetSolvaVexVILIfSuspectingFuncEval(clrValue, inspectionContext))
+                {
+                    var value = GetAppropriateValue(clrValue);
+                    if (value is SolvaVexClrValue ozValue)
+                        return ozValue.Dereference(inspectionContext);
                     return (DkmClrValue) Utils.GetClrInspectorEntrypoint()
-                        .Dereference(GetAppropriateValue(clrValue), inspectionContext);
+                        .Dereference(value, inspectionContext);
+                }
             }
             catch (Exception e)
             {
@@ -237,8 +245,16 @@ namespace SolvaVex.ConcordComponent
             {
                 using (new TransitionToClrInspectorComponent())
                 using (new ResetSolvaVexVILIfSuspectingFuncEval(clrValue, inspectionContext))
-                    Utils.GetClrInspectorEntrypoint().EvaluateDebuggerDisplayString(GetAppropriateValue(clrValue), formatString, 
-                        targetType, inspectionContext, workList, completionRoutine);
+                {
+                    var value = GetAppropriateValue(clrValue);
+                    // The interpreter evaluates no DebuggerDisplay strings, and VS's inspector can't use its values.
+                    if (value is SolvaVexClrValue)
+                        completionRoutine(DkmEvaluateDebuggerDisplayStringAsyncResult.CreateErrorResult(
+                            new NotSupportedException("DebuggerDisplay is not evaluated without side effects")));
+                    else
+                        Utils.GetClrInspectorEntrypoint().EvaluateDebuggerDisplayString(value, formatString, 
+                            targetType, inspectionContext, workList, completionRoutine);
+                }
             }
             catch (Exception e)
             {
@@ -283,8 +299,13 @@ namespace SolvaVex.ConcordComponent
             {
                 using (new TransitionToClrInspectorComponent())
                 using (new ResetSolvaVexVILIfSuspectingFuncEval(clrValue, inspectionContext))
+                {
+                    var value = GetAppropriateValue(clrValue);
+                    if (value is SolvaVexClrValue ozValue)
+                        return ozValue.InstantiateProxyType(proxyType, inspectionContext);
                     return (DkmClrValue) Utils.GetClrInspectorEntrypoint()
-                        .InstantiateProxyType(GetAppropriateValue(clrValue), proxyType, inspectionContext);
+                        .InstantiateProxyType(value, proxyType, inspectionContext);
+                }
             }
             catch (Exception e)
             {
@@ -300,9 +321,14 @@ namespace SolvaVex.ConcordComponent
             {
                 using (new TransitionToClrInspectorComponent())
                 using (new ResetSolvaVexVILIfSuspectingFuncEval(clrValue, inspectionContext))
+                {
+                    var value = GetAppropriateValue(clrValue);
+                    if (value is SolvaVexClrValue ozValue)
+                        return ozValue.InstantiateResultsViewProxy(enumerableType, inspectionContext);
                     return (DkmClrValue) Utils.GetClrInspectorEntrypoint()
                         .InstantiateResultsViewProxy(
-                            GetAppropriateValue(clrValue), enumerableType, inspectionContext);
+                            value, enumerableType, inspectionContext);
+                }
             }
             catch (Exception e)
             {
@@ -318,9 +344,14 @@ namespace SolvaVex.ConcordComponent
             {
                 using (new TransitionToClrInspectorComponent())
                 using (new ResetSolvaVexVILIfSuspectingFuncEval(clrValue, inspectionContext))
+                {
+                    var value = GetAppropriateValue(clrValue);
+                    if (value is SolvaVexClrValue ozValue)
+                        return ozValue.InstantiateDynamicViewProxy(inspectionContext);
                     return (DkmClrValue) Utils.GetClrInspectorEntrypoint()
                         .InstantiateDynamicViewProxy(
-                            GetAppropriateValue(clrValue), inspectionContext);
+                            value, inspectionContext);
+                }
             }
             catch (Exception e)
             {

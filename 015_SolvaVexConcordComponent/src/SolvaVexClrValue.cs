@@ -1,4 +1,5 @@
 using Microsoft.VisualStudio.Debugger;
+using Microsoft.VisualStudio.Debugger.Clr;
 using Microsoft.VisualStudio.Debugger.Evaluation;
 using Microsoft.VisualStudio.Debugger.Evaluation.ClrCompilation;
 using Microsoft.VisualStudio.Debugger.Metadata;
@@ -8,8 +9,8 @@ namespace SolvaVex.ConcordComponent
 {
     /// <summary>
     /// Rides on each DkmClrValue SolvaVex's interpreter produced: the interpreter's result for it,
-    /// so that its string and its members are evaluated by the same interpreter, without side
-    /// effects. Closing the value releases the result.
+    /// so that its string, its members, elements and proxies are evaluated by the same interpreter,
+    /// without side effects. Closing the value releases the result.
     /// </summary>
     public class SolvaVexClrValue : DkmDataItem
     {
@@ -37,6 +38,34 @@ namespace SolvaVex.ConcordComponent
         {
             VilEvaluationResult member = m_helper.EvaluationServices.GetMemberValue(inspectionContext, EvalResult, parentTypeName, (MemberTypes)memberType, memberName);
             return member == null ? null : CreateDkmClrValue(m_helper, inspectionContext, member);
+        }
+
+        public DkmClrValue GetArrayElement(int[] indices, DkmInspectionContext inspectionContext)
+        {
+            return CreateDkmClrValue(m_helper, inspectionContext, m_helper.EvaluationServices.GetArrayElement(EvalResult, indices));
+        }
+
+        public DkmClrValue Dereference(DkmInspectionContext inspectionContext)
+        {
+            return CreateDkmClrValue(m_helper, inspectionContext, m_helper.EvaluationServices.Dereference(EvalResult, inspectionContext));
+        }
+
+        public DkmClrValue InstantiateProxyType(DkmClrType proxyType, DkmInspectionContext inspectionContext)
+        {
+            VilEvaluationResult proxy = m_helper.EvaluationServices.InstantiateProxyType(inspectionContext, EvalResult, proxyType);
+            return proxy == null ? null : CreateDkmClrValue(m_helper, inspectionContext, proxy);
+        }
+
+        public DkmClrValue InstantiateResultsViewProxy(DkmClrType enumerableType, DkmInspectionContext inspectionContext)
+        {
+            VilEvaluationResult proxy = m_helper.EvaluationServices.InstantiateResultsViewProxy(inspectionContext, EvalResult, enumerableType);
+            return proxy == null ? null : CreateDkmClrValue(m_helper, inspectionContext, proxy);
+        }
+
+        public DkmClrValue InstantiateDynamicViewProxy(DkmInspectionContext inspectionContext)
+        {
+            VilEvaluationResult proxy = m_helper.EvaluationServices.InstantiateDynamicViewProxy(inspectionContext, EvalResult);
+            return proxy == null ? null : CreateDkmClrValue(m_helper, inspectionContext, proxy);
         }
 
         /// <summary>

@@ -3,7 +3,8 @@
 // component uses: the continuation its query execution reports through, and, reached by reflection
 // as Visual Studio's own is, the inspector's entry point and the data item it keeps on each value.
 // The inspector itself (Visual Studio's expression evaluation) is a host: it is not rebuilt here, so
-// the entry point refuses every evaluation.
+// the entry point refuses every evaluation. Its inspection session loads no query assembly (SolvaVex's
+// component loads the query for its own interpreter and uses none of the inspector's).
 using System;
 using System.Collections.ObjectModel;
 using Microsoft.VisualStudio.Debugger;
@@ -33,7 +34,7 @@ namespace VSDebugEngine.ClrInspector
     {
         internal object GetQueryAssembly(DkmStackWalkFrame frame, DkmCompiledClrInspectionQuery query)
         {
-            throw Entrypoint.HostOnly();
+            return null;
         }
     }
 
@@ -72,7 +73,7 @@ namespace VSDebugEngine.ClrInspector
 
         internal InspectionSession GetInspectionSession(DkmInspectionContext inspectionContext)
         {
-            throw HostOnly();
+            return new InspectionSession();
         }
 
         internal ReadOnlyCollection<DkmClrEvalAttribute> GetEvalAttributes(DkmClrType type)

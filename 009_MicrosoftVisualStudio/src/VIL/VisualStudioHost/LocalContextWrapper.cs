@@ -184,6 +184,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
         {
             InspectionSession = inspectionContext.InspectionSession;
             FuncEvalFlags = inspectionContext.FuncEvalFlags;
+            NoSideEffects = (inspectionContext.EvaluationFlags & DkmEvaluationFlags.NoSideEffects) != 0;
             SetEvalInfo(ToEvalFlags(inspectionContext.EvaluationFlags), inspectionContext.Timeout);
         }
 

@@ -196,12 +196,22 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
         }
 
         /// <summary>
-        /// Calls the interpreter cannot run may run in a live debuggee when the evaluation allows it.
+        /// Calls the interpreter cannot run may run in a live debuggee when the evaluation allows it
+        /// and has side effects allowed.
         /// </summary>
         internal override bool ShouldDoRealFuncEval()
         {
             var lcw = GetLocalContextNoThrow() as LocalContextWrapper;
-            return !IsMinidumpDebugging && lcw != null && lcw.Thread != null && lcw.IsFuncEvalEnabled;
+            return !IsMinidumpDebugging && lcw != null && lcw.Thread != null && lcw.IsFuncEvalEnabled && !lcw.NoSideEffects;
+        }
+
+        /// <summary>
+        /// The hooks first, then the inspection hook: the expression evaluator's intrinsic methods
+        /// (pseudo-variables, object ids, aliases) and the real function evaluation policy.
+        /// </summary>
+        public override Slot TryExecuteMethod(VirtualMachine vm, MethodBase method, CallArgs args)
+        {
+            return base.TryExecuteMethod(vm, method, args) ?? InspectionHook.TryExecuteMethod(GetVSLocalContext(), vm, method, args);
         }
 
         /// <summary>

@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Reflection.Metadata;
+using System.Reflection.Metadata.Ecma335;
+using System.Reflection.PortableExecutable;
+using Xunit;
+
+namespace Tests.VilHosts
+{
+    /// <summary>
+    /// A `,nse` evaluation runs under SolvaVex's interpreter with the VS host's context. That context
+    /// and the Concord component can't be loaded here: the debug engine (Concord, ICorDebug) is served
+    /// only as a reference assembly, which mono refuses to run. So the path is followed through the
+    /// built code's IL: the links that carry a `,nse` evaluation must be there.
+    /// </summary>
+    public class NoSideEffectsEvaluationTests
+    {
+        private static readonly string OutDir = AppDomain.CurrentDomain.BaseDirectory;
+
+        [Fact]
+        public void NseEvaluationReachesTheInspectionHookRunsNoRealFuncEvalAndExpandsInTheInterpreter()
+        {
+            const string vil = "Microsoft.VisualStudio.VIL.Host.dll", concord = "SolvaVex.ConcordComponent.dll";
+
+            // Pseudo-variables: the interpreter's host calls reach the inspection hook.
+            Assert.Contains("InspectionHook::TryExecuteMethod", Calls(vil, "VSGlobalContext", "TryExecuteMethod"));
+            // No real func-eval (whose completion writes the buffered changes) under NoSideEffects.
+            Assert.Contains("LocalContextWrapper::get_NoSideEffects", Calls(vil, "VSGlobalContext", "ShouldDoRealFuncEval"));
+            Assert.Contains("LocalContextWrapper::set_NoSideEffects", Calls(vil, "LocalContextWrapper", "SetEvalInfo"));
+            // Expansion of an interpreter result goes to the interpreter's own methods.
+            foreach (var method in new[] { "GetArrayElement", "Dereference", "InstantiateProxyType", "InstantiateResultsViewProxy", "InstantiateDynamicViewProxy" })
+            {
+                Assert.Contains("SolvaVexClrValue::" + method, Calls(concord, "QueryProcessor", method));
+                Assert.Contains("VilEvaluationServices::" + method, Calls(concord, "SolvaVexClrValue", method));
+            }
+            // Async return frames are made by the engine callback.
+            Assert.Contains("AsyncReturnStackFrame::.ctor", Calls(concord, "SolvaVexVilCallback", "GetAsyncReturnStackFrame"));
+        }
+
+        private static readonly Dictionary<short, OperandType> Operands = typeof(OpCodes)
+            .GetFields(BindingFlags.Public | BindingFlags.Static)
+            .Select(f => (OpCode)f.GetValue(null))
+            .ToDictionary(o => o.Value, o => o.OperandType);
+
+        /// <summary>
+        /// "Type::Method" of each method called (or constructed) in the named method's bodies.
+        /// </summary>
+        private static List<string> Calls(string assembly, string typeName, string methodName)
+        {
+            var calls = new List<string>();
+            using (var pe = new PEReader(File.OpenRead(Path.Combine(OutDir, assembly))))
+            {
+                MetadataReader md = pe.GetMetadataReader();
+                foreach (TypeDefinition type in md.TypeDefinitions.Select(md.GetTypeDefinition).Where(t => md.GetString(t.Name) == typeName))
+                {
+                    foreach (MethodDefinition method in type.GetMethods().Select(md.GetMethodDefinition)
+                                 .Where(m => md.GetString(m.Name) == methodName && m.RelativeVirtualAddress != 0))
+                    {
+                        BlobReader il = pe.GetMethodBody(method.RelativeVirtualAddress).GetILReader();
+                        while (il.RemainingBytes > 0)
+                        {
+                            short code = il.ReadByte();
+                            if (code == 0xFE)
+                            {
+                                code = (short)(0xFE00 | il.ReadByte());
+                            }
+                            OperandType operand = Operands[code];
+                            if (operand == OperandType.InlineMethod)
+                            {
+                                calls.Add(MethodName(md, MetadataTokens.EntityHandle(il.ReadInt32())));
+                            }
+                            else if (operand == OperandType.InlineSwitch)
+                            {
+                                int targets = il.ReadInt32();
+                                il.Offset += 4 * targets;
+                            }
+                            else
+                            {
+                                il.Offset += operand == OperandType.InlineNone ? 0
+                                    : operand == OperandType.ShortInlineBrTarget || operand == OperandType.ShortInlineI || operand == OperandType.ShortInlineVar ? 1
+                                    : operand == OperandType.InlineVar ? 2
+                                    : operand == OperandType.InlineI8 || operand == OperandType.InlineR ? 8 : 4;
+                            }
+                        }
+                    }
+                }
+            }
+            Assert.True(calls.Count > 0, typeName + "." + methodName + " not found in " + assembly);
+            return calls;
+        }
+
+        private static string MethodName(MetadataReader md, EntityHandle handle)
+        {
+            switch (handle.Kind)
+            {
+                case HandleKind.MethodDefinition:
+                    var definition = md.GetMethodDefinition((MethodDefinitionHandle)handle);
+                    return md.GetString(md.GetTypeDefinition(definition.GetDeclaringType()).Name) + "::" + md.GetString(definition.Name);
+                case HandleKind.MemberReference:
+                    var reference = md.GetMemberReference((MemberReferenceHandle)handle);
+                    string parent = reference.Parent.Kind == HandleKind.TypeReference
+                        ? md.GetString(md.GetTypeReference((TypeReferenceHandle)reference.Parent).Name)
+                        : reference.Parent.Kind == HandleKind.TypeDefinition
+                            ? md.GetString(md.GetTypeDefinition((TypeDefinitionHandle)reference.Parent).Name)
+                            : "";
+                    return parent + "::" + md.GetString(reference.Name);
+                default:
+                    return "";
+            }
+        }
+    }
+}
