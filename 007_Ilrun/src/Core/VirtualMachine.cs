@@ -379,7 +379,8 @@ namespace Ilrun
 
         /// <summary>
         /// Runs a query compiled for a stopped frame: its arguments are the frame's, and the frame
-        /// stands as its caller while it runs.
+        /// stands as its caller while it runs. The query itself is interpreted (no hook refuses it);
+        /// the calls it makes go through the hooks.
         /// </summary>
         public Slot ExecuteInspectionQuery(MethodBase method, IVirtualStackFrame frame)
         {
@@ -394,7 +395,7 @@ namespace Ilrun
             m_callStack.Push(frame);
             try
             {
-                return ExecuteMethod(method, new CallArgs(thisSlot, args));
+                return ExecuteMethodNoHooks(method, new CallArgs(thisSlot, args));
             }
             finally
             {
