@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
+using DebuggerShared.Visualizer.StatementsVisualization.Model;
 
 namespace DebuggerShared.Hud.Implementation.Identifier
 {
@@ -10,6 +12,12 @@ namespace DebuggerShared.Hud.Implementation.Identifier
         public IdentifierAnnotationView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>Hovering a value highlights it (in Simplify, navigates the statement to it).</summary>
+        private void OnMouseEnter(object sender, MouseEventArgs e)
+        {
+            (DataContext as ExpressionViewModel)?.HighlightOnMouseEnterCommand.Execute(null);
         }
 
         public bool IsPreview
