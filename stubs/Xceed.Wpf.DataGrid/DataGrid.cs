@@ -1,6 +1,7 @@
 // Stand-in for Xceed's DataGrid for WPF (Xceed.Wpf.DataGrid), which NuGet does not serve.
 // Holds the members the project calls: Licenser.LicenseKey, DataGridControl (over WPF's DataGrid),
-// DataGridCollectionView with auto-filter values, DataGridCollectionViewSource with item properties
+// DataGridCollectionView with auto-filter values, DataGridCollectionViewSource (whose views are
+// DataGridCollectionViews) with item properties
 // and their QueryDistinctValue event, ColumnManagerRow, ColumnStretchMode, AutoFilterMode.
 using System;
 using System.Collections;
@@ -158,6 +159,10 @@ namespace Xceed.Wpf.DataGrid
         public DataGridCollectionViewSource()
         {
             ItemProperties = new ObservableCollection<DataGridItemPropertyBase>();
+            // Its views are DataGridCollectionViews (the view type can be set only while initializing).
+            ((System.ComponentModel.ISupportInitialize)this).BeginInit();
+            CollectionViewType = typeof(DataGridCollectionView);
+            ((System.ComponentModel.ISupportInitialize)this).EndInit();
         }
 
         public ObservableCollection<DataGridItemPropertyBase> ItemProperties { get; private set; }

@@ -13,6 +13,7 @@ using DebuggerShared.Services;
 using DebuggerShared.Themes;
 using DebuggerShared.UI;
 using DebuggerShared.Visualizer.TracePoints;
+using DebuggerShared.Visualizer.Tracepoints.DataGrid;
 using JetBrains.Annotations;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Extensions;
@@ -47,8 +48,23 @@ namespace DebuggerShared.Visualizer.Tracepoints
                 if (value == _searchTerm) return;
                 _searchTerm = value;
                 RaisePropertyChanged(nameof(SearchTerm));
+                FilterState = FilterState.ApplyFilter;
             }
         }
+
+        /// <summary>
+        /// Drives the grid's text filter: a new search term asks for the filter to be applied again.
+        /// </summary>
+        public FilterState FilterState
+        {
+            get { return _filterState; }
+            set
+            {
+                _filterState = value;
+                RaisePropertyChanged(nameof(FilterState));
+            }
+        }
+        private FilterState _filterState;
 
         [UsedImplicitly]
         public ICommand ClearCommand => _clearCommand ?? (_clearCommand = new RelayCommand(Clear));

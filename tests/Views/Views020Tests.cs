@@ -1,0 +1,23 @@
+using Xunit;
+
+namespace Tests.Views
+{
+    public class Views020Tests
+    {
+        [Theory]
+        [InlineData("020_DebuggerShared/src/UI/AddSetterBreakpoints/BreakpointEditorWindow.xaml")]
+        [InlineData("020_DebuggerShared/src/UI/AddSetterBreakpoints/DisableJustMyCodeDebuggingWindow.xaml")]
+        [InlineData("020_DebuggerShared/src/Visualizer/Tracepoints/TracepointEditorWindow.xaml")]
+        [InlineData("020_DebuggerShared/src/Visualizer/Tracepoints/TracepointsControl.xaml")]
+        [InlineData("020_DebuggerShared/src/Visualizer/Exceptions/ExceptionsControl.xaml")]
+        [InlineData("020_DebuggerShared/src/Visualizer/ForEach/Control/ForEachControl.xaml")]
+        [InlineData("020_DebuggerShared/src/Visualizer/Pinned/Control/PinnedControl.xaml")]
+        [InlineData("020_DebuggerShared/src/Commands/Compare/ComparisonCandidateSelectorView.xaml")]
+        [InlineData("020_DebuggerShared/src/Hud/Implementation/FluentAnalysis/FluentExceptionView.xaml")]
+        [InlineData("020_DebuggerShared/src/SolvaVex/DebuggerShared/Pro/UI/InfoTipContainer.xaml")]
+        public void ViewBindsItsDataContextAndHandlers(string xaml)
+        {
+            Assert.Empty(XamlViewCheck.Problems(xaml));
+        }
+    }
+}
