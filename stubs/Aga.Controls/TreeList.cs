@@ -29,22 +29,16 @@ namespace Aga.Controls.Tree
         public NodeEventArgs(object node, bool scrollIntoView = true)
         {
             Node = node;
-            ScrollIntoView = scrollIntoView;
         }
 
         public object Node { get; }
-
-        public bool ScrollIntoView { get; }
     }
 
     public class FilterEventArgs : EventArgs
     {
         public FilterEventArgs(Predicate<object> filter)
         {
-            Filter = filter;
         }
-
-        public Predicate<object> Filter { get; }
     }
 
     public class TreeNode : INotifyPropertyChanged
@@ -58,7 +52,6 @@ namespace Aga.Controls.Tree
             _tree = tree;
             Parent = parent;
             Tag = tag;
-            Level = parent == null ? 0 : parent.Level + 1;
             _isExpanded = tag != null && tree.Model.GetIsExpanded(tag);
         }
 
@@ -66,12 +59,8 @@ namespace Aga.Controls.Tree
 
         public TreeNode Parent { get; }
 
-        public int Level { get; }
-
         /// <summary>The row of this node in the tree list; -1 while it isn't shown.</summary>
         public int Index => _tree.Rows.IndexOf(this);
-
-        public bool IsExpandable => Tag == null || _tree.Model.HasChildren(Tag);
 
         public bool IsExpanded
         {
@@ -94,16 +83,9 @@ namespace Aga.Controls.Tree
             }
         }
 
-        public ReadOnlyCollection<TreeNode> Children => GetChildren().ToList().AsReadOnly();
-
         public IEnumerable<TreeNode> GetChildren()
         {
             return _children ?? (_children = _tree.Model.GetChildren(Tag).Cast<object>().Select(c => new TreeNode(_tree, this, c)).ToList());
-        }
-
-        internal void ForgetChildren()
-        {
-            _children = null;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -119,17 +101,10 @@ namespace Aga.Controls.Tree
 
     public class TreeListItem : ListViewItem
     {
-        public static readonly DependencyProperty IsLastItemToBeHoveredOverProperty = DependencyProperty.Register(
-            nameof(IsLastItemToBeHoveredOver), typeof(bool), typeof(TreeListItem), new PropertyMetadata(false));
-
         public TreeNode Node => DataContext as TreeNode;
 
-        /// <summary>Set on the row the mouse entered last, so a style can keep showing its buttons.</summary>
-        public bool IsLastItemToBeHoveredOver
-        {
-            get { return (bool)GetValue(IsLastItemToBeHoveredOverProperty); }
-            set { SetValue(IsLastItemToBeHoveredOverProperty, value); }
-        }
+        /// <summary>Set on the row the mouse entered last.</summary>
+        public bool IsLastItemToBeHoveredOver { get; set; }
     }
 
     public class TreeList : ListView
@@ -235,7 +210,7 @@ namespace Aga.Controls.Tree
             var shown = unfiltered || Accepts(node);
             var showChildren = node.IsExpanded;
             var anyChildShown = false;
-            if (showChildren && node.IsExpandable)
+            if (showChildren && Model.HasChildren(node.Tag))
             {
                 var childrenUnfiltered = unfiltered || _unfilteredWhileSearching.Contains(node);
                 foreach (var child in node.GetChildren())

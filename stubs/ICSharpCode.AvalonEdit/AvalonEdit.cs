@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media;
-using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Editing;
 using ICSharpCode.AvalonEdit.Rendering;
 
@@ -33,7 +32,7 @@ namespace ICSharpCode.AvalonEdit
             AcceptsTab = true;
             HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
-            TextArea = new TextArea(this);
+            TextArea = new TextArea();
         }
 
         public bool ShowLineNumbers
@@ -50,13 +49,10 @@ namespace ICSharpCode.AvalonEdit.Editing
 {
     public class TextArea
     {
-        internal TextArea(TextEditor owner)
+        internal TextArea()
         {
-            Owner = owner;
             TextView = new TextView();
         }
-
-        public TextEditor Owner { get; private set; }
 
         public TextView TextView { get; private set; }
     }
@@ -66,7 +62,6 @@ namespace ICSharpCode.AvalonEdit.Rendering
 {
     public interface ITextRunConstructionContext
     {
-        TextDocument Document { get; }
     }
 
     public interface IVisualLineTransformer
@@ -93,14 +88,9 @@ namespace ICSharpCode.AvalonEdit.Rendering
 
 namespace ICSharpCode.AvalonEdit.Document
 {
+    /// <summary>The document of an editor; the project names only its namespace.</summary>
     public class TextDocument
     {
-        public TextDocument(string text = "")
-        {
-            Text = text;
-        }
-
-        public string Text { get; set; }
     }
 }
 
@@ -113,40 +103,16 @@ namespace ICSharpCode.AvalonEdit.Highlighting
     public abstract class HighlightingBrush
     {
         public abstract Brush GetBrush(ITextRunConstructionContext context);
-
-        public virtual Color? GetColor(ITextRunConstructionContext context)
-        {
-            return (GetBrush(context) as SolidColorBrush)?.Color;
-        }
     }
 }
 
 namespace ICSharpCode.AvalonEdit.Folding
 {
     /// <summary>
-    /// A foldable section of the text, from StartOffset to EndOffset.
+    /// A foldable section of the text.
     /// </summary>
     public class NewFolding
     {
-        public NewFolding()
-        {
-        }
-
-        public NewFolding(int start, int end)
-        {
-            if (end < start)
-                throw new ArgumentException("'end' must be greater than or equal to 'start'");
-            StartOffset = start;
-            EndOffset = end;
-        }
-
-        public int StartOffset { get; set; }
-
-        public int EndOffset { get; set; }
-
-        public string Name { get; set; }
-
-        public bool DefaultClosed { get; set; }
     }
 }
 
@@ -174,13 +140,7 @@ namespace ICSharpCode.AvalonEdit.Search
             return panel;
         }
 
-        public string SearchPattern
-        {
-            get { return _searchText; }
-            set { _searchText = value ?? string.Empty; }
-        }
-
-        public void FindNext()
+        private void FindNext()
         {
             if (_searchText.Length == 0)
                 _searchText = _editor.SelectedText;

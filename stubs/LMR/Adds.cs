@@ -21,8 +21,6 @@ namespace System.Reflection.Adds
         Microsoft.VisualStudio.Debugger.Metadata.Assembly GetSystemAssembly();
         Microsoft.VisualStudio.Debugger.Metadata.Assembly TryGetSystemAssembly();
         Microsoft.VisualStudio.Debugger.Metadata.Assembly ResolveAssembly(Microsoft.VisualStudio.Debugger.Metadata.AssemblyName name, bool fThrowOnError);
-        Microsoft.VisualStudio.Debugger.Metadata.Assembly ResolveWinMDAssembly(string typeName);
-        Microsoft.VisualStudio.Debugger.Metadata.Module ResolveModule(Microsoft.VisualStudio.Debugger.Metadata.Assembly containingAssembly, string moduleName);
     }
 
     /// <summary>
@@ -104,13 +102,11 @@ namespace System.Reflection.Adds
         private readonly int m_value;
 
         public Token(int value) { m_value = value; }
-        public Token(uint value) { m_value = unchecked((int)value); }
 
         public static Token Nil => new Token(0);
         public int Value => m_value;
         public int Index => m_value & 0x00FFFFFF;
         public TokenType TokenType => (TokenType)(m_value & unchecked((int)0xFF000000));
-        public bool IsNil => Index == 0;
 
         public bool IsType(TokenType type) => TokenType == type;
 
@@ -144,8 +140,6 @@ namespace System.Reflection.Adds
 
         /// <summary>Path of the file the image came from, when there is one.</summary>
         public virtual string FilePath => null;
-
-        public virtual long Length => GetImage()?.LongLength ?? 0;
 
         public abstract byte[] ReadRva(long rva, int countBytes);
 

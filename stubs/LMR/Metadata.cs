@@ -182,8 +182,6 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
     /// <summary>Interface-to-implementation map of one type (as System.Reflection.InterfaceMapping).</summary>
     public struct InterfaceMapping
     {
-        public Type TargetType;
-        public Type InterfaceType;
         public MethodInfo[] TargetMethods;
         public MethodInfo[] InterfaceMethods;
     }
@@ -251,8 +249,6 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
 
     public abstract class ConstructorInfo : MethodBase
     {
-        public static readonly string ConstructorName = ".ctor";
-        public static readonly string TypeConstructorName = ".cctor";
     }
 
     public abstract class FieldInfo : MemberInfo
@@ -264,7 +260,6 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
         public bool IsInitOnly => (Attributes & RuntimeFieldAttributes.InitOnly) != 0;
         public bool IsPublic => (Attributes & RuntimeFieldAttributes.FieldAccessMask) == RuntimeFieldAttributes.Public;
         public bool IsPrivate => (Attributes & RuntimeFieldAttributes.FieldAccessMask) == RuntimeFieldAttributes.Private;
-        public bool HasFieldRVA => (Attributes & RuntimeFieldAttributes.HasFieldRVA) != 0;
 
         /// <summary>Value of a literal (const) field.</summary>
         public abstract object GetRawConstantValue();
@@ -304,22 +299,18 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
         public abstract byte[] GetILAsByteArray();
         public abstract IList<LocalVariableInfo> LocalVariables { get; }
         public abstract IList<ExceptionHandlingClause> ExceptionHandlingClauses { get; }
-        public abstract int MaxStackSize { get; }
-        public abstract bool InitLocals { get; }
     }
 
     public class LocalVariableInfo
     {
-        internal LocalVariableInfo(Type type, int index, bool pinned)
+        internal LocalVariableInfo(Type type, int index)
         {
             LocalType = type;
             LocalIndex = index;
-            IsPinned = pinned;
         }
 
         public Type LocalType { get; }
         public int LocalIndex { get; }
-        public bool IsPinned { get; }
         public override string ToString() => LocalType + " (" + LocalIndex + ")";
     }
 
@@ -355,17 +346,14 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
 
     public class CustomAttributeData
     {
-        internal CustomAttributeData(ConstructorInfo ctor, IList<CustomAttributeTypedArgument> args,
-            IList<CustomAttributeNamedArgument> named)
+        internal CustomAttributeData(ConstructorInfo ctor, IList<CustomAttributeTypedArgument> args)
         {
             Constructor = ctor;
             ConstructorArguments = args;
-            NamedArguments = named;
         }
 
         public ConstructorInfo Constructor { get; }
         public IList<CustomAttributeTypedArgument> ConstructorArguments { get; }
-        public IList<CustomAttributeNamedArgument> NamedArguments { get; }
     }
 
     public struct CustomAttributeTypedArgument
@@ -380,20 +368,6 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
 
         /// <summary>Boxed primitive, string, LMR Type, or a list of arguments for an array.</summary>
         public object Value { get; }
-    }
-
-    public struct CustomAttributeNamedArgument
-    {
-        internal CustomAttributeNamedArgument(string name, bool isField, CustomAttributeTypedArgument value)
-        {
-            MemberName = name;
-            IsField = isField;
-            TypedValue = value;
-        }
-
-        public string MemberName { get; }
-        public bool IsField { get; }
-        public CustomAttributeTypedArgument TypedValue { get; }
     }
 
     public abstract class Assembly
@@ -463,18 +437,12 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
             set => m_name.ProcessorArchitecture = (System.Reflection.ProcessorArchitecture)value;
         }
 
-        public AssemblyContentType ContentType
-        {
-            get => (AssemblyContentType)m_name.ContentType;
-            set => m_name.ContentType = (System.Reflection.AssemblyContentType)value;
-        }
+        public AssemblyContentType ContentType => (AssemblyContentType)m_name.ContentType;
 
         public byte[] GetPublicKey() => m_name.GetPublicKey();
         public void SetPublicKey(byte[] publicKey) => m_name.SetPublicKey(publicKey);
         public byte[] GetPublicKeyToken() => m_name.GetPublicKeyToken();
-        public void SetPublicKeyToken(byte[] token) => m_name.SetPublicKeyToken(token);
         public AssemblyName Clone() => new AssemblyName(m_name);
-        public System.Reflection.AssemblyName ToReflectionName() => (System.Reflection.AssemblyName)m_name.Clone();
         public override string ToString() => FullName;
 
         /// <summary>

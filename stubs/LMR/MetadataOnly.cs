@@ -25,7 +25,6 @@ using AssemblyName = Microsoft.VisualStudio.Debugger.Metadata.AssemblyName;
 using BindingFlags = Microsoft.VisualStudio.Debugger.Metadata.BindingFlags;
 using ConstructorInfo = Microsoft.VisualStudio.Debugger.Metadata.ConstructorInfo;
 using CustomAttributeData = Microsoft.VisualStudio.Debugger.Metadata.CustomAttributeData;
-using CustomAttributeNamedArgument = Microsoft.VisualStudio.Debugger.Metadata.CustomAttributeNamedArgument;
 using CustomAttributeTypedArgument = Microsoft.VisualStudio.Debugger.Metadata.CustomAttributeTypedArgument;
 using ExceptionHandlingClause = Microsoft.VisualStudio.Debugger.Metadata.ExceptionHandlingClause;
 using FieldInfo = Microsoft.VisualStudio.Debugger.Metadata.FieldInfo;
@@ -334,7 +333,6 @@ namespace Microsoft.MetadataReader
     public class BaseResolutionFailureException : Exception
     {
         public BaseResolutionFailureException(string message) : base(message) { }
-        public BaseResolutionFailureException(string message, Exception inner) : base(message, inner) { }
     }
 
     [Serializable]
@@ -634,8 +632,7 @@ namespace Microsoft.MetadataReader
             {
                 result.Add(new CustomAttributeData(
                     (ConstructorInfo)Wrap(a.Constructor),
-                    a.ConstructorArguments.Select(Wrap).ToList().AsReadOnly(),
-                    a.NamedArguments.Select(n => new CustomAttributeNamedArgument(n.MemberName, n.IsField, Wrap(n.TypedValue))).ToList().AsReadOnly()));
+                    a.ConstructorArguments.Select(Wrap).ToList().AsReadOnly()));
             }
             return result.AsReadOnly();
         }
@@ -1457,8 +1454,6 @@ namespace Microsoft.MetadataReader
             }
             return new InterfaceMapping
             {
-                TargetType = this,
-                InterfaceType = interfaceType,
                 InterfaceMethods = Array.ConvertAll(interfaceMethods, m => m_context.Wrap(m)),
                 TargetMethods = Array.ConvertAll(targets, m => m_context.Wrap(m)),
             };
@@ -1663,12 +1658,10 @@ namespace Microsoft.MetadataReader
         }
 
         public override byte[] GetILAsByteArray() => m_inner.GetILAsByteArray();
-        public override int MaxStackSize => m_inner.MaxStackSize;
-        public override bool InitLocals => m_inner.InitLocals;
 
         public override IList<LocalVariableInfo> LocalVariables =>
             m_locals ?? (m_locals = m_inner.LocalVariables
-                .Select(l => new LocalVariableInfo(m_context.Wrap(l.LocalType), l.LocalIndex, l.IsPinned)).ToList().AsReadOnly());
+                .Select(l => new LocalVariableInfo(m_context.Wrap(l.LocalType), l.LocalIndex)).ToList().AsReadOnly());
 
         public override IList<ExceptionHandlingClause> ExceptionHandlingClauses =>
             m_clauses ?? (m_clauses = m_inner.ExceptionHandlingClauses

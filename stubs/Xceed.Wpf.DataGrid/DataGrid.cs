@@ -119,12 +119,6 @@ namespace Xceed.Wpf.DataGrid
 
     public class QueryDistinctValueEventArgs : EventArgs
     {
-        public QueryDistinctValueEventArgs(object dataSourceValue)
-        {
-            DataSourceValue = dataSourceValue;
-            DistinctValue = dataSourceValue;
-        }
-
         public object DataSourceValue { get; private set; }
 
         public object DistinctValue { get; set; }
@@ -132,20 +126,13 @@ namespace Xceed.Wpf.DataGrid
 
     /// <summary>
     /// One property of the items; QueryDistinctValue lets a handler map a value to the value shown
-    /// in the auto-filter list.
+    /// in the auto-filter list (this stand-in has no such list, so nothing raises it).
     /// </summary>
     public class DataGridItemPropertyBase
     {
         public string Name { get; set; }
 
         public event EventHandler<QueryDistinctValueEventArgs> QueryDistinctValue;
-
-        public object GetDistinctValue(object dataSourceValue)
-        {
-            var args = new QueryDistinctValueEventArgs(dataSourceValue);
-            QueryDistinctValue?.Invoke(this, args);
-            return args.DistinctValue;
-        }
     }
 
     public class DataGridItemProperty : DataGridItemPropertyBase

@@ -67,12 +67,10 @@ namespace Xceed.Wpf.DataGrid.Export
                     .ToList();
                 var context = new ExportContext();
                 StartExport();
-                StartHeader(context, columns);
                 for (var i = 0; i < columns.Count; i++)
                 {
                     context.FieldIndex = i;
                     StartHeaderField(context, columns[i].Title);
-                    EndHeaderField(context);
                 }
                 EndHeader(context, columns);
                 foreach (var item in _dataGridControl.Items.Cast<object>().ToList())
@@ -84,11 +82,9 @@ namespace Xceed.Wpf.DataGrid.Export
                     {
                         context.FieldIndex = i;
                         StartDataItemField(context, ValueOf(item, columns[i].FieldName));
-                        EndDataItemField(context);
                     }
                     EndDataItem(context, item);
                 }
-                EndExport();
                 BaseStream.Flush();
             }
             finally
@@ -117,14 +113,10 @@ namespace Xceed.Wpf.DataGrid.Export
         }
 
         protected virtual void StartExport() { }
-        protected virtual void EndExport() { }
-        protected virtual void StartHeader(ExportContext exportContext, IList<ExportColumn> columns) { }
         protected virtual void StartHeaderField(ExportContext exportContext, string headerValue) { }
-        protected virtual void EndHeaderField(ExportContext exportContext) { }
         protected virtual void EndHeader(ExportContext exportContext, IList<ExportColumn> columns) { }
         protected virtual void StartDataItem(ExportContext exportContext, object dataItem) { }
         protected virtual void StartDataItemField(ExportContext exportContext, object fieldValue) { }
-        protected virtual void EndDataItemField(ExportContext exportContext) { }
         protected virtual void EndDataItem(ExportContext exportContext, object dataItem) { }
     }
 
