@@ -15,6 +15,9 @@ namespace Tests.Views
         [InlineData("020_DebuggerShared/src/Commands/Compare/ComparisonCandidateSelectorView.xaml")]
         [InlineData("020_DebuggerShared/src/Hud/Implementation/FluentAnalysis/FluentExceptionView.xaml")]
         [InlineData("020_DebuggerShared/src/SolvaVex/DebuggerShared/Pro/UI/InfoTipContainer.xaml")]
+        [InlineData("020_DebuggerShared/src/Visualizer/WatchTree/UI/FilterCreation/CreateFilterWindow.xaml")]
+        [InlineData("020_DebuggerShared/src/Commands/Export/ExportObjectView.xaml")]
+        [InlineData("020_DebuggerShared/src/Visualizer/WatchTree/UI/fluentgenericwatchcontrol.xaml")]
         public void ViewBindsItsDataContextAndHandlers(string xaml)
         {
             Assert.Empty(XamlViewCheck.Problems(xaml));
