@@ -9,18 +9,18 @@ namespace DebuggerShared.Package.Commands
         cmdidAbout = 0x0100,
         cmdidOptions = 0x0101,
         cmdidSolvaVexFeedback = 0x0102,
-        cmdidQuickAttach = 0x0103,
+        cmdidQuickAttach = 0x0400,
         cmdidShowAllInstances = 0x0104,
         cmdidTracepointsViewer = 0x0105,
         cmdidExceptionViewer = 0x0106,
         cmdidShowQuickActions = 0x0107,
-        cmdidCreateDumpFile = 0x0108,
-        cmdidSimplifyCurrentLine = 0x0109,
+        cmdidCreateDumpFile = 0x0212,
+        cmdidSimplifyCurrentLine = 0x0403,
         cmdidBreakOnAllClrExceptions = 0x010A,
         cmdidBreakOnAllClrExceptionsSome = 0x010B,
         cmdidBreakOnAllClrExceptionsNone = 0x010C,
         cmdidShowShortcutsWindow = 0x010D,
-        cmdidGlanceMode = 0x010E
+        cmdidGlanceMode = 0x0404
     }
 
     /// <summary>
