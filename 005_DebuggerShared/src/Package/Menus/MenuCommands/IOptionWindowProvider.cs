@@ -1,7 +1,11 @@
 /*
- * Opens the Options window on a tab; OptionWindowProvider is the one export.
+ * Opens the Options window on a tab: the lite version's view model, or in the full version 020's
+ * OptionsViewModel; OptionWindowProviderFactory picks the export FeatureToggle asks for.
  */
 using System.ComponentModel.Composition;
+using DebuggerShared.Commands.Compare;
+using DebuggerShared.Services;
+using DebuggerShared.Visualizer.Dialogs;
 using DebuggerShared.Visualizer.Dialogs.Options;
 
 namespace DebuggerShared.Package.Menus.MenuCommands
@@ -11,12 +15,29 @@ namespace DebuggerShared.Package.Menus.MenuCommands
         void ShowOptions(OptionsTabEnum initialTab = OptionsTabEnum.General);
     }
 
-    [Export(typeof(IOptionWindowProvider)), PartCreationPolicy(CreationPolicy.Shared)]
+    [FeatureExport(typeof(IOptionWindowProvider), true), PartCreationPolicy(CreationPolicy.Shared)]
     public class OptionWindowProvider : IOptionWindowProvider
     {
         public void ShowOptions(OptionsTabEnum initialTab = OptionsTabEnum.General)
         {
             LiteOptionsWindow.ShowOptions(initialTab);
+        }
+    }
+
+    [FeatureExport(typeof(IOptionWindowProvider), false), PartCreationPolicy(CreationPolicy.Shared)]
+    public class FullOptionWindowProvider : IOptionWindowProvider
+    {
+        private readonly ICompareToolsFinder _compareToolsFinder;
+
+        [ImportingConstructor]
+        public FullOptionWindowProvider(ICompareToolsFinder compareToolsFinder)
+        {
+            _compareToolsFinder = compareToolsFinder;
+        }
+
+        public void ShowOptions(OptionsTabEnum initialTab = OptionsTabEnum.General)
+        {
+            LiteOptionsWindow.ShowOptions(new OptionsViewModel(initialTab, _compareToolsFinder));
         }
     }
 }

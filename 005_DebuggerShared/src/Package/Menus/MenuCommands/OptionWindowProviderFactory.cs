@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using System.Linq;
+using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 
 namespace DebuggerShared.Package.Menus.MenuCommands
@@ -9,11 +13,11 @@ namespace DebuggerShared.Package.Menus.MenuCommands
         private readonly IOptionWindowProvider _optionWindowProvider;
 
         [ImportingConstructor]
-        public OptionWindowProviderFactory(IOptionWindowProvider optionWindowProvider)
+        public OptionWindowProviderFactory([ImportMany] IEnumerable<Lazy<IOptionWindowProvider, IFeatureMetaData>> optionWindowProviders)
         {
             try
             {
-                _optionWindowProvider = optionWindowProvider;
+                _optionWindowProvider = optionWindowProviders.First(p => p.Metadata.LiteVersion == FeatureToggle.IsRunningLiteVersion).Value;
             }
             catch (System.Exception exception)
             {

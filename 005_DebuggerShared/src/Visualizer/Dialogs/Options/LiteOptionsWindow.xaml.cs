@@ -39,8 +39,15 @@ namespace DebuggerShared.Visualizer.Dialogs.Options
 
         public static void ShowOptions(OptionsTabEnum initialTab)
         {
+            ShowOptions(new LiteOptionsViewModel(ElviRioSettings.Default, initialTab));
+        }
+
+        /// <summary>
+        /// Shows the window over a view model: the lite one, or the full version's OptionsViewModel.
+        /// </summary>
+        internal static void ShowOptions(object viewModel)
+        {
             var optionsWindow = new LiteOptionsWindow();
-            var viewModel   = new LiteOptionsViewModel(ElviRioSettings.Default, initialTab);
             optionsWindow.DataContext = viewModel;
             optionsWindow.ShowModal();
         }
