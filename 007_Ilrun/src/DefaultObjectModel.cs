@@ -784,6 +784,12 @@ namespace Ilrun
                 return realSlot.RealObject;
             }
 
+            var hostSlot = slot as HostObjectSlot.HostObjectSlot;
+            if (hostSlot != null)
+            {
+                return hostSlot.HostObject;
+            }
+
             if (Utility.IsKnownType(slot.GetTypeX(), KnownType.System_Globalization_CultureInfo))
             {
                 return SlotDecoder.GetAsCultureInfo(slot, m_vm);

@@ -186,6 +186,17 @@ namespace HostObjectSlot
 		}
 
 
+		public override Slot GetElementAddress(int index)
+		{
+			if (m_type.IsArray)
+			{
+				return new ArrayElementAddressSlot(this, index);
+			}
+
+			return base.GetElementAddress(index);
+		}
+
+
 		private int GetIndex(int[] indices)
 		{
 			int[] lbs = GetLowerBounds();

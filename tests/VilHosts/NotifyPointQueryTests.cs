@@ -14,6 +14,7 @@ namespace Tests.VilHosts
     public class NotifyPointQueryTests
     {
         private const string QuerySource = @"
+using System.Collections.Generic;
 namespace Queries {
     public class Query {
         public object[] EntryQuery(object thisArg, object[] args) {
@@ -33,6 +34,10 @@ namespace Queries {
             return new object[] { count, sum };
         }
     }
+    public struct Pt { public int X, Y; public Pt(int x, int y) { X = x; Y = y; } }
+    public class StructArrayQuery { public object[] EntryQuery(object t, object[] a) { var p = (Pt[])t; int s = 0; for (int i = 0; i < p.Length; i++) s += p[i].X * 10 + p[i].Y; return new object[] { s }; } }
+    public class IntListQuery { public object[] EntryQuery(object t, object[] a) { var l = (List<int>)t; int s = 0; foreach (int v in l) s += v; return new object[] { s, l.Count }; } }
+    public class IndexQuery { public object[] EntryQuery(object t, object[] a) { var d = (Dictionary<string, Node>)t; return new object[] { d.Count, d[""bob""].Value, d.ContainsKey(""zed"") }; } }
 }";
 
         private static readonly Lazy<string> s_queryAssembly = new Lazy<string>(() =>
@@ -77,6 +82,28 @@ namespace Queries {
             object[] results = Run(true, list, new object[0], null, "Queries.NodeQuery");
 
             Assert.Equal(new object[] { 3, 12 }, results);
+        }
+
+        [Fact]
+        public void LiveCollections_AreReadByIndexAndEnumerator()
+        {
+            // A live struct array (ldelema), List<int> (its struct enumerator) and Dictionary (indexer) reach the query unchanged.
+            System.Reflection.Assembly queries = System.Reflection.Assembly.LoadFrom(s_queryAssembly.Value);
+            Array points = Array.CreateInstance(queries.GetType("Queries.Pt"), 2);
+            points.SetValue(Activator.CreateInstance(points.GetType().GetElementType(), 1, 2), 0);
+            points.SetValue(Activator.CreateInstance(points.GetType().GetElementType(), 3, 4), 1);
+            var ints = new System.Collections.Generic.List<int> { 1, 2, 3 };
+            System.Type nodeType = queries.GetType("Queries.Node");
+            var map = (System.Collections.IDictionary)Activator.CreateInstance(typeof(System.Collections.Generic.Dictionary<,>).MakeGenericType(typeof(string), nodeType));
+            map["bob"] = Activator.CreateInstance(nodeType, 7, null);
+
+            Assert.Equal(new object[] { 46 }, Run(true, points, new object[0], null, "Queries.StructArrayQuery"));
+            Assert.Equal(new object[] { 6, 3 }, Run(true, ints, new object[0], null, "Queries.IntListQuery"));
+            Assert.Equal(new object[] { 1, 7, false }, Run(true, map, new object[0], null, "Queries.IndexQuery"));
+            Assert.Equal(new[] { 1, 2, 3 }, ints);
+            System.Reflection.FieldInfo x = points.GetType().GetElementType().GetField("X");
+            Assert.Equal(new object[] { 1, 3 }, new[] { x.GetValue(points.GetValue(0)), x.GetValue(points.GetValue(1)) });
+            Assert.Single(map);
         }
 
         [Fact]
