@@ -18,6 +18,11 @@ namespace Tests.Views
         [InlineData("020_DebuggerShared/src/Visualizer/WatchTree/UI/FilterCreation/CreateFilterWindow.xaml")]
         [InlineData("020_DebuggerShared/src/Commands/Export/ExportObjectView.xaml")]
         [InlineData("020_DebuggerShared/src/Visualizer/WatchTree/UI/fluentgenericwatchcontrol.xaml")]
+        [InlineData("020_DebuggerShared/src/Visualizer/FluentAnalysis/FluentExpressionResultsView.xaml")]
+        [InlineData("020_DebuggerShared/src/Hud/Implementation/FluentAnalysis/FluentExpressionPartView.xaml")]
+        [InlineData("020_DebuggerShared/src/Hud/Implementation/SetterBreakpointHit/SetterBreakpointHitNotificationView.xaml")]
+        [InlineData("020_DebuggerShared/src/Extension_Methods/Helpers/StackFramePopup.xaml")]
+        [InlineData("020_DebuggerShared/src/Hud/Implementation/Recursion/RecursionAnnotationView.xaml")]
         public void ViewBindsItsDataContextAndHandlers(string xaml)
         {
             Assert.Empty(XamlViewCheck.Problems(xaml));

@@ -7,6 +7,10 @@ using DebuggerShared.Visualizer.Suspendables;
 
 namespace DebuggerShared.Hud.Implementation.Recursion
 {
+    [ContentType("text")]
+    [TextViewRole(PredefinedTextViewRoles.Interactive)]
+    [Export]
+    [Export(typeof(IWpfTextViewCreationListener))]
     internal class RecursionAdornmentManagerFactory : FloatingAdornmentManagerFactory
     {
         private const string LayerName = "RecursionHud";

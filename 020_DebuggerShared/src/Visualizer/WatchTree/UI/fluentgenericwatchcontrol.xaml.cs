@@ -131,6 +131,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
         private void CancelSearch(object sender, EventArgs eventArgs)
         {
             this.OnCancelSearch?.Invoke(this, EventArgs.Empty);
+            SearchCompleted(this, EventArgs.Empty);
         }
 
 
@@ -260,6 +261,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
                     model.NodeExpanded -= view.TreeModel_NodeExpanded;
                     model.ClearSelection -= view.TreeModel_ClearSelection;
                     model.SearchOrchestrator.SearchingWithSerialization -= view.OnSearchingWithSerialization;
+                    model.SearchOrchestrator.OnCancelSearch -= view.CancelSearch;
                 }
 
                 ((INotifyCollectionChanged)view.Model.ItemsBeingCompared).CollectionChanged += view.GenericWatchControl_ComparedObjectsCollectionChanged;
@@ -276,6 +278,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
                 view.Model.NodeExpanded += view.TreeModel_NodeExpanded;
                 view.Model.NodeCollapsed += view.TreeModel_NodeCollapsed;
                 view.Model.SearchOrchestrator.SearchingWithSerialization += view.OnSearchingWithSerialization;
+                view.Model.SearchOrchestrator.OnCancelSearch += view.CancelSearch;
                 view.Model.ClearSelection += view.TreeModel_ClearSelection;
                 view.ShowEmptyElementsTextBlock();
                 view.txtSearchBox.Reset();
