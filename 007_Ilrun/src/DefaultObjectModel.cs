@@ -746,10 +746,9 @@ namespace Ilrun
         internal static Type ConvertToHostType(Microsoft.VisualStudio.Debugger.Metadata.Type type)
         {
             // We want to create a vanilla System.DateTime or such type here, taken from the
-            // assembly that holds System.Object.
+            // host's framework assembly that holds the type.
 
-            System.Reflection.Assembly sysAssembly = typeof(Object).GetTypeInfo().Assembly;
-            return sysAssembly.GetType(type.FullName);
+            return HostObjectSlot.HostAdapter.GetHostTypeFromLmrType(type);
         }
     }
 

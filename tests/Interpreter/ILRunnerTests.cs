@@ -78,6 +78,7 @@ class Program {
                 using (var provider = new Microsoft.CSharp.CSharpCodeProvider())
                 {
                     var parameters = new CompilerParameters { GenerateExecutable = true, OutputAssembly = path };
+                    parameters.ReferencedAssemblies.Add("System.dll");
                     parameters.ReferencedAssemblies.Add("System.Core.dll");
                     CompilerResults results = provider.CompileAssemblyFromSource(parameters, source);
                     Assert.False(results.Errors.HasErrors, results.Errors.Count > 0 ? results.Errors[0].ToString() : "");
@@ -165,6 +166,39 @@ class P {
             RunInterpreted(exe, new string[0], interpreted);
 
             Assert.Equal("Blue\ny2\na,bb,ccc\n15\n0/0/7 0 0 7 set\n5 1:3;0:1\n5,3,2,1 v5\nList`1 P 1-2\nTrue False True True False\nC\n2 2 False\n".Replace("\n", Environment.NewLine), interpreted.ToString());
+        }
+
+        /// <summary>
+        /// The framework's collections outside mscorlib (HashSet, LinkedList, SortedDictionary,
+        /// SortedSet) and a field-like event, whose accessors call Interlocked.CompareExchange&lt;T&gt;
+        /// with the field by reference, run as they do directly.
+        /// </summary>
+        [Fact]
+        public void CollectionsOutsideMscorlibAndFieldLikeEventsGiveTheDirectOutput()
+        {
+            string exe = Compile(@"
+using System; using System.Collections.Generic;
+class Counter { public event EventHandler Changed; public int Value; public void Add(int n) { Value += n; var h = Changed; if (h != null) h(this, EventArgs.Empty); } }
+class P {
+  static int Main() {
+    var seen = new HashSet<string>();
+    foreach (var w in ""to be or not to be"".Split(' ')) if (!seen.Add(w)) Console.WriteLine(""again "" + w);
+    var order = new LinkedList<int>(); order.AddLast(2); order.AddFirst(1);
+    var byName = new SortedDictionary<string, int> { { ""pear"", 3 }, { ""apple"", 5 } };
+    var ranks = new SortedSet<int> { 5, 1, 3, 1 };
+    Console.WriteLine(string.Join("","", order) + "" "" + string.Join("","", byName.Keys) + "" "" + string.Join("","", ranks) + "" "" + ranks.Min);
+    var c = new Counter(); int calls = 0;
+    EventHandler log = (s, e) => Console.WriteLine(""now "" + ((Counter)s).Value);
+    c.Changed += log; c.Changed += (s, e) => calls++;
+    c.Add(2); c.Changed -= log; c.Add(3);
+    return seen.Count * 10 + calls;
+  }
+}");
+            var interpreted = new StringWriter();
+            Slot result = RunInterpreted(exe, new string[0], interpreted);
+
+            Assert.Equal("again to\nagain be\n1,2 apple,pear 1,3,5 1\nnow 2\n".Replace("\n", Environment.NewLine), interpreted.ToString());
+            Assert.Equal(42, SlotDecoder.GetAsInt32(result));
         }
 
         [Fact]

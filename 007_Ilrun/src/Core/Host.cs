@@ -265,18 +265,6 @@ namespace Ilrun
                 }
                 return ReflectionSubsystem.InvokeGenericMethod(virtualMachine, method, args);
             }
-            if (DirectExecuteHook.ConvertToHostType(method.DeclaringType) == null)
-            {
-                // The direct execute finds types only in the assembly holding System.Object.
-                if (method is MethodInfo)
-                {
-                    return ReflectionSubsystem.InvokeGenericMethod(virtualMachine, method, args);
-                }
-                if (DefaultHostUtility.GetMethodBodyNoThrow(method) != null)
-                {
-                    return null;
-                }
-            }
             if (method.IsConstructor && args.This != null && args.This.GetTypeX().IsByRef)
             {
                 // A value constructed in place: the host builds it, and it is stored at the address.

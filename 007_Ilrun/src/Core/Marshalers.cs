@@ -513,7 +513,6 @@ namespace Ilrun
 
         /// <summary>
         /// A generic framework method without IL: run through host reflection with its type arguments.
-        /// Also runs the non-generic methods of framework types outside the assembly holding System.Object.
         /// </summary>
         internal static Slot InvokeGenericMethod(VirtualMachine vm, MethodBase method, CallArgs args)
         {
@@ -542,7 +541,8 @@ namespace Ilrun
                 var hostArgs = new object[parameters.Length];
                 for (int i = 0; i < hostArgs.Length; i++)
                 {
-                    Slot arg = vm.TryAutoMarshal(args.Args[i], parameters[i].ParameterType);
+                    // A by-ref argument passes the value at its address.
+                    Slot arg = vm.TryAutoMarshal(parameters[i].ParameterType.IsByRef ? args.Args[i].LoadIndirect() : args.Args[i], parameters[i].ParameterType);
                     hostArgs[i] = InterfaceProxy.TryCreate(vm, arg, closed.GetParameters()[i].ParameterType) ?? marshaller.ConvertSlotToValue(arg);
                 }
                 object thisObject = args.This == null ? null : marshaller.ConvertSlotToValue(args.This);
@@ -555,9 +555,17 @@ namespace Ilrun
                 {
                     throw DefaultHostUtility.GetExceptionFromHostException(vm, e.InnerException, null);
                 }
-                // The method may have written to the arrays it was given: copy their elements back.
+                // The method may have written to its by-ref arguments and to the arrays it was given: copy them back.
                 for (int i = 0; i < hostArgs.Length; i++)
                 {
+                    if (parameters[i].ParameterType.IsByRef)
+                    {
+                        Slot returned = Utility.GetSlotForObject(vm, hostArgs[i]);
+                        if (!Slot.IsEqual(returned, args.Args[i].LoadIndirect()))
+                        {
+                            args.Args[i].StoreIndirect(returned);
+                        }
+                    }
                     Array hostArray = hostArgs[i] as Array;
                     if (hostArray != null && args.Args[i] is ArraySlot)
                     {

@@ -378,7 +378,7 @@ namespace Ilrun
                 useInterpreter = true;
                 return null;
             }
-            if (method.IsGenericMethod || (method is MethodInfo && DirectExecuteHook.ConvertToHostType(method.DeclaringType) == null))
+            if (method.IsGenericMethod)
             {
                 return ReflectionSubsystem.InvokeGenericMethod(virtualMachine, method, callArguments);
             }
@@ -899,6 +899,7 @@ namespace Ilrun
         private readonly Slot m_target;
         private readonly MethodBase m_method;
         private readonly Type m_type;
+        private Slot m_hostDelegate;
 
         internal DelegateSlot(IHost host, Slot target, Slot method, Type delegateType)
             : base(host)
@@ -962,10 +963,14 @@ namespace Ilrun
 
         /// <summary>
         /// A real delegate of the host's delegate type whose calls run this delegate in the interpreter,
-        /// for host code that takes a delegate.
+        /// for host code that takes a delegate; the same one each time, so host code can compare and remove it.
         /// </summary>
         internal Slot GetHostDelegate(VirtualMachine vm, Type delegateType)
         {
+            if (m_hostDelegate != null)
+            {
+                return m_hostDelegate;
+            }
             System.Type hostType = HostObjectSlot.HostAdapter.GetHostTypeFromLmrType(delegateType);
             System.Reflection.MethodInfo invoke = hostType.GetMethod("Invoke");
             MethodBase interpretedInvoke = m_type.GetMethod("Invoke");
@@ -986,7 +991,8 @@ namespace Ilrun
                 ? (System.Linq.Expressions.Expression)System.Linq.Expressions.Expression.Block(typeof(void), body)
                 : System.Linq.Expressions.Expression.Convert(body, invoke.ReturnType);
             Delegate hostDelegate = System.Linq.Expressions.Expression.Lambda(hostType, body, parameters).Compile();
-            return RealObjectSlot.Create(Host, hostDelegate);
+            m_hostDelegate = RealObjectSlot.Create(Host, hostDelegate);
+            return m_hostDelegate;
         }
 
         private sealed class Callback

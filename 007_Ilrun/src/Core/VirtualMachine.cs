@@ -656,7 +656,7 @@ namespace Ilrun
 
         /// <summary>
         /// The methods the interpreter answers itself: System.Object's methods on the objects it
-        /// built (ValueType.Equals and GetHashCode on its values, Type comparisons of its types, an
+        /// built and on enum values (ValueType.Equals and GetHashCode on its values, Type comparisons of its types, an
         /// array's IEnumerable&lt;T&gt;), the console when its output is redirected, and array initialization.
         /// </summary>
         private bool TryExecuteBuiltIn(MethodBase method, CallArgs args, out Slot result)
@@ -675,7 +675,8 @@ namespace Ilrun
                 {
                     thisSlot = thisSlot.LoadIndirect();
                 }
-                if (!Utility.IsInterpretedObject(thisSlot))
+                // An enum's value reaches the host only as a proxy: its type is the interpreter's to answer.
+                if (!Utility.IsInterpretedObject(thisSlot) && !thisSlot.GetTypeX().IsEnum)
                 {
                     return false;
                 }
