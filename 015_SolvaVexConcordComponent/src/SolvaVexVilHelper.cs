@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Microsoft.VisualStudio.Debugger;
 using Microsoft.VisualStudio.Debugger.Clr;
 using Microsoft.VisualStudio.Debugger.Evaluation;
@@ -173,6 +175,35 @@ namespace SolvaVex.ConcordComponent
             this.ExecuteQueryInternal(queryAssembly, typeName, queryMethodName, (DkmClrCompilationResultFlags)compilationFlags, (DkmEvaluationResultCategory)resultCategory, (DkmEvaluationResultAccessType)accessType,
                 (DkmEvaluationResultStorageType)storageType, (DkmEvaluationResultTypeModifierFlags)typeModifierFlags, customTypeInfo, inspectionContext, frame, expressionName, expressionName, formatSpecifierOut,
                 workList, continuation);
+        }
+
+        /// <summary>
+        /// The object ids the debugger knows and the interpreter does not yet: each is evaluated the
+        /// debugger's way (Visual Studio's inspector holds its object), and the object at the address
+        /// that gives gets the same id in the interpreter; then <paramref name="then"/> runs.
+        /// </summary>
+        public void ImportObjectIds(IEnumerable<DkmClrAlias> aliases, DkmInspectionContext inspectionContext, DkmStackWalkFrame frame,
+            DkmWorkList workList, Action then)
+        {
+            DkmClrAlias alias = aliases.FirstOrDefault(a => a.Kind == DkmClrAliasKind.ObjectId && !EvaluationServices.AliasManager.IsAlias(a.Name));
+            if (alias == null)
+            {
+                then();
+                return;
+            }
+            var expression = DkmLanguageExpression.Create(inspectionContext.Language, DkmEvaluationFlags.None, alias.FullName, null);
+            inspectionContext.EvaluateExpression(workList, expression, frame, asyncResult =>
+            {
+                using (new TransitionToClrInspectorComponent())
+                {
+                    DkmDataAddress address = (asyncResult.ResultObject as DkmSuccessEvaluationResult)?.Address;
+                    if (address != null)
+                    {
+                        EvaluationServices.AddObjectId(frame, alias.Name, address.Value);
+                    }
+                    ImportObjectIds(aliases.Where(a => a != alias), inspectionContext, frame, workList, then);
+                }
+            });
         }
 
         private void ExecuteQueryInternal(Microsoft.VisualStudio.Debugger.Metadata.Assembly queryAssembly,

@@ -12,7 +12,8 @@ namespace SolvaVex.ConcordComponent
     /// <summary>
     /// Runs inspection queries with SolvaVex's own interpreter (one per CLR runtime, kept by
     /// SolvaVexVilHelper), which evaluates without side effects in the debuggee. Locals and aliases
-    /// are not expressions: Visual Studio's inspector answers those.
+    /// are not expressions: Visual Studio's inspector answers those; the object ids among its aliases
+    /// are handed to the interpreter before a query runs.
     /// </summary>
     public class SolvaVexVilQueryProcessor : IDkmClrInspectionQueryProcessor
     {
@@ -22,11 +23,23 @@ namespace SolvaVex.ConcordComponent
             DkmInspectionContext inspectionContext, DkmILContext iLContext,
             string expressionName, DkmCompletionRoutine<DkmExecuteClrInspectionQueryAsyncResult> completionRoutine)
         {
-            var helper = SolvaVexVilHelper.GetOrCreateInstance((DkmClrRuntimeInstance)inspectionContext.RuntimeInstance);
-            helper.ExecuteInspectionQuery(query, inspectionContext, iLContext.StackFrame, expressionName, workList,
-                (result, exception) => completionRoutine(exception == null
-                    ? new DkmExecuteClrInspectionQueryAsyncResult(result)
-                    : DkmExecuteClrInspectionQueryAsyncResult.CreateErrorResult(exception)));
+            var runtimeInstance = (DkmClrRuntimeInstance)inspectionContext.RuntimeInstance;
+            var helper = SolvaVexVilHelper.GetOrCreateInstance(runtimeInstance);
+            // The query may run later, once the ids are read: what it throws then is its result, as QueryProcessor.Execute makes it.
+            helper.ImportObjectIds(_visualStudioVIL.GetAliases(runtimeInstance, inspectionContext), inspectionContext, iLContext.StackFrame, workList, () =>
+            {
+                try
+                {
+                    helper.ExecuteInspectionQuery(query, inspectionContext, iLContext.StackFrame, expressionName, workList,
+                        (result, exception) => completionRoutine(exception == null
+                            ? new DkmExecuteClrInspectionQueryAsyncResult(result)
+                            : DkmExecuteClrInspectionQueryAsyncResult.CreateErrorResult(exception)));
+                }
+                catch (Exception e)
+                {
+                    completionRoutine(DkmExecuteClrInspectionQueryAsyncResult.CreateErrorResult(e));
+                }
+            });
         }
 
         public void GetLocalValues(DkmCompiledClrLocalsQuery compiledClrLocalsQuery, DkmWorkList workList,

@@ -7,7 +7,11 @@ using System.Reflection.Emit;
 using System.Reflection.Metadata;
 using System.Reflection.Metadata.Ecma335;
 using System.Reflection.PortableExecutable;
+using CmdTests;
+using Ilrun;
+using LmrHost;
 using Xunit;
+using Assert = Xunit.Assert;
 
 namespace Tests.VilHosts
 {
@@ -39,6 +43,81 @@ namespace Tests.VilHosts
             }
             // Async return frames are made by the engine callback.
             Assert.Contains("AsyncReturnStackFrame::.ctor", Calls(concord, "SolvaVexVilCallback", "GetAsyncReturnStackFrame"));
+        }
+
+        /// <summary>
+        /// What a `,nse` query reads from the debuggee (ICorDebug, Concord: followed in the built IL).
+        /// </summary>
+        [Fact]
+        public void NseQueriesReadDebuggeeValuesLocalsObjectIdsReturnValuesAndAsyncReturnFrames()
+        {
+            const string vil = "Microsoft.VisualStudio.VIL.Host.dll", concord = "SolvaVex.ConcordComponent.dll";
+
+            // A value with a home is read from what lies there, not handed back to GetSlotForCorValue.
+            List<string> load = Calls(vil, "TargetAddressSlot", "LoadIndirect");
+            Assert.Contains("TargetBuffer2::ReadReference", load);
+            Assert.Contains("TargetStringSlot::.ctor", load);
+            Assert.Contains("TargetObjectSlot2::.ctor", load);
+            Assert.Contains("Utility::GetPrimitiveSlotFromBytes", load);
+            // The stopped frame's locals come from its ICorDebugILFrame.
+            Assert.Contains("CorFrame::TryGetLocalVariable", Calls(vil, "InspectionFrame", "GetLocalVariable"));
+            // An emulated static constructor (inside DisableRealFuncEvalHolder) is interpreted: only a real func-eval is refused.
+            Assert.DoesNotContain("DisableRealFuncEvalHolder::get_IsRealFuncEvalDisabled", Calls(vil, "LocalContextWrapper", "get_IsFuncEvalEnabled"));
+            Assert.Contains("DisableRealFuncEvalHolder::get_IsRealFuncEvalDisabled", Calls(vil, "VSGlobalContext", "ShouldDoRealFuncEval"));
+            // The debugger's object ids reach the interpreter before the query runs; $ReturnValue comes from the session's return values.
+            Assert.Contains("SolvaVexVilHelper::ImportObjectIds", Calls(concord, "SolvaVexVilQueryProcessor", "Execute"));
+            Assert.Contains("DkmInspectionContext::EvaluateExpression", Calls(concord, "SolvaVexVilHelper", "ImportObjectIds"));
+            Assert.Contains("DebugAliasManager::CreateObjectId", Calls(vil, "VilEvaluationServices", "AddObjectId"));
+            Assert.Contains("DkmInspectionSession::GetReturnValueContainers", Calls(concord, "SolvaVexVilCallback", "GetDebuggerCustomSymbol"));
+            // An async return frame's method instance and "this" come from the engine, and the query's frame uses them.
+            Assert.Contains("DkmStackWalkFrame::GetClrGenericParameters", Calls(concord, "SolvaVexVilCallback", "GetAsyncReturnStackFrame"));
+            Assert.Contains("AsyncReturnStackFrame::get_Method", Calls(vil, "InspectionFrame", ".ctor"));
+            Assert.Contains("AsyncReturnStackFrame::get_This", Calls(vil, "InspectionFrame", "GetArgument"));
+        }
+
+        /// <summary>
+        /// A query runs over the stopped frame with its locals: the frame holds a = 21, int x = 42 and
+        /// string s = "hi", and the query (compiled with the frame method's locals signature) reads
+        /// them with ldloc: s.Length + x + a.
+        /// </summary>
+        [Fact]
+        public void AnInspectionQueryReadsTheStoppedFramesLocals()
+        {
+            using (var host = new VirtualHost(ClrVersion.V40, Processor.X86))
+            using (var vm = new VirtualMachine(host))
+            {
+                var query = host.LoadAssemblyFromFile(EmitQuery()).GetType("Query").GetMethod("Evaluate");
+                var stoppedFrame = new BaseFrame(vm, query, new CallArgs(null, Utility.GetSlotForInteger(vm.SlotFactory, 21)));
+                stoppedFrame.SetLocalVariable(0, Utility.GetSlotForInteger(vm.SlotFactory, 42));
+                stoppedFrame.SetLocalVariable(1, Utility.GetSlotForString(vm.SlotFactory, "hi"));
+
+                Assert.Equal(65, SlotDecoder.GetAsInt32(vm.ExecuteInspectionQuery(query, stoppedFrame)));
+            }
+        }
+
+        /// <summary>
+        /// Query.Evaluate(int a) with locals (int x, string s) it reads but never sets, as the
+        /// expression evaluator compiles a query: returns s.Length + x + a.
+        /// </summary>
+        private static string EmitQuery()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "nse-query-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            AssemblyBuilder assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Query"), AssemblyBuilderAccess.Save, dir);
+            TypeBuilder type = assembly.DefineDynamicModule("Query", "Query.dll").DefineType("Query", TypeAttributes.Public);
+            ILGenerator il = type.DefineMethod("Evaluate", MethodAttributes.Public | MethodAttributes.Static, typeof(int), new[] { typeof(int) }).GetILGenerator();
+            il.DeclareLocal(typeof(int));
+            il.DeclareLocal(typeof(string));
+            il.Emit(OpCodes.Ldloc_1);
+            il.Emit(OpCodes.Callvirt, typeof(string).GetProperty("Length").GetGetMethod());
+            il.Emit(OpCodes.Ldloc_0);
+            il.Emit(OpCodes.Add);
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Add);
+            il.Emit(OpCodes.Ret);
+            type.CreateType();
+            assembly.Save("Query.dll");
+            return Path.Combine(dir, "Query.dll");
         }
 
         private static readonly Dictionary<short, OperandType> Operands = typeof(OpCodes)

@@ -344,13 +344,13 @@ namespace Ilrun
         /// <summary>
         /// Interprets the method itself: no slot, hook or host gets to run it.
         /// </summary>
-        public Slot ExecuteMethodNoHooks(MethodBase method, CallArgs args)
+        public Slot ExecuteMethodNoHooks(MethodBase method, CallArgs args, BaseFrame localsFrom = null)
         {
             VirtualMachine previous = t_current;
             t_current = this;
             try
             {
-                return Interpret(method, args);
+                return Interpret(method, args, localsFrom);
             }
             finally
             {
@@ -378,9 +378,9 @@ namespace Ilrun
         }
 
         /// <summary>
-        /// Runs a query compiled for a stopped frame: its arguments are the frame's, and the frame
-        /// stands as its caller while it runs. The query itself is interpreted (no hook refuses it);
-        /// the calls it makes go through the hooks.
+        /// Runs a query compiled for a stopped frame (with the frame method's locals signature): its
+        /// arguments and locals are the frame's, and the frame stands as its caller while it runs. The
+        /// query itself is interpreted (no hook refuses it); the calls it makes go through the hooks.
         /// </summary>
         public Slot ExecuteInspectionQuery(MethodBase method, IVirtualStackFrame frame)
         {
@@ -395,7 +395,7 @@ namespace Ilrun
             m_callStack.Push(frame);
             try
             {
-                return ExecuteMethodNoHooks(method, new CallArgs(thisSlot, args));
+                return ExecuteMethodNoHooks(method, new CallArgs(thisSlot, args), baseFrame);
             }
             finally
             {
@@ -615,7 +615,10 @@ namespace Ilrun
             return Interpret(method, args);
         }
 
-        private Slot Interpret(MethodBase method, CallArgs args)
+        /// <summary>
+        /// Interprets the method in a new frame; its locals start with those localsFrom has (null: none).
+        /// </summary>
+        private Slot Interpret(MethodBase method, CallArgs args, BaseFrame localsFrom = null)
         {
             MethodBody body = DefaultHostUtility.GetMethodBodyNoThrow(method);
             if (body == null)
@@ -636,6 +639,14 @@ namespace Ilrun
                 ? new BaseFrame(this, method)
                 : defaultHost.CreateStackFrameForMethodCall(this, method, CurrentFrame));
             frame.InitForInterpretation(args);
+            for (int i = 0; localsFrom != null && i < body.LocalVariables.Count; i++)
+            {
+                Slot local = localsFrom.GetLocalVariable(i);
+                if (local != null)
+                {
+                    frame.SetLocalVariable(i, local);
+                }
+            }
             m_callStack.Push(frame);
             try
             {

@@ -100,11 +100,12 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
         }
 
         /// <summary>
-        /// Gives the object a new id ($1, $2...) and holds it with a strong handle.
+        /// Gives the object a new id ($1, $2...), or the one the debugger gave it, and holds it with a
+        /// strong handle.
         /// </summary>
-        internal string CreateObjectId(ICorHeapValue heapValue)
+        internal string CreateObjectId(ICorHeapValue heapValue, string name = null)
         {
-            string name = "$" + (++m_lastObjectId);
+            name = name ?? "$" + (++m_lastObjectId);
             ICorHandleValue handle = heapValue.CreateHandle(CorDebugHandleType.HANDLE_STRONG);
             m_aliases.Add(name, new ObjectIdAlias(name, handle, heapValue.LmrType));
             return name;

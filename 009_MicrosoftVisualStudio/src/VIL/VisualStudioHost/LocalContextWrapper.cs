@@ -158,10 +158,12 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
 
         /// <summary>
         /// Whether calls the interpreter cannot run may run in the debuggee (real function evaluation).
+        /// Interpreting a method (a static constructor emulated inside DisableRealFuncEvalHolder) is no
+        /// function evaluation: the holder only keeps a real one from running (ShouldDoRealFuncEval).
         /// </summary>
         public bool IsFuncEvalEnabled
         {
-            get { return !m_fRealFuncEvalDisabled && (EvalFlags & EvaluationFlags.NoFuncEval) == 0 && !DisableRealFuncEvalHolder.IsRealFuncEvalDisabled; }
+            get { return !m_fRealFuncEvalDisabled && (EvalFlags & EvaluationFlags.NoFuncEval) == 0; }
         }
 
         public void DisableRealFuncEval()

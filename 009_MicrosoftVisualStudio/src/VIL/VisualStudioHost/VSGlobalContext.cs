@@ -197,12 +197,12 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
 
         /// <summary>
         /// Calls the interpreter cannot run may run in a live debuggee when the evaluation allows it
-        /// and has side effects allowed.
+        /// and has side effects allowed, outside a DisableRealFuncEvalHolder.
         /// </summary>
         internal override bool ShouldDoRealFuncEval()
         {
             var lcw = GetLocalContextNoThrow() as LocalContextWrapper;
-            return !IsMinidumpDebugging && lcw != null && lcw.Thread != null && lcw.IsFuncEvalEnabled && !lcw.NoSideEffects;
+            return !IsMinidumpDebugging && lcw != null && lcw.Thread != null && lcw.IsFuncEvalEnabled && !lcw.NoSideEffects && !DisableRealFuncEvalHolder.IsRealFuncEvalDisabled;
         }
 
         /// <summary>

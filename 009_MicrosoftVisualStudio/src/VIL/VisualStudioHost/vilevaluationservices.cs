@@ -146,6 +146,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
 
                     // Get frame information (CorFrame, query method)
                     Slot targetSlot = null;
+                    AsyncReturnStackFrame asyncData = null;
                     if (targetValue != null)
                     {
                         targetSlot = targetValue.Slot;
@@ -193,7 +194,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
 
                         if ((frame.Flags & DkmStackWalkFrameFlags.ReturnStackFrame) != 0)
                         {
-                            var asyncData = (AsyncReturnStackFrame) m_context.EngineCallback.GetAsyncReturnStackFrame(frame);
+                            asyncData = (AsyncReturnStackFrame) m_context.EngineCallback.GetAsyncReturnStackFrame(frame);
                             typeParameters = asyncData.GenericTypeParameters;
                         }
 
@@ -260,7 +261,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
                             else
                             {
                                 // Execute inspection frame
-                                using (InspectionFrame fakeFrame = new InspectionFrame(queryMethod, frameContext))
+                                using (InspectionFrame fakeFrame = new InspectionFrame(queryMethod, frameContext, asyncData))
                                 {
                                     resultSlot = vm.ExecuteInspectionQuery(queryMethod, fakeFrame);
                                 }
@@ -1959,6 +1960,21 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
 
                 alias = this.AliasManager.CreateObjectId(heapValueX);
                 result.Alias = alias;
+            }
+        }
+
+        /// <summary>
+        /// Gives the object at the address the object id the debugger made for it.
+        /// </summary>
+        public void AddObjectId(DkmStackWalkFrame frame, string alias, ulong address)
+        {
+            using (LocalContextWrapper lcw = this.m_context.CreateLocalContext(frame))
+            {
+                ICorValueSlot valueSlot = this.m_context.CorProcess.GetSlotForHeapObject(address, lcw.Resolver.AppDomain) as ICorValueSlot;
+                if (valueSlot != null)
+                {
+                    this.AliasManager.CreateObjectId(valueSlot.CorValue.CastToHeapValue(), alias);
+                }
             }
         }
 

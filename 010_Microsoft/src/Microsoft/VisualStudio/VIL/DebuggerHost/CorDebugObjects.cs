@@ -276,6 +276,16 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
         }
 
         /// <summary>
+        /// The local's value; null when the debuggee has none to give (no such local, or not live here).
+        /// </summary>
+        public ICorValue TryGetLocalVariable(int index)
+        {
+            ICorDebugValue value;
+            HResult hr = (HResult)((ICorDebugILFrame)m_frame).GetLocalVariable((uint)index, out value);
+            return HRUtility.Failed(hr) || value == null ? null : new CorValue(value, AppDomain);
+        }
+
+        /// <summary>
         /// The value of the type the signature names, read from the debuggee at address.
         /// </summary>
         public ICorValue GetLocalMemoryValue(ulong address, byte[] signature)

@@ -260,9 +260,49 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
             return m_value.LmrType.MakeByRefType();
         }
 
+        /// <summary>
+        /// What lies at the address: a pointer stays a pointer, a reference is followed (through the
+        /// buffer, which holds the evaluation's writes), an object is a TargetStringSlot or
+        /// TargetObjectSlot2, a box a copy of its value, and a primitive, enum or struct is read from
+        /// the target's bytes.
+        /// </summary>
         public override Slot LoadIndirect()
         {
-            return GlobalContext.GetSlotForCorValue(m_value);
+            Type type = m_value.LmrType;
+            if (type.IsPointer)
+            {
+                return new TargetPointerSlot(m_value);
+            }
+            if (m_value.CastToReferenceValue() != null)
+            {
+                return GlobalContext.MemoryManager.Buffer.ReadReference(m_value);
+            }
+            ICorBoxValue box = m_value.CastToBoxValue();
+            if (box != null)
+            {
+                return SlotFactory.CreateBox(GlobalContext.GetSlotForCorValue(box.GetObject()));
+            }
+            if (!type.IsValueType)
+            {
+                ICorStringValue text = m_value.CastToStringValue();
+                return text != null ? new TargetStringSlot((CorStringValue)text) : new TargetObjectSlot2(m_value);
+            }
+            if (type.IsPrimitive || type.IsEnum)
+            {
+                byte[] data = new byte[m_value.Size];
+                BulkLoadIndirect(0, data, 0, data.Length);
+                Slot primitive = Utility.GetPrimitiveSlotFromBytes(SlotFactory, type.IsEnum ? Utility.GetUnderlyingEnumType(type) : type, data);
+                return type.IsEnum ? Utility.GetSlotForEnum(SlotFactory, type, primitive) : primitive;
+            }
+            Slot structSlot = SlotFactory.CreateValueType(type);
+            for (Type declaring = type; declaring != null; declaring = declaring.BaseType)
+            {
+                foreach (FieldInfo field in declaring.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                {
+                    structSlot.SetField(GlobalContext.GetSlotForCorValue(CorValueUtility.GetFieldValue(m_value.CastToObjectValue(), field)), field);
+                }
+            }
+            return structSlot;
         }
 
         public override void StoreIndirect(Slot value)
