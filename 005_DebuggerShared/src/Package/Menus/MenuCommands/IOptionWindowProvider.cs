@@ -37,7 +37,7 @@ namespace DebuggerShared.Package.Menus.MenuCommands
 
         public void ShowOptions(OptionsTabEnum initialTab = OptionsTabEnum.General)
         {
-            LiteOptionsWindow.ShowOptions(new OptionsViewModel(initialTab, _compareToolsFinder));
+            LiteOptionsWindow.ShowOptions(new OptionsViewModel(initialTab, _compareToolsFinder), initialTab);
         }
     }
 }

@@ -39,16 +39,18 @@ namespace DebuggerShared.Visualizer.Dialogs.Options
 
         public static void ShowOptions(OptionsTabEnum initialTab)
         {
-            ShowOptions(new LiteOptionsViewModel(ElviRioSettings.Default, initialTab));
+            ShowOptions(new LiteOptionsViewModel(ElviRioSettings.Default, initialTab), initialTab);
         }
 
         /// <summary>
-        /// Shows the window over a view model: the lite one, or the full version's OptionsViewModel.
+        /// Shows the window over a view model: the lite one, or the full version's OptionsViewModel,
+        /// on the tab the view model's InitialTab names.
         /// </summary>
-        internal static void ShowOptions(object viewModel)
+        internal static void ShowOptions(object viewModel, OptionsTabEnum initialTab)
         {
             var optionsWindow = new LiteOptionsWindow();
             optionsWindow.DataContext = viewModel;
+            optionsWindow.OptionsTabControl.SelectedIndex = (int)initialTab;
             optionsWindow.ShowModal();
         }
     }

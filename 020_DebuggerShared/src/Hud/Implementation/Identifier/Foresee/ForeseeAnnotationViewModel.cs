@@ -115,8 +115,19 @@ namespace DebuggerShared.Hud.Implementation.Identifier.Foresee
                     IsArray = Result.IsArray
                 };
                 window.ContentControl.AssociateWith(forEachStatementData);
+                window.ContentControl.OnLoadAllItemsRequest -= OnLoadAllItemsRequest;
+                window.ContentControl.OnLoadAllItemsRequest += OnLoadAllItemsRequest;
                 window.WindowFrame.ShowNoActivate();
             })); }
+        }
+
+        /// <summary>Load All: loads the whole collection (the user accepts its side effects) and shows it.</summary>
+        private static void OnLoadAllItemsRequest(object sender, System.EventArgs e)
+        {
+            var control = (ForEachControl)sender;
+            var breakState = VisualStudioServices.ComponentModel.GetService<SafeDebuggerShared.Visualizer.Controller.DebugController>().BreakStateData;
+            control.ForeachData.LoadAllItemsIfPossible(true, breakState);
+            control.AssociateWith(control.ForeachData);
         }
 
         public bool IsForeseeButtonVisible {
