@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Windows;
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 
@@ -39,7 +41,7 @@ namespace DebuggerShared.Hud.Implementation.Identifier.Parameter
         protected override ObservableObject CreateViewModel(VisualizationTarget visualizationTarget)
         {
             return new IdentifierAnnotationViewModel(visualizationTarget.FilePath, _starsChangedObservers,
-                _expressionValuesObtainerFactory, visualizationTarget.SyntaxNodeOrToken.ToString());
+                _expressionValuesObtainerFactory, visualizationTarget.SyntaxNodeOrToken.AsNode<ParameterSyntax>().Identifier.Text);
         }
     }
 }
