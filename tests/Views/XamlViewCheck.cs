@@ -35,6 +35,21 @@ namespace Tests.Views
             }
         }
 
+        /// <summary>
+        /// Each element's bound attributes (Binding markup extensions whose whole path the check resolves) with
+        /// the type each binding gives.
+        /// </summary>
+        public static IList<Dictionary<string, Type>> BoundTypes(string xamlPathFromRepoRoot)
+        {
+            lock (Gate)
+            {
+                if (context == null) Open();
+                var check = new Check(xamlPathFromRepoRoot);
+                check.Run();
+                return check.Bound.Values.ToList();
+            }
+        }
+
         public static string RepoRoot()
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
@@ -68,6 +83,7 @@ namespace Tests.Views
             private readonly string projectAssembly;
             private readonly List<string> problems = new List<string>();
             private Type codeBehind;
+            public readonly Dictionary<XElement, Dictionary<string, Type>> Bound = new Dictionary<XElement, Dictionary<string, Type>>();
 
             public Check(string xamlPathFromRepoRoot)
             {
@@ -97,7 +113,7 @@ namespace Tests.Views
                         if (IsExtension(value, "Binding"))
                         {
                             var owner = attribute.Name.LocalName == "DataContext" ? Parent(element) : element;
-                            CheckBinding(element, owner == null ? null : Context(owner), Arguments(value));
+                            CheckBinding(element, owner == null ? null : Context(owner), Arguments(value), attribute.Name.LocalName);
                         }
                         else if (!value.StartsWith("{", StringComparison.Ordinal) && IsEvent(element, type, attribute.Name.LocalName))
                             CheckHandler(element, attribute.Name.LocalName, value);
@@ -253,7 +269,7 @@ namespace Tests.Views
                 return arguments.TryGetValue("Path", out path) || arguments.TryGetValue("", out path) ? path.Trim() : "";
             }
 
-            private void CheckBinding(XElement element, Type dataContext, IDictionary<string, string> arguments)
+            private void CheckBinding(XElement element, Type dataContext, IDictionary<string, string> arguments, string attribute = null)
             {
                 if (IsUnchecked(arguments)) return;
                 var path = PathOf(arguments);
@@ -275,6 +291,11 @@ namespace Tests.Views
                         return;
                     }
                     type = segment.Contains('[') ? null : next;
+                }
+                if (attribute != null && type != null)
+                {
+                    if (!Bound.ContainsKey(element)) Bound[element] = new Dictionary<string, Type>();
+                    Bound[element][attribute] = type;
                 }
             }
 

@@ -1,15 +1,19 @@
 using System.Linq;
 using System.Runtime.Serialization;
 using DebuggerShared;
+using DebuggerShared.Commands.Watch;
+using DebuggerShared.Visualizer.Factory;
 using DebuggerShared.Visualizer.ForEach;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
+using Tests.Views;
 using Xunit;
 
 namespace Tests.WatchTree
 {
     /// <summary>
-    /// Values and commands of the watch tree: a value the debugger shows in hex, and the "Run to item" check.
+    /// Values and commands of the watch tree: a value the debugger shows in hex, the "Run to item" check, and a
+    /// row's pin button.
     /// </summary>
     public class WatchValueTests
     {
@@ -22,6 +26,24 @@ namespace Tests.WatchTree
         {
             Assert.Equal(-1, DebuggerNameAndValueStringParser.ConvertTo(typeof(int), "0xffffffff"));
             Assert.Equal(uint.MaxValue, DebuggerNameAndValueStringParser.ConvertTo(typeof(uint), "0xffffffff"));
+        }
+
+        /// <summary>
+        /// A row's pin button hands its row to the tree's PinOrUnpinWatchCommand (the one caller of
+        /// PinnedVisualizationController.AddValue) in the context type the command takes, so the command can run on
+        /// the row and pin its value. Read from the watch control's markup against the built types: the command
+        /// itself can't run under mono, since it pins only a DebugValue (CanExecute tests for one, ExecuteImpl casts
+        /// the root value to one) and no DebugValue loads there (TypeLoadException: its GetGlyph returns a WPF Image,
+        /// and mono has no PresentationFramework); AddValue then evaluates the value again through Visual Studio's
+        /// debugger and opens a WPF window.
+        /// </summary>
+        [Fact]
+        public void A_rows_pin_button_hands_the_row_to_the_trees_pin_command()
+        {
+            var pinButton = XamlViewCheck.BoundTypes("020_DebuggerShared/src/Visualizer/WatchTree/UI/fluentgenericwatchcontrol.xaml")
+                                         .Single(bound => bound.TryGetValue("Command", out var command) && command.FullName == typeof(PinOrUnpinWatchCommand).FullName);
+
+            Assert.Equal(typeof(WatchContextData).FullName, pinButton["CommandParameter"].FullName);
         }
 
         [Fact]

@@ -47,8 +47,8 @@ namespace DebuggerShared.Commands.Watch
         }
 
         /// <summary>
-        /// One shown debug value, under a root that holds one; the row's button goes to the
-        /// currently edited tracepoint or condition, or to the exception trail, where one of those applies.
+        /// One shown debug value, under a root that holds one; the row offers adding to the currently
+        /// edited tracepoint or condition, or the exception trail, instead, where one of those applies.
         /// </summary>
         protected override bool CanExecuteImpl(WatchContextData context)
         {

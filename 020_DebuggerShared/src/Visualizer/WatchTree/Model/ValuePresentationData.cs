@@ -16,6 +16,7 @@ using ProfilingServerShared;
 using System.ComponentModel;
 using System.Collections.Generic;
 using DataValueSharedInterfaces;
+using DebuggerShared.Commands;
 using DebuggerShared.Commands.Menus;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Extension_Methods.DotNet_Extensions;
@@ -24,6 +25,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services.DebugVisualizers;
+using DebuggerShared.Visualizer.ContextActions;
 using DebuggerShared.Visualizer.Factory;
 
 namespace DebuggerShared.Visualizer.WatchTree.Model
@@ -191,12 +193,38 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
 
         /// <summary>
         /// The menus are rebuilt on every read from the node's current context data, with 14 by 14
-        /// icons; in the Foresee context the context menu also holds the Foresee items.
+        /// icons; in the Foresee context the context menu also holds the Foresee items. The tree's
+        /// row commands follow, then the setter breakpoint and tracepoint menus of a row that has one.
         /// </summary>
         [UsedImplicitly]
         public ObservableCollection<Control> ContextMenuItems => new ObservableCollection<Control>(ContainingNode.Tree.WatchControlMenuFactory.GetMenuItems(ContainingNode.GetContextData())
             .Concat(ContainingNode.Tree.Context == SolvaVexContext.Foresee ? ContainingNode.Tree.ForeseeMenuFactory.GetMenuItems(ContainingNode.GetContextData()) : Enumerable.Empty<MenuItemViewModel>())
+            .Concat(GetRowCommandMenuItems(ContainingNode.GetContextData()))
             .Select(vm => vm.CreateControl(14, 14)));
+
+        private IEnumerable<MenuItemViewModel> GetRowCommandMenuItems(WatchContextData context)
+        {
+            var tree = ContainingNode.Tree;
+            yield return CommandMenuItem(tree.AddToTracepointCommand, context, "Add to Tracepoint", "WatchMenu_AddToTracepoint");
+            yield return CommandMenuItem(tree.AddToCurrentlyEditedConditionalBreakpointCommand, context, "Add to Breakpoint Condition", "QuickActionsAddBreakpointCondition");
+            yield return CommandMenuItem(tree.OpenDiffCompareWindowCommand, context, "Show Differences", "QuickActions_CompareWithLeftSide");
+
+            var etav = context.GetSingleExpressionTextAndValue();
+            if (etav == null)
+                yield break;
+
+            yield return CommandMenuItem(tree.ShowExceptionTrailContextCommand, etav, "Exception Trail", "ExceptionTrail");
+            var setterMenus = (tree.SetterBreakpointCompositeContextCommand.CanExecute(etav) ? tree.BreakpointsMenuFactory.GetMenuItems(etav) : Enumerable.Empty<MenuItemViewModel>())
+                .Concat(tree.SetterTracepointCompositeContextCommand.CanExecute(etav) ? tree.TracepointsMenuFactory.GetMenuItems(etav) : Enumerable.Empty<MenuItemViewModel>());
+            foreach (var item in setterMenus)
+                yield return item;
+        }
+
+        /// <summary>Built as OzCommandMenuItemBuilder builds an item: collapsed where the command can't execute.</summary>
+        private static MenuItemViewModel CommandMenuItem(OzCommand command, object context, string header, string icon) =>
+            command.CanExecute(context)
+                ? new MenuItemViewModel { MenuItemType = MenuItemType.Command, Command = command, CommandParameter = context, Header = new RichText(new RichTextFragment(header)), Icon = icon }
+                : new MenuItemViewModel { Visibility = Visibility.Collapsed };
 
         [UsedImplicitly]
         public ObservableCollection<Control> MagicWandMenuItems => new ObservableCollection<Control>(ContainingNode.Tree.WatchControlMenuFactory.GetWandMenuItems(ContainingNode.GetContextData()).Select(vm => vm.CreateControl(14, 14)));

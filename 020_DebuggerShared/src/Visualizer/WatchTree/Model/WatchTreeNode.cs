@@ -164,6 +164,9 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
 
         public WatchContextData GetContextData() => new WatchContextData(_tree.Context, this);
 
+        /// <summary>The context the row's buttons hand to the tree's watch commands.</summary>
+        public WatchContextData ContextData => GetContextData();
+
         /// <summary>
         /// The children: first the starred paths of this node's type, then its custom expressions, then one node per
         /// member (by position) of the value with the most members.
