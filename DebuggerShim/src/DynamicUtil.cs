@@ -16,7 +16,7 @@ namespace DebuggerShim
             return obj == null ? null : new DynamicView(obj);
         }
 
-        private class DynamicView : DynamicObject
+        public class DynamicView : DynamicObject
         {
             private const BindingFlags AnyMember = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy;
 

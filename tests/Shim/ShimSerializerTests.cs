@@ -10,6 +10,7 @@ using DebuggerShared.Helpers.JsonSerializedDebugValues;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using ShimSerializer = shim::DebuggerShim.SerializeIntoJson.Serializer;
+using ShimDynamicUtil = shim::DebuggerShim.DynamicUtil;
 
 namespace Tests.Shim
 {
@@ -138,6 +139,18 @@ namespace Tests.Shim
             Assert.NotNull(slower["$type"]);
             Assert.Null(slower["C"]);
             File.Delete(path);
+        }
+
+        /// <summary>
+        /// The form SerializeObjectGraphOperation gives the names of an anonymous object's members, when
+        /// FastObjectFetcher fetches them again: the C# binder reads RealObject on the AsDynamic view.
+        /// </summary>
+        [Fact]
+        public void TheAsDynamicViewGivesTheObjectBackAsRealObject()
+        {
+            var x = new { Name = "Ada" };
+
+            Assert.Same(x, ((dynamic)ShimDynamicUtil.AsDynamic(x)).RealObject);
         }
 
         private static string Serialize(SerializeObjectGraphOperation operation, string path, object graph, int depth, int timeout)

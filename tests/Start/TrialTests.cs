@@ -24,7 +24,7 @@ namespace Tests.Start
     [Collection(nameof(TrialTests))] // LicenseAndTrialData keeps its expiry date and instance in statics
     public class TrialTests
     {
-        private static LicenseAndTrialData TrialEndingIn(int days)
+        internal static LicenseAndTrialData TrialEndingIn(int days)
         {
             var type = typeof(LicenseAndTrialData);
             var trial = (LicenseAndTrialData)FormatterServices.GetUninitializedObject(type);

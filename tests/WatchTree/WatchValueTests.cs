@@ -1,6 +1,10 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
+using System.Xml.Linq;
 using DebuggerShared;
+using DebuggerShared.Visualizer.Factory;
 using DebuggerShared.Visualizer.ForEach;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
@@ -36,6 +40,21 @@ namespace Tests.WatchTree
 
             Assert.False(controller.CanSkipToIteration(atThirdItem, 1));
             Assert.True(controller.CanSkipToIteration(atThirdItem, 5));
+        }
+
+        /// <summary>
+        /// ValuePresentationData adds ForeseeMenuFactory's "Run to item" to a node's menu when its tree's context
+        /// is Foresee; the ForEach window shows ForEachStatementDataView's tree in the control its view's
+        /// WatchTree template makes, whose ContextType becomes the tree's context. (The tree, its menus and
+        /// ForEachControl need WPF, which mono lacks: the view's markup is read.)
+        /// </summary>
+        [Fact]
+        public void The_ForEach_windows_tree_keeps_the_Foresee_context_that_offers_Run_to_item()
+        {
+            var view = XDocument.Load(Path.Combine(Tests.Views.XamlViewCheck.RepoRoot(), "020_DebuggerShared/src/Visualizer/ForEach/Control/ForEachControl.xaml"));
+            var treeControl = view.Descendants().Single(e => e.Name.LocalName == "GenericWatchControl" && (string)e.Parent.Attribute("DataType") == "{x:Type model:WatchTree}");
+
+            Assert.Equal(SolvaVexContext.Foresee, (SolvaVexContext)Enum.Parse(typeof(SolvaVexContext), (string)treeControl.Attribute("ContextType") ?? "UnknownContext"));
         }
     }
 }

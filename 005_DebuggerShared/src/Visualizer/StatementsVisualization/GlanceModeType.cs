@@ -9,6 +9,6 @@ namespace DebuggerShared.Visualizer.StatementsVisualization
 		ShowAll,
 		ShowOne,
 		Hide,
-		Important
+		Important = ShowAll
 	}
 }

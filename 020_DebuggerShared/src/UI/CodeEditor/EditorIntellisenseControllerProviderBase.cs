@@ -12,7 +12,8 @@ namespace DebuggerShared.UI.CodeEditor
     /// <summary>
     /// Gives each view of an editor content type a controller that turns the editor's key events into
     /// completion sessions as its strategy decides, and republishes each key event as an
-    /// <see cref="IntellisenseSessionEventData"/> for the editor's owner.
+    /// <see cref="IntellisenseSessionEventData"/> for the editor's owner, followed by a SessionEnd one when
+    /// a key down ends the completion session or arrives with none open.
     /// </summary>
     public abstract class EditorIntellisenseControllerProviderBase : IIntellisenseControllerProvider
     {
@@ -102,7 +103,12 @@ namespace DebuggerShared.UI.CodeEditor
                     }
                 }
 
+                var sessionEnded = kind == IntellisenseSessionEventData.Kind.PreviewKeyDown && !_broker.IsCompletionActive(_textView);
                 _eventAggregator.Publish(sessionData);
+                if (sessionEnded)
+                {
+                    _eventAggregator.Publish(new IntellisenseSessionEventData(keyEvent, false, IntellisenseSessionEventData.Kind.SessionEnd));
+                }
             }
 
             public void Detach(ITextView textView)

@@ -36,7 +36,7 @@ namespace DebuggerShared.Package.Menus.MenuCommands
 
         public override IEnumerable<MenuCommand> GetMenuItems()
         {
-            foreach (object menuCommand in Enum.GetValues(typeof(SimplifyNumbersCommandsEnum)))
+            foreach (SimplifyNumbersCommandsEnum menuCommand in Enum.GetValues(typeof(SimplifyNumbersCommandsEnum)))
             {
                 var menuItemCommandId = new CommandID(GuidList.guidVisualizerCmdSet, (int)menuCommand);
                 yield return GetTrialProtectedMenuItem(menuItemCommandId, () => SimplifyToNavigate((uint)menuItemCommandId.ID),
@@ -67,7 +67,7 @@ namespace DebuggerShared.Package.Menus.MenuCommands
             if (menuItem != null)
             {
                 CompleteExpressionViewModel _;
-                menuItem.Enabled = TryFindViewModelCommandRelatedTo((uint)menuItem.MatchedCommandId, out _);
+                menuItem.Enabled = !TryFindViewModelCommandRelatedTo((uint)menuItem.CommandID.ID, out _);
             }
         }
 
