@@ -277,6 +277,10 @@ namespace Ilrun
                 {
                     elemType = expectedType.GetElementType();
                 }
+                else if (expectedType.IsGenericType)
+                {
+                    elemType = expectedType.GetGenericArguments()[0]; // An array passed as IEnumerable<T>, IList<T>...: an array of T
+                }
                 else
                 {
                     elemType = LmrPlumbing.GetTypeUniverseForType(expectedType).GetBuiltInType(CorElementType.Object); // If we were not expecting an array type, assume we've got an array of ref(Object)
@@ -767,7 +771,15 @@ namespace Ilrun
         {
             if (m_fProxy)
             {
-                return MarshalProxiedObject(slot);
+                // The enum's own value where its type is in this process (Enum.Equals, CompareTo compare types); a proxy otherwise.
+                try
+                {
+                    return base.MarshalEnumSlot(slot);
+                }
+                catch (AssertedInterpreterExecutionException)
+                {
+                    return MarshalProxiedObject(slot);
+                }
             }
             return base.MarshalEnumSlot(slot);
         }

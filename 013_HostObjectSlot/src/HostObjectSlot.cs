@@ -197,6 +197,17 @@ namespace HostObjectSlot
 		}
 
 
+		public override Slot GetElementAddress(int[] indices)
+		{
+			if (m_type.IsArray)
+			{
+				return new MDArrayElementAddressSlot(this, indices);
+			}
+
+			return base.GetElementAddress(indices);
+		}
+
+
 		private int GetIndex(int[] indices)
 		{
 			int[] lbs = GetLowerBounds();

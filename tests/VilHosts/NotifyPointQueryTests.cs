@@ -36,6 +36,7 @@ namespace Queries {
     }
     public struct Pt { public int X, Y; public Pt(int x, int y) { X = x; Y = y; } }
     public class StructArrayQuery { public object[] EntryQuery(object t, object[] a) { var p = (Pt[])t; int s = 0; for (int i = 0; i < p.Length; i++) s += p[i].X * 10 + p[i].Y; return new object[] { s }; } }
+    public class GridQuery { public object[] EntryQuery(object t, object[] a) { var p = (Pt[,])t; return new object[] { p[0, 1].X, p[1, 0].Y }; } }
     public class IntListQuery { public object[] EntryQuery(object t, object[] a) { var l = (List<int>)t; int s = 0; foreach (int v in l) s += v; return new object[] { s, l.Count }; } }
     public class IndexQuery { public object[] EntryQuery(object t, object[] a) { var d = (Dictionary<string, Node>)t; return new object[] { d.Count, d[""bob""].Value, d.ContainsKey(""zed"") }; } }
 }";
@@ -87,7 +88,7 @@ namespace Queries {
         [Fact]
         public void LiveCollections_AreReadByIndexAndEnumerator()
         {
-            // A live struct array (ldelema), List<int> (its struct enumerator) and Dictionary (indexer) reach the query unchanged.
+            // A live struct array (ldelema), a multi-dimensional one (its Address method), List<int> (its struct enumerator) and Dictionary (indexer) reach the query unchanged.
             System.Reflection.Assembly queries = System.Reflection.Assembly.LoadFrom(s_queryAssembly.Value);
             Array points = Array.CreateInstance(queries.GetType("Queries.Pt"), 2);
             points.SetValue(Activator.CreateInstance(points.GetType().GetElementType(), 1, 2), 0);
@@ -98,6 +99,10 @@ namespace Queries {
             map["bob"] = Activator.CreateInstance(nodeType, 7, null);
 
             Assert.Equal(new object[] { 46 }, Run(true, points, new object[0], null, "Queries.StructArrayQuery"));
+            Array grid = Array.CreateInstance(queries.GetType("Queries.Pt"), 2, 2);
+            grid.SetValue(Activator.CreateInstance(queries.GetType("Queries.Pt"), 5, 6), 0, 1);
+            grid.SetValue(Activator.CreateInstance(queries.GetType("Queries.Pt"), 7, 8), 1, 0);
+            Assert.Equal(new object[] { 5, 8 }, Run(true, grid, new object[0], null, "Queries.GridQuery"));
             Assert.Equal(new object[] { 6, 3 }, Run(true, ints, new object[0], null, "Queries.IntListQuery"));
             Assert.Equal(new object[] { 1, 7, false }, Run(true, map, new object[0], null, "Queries.IndexQuery"));
             Assert.Equal(new[] { 1, 2, 3 }, ints);

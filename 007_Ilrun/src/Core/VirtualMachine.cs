@@ -708,7 +708,7 @@ namespace Ilrun
                 }
                 return false;
             }
-            if (args.This is ArraySlot && (declaringType.IsArray || typeName == "System.Array"))
+            if ((args.This is ArraySlot || args.This is HostObjectSlot.HostObjectSlot) && (declaringType.IsArray || typeName == "System.Array"))
             {
                 return TryExecuteArrayMethod(method, args, out result);
             }
@@ -777,8 +777,8 @@ namespace Ilrun
         }
 
         /// <summary>
-        /// The methods the runtime provides on the arrays the interpreter built (Get, Set, Address
-        /// of multi-dimensional arrays) and their shape (Length, Rank, GetLength...).
+        /// The methods the runtime provides on the arrays the interpreter built and on live host arrays (Get, Set,
+        /// Address of multi-dimensional arrays) and their shape (Length, Rank, GetLength...).
         /// </summary>
         private bool TryExecuteArrayMethod(MethodBase method, CallArgs args, out Slot result)
         {
