@@ -129,7 +129,9 @@ class Program {
         /// they do directly. So do the program's values and objects handed to framework code: an
         /// enum printed, an IEquatable struct as a key, a comparer, combined delegates, iterators
         /// (ToArray, String.Join) yielding 0, a boxed 0 tested for null, arrays handed over as IEnumerable&lt;T&gt;
-        /// and a boxed enum handed to Enum.Equals.
+        /// (to the framework's List&lt;int&gt; and to the interpreted List&lt;C&gt;, which asks the array's ICollection&lt;C&gt;)
+        /// and a boxed enum handed to Enum.Equals; arrays the framework made (Array.CreateInstance, one and two
+        /// dimensions) are indexed by the program.
         /// </summary>
         [Fact]
         public void FrameworkCallsLambdasReflectionAndStringPointersGiveTheDirectOutput()
@@ -162,13 +164,16 @@ class P {
     foreach (C c in (IEnumerable<C>)new[] { new C() }) Console.WriteLine(c.GetType().Name);
     var d = new Dictionary<S, int>(); d[s] = 1; d[new S { X = 1, N = ""a"" }] = 2; d[t] = 3;
     Console.WriteLine(d.Count + "" "" + d[s] + "" "" + d.ContainsKey(new S { X = 2 }));
-    var queue = new Queue<int>(new[] { 4, 6 }); l.AddRange(new[] { 9 }); Console.WriteLine(queue.Count + "" "" + l.Count);
+    var queue = new Queue<int>(new[] { 4, 6 }); l.AddRange(new[] { 9 }); var cs = new List<C>(); cs.AddRange(new[] { new C(), new C() });
+    Console.WriteLine(queue.Count + "" "" + l.Count + "" "" + cs.Count);
+    var grid = (int[,])Array.CreateInstance(typeof(int), 2, 3); grid[1, 2] = 5; var v = (int[])Array.CreateInstance(typeof(int), 3); v[1] = 7;
+    Console.WriteLine(grid[1, 2] + "" "" + grid.Length + "" "" + v[1] + "" "" + v.Length);
     object boxed = Color.Green; Console.WriteLine(boxed.Equals(Color.Green));
 } }");
             var interpreted = new StringWriter();
             RunInterpreted(exe, new string[0], interpreted);
 
-            Assert.Equal("Blue\ny2\na,bb,ccc\n15\n0/0/7 0 0 7 set\n5 1:3;0:1\n5,3,2,1 v5\nList`1 P 1-2\nTrue False True True False\nC\n2 2 False\n2 5\nTrue\n".Replace("\n", Environment.NewLine), interpreted.ToString());
+            Assert.Equal("Blue\ny2\na,bb,ccc\n15\n0/0/7 0 0 7 set\n5 1:3;0:1\n5,3,2,1 v5\nList`1 P 1-2\nTrue False True True False\nC\n2 2 False\n2 5 2\n5 6 7 3\nTrue\n".Replace("\n", Environment.NewLine), interpreted.ToString());
         }
 
         /// <summary>

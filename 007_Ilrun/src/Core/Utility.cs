@@ -48,19 +48,27 @@ namespace Ilrun
         internal static Slot GetSlotForObject(VirtualMachine vm, object value)
         {
             Array array = value as Array;
-            if (array != null && array.Rank == 1 && array.GetLowerBound(0) == 0)
+            if (array != null)
             {
                 Type arrayType = RealObjectSlot.GetUniverseType(vm.Host, array.GetType());
                 Type elementType = arrayType.GetElementType();
-                Slot slot = vm.SlotFactory.CreateArray(elementType, new[] { array.Length }, null);
-                for (int i = 0; i < array.Length; i++)
+                var lengths = new int[array.Rank];
+                var lowerBounds = new int[array.Rank];
+                for (int d = 0; d < array.Rank; d++)
                 {
-                    Slot element = GetSlotForObject(vm, array.GetValue(i));
+                    lengths[d] = array.GetLength(d);
+                    lowerBounds[d] = array.GetLowerBound(d);
+                }
+                Slot slot = vm.SlotFactory.CreateArray(elementType, lengths, lowerBounds);
+                int i = 0;
+                foreach (object item in array)
+                {
+                    Slot element = GetSlotForObject(vm, item);
                     if (!elementType.IsValueType && element.IsValueType)
                     {
                         element = Box(vm, element);
                     }
-                    slot.StoreElement(i, vm.TryAutoMarshal(element, elementType));
+                    slot.StoreElement(i++, vm.TryAutoMarshal(element, elementType));
                 }
                 return slot;
             }

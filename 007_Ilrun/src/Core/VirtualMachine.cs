@@ -668,7 +668,7 @@ namespace Ilrun
         /// <summary>
         /// The methods the interpreter answers itself: System.Object's methods on the objects it
         /// built and on enum values (ValueType.Equals and GetHashCode on its values, Type comparisons of its types, an
-        /// array's IEnumerable&lt;T&gt;), the console when its output is redirected, and array initialization.
+        /// array's generic interfaces), the console when its output is redirected, and array initialization.
         /// </summary>
         private bool TryExecuteBuiltIn(MethodBase method, CallArgs args, out Slot result)
         {
@@ -712,14 +712,17 @@ namespace Ilrun
             {
                 return TryExecuteArrayMethod(method, args, out result);
             }
-            if (args.This is ArraySlot && declaringType.IsInterface && declaringType.IsGenericType && method.Name == "GetEnumerator")
+            if (args.This is ArraySlot && declaringType.IsInterface && declaringType.IsGenericType)
             {
-                // An array's IEnumerable<T>: the runtime's generic helper on System.Array makes the enumerator.
+                // An array's IEnumerable<T>, ICollection<T>, IList<T> and read-only kin: the runtime's helpers on System.Array
+                // answer them, named after the interface (none for IList<T>) and the member.
                 Type arrayType = args.This.GetTypeX();
-                MethodInfo helper = arrayType.BaseType.GetMethod("InternalArray__IEnumerable_GetEnumerator", BindingFlags.Instance | BindingFlags.NonPublic);
+                string interfaceName = declaringType.Name.Substring(0, declaringType.Name.IndexOf('`'));
+                MethodInfo helper = arrayType.BaseType.GetMethod("InternalArray__" + interfaceName + "_" + method.Name, BindingFlags.Instance | BindingFlags.NonPublic)
+                    ?? arrayType.BaseType.GetMethod("InternalArray__" + method.Name, BindingFlags.Instance | BindingFlags.NonPublic);
                 if (helper != null)
                 {
-                    result = Call(helper.MakeGenericMethod(arrayType.GetElementType()), args, false, true);
+                    result = Call(helper.IsGenericMethodDefinition ? helper.MakeGenericMethod(arrayType.GetElementType()) : helper, args, false, true);
                     return true;
                 }
             }
@@ -787,7 +790,7 @@ namespace Ilrun
             int[] dimensions = array.GetDimensions();
             int rank = dimensions.Length;
             var indices = new int[Math.Min(rank, args.Args.Length)];
-            for (int i = 0; i < indices.Length; i++)
+            for (int i = 0; i < indices.Length && SlotDecoder.TryGetAsPrimitive(args.Args[i]) != null; i++)
             {
                 indices[i] = SlotDecoder.GetAsInt32(args.Args[i]);
             }
