@@ -373,22 +373,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
                         ICorObjectValue objectValue = value.CastToObjectValue();
                         if (objectValue != null)
                         {
-                            // Recursively populate a slot that represents the appropriate struct
-                            Slot structSlot = Plumbing.GetSlotFactory(type).CreateValueType(type);
-
-                            while (type != null)
-                            {
-                                foreach (FieldInfo fieldInfo in type.GetFields((BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)))
-                                {
-                                    ICorValue valueForField = CorValueUtility.GetFieldValue(objectValue, fieldInfo);
-                                    Slot slotValue = GetSlotForCorValue(valueForField);
-                                    structSlot.SetField(slotValue, fieldInfo);
-                                }
-
-                                type = type.BaseType;
-                            }
-
-                            return structSlot;
+                            return GetSlotForStructCorValue(objectValue, type);
                         }
                         else
                         {
@@ -403,6 +388,29 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
             }
 
             return new TargetAddressSlot(value).LoadIndirect();
+        }
+
+        /// <summary>
+        /// A struct's slot, its fields (those of its base types too) read from the debuggee's value.
+        /// </summary>
+        internal Slot GetSlotForStructCorValue(ICorObjectValue objectValue, Type type)
+        {
+            // Recursively populate a slot that represents the appropriate struct
+            Slot structSlot = Plumbing.GetSlotFactory(type).CreateValueType(type);
+
+            while (type != null)
+            {
+                foreach (FieldInfo fieldInfo in type.GetFields((BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)))
+                {
+                    ICorValue valueForField = CorValueUtility.GetFieldValue(objectValue, fieldInfo);
+                    Slot slotValue = GetSlotForCorValue(valueForField);
+                    structSlot.SetField(slotValue, fieldInfo);
+                }
+
+                type = type.BaseType;
+            }
+
+            return structSlot;
         }
 
         [SuppressMessage("Microsoft.Naming", "CA2204:Literals should be spelled correctly", MessageId = "GetSlotForCorValue")]

@@ -294,15 +294,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
                 Slot primitive = Utility.GetPrimitiveSlotFromBytes(SlotFactory, type.IsEnum ? Utility.GetUnderlyingEnumType(type) : type, data);
                 return type.IsEnum ? Utility.GetSlotForEnum(SlotFactory, type, primitive) : primitive;
             }
-            Slot structSlot = SlotFactory.CreateValueType(type);
-            for (Type declaring = type; declaring != null; declaring = declaring.BaseType)
-            {
-                foreach (FieldInfo field in declaring.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-                {
-                    structSlot.SetField(GlobalContext.GetSlotForCorValue(CorValueUtility.GetFieldValue(m_value.CastToObjectValue(), field)), field);
-                }
-            }
-            return structSlot;
+            return GlobalContext.GetSlotForStructCorValue(m_value.CastToObjectValue(), type);
         }
 
         public override void StoreIndirect(Slot value)
