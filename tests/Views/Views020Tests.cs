@@ -20,6 +20,8 @@ namespace Tests.Views
         [InlineData("020_DebuggerShared/src/Visualizer/WatchTree/UI/fluentgenericwatchcontrol.xaml")]
         [InlineData("020_DebuggerShared/src/Visualizer/FluentAnalysis/FluentExpressionResultsView.xaml")]
         [InlineData("020_DebuggerShared/src/Hud/Implementation/FluentAnalysis/FluentExpressionPartView.xaml")]
+        [InlineData("020_DebuggerShared/src/Visualizer/FluentAnalysis/FluentPartDataTipWindow.xaml")]
+        [InlineData("020_DebuggerShared/src/Hud/Implementation/PostException/PostExceptionView.xaml")]
         [InlineData("020_DebuggerShared/src/Hud/Implementation/SetterBreakpointHit/SetterBreakpointHitNotificationView.xaml")]
         [InlineData("020_DebuggerShared/src/Extension_Methods/Helpers/StackFramePopup.xaml")]
         [InlineData("020_DebuggerShared/src/Hud/Implementation/Recursion/RecursionAnnotationView.xaml")]

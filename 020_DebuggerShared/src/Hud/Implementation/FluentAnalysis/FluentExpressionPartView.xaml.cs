@@ -32,7 +32,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
 
             if (e.NewValue is FluentExpressionPartViewModel)
             {
-                behaviors.Add(new FluentPartDataTipScrubbingBehavior());
+                behaviors.Add(new FluentPartDataTipScrubbingBehavior { Connection = Connection });
             }
         }
     }
