@@ -36,6 +36,16 @@ static class Numbers
     }
 }";
 
+        /// <summary>
+        /// The user's own operators over a sequence, beside each query.
+        /// </summary>
+        const string Sequences = @"
+static class Sequences
+{
+    public static IEnumerable<T> EveryOther<T>(this IEnumerable<T> items) => items.Where((item, i) => i % 2 == 0);
+    public static int CountTwice<T>(this IEnumerable<T> items) => items.Count() * 2;
+}";
+
         static readonly MetadataReference[] FrameworkReferences =
         {
             MetadataReference.CreateFromFile(typeof(object).Assembly.Location),
@@ -119,6 +129,53 @@ static class Numbers
         }
 
         [Fact]
+        public void SelectManyWithoutAnIndexRecordsTheItemsItMakes()
+        {
+            Assert.Equal(new object[] { 2, 2, 1 }, Items(RunThroughProbe("numbers.SelectMany(n => Enumerable.Repeat(n, n))", 2, 1), 1));
+            Assert.Equal(new object[] { 4, -4, 1, -1 }, Items(RunThroughProbe("numbers.SelectMany(n => new[] { n, -n }, (n, m) => n * m)", 2, 1), 1));
+        }
+
+        [Fact]
+        public void OfTypeAndCastTestAndCastTheItems()
+        {
+            var items = new object[] { 1, "a", 2.5, "b", 3, null };
+            Assert.Equal(new object[] { "a", "b" }, Items(RunThroughProbe("numbers.OfType<string>()", "object[]", items), 1));
+            Assert.Equal(new object[] { 1, 3 }, Items(RunThroughProbe("numbers.Cast<object>().Where(o => o is int)", "object[]", items), 2));
+        }
+
+        [Fact]
+        public void DefaultIfEmptyOverItemsGivesThemAndReadsItsSourceOnce()
+        {
+            var analyzer = RunThroughProbe("numbers.Where(x => x > 6).DefaultIfEmpty(-1)", 5, 2, 8, 3, 6, 1);
+            Assert.Equal(new object[] { 8 }, Items(analyzer, 2));
+            Assert.False(analyzer.Graph.GetOperatorBehavior(1).ExceptionThrown);
+        }
+
+        [Fact]
+        public void AggregateOverAnEmptySourceProjectsItsSeed()
+        {
+            Assert.Equal(new object[] { 200 }, Items(RunThroughProbe("numbers.Aggregate(100, (a, x) => a + x, a => a * 2)"), 1));
+        }
+
+        [Fact]
+        public void MinOverAnEmptySourceGivesNull()
+        {
+            Assert.Equal(new object[] { null }, Items(RunThroughProbe("numbers.Min()", "List<string>", new System.Collections.Generic.List<string>()), 1));
+        }
+
+        [Fact]
+        public void UserExtensionMethodsOverASequenceAreOperationsOfTheChain()
+        {
+            var analyzer = RunThroughProbe("numbers.Where(x => x > 1).EveryOther().Select(x => x * 10)", 5, 1, 4, 2, 3);
+            Assert.Equal(new object[] { 5, 4, 2, 3 }, Items(analyzer, 1));
+            Assert.Equal(new object[] { 5, 2 }, Items(analyzer, 2));
+            Assert.Equal(new object[] { 50, 20 }, Items(analyzer, 3));
+            Assert.Equal(new object[] { 6 }, Items(RunThroughProbe("numbers.Where(x => x > 2).CountTwice()", 5, 1, 4, 2, 3), 2));
+            // The tracer counts the same operations.
+            Assert.Equal(new[] { 5, 4, 2, 2 }, Trace("numbers.Where(x => x > 1).EveryOther().Select(x => x * 10)", 5, 1, 4, 2, 3).OrderBy(t => t.Key).Select(t => t.Value.NumberOfItems));
+        }
+
+        [Fact]
         public void FlowTracerCountsEachOperationAndPutsAnExceptionOnTheOperationThatThrew()
         {
             var traceInfos = Trace("numbers.Where(n => n > 1).Select(n => 10 / (n - 2)).Count()", 3, 1, 2);
@@ -139,14 +196,15 @@ static class Numbers
         static System.Collections.Generic.Dictionary<int, TraceInfo> Trace(string query, params int[] numbers)
         {
             string code = @"
+using System.Collections.Generic;
 using System.Linq;
 static class Numbers
 {
     public static object Query(int[] numbers) => " + query + @";
-}";
+}" + Sequences;
             var compilation = CSharpCompilation.Create("User", new[] { CSharpSyntaxTree.ParseText(code) }, FrameworkReferences, new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
             var tree = compilation.SyntaxTrees[0];
-            var invocation = tree.GetRoot().DescendantNodes().OfType<ArrowExpressionClauseSyntax>().Single().Expression;
+            var invocation = tree.GetRoot().DescendantNodes().OfType<ArrowExpressionClauseSyntax>().First().Expression;
 
             var tracer = new FlowTracerSyntaxRewriter((InvocationExpressionSyntax)invocation, compilation.GetSemanticModel(tree), false).Visit(invocation);
 
@@ -160,21 +218,27 @@ static class Numbers
         /// <summary>
         /// A method-syntax query over numbers rewritten to the probe's form, compiled, woven and run as the first test does.
         /// </summary>
-        static FlowGraphAnalyzer RunThroughProbe(string query, params int[] numbers)
+        static FlowGraphAnalyzer RunThroughProbe(string query, params int[] numbers) => RunThroughProbe(query, "int[]", numbers);
+
+        /// <summary>
+        /// The same over a source "numbers" of sourceType.
+        /// </summary>
+        static FlowGraphAnalyzer RunThroughProbe(string query, string sourceType, object numbers)
         {
             string code = @"
+using System.Collections.Generic;
 using System.Linq;
 static class Numbers
 {
-    static object Query(int[] numbers) => " + query + @";
-}";
+    static object Query(" + sourceType + " numbers) => " + query + @";
+}" + Sequences;
             var compilation = CSharpCompilation.Create("User", new[] { CSharpSyntaxTree.ParseText(code) }, FrameworkReferences, new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
             var tree = compilation.SyntaxTrees[0];
-            var invocation = (InvocationExpressionSyntax)tree.GetRoot().DescendantNodes().OfType<ArrowExpressionClauseSyntax>().Single().Expression;
+            var invocation = (InvocationExpressionSyntax)tree.GetRoot().DescendantNodes().OfType<ArrowExpressionClauseSyntax>().First().Expression;
 
             var graphRewriter = new FlowGraphSyntaxRewriter(invocation, compilation.GetSemanticModel(tree));
             graphRewriter.Visit(invocation);
-            var graph = (FlowGraph)InterceptionHelper.CallInspectionQueryMethod(Weave(CompileQueryAssembly(graphRewriter.BuildGraphNode)), new object[] { numbers }, new Type[0], new Type[0]);
+            var graph = (FlowGraph)InterceptionHelper.CallInspectionQueryMethod(Weave(CompileQueryAssembly(graphRewriter.BuildGraphNode, sourceType)), new object[] { numbers }, new Type[0], new Type[0]);
             return new FlowGraphAnalyzer(FlowGraphProxy.DeserializeFromFile(graph.SerializeToFile()));
         }
 
@@ -240,6 +304,9 @@ static class Numbers
             public SyntaxAnnotation GenerateLambdaAnnotation() => new SyntaxAnnotation("LambdaAnnontation");
         }
 
+        static object[] Items(FlowGraphAnalyzer analyzer, int operationIndex) =>
+            EnumerableWrapperExtensions.GetExistingFlowGraph(analyzer.Graph.Id).GetPayloadsResultsByNodeIndexes(NodeIndexes(analyzer, operationIndex));
+
         static int[] NodeIndexes(FlowGraphAnalyzer analyzer, int operationIndex)
         {
             var produced = analyzer.Graph.GetProducedIdentifier(operationIndex);
@@ -259,18 +326,19 @@ static class Numbers
         /// What the debugger's expression compiler makes of the graph-building call: type "&lt;&gt;x" whose method
         /// "&lt;&gt;m0" returns the query as a delegate over the frame's values.
         /// </summary>
-        static string CompileQueryAssembly(InvocationExpressionSyntax buildGraphNode)
+        static string CompileQueryAssembly(InvocationExpressionSyntax buildGraphNode, string sourceType = "int[]")
         {
             string flowGraph = "global::" + typeof(FlowGraph).FullName;
             string code = $@"
+using System.Collections.Generic;
 using System.Linq;
 static class QueryHolder
 {{
-    static global::System.Func<int[], {flowGraph}> Query()
+    static global::System.Func<{sourceType}, {flowGraph}> Query()
     {{
-        return new global::System.Func<int[], {flowGraph}>((int[] numbers) => {{ return {buildGraphNode}; }});
+        return new global::System.Func<{sourceType}, {flowGraph}>(({sourceType} numbers) => {{ return {buildGraphNode}; }});
     }}
-}}";
+}}" + Sequences;
             var references = FrameworkReferences.Concat(new[] { MetadataReference.CreateFromFile(typeof(FlowGraph).Assembly.Location) });
             var compilation = CSharpCompilation.Create("SolvaVex.PE", new[] { CSharpSyntaxTree.ParseText(code) }, references, new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
 

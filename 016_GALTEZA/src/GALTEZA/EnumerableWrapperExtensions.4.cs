@@ -10,7 +10,13 @@ namespace GALTEZA {
 
 			var sourceArray = source.ToArray();
 			var foundItem = findItemFromCollection(sourceArray.Select(s => s.Part));
-			var maximumSource = sourceArray.First(w => object.Equals(w.Part, foundItem));
+			var maximumSource = sourceArray.FirstOrDefault(w => object.Equals(w.Part, foundItem));
+			if (maximumSource == null) {
+				//an empty source: LINQ gives null (of a nullable or reference item), drawn from no item
+				var nullWrapper = Wrap(foundItem);
+				AddNode(nullWrapper, lambdaMetaData, true);
+				return new[] { nullWrapper };
+			}
 			
 			var sourceNode = GetWrapperNode(maximumSource);
 			var wrapper = Wrap(maximumSource);

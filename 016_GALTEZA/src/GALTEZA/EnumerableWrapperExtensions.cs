@@ -74,6 +74,14 @@ namespace GALTEZA
                };
            return source.SelectMany(firstSelector, secondSelector);
        }
+       public static IEnumerable<IWrapperWithPart<TResult>> WrapSelectMany<TSource, TResult>(this IEnumerable<IWrapperWithPart<TSource>> source, Func<TSource, IEnumerable<TResult>> selector, OperatorLambdaMetaData lambdaMetaData)
+       {
+           return source.WrapSelectMany((item, i) => selector(item), (item, result) => result, lambdaMetaData);
+       }
+       public static IEnumerable<IWrapperWithPart<TResult>> WrapSelectMany<TSource, TCollection, TResult>(this IEnumerable<IWrapperWithPart<TSource>> source, Func<TSource, IEnumerable<TCollection>> collectionSelector, Func<TSource, TCollection, TResult> resultSelector, OperatorLambdaMetaData lambdaMetaData)
+       {
+           return source.WrapSelectMany((item, i) => collectionSelector(item), resultSelector, lambdaMetaData);
+       }
        public static IEnumerable<IWrapperWithPart<TSource>> WrapTake<TSource>(this IEnumerable<IWrapperWithPart<TSource>> source, int count, OperatorLambdaMetaData lambdaMetaData)
        {
            //declare how this extension method operates
@@ -508,26 +516,25 @@ namespace GALTEZA
            //declare how this extension method operates
            AuditOperationRepresentation(operatorLambdaMetaData, ExtensionRepresentationType.ConsumedProduced, 0, OperationConnectionType.ZeroToOne );
 
-		IWrapperWithPart<TSource> defaultWrapper = Wrap(defaultValue);
-           AddNode(defaultWrapper, operatorLambdaMetaData,true);
-
-           if (source ==null || !source.Any())
-           {
-               //add the default option and return it
-               
-               yield return defaultWrapper;
-           }
-           else
+           bool isEmpty = true;//the source is read once: an empty one is known at its end
+           if (source != null)
            {
 			   //declare the operations and wrap the payloads before returning them
                foreach (IWrapperWithPart<TSource> wrapper in source)
                {
+                   isEmpty = false;
 				   AuditLastSourceWrapper(operatorLambdaMetaData, wrapper);//wrapping the source wrapper first
                    IWrapperWithPart<TSource> rebrappedWrapperNewInstance = Wrap(wrapper);
                    AddRealTarget(GetWrapperNode(wrapper), rebrappedWrapperNewInstance, operatorLambdaMetaData,false);
                    yield return rebrappedWrapperNewInstance;
                }
-               
+           }
+           if (isEmpty)
+           {
+               //add the default option and return it
+               IWrapperWithPart<TSource> defaultWrapper = Wrap(defaultValue);
+               AddNode(defaultWrapper, operatorLambdaMetaData,true);
+               yield return defaultWrapper;
            }
        }
        public static IEnumerable<IWrapperWithPart<TResult>> WrapOfType<TResult>(this System.Collections.IEnumerable source, OperatorLambdaMetaData operatorLambdaMetaData)
@@ -535,10 +542,17 @@ namespace GALTEZA
            //declare how this extension method operates
            AuditOperationRepresentation(operatorLambdaMetaData, ExtensionRepresentationType.ConsumedWithResultsProduced, 0, OperationConnectionType.OneToZeroOrOneOfType);
 
-           var newArray = source.OfType<TResult>();//get the values containg this type
-           foreach (TResult item in newArray)
+           foreach (IWrapper wrapper in source)//the items are the probe's wrappers: test their payloads
            {
-               yield return Wrap(item); 
+               AuditLastSourceWrapper(operatorLambdaMetaData, wrapper);
+               if (wrapper.Payload is TResult item)
+               {
+                   var result = Wrap(item, wrapper);
+                   AddRealTarget(GetWrapperNode(wrapper), result, operatorLambdaMetaData, true);
+                   yield return result;
+               }
+               else
+                   AddFakeTarget(GetWrapperNode(wrapper), Wrap(wrapper.Payload), operatorLambdaMetaData, false);
            }
 
        }
@@ -547,11 +561,11 @@ namespace GALTEZA
            //declare how this extension method operates
            AuditOperationRepresentation(operatorLambdaMetaData, ExtensionRepresentationType.ConsumedWithResultsProduced, 0,OperationConnectionType.OneToZeroOrAllOfType);
 		
-           var newArray = source.Cast<TResult>();
-           foreach (TResult item in newArray)
+           foreach (IWrapper sourceWrapper in source)//the items are the probe's wrappers: cast their payloads
            {
-               var wrapper=Wrap(item);
-               AddNode(wrapper, operatorLambdaMetaData, true);
+               AuditLastSourceWrapper(operatorLambdaMetaData, sourceWrapper);
+               var wrapper=Wrap((TResult)sourceWrapper.Payload, sourceWrapper);
+               AddRealTarget(GetWrapperNode(sourceWrapper), wrapper, operatorLambdaMetaData, true);
                yield return wrapper;
            }
 

@@ -178,7 +178,7 @@ namespace GALTEZA
 			      var result = source.Aggregate(wrappedSeed, wrappedFunc);
 			      foreach (var tuple in sourceWithResult)
 			          AddRealTarget(GetWrapperNode(tuple.Item1), result, new OperatorLambdaMetaData(lambdaMetaData, 0), tuple.Item2);
-			      var resultNode = GetWrapperNode(result);
+			      var resultNode = AddOrGetNode(result, new OperatorLambdaMetaData(lambdaMetaData, 0), true);//an empty source leaves the seed with no node yet
 			      var projected = Wrap(resultSelector(result.Part), result);
 			      AddRealTarget(resultNode, projected, new OperatorLambdaMetaData(lambdaMetaData, 1), projected.Part);
 			      return new[] { result };

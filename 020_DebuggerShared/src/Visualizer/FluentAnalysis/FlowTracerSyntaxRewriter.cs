@@ -12,7 +12,7 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
     /// operation produced: after the source and after each operator a pass-through Select counts the items and
     /// marks the next operation as the one at work (a terminal operator also when its source ends), so an exception is
     /// put on the operation that was running.
-    /// The expression gives the text that <see cref="FlowTracer.ParseIndexes"/> reads. It uses the framework only,
+    /// The expression gives the text that <see cref="FlowTracer.ParseIndexes"/> reads. It uses the framework and the user's own operators only,
     /// so it runs before the probe is loaded.
     /// </summary>
     public class FlowTracerSyntaxRewriter : CSharpSyntaxRewriter
@@ -54,7 +54,8 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
                     var call = calls[operationIndex - 1];
                     var name = ((MemberAccessExpressionSyntax)call.Expression).Name.WithoutTrivia();
                     var arguments = string.Concat(call.ArgumentList.Arguments.Select(a => ", " + a.WithoutTrivia()));
-                    chain.Insert(0, $"global::System.Linq.Enumerable.{name}(").Append(arguments).Append(")");
+                    var type = ((IMethodSymbol)_semanticModel.GetSymbolInfo(call).Symbol).ContainingType.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat);
+                    chain.Insert(0, $"{type}.{name}(").Append(arguments).Append(")");
                 }
 
                 var next = operationIndex < calls.Count ? ((MemberAccessExpressionSyntax)calls[operationIndex].Expression).Name.Identifier.ValueText : null;

@@ -64,10 +64,10 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
         }
 
         /// <summary>
-        /// <see cref="GetOperatorChain"/> for the operators of System.Linq.Enumerable.
+        /// <see cref="GetOperatorChain"/> for the operators of System.Linq.Enumerable and the other extension methods over an IEnumerable&lt;T&gt; (the user's own).
         /// </summary>
         public static List<InvocationExpressionSyntax> GetEnumerableOperatorChain(this InvocationExpressionSyntax invocation, SemanticModel semanticModel, out ExpressionSyntax source) =>
-            invocation.GetOperatorChain(semanticModel, (method, receiver) => method.ContainingType.ToDisplayString() == "System.Linq.Enumerable", out source);
+            invocation.GetOperatorChain(semanticModel, (method, receiver) => method.ContainingType.ToDisplayString() == "System.Linq.Enumerable" || method.ReducedFrom.Parameters[0].Type.IsGenericIEnumerable(), out source);
 
         public static InvocationExpressionSyntax GetParentInvocation(InvocationExpressionSyntax invocationNode)
         {
