@@ -169,11 +169,12 @@ class P {
     var grid = (int[,])Array.CreateInstance(typeof(int), 2, 3); grid[1, 2] = 5; var v = (int[])Array.CreateInstance(typeof(int), 3); v[1] = 7;
     Console.WriteLine(grid[1, 2] + "" "" + grid.Length + "" "" + v[1] + "" "" + v.Length);
     object boxed = Color.Green; Console.WriteLine(boxed.Equals(Color.Green));
+    IList<int> il = new[] { 4, 5 }; Console.WriteLine(il.Count + "" "" + il[1] + "" "" + il.IndexOf(5) + "" "" + il.Contains(6));
 } }");
             var interpreted = new StringWriter();
             RunInterpreted(exe, new string[0], interpreted);
 
-            Assert.Equal("Blue\ny2\na,bb,ccc\n15\n0/0/7 0 0 7 set\n5 1:3;0:1\n5,3,2,1 v5\nList`1 P 1-2\nTrue False True True False\nC\n2 2 False\n2 5 2\n5 6 7 3\nTrue\n".Replace("\n", Environment.NewLine), interpreted.ToString());
+            Assert.Equal("Blue\ny2\na,bb,ccc\n15\n0/0/7 0 0 7 set\n5 1:3;0:1\n5,3,2,1 v5\nList`1 P 1-2\nTrue False True True False\nC\n2 2 False\n2 5 2\n5 6 7 3\nTrue\n2 5 1 False\n".Replace("\n", Environment.NewLine), interpreted.ToString());
         }
 
         /// <summary>
@@ -207,6 +208,32 @@ class P {
 
             Assert.Equal("again to\nagain be\n1,2 apple,pear 1,3,5 1\nnow 2\n".Replace("\n", Environment.NewLine), interpreted.ToString());
             Assert.Equal(42, SlotDecoder.GetAsInt32(result));
+        }
+
+        /// <summary>
+        /// Writers the program makes (StringWriter, StreamWriter, File.CreateText) are held in locals of their own
+        /// types, and an array of the program's struct that the framework made takes stores into its elements.
+        /// </summary>
+        [Fact]
+        public void OwnWritersAndFrameworkMadeStructArraysGiveTheDirectOutput()
+        {
+            string exe = Compile(@"
+using System; using System.IO;
+struct Cell { public int V; public void Inc() { V++; } }
+class P {
+  static void Main() {
+    var sw = new StringWriter(); sw.Write(""{0}-{1}"", 1, 2); Console.WriteLine(sw.ToString());
+    string path = Path.GetTempFileName();
+    using (var w = new StreamWriter(path)) w.Write(42);
+    var c = File.CreateText(path + "".2""); c.Write(""x""); c.Close();
+    Console.WriteLine(File.ReadAllText(path) + File.ReadAllText(path + "".2"")); File.Delete(path); File.Delete(path + "".2"");
+    var cells = (Cell[])Array.CreateInstance(typeof(Cell), 2); cells[1].V = 5; cells[1].Inc();
+    Console.WriteLine(cells[0].V + "" "" + cells[1].V);
+} }");
+            var interpreted = new StringWriter();
+            RunInterpreted(exe, new string[0], interpreted);
+
+            Assert.Equal("1-2\n42x\n0 6\n".Replace("\n", Environment.NewLine), interpreted.ToString());
         }
 
         [Fact]

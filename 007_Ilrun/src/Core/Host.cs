@@ -469,11 +469,6 @@ namespace Ilrun
             {
                 return Utility.GetSlotForType(this, RealObjectSlot.GetUniverseType(m_host, hostType));
             }
-            System.IO.TextWriter writer = value as System.IO.TextWriter;
-            if (writer != null)
-            {
-                return new TextWriterSlot(m_host, writer);
-            }
             return RealObjectSlot.Create(m_host, value);
         }
 

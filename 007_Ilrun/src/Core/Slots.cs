@@ -620,6 +620,47 @@ namespace Ilrun
     }
 
     /// <summary>
+    /// The enumerator an interpreted array's IEnumerable&lt;T&gt; hands out: it walks the array's elements.
+    /// </summary>
+    internal class ArrayEnumeratorSlot : HookedObjectSlot
+    {
+        private readonly Slot m_array;
+        private int m_index = -1;
+
+        internal ArrayEnumeratorSlot(Slot array, Type type)
+            : base(array.Host, type)
+        {
+            m_array = array;
+        }
+
+        internal override ICollection<Slot> ChildSlots
+        {
+            get { return new[] { m_array }; }
+        }
+
+        internal override Slot TryExecute(VirtualMachine virtualMachine, MethodBase method, CallArgs callArguments, out bool useInterpreter)
+        {
+            useInterpreter = false;
+            switch (method.Name)
+            {
+                case "MoveNext":
+                    m_index = Math.Min(m_index + 1, m_array.GetArrayLength());
+                    return Utility.GetSlotForBool(SlotFactory, m_index < m_array.GetArrayLength());
+                case "get_Current":
+                    Slot current = m_array.GetElement(m_index);
+                    current = current.IsValueType ? current.MakeValueTypeCopy() : current;
+                    return method.DeclaringType.IsGenericType ? current : Utility.Box(virtualMachine, current);
+                case "Reset":
+                    m_index = -1;
+                    return null;
+                case "Dispose":
+                    return null;
+            }
+            return ThrowMethodNotHooked(method);
+        }
+    }
+
+    /// <summary>
     /// The base of the slots that are addresses (managed pointers).
     /// </summary>
     internal abstract class BaseAddressSlot : DefaultSlot

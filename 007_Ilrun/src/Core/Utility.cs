@@ -63,7 +63,7 @@ namespace Ilrun
                 int i = 0;
                 foreach (object item in array)
                 {
-                    Slot element = GetSlotForObject(vm, item);
+                    Slot element = GetSlotForHostValue(vm, item);
                     if (!elementType.IsValueType && element.IsValueType)
                     {
                         element = Box(vm, element);
@@ -78,6 +78,28 @@ namespace Ilrun
                 return proxy.Slot;
             }
             return vm.SlotFactory.GetSlotForHostObject(value);
+        }
+
+        /// <summary>
+        /// A host value as the interpreter sees it; a value of the program's own struct (an element of an
+        /// array the framework made) becomes an interpreted copy, whose fields take stores.
+        /// </summary>
+        private static Slot GetSlotForHostValue(VirtualMachine vm, object value)
+        {
+            Slot slot = GetSlotForObject(vm, value);
+            Type type = slot.GetTypeX();
+            if (!(slot is RealObjectSlot) || !type.IsValueType || ((DefaultHost)vm.Host).IsHostExecuted(type))
+            {
+                return slot;
+            }
+            Slot copy = vm.GetDefaultValueForType2(type);
+            foreach (FieldInfo field in type.GetFields(AllInstance))
+            {
+                object fieldValue = HostObjectSlot.HostAdapter.GetHostFieldFromLmrField(field).GetValue(value);
+                Slot fieldSlot = field.FieldType.IsValueType ? GetSlotForHostValue(vm, fieldValue) : GetSlotForObject(vm, fieldValue);
+                copy.SetField(vm.TryAutoMarshal(fieldSlot, field.FieldType), field);
+            }
+            return copy;
         }
 
         internal static Slot GetSlotForArray(ISlotFactory factory, Type elementType, int length)

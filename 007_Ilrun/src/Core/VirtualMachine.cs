@@ -714,17 +714,8 @@ namespace Ilrun
             }
             if (args.This is ArraySlot && declaringType.IsInterface && declaringType.IsGenericType)
             {
-                // An array's IEnumerable<T>, ICollection<T>, IList<T> and read-only kin: the runtime's helpers on System.Array
-                // answer them, named after the interface (none for IList<T>) and the member.
-                Type arrayType = args.This.GetTypeX();
-                string interfaceName = declaringType.Name.Substring(0, declaringType.Name.IndexOf('`'));
-                MethodInfo helper = arrayType.BaseType.GetMethod("InternalArray__" + interfaceName + "_" + method.Name, BindingFlags.Instance | BindingFlags.NonPublic)
-                    ?? arrayType.BaseType.GetMethod("InternalArray__" + method.Name, BindingFlags.Instance | BindingFlags.NonPublic);
-                if (helper != null)
-                {
-                    result = Call(helper.IsGenericMethodDefinition ? helper.MakeGenericMethod(arrayType.GetElementType()) : helper, args, false, true);
-                    return true;
-                }
+                // An array's IEnumerable<T>, ICollection<T>, IList<T> and read-only kin: answered from its length and elements.
+                return TryExecuteArrayInterfaceMethod(method, args, out result);
             }
             if (typeName == "System.ValueType" && (method.Name == "Equals" || method.Name == "GetHashCode") && args.This != null)
             {
@@ -775,6 +766,64 @@ namespace Ilrun
             {
                 result = Utility.GetSlotForType(SlotFactory, ((DefaultSlot)args.Args[0]).GetTypeWorker());
                 return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The members of an interpreted array's generic interfaces: its length, its elements, an enumerator over
+        /// them; those that would change its size throw NotSupportedException, as the runtime's do.
+        /// </summary>
+        private bool TryExecuteArrayInterfaceMethod(MethodBase method, CallArgs args, out Slot result)
+        {
+            result = null;
+            Slot array = args.This;
+            switch (method.Name)
+            {
+                case "GetEnumerator":
+                    result = new ArrayEnumeratorSlot(array, ((MethodInfo)method).ReturnType);
+                    return true;
+                case "get_Count":
+                    result = Utility.GetSlotForInteger(SlotFactory, array.GetArrayLength());
+                    return true;
+                case "get_IsReadOnly":
+                    result = Utility.GetSlotForBool(SlotFactory, true);
+                    return true;
+                case "get_Item":
+                    result = array.GetElement(SlotDecoder.GetAsInt32(args.Args[0]));
+                    result = result.IsValueType ? result.MakeValueTypeCopy() : result;
+                    return true;
+                case "set_Item":
+                    array.StoreElement(SlotDecoder.GetAsInt32(args.Args[0]), args.Args[1]);
+                    return true;
+                case "CopyTo":
+                    for (int i = 0; i < array.GetArrayLength(); i++)
+                    {
+                        Slot element = array.GetElement(i);
+                        args.Args[0].StoreElement(SlotDecoder.GetAsInt32(args.Args[1]) + i, element.IsValueType ? element.MakeValueTypeCopy() : element);
+                    }
+                    return true;
+                case "IndexOf":
+                case "Contains":
+                    Type objectType = TypeUniverse.GetBuiltInType(CorElementType.ELEMENT_TYPE_OBJECT);
+                    MethodBase equals = objectType.GetMethod("Equals", new[] { objectType });
+                    int index = -1;
+                    for (int i = 0; i < array.GetArrayLength() && index < 0; i++)
+                    {
+                        Slot element = array.GetElement(i);
+                        if (args.Args[0].IsNull() ? element.IsNull() : SlotDecoder.GetAsBoolean(ExecuteMethod(equals, new CallArgs(Utility.Box(this, args.Args[0]), new[] { Utility.Box(this, element) }), true)))
+                        {
+                            index = i;
+                        }
+                    }
+                    result = method.Name == "IndexOf" ? Utility.GetSlotForInteger(SlotFactory, index) : Utility.GetSlotForBool(SlotFactory, index >= 0);
+                    return true;
+                case "Add":
+                case "Clear":
+                case "Insert":
+                case "Remove":
+                case "RemoveAt":
+                    throw new InterpreterException(Utility.GetSlotForObject(this, new NotSupportedException("Collection was of a fixed size.")));
             }
             return false;
         }
