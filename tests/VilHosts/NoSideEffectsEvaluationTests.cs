@@ -76,6 +76,36 @@ namespace Tests.VilHosts
         }
 
         /// <summary>
+        /// The modules the debug engine reports loaded are queued (Interpreter.OnModuleLoad): a context the
+        /// Concord side opens for an evaluation makes them assemblies first, so the debuggee's types resolve.
+        /// </summary>
+        [Fact]
+        public void AnEvaluationsContextProcessesTheModulesLoadedBeforeIt()
+        {
+            const string vil = "Microsoft.VisualStudio.VIL.Host.dll";
+
+            Assert.Contains("AssemblyResolver::OnModuleLoad", Calls(vil, "GlobalContext", "OnModuleLoad"));
+            Assert.Contains("GlobalContext::ProcessPendingModules", Calls(vil, "LocalContextWrapper", ".ctor"));
+        }
+
+        /// <summary>
+        /// The metadata reader loads a debuggee assembly from its module's whole image: the module's file, or
+        /// its bytes in the debuggee (.NET Native modules too, read through the VS host).
+        /// </summary>
+        [Fact]
+        public void ADebuggeeModulesMetadataFileGivesTheReaderTheModulesImage()
+        {
+            const string vil = "Microsoft.VisualStudio.VIL.Host.dll";
+
+            List<string> image = Calls(vil, "DebuggerMetadataFile", "GetModuleImage");
+            Assert.Contains("File::ReadAllBytes", image);
+            Assert.Contains("MetadataFile::ReadRva", image);
+            Assert.Contains("DebuggerMetadataFile::GetModuleImage", Calls(vil, "DebuggerMetadataFile", "GetImage"));
+            Assert.Contains("DebuggerMetadataFile::GetModuleImage", Calls(vil, "DebuggerClrNcMetaDataFile", "GetImage"));
+            Assert.Contains("CorProcess::ReadMemory", Calls(vil, "VSGlobalContext", "ReadRvaForClrNcModule"));
+        }
+
+        /// <summary>
         /// A query runs over the stopped frame with its locals: the frame holds a = 21, int x = 42 and
         /// string s = "hi", and the query (compiled with the frame method's locals signature) reads
         /// them with ldloc: s.Length + x + a.

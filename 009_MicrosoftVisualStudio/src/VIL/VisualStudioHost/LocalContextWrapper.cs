@@ -86,6 +86,8 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
         {
             m_appDomain = appDomain;
             SequenceNumber = Interlocked.Increment(ref s_sequenceNumber);
+            // The modules the debuggee loaded since the last evaluation become assemblies first (the AD7 path's FeqaLoader does the same).
+            context.ProcessPendingModules();
             context.GetLocalContextManager().Enter(this);
         }
 

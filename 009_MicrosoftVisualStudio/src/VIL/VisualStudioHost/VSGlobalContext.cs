@@ -27,7 +27,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
         private IClrNcHostService m_clrNcHostService;
 
         internal VSGlobalContext(DkmClrRuntimeInstance runtimeInstance, InterpreterOptions options, IVilDebugEngineCallback callback)
-            : base(new CorProcess(runtimeInstance.GetCorProcess()), new Options())
+            : base(new CorProcess(runtimeInstance.GetCorProcess()), new VSOptions())
         {
             m_runtimeInstance = runtimeInstance;
             m_interpreterOptions = options;
@@ -141,6 +141,16 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
         public override bool IsClrNativeCompilation()
         {
             return m_runtimeInstance is DkmClrNcRuntimeInstance;
+        }
+
+        /// <summary>
+        /// A .NET Native module's bytes at an RVA: read in the debuggee, where the module is mapped.
+        /// </summary>
+        public override byte[] ReadRvaForClrNcModule(CorModule module, long rva, int countBytes)
+        {
+            byte[] buffer = new byte[countBytes];
+            module.Process.ReadMemory(module.BaseAddress + (ulong)rva, buffer);
+            return buffer;
         }
 
         public override IClrNcHostService GetClrNcHostService()

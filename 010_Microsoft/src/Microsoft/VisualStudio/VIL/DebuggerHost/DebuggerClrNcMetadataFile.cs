@@ -34,6 +34,13 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
             return m_resolver.GlobalContext.ReadRvaForClrNcModule(m_module, rva, countBytes);
         }
 
+        public override byte[] GetImage()
+        {
+            EnsureNotDispose();
+
+            return DebuggerMetadataFile.GetModuleImage(m_module, this);
+        }
+
         [SuppressMessage("Microsoft.Naming", "CA2204:Literals should be spelled correctly", MessageId = "ReadResource")]
         public override byte[] ReadResource(long offset)
         {

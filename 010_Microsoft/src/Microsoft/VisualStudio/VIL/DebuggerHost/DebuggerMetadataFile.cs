@@ -3,6 +3,9 @@ using System.Reflection.Adds;
 using Microsoft.VisualStudio.Debugger.Metadata;
 using Microsoft.MetadataReader;
 using System;
+using System.IO;
+using System.Linq;
+using System.Reflection.PortableExecutable;
 using Ilrun;
 
 namespace Microsoft.VisualStudio.VIL.DebuggerHost
@@ -123,6 +126,34 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
         }
       
         
+        public override byte[] GetImage()
+        {
+            EnsureNotDispose();
+
+            return GetModuleImage(m_module, this);
+        }
+
+        /// <summary>
+        /// The module's PE image as its file lays it out (what a metadata reader loads): the module's file, or
+        /// the bytes the module's metadata file reads at its RVAs in the debuggee with each section put back at
+        /// its place in the file. A dynamic module has no image.
+        /// </summary>
+        internal static byte[] GetModuleImage(CorModule module, MetadataFile file)
+        {
+            if (module.IsDynamic)
+                return null;
+            if (!module.IsInMemory && File.Exists(module.Name))
+                return File.ReadAllBytes(module.Name);
+
+            byte[] mapped = file.ReadRva(0, module.Size);
+            var headers = new PEHeaders(new MemoryStream(mapped), mapped.Length, isLoadedImage: true);
+            byte[] image = new byte[headers.SectionHeaders.Max(section => section.PointerToRawData + section.SizeOfRawData)];
+            Array.Copy(mapped, image, headers.PEHeader.SizeOfHeaders);
+            foreach (SectionHeader section in headers.SectionHeaders)
+                Array.Copy(mapped, section.VirtualAddress, image, section.PointerToRawData, Math.Min(section.SizeOfRawData, section.VirtualSize));
+            return image;
+        }
+
         [SuppressMessage("Microsoft.Naming", "CA2204:Literals should be spelled correctly", MessageId = "ReadResource")]
         public override byte[] ReadResource(long offset)
         {
