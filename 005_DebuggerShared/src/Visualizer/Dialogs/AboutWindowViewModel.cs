@@ -2,7 +2,8 @@
  * Exposes licence, subscription and trial facts for the about dialog, each read live from the
  * trial data passed in, so every getter reflects that object at the moment it is read. Several
  * properties combine flags so the view can show one state, such as licensed, in trial or trial
- * expired. The login or logout caption is plain settable text with change notification.
+ * expired. The login or logout caption is plain settable text with change notification, set from
+ * the login state when the view model is built.
  */
 using Microsoft.VisualStudio.Shell.Interop;
 using System;
@@ -42,6 +43,7 @@ namespace DebuggerShared.Visualizer.Dialogs
         {
             _trialData = trialData;
             _usageStatisticsProvider = usageStatisticsProvider;
+            LoginLogoutText = IsLoggedIn ? "Logout" : "Login";
         }
 
         public IUsageStatisticsProvider UsageStatisticsProvider => _usageStatisticsProvider;
