@@ -87,6 +87,17 @@ namespace HostObjectSlot
 		}
 
 
+		public override Slot GetFieldAddress(FieldInfo field)
+		{
+			if (m_type.IsArray)
+			{
+				return base.GetFieldAddress(field);
+			}
+
+			return new FieldAddressSlot(this, field);
+		}
+
+
 		public override int[] GetLowerBounds()
 		{
 			if (m_type.IsArray)

@@ -4,7 +4,8 @@
 // as Visual Studio's own is, the inspector's entry point and the data item it keeps on each value.
 // The inspector itself (Visual Studio's expression evaluation) is a host: it is not rebuilt here, so
 // the entry point refuses every evaluation. Its inspection session loads no query assembly (SolvaVex's
-// component loads the query for its own interpreter and uses none of the inspector's).
+// component loads the query for its own interpreter and uses none of the inspector's), and it knows
+// no aliases, as a debugger with no object ids.
 using System;
 using System.Collections.ObjectModel;
 using Microsoft.VisualStudio.Debugger;
@@ -68,7 +69,7 @@ namespace VSDebugEngine.ClrInspector
 
         internal ReadOnlyCollection<DkmClrAlias> GetAliases(DkmClrRuntimeInstance runtimeInstance, DkmInspectionContext inspectionContext)
         {
-            throw HostOnly();
+            return new ReadOnlyCollection<DkmClrAlias>(new DkmClrAlias[0]);
         }
 
         internal InspectionSession GetInspectionSession(DkmInspectionContext inspectionContext)

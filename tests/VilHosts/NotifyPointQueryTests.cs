@@ -38,6 +38,10 @@ namespace Queries {
     public class StructArrayQuery { public object[] EntryQuery(object t, object[] a) { var p = (Pt[])t; int s = 0; for (int i = 0; i < p.Length; i++) s += p[i].X * 10 + p[i].Y; return new object[] { s }; } }
     public class GridQuery { public object[] EntryQuery(object t, object[] a) { var p = (Pt[,])t; return new object[] { p[0, 1].X, p[1, 0].Y }; } }
     public class IntListQuery { public object[] EntryQuery(object t, object[] a) { var l = (List<int>)t; int s = 0; foreach (int v in l) s += v; return new object[] { s, l.Count }; } }
+    public class Holder { public Pt P; }
+    public struct Seg { public Pt A, B; }
+    public class NestedQuery { public object[] EntryQuery(object t, object[] a) { var h = (Holder)t; var s = (Seg[])a[0]; h.P.Y = 9; return new object[] { h.P.Y, s[0].B.X }; } }
+    public class ListWriteQuery { public object[] EntryQuery(object t, object[] a) { var l = (List<int>)t; l.Add(7); l[0] = 55; return new object[] { l.Count, l[0] }; } }
     public class IndexQuery { public object[] EntryQuery(object t, object[] a) { var d = (Dictionary<string, Node>)t; return new object[] { d.Count, d[""bob""].Value, d.ContainsKey(""zed"") }; } }
 }";
 
@@ -109,6 +113,26 @@ namespace Queries {
             System.Reflection.FieldInfo x = points.GetType().GetElementType().GetField("X");
             Assert.Equal(new object[] { 1, 3 }, new[] { x.GetValue(points.GetValue(0)), x.GetValue(points.GetValue(1)) });
             Assert.Single(map);
+        }
+
+        [Fact]
+        public void LiveObjects_KeepTheQuerysWritesOutOfTheProgram()
+        {
+            // A struct in a live object's field or array element is read through its address (ldflda); a query's writes stay in the interpreter.
+            System.Reflection.Assembly queries = System.Reflection.Assembly.LoadFrom(s_queryAssembly.Value);
+            System.Type pt = queries.GetType("Queries.Pt"), seg = queries.GetType("Queries.Seg");
+            object holder = Activator.CreateInstance(queries.GetType("Queries.Holder"));
+            holder.GetType().GetField("P").SetValue(holder, Activator.CreateInstance(pt, 1, 2));
+            Array segs = Array.CreateInstance(seg, 1);
+            object s0 = Activator.CreateInstance(seg);
+            seg.GetField("B").SetValue(s0, Activator.CreateInstance(pt, 5, 6));
+            segs.SetValue(s0, 0);
+            var ints = new System.Collections.Generic.List<int> { 1, 2, 3 };
+
+            Assert.Equal(new object[] { 9, 5 }, Run(true, holder, new object[] { segs }, null, "Queries.NestedQuery"));
+            Assert.Equal(new object[] { 4, 55 }, Run(true, ints, new object[0], null, "Queries.ListWriteQuery"));
+            Assert.Equal(2, pt.GetField("Y").GetValue(holder.GetType().GetField("P").GetValue(holder)));
+            Assert.Equal(new[] { 1, 2, 3 }, ints);
         }
 
         [Fact]

@@ -234,7 +234,8 @@ namespace Ilrun
         /// Gives the host the chance to run a method itself. Returns null when the interpreter is to
         /// execute it; a method the host ran without a return value answers a null slot.
         /// The framework's methods run directly in this process, unless their "this" is an object the
-        /// interpreter built (whose base-class code must see its fields).
+        /// interpreter built (whose base-class code must see its fields) or a live object of the
+        /// in-process host (whose slot keeps the query's writes away from the program).
         /// </summary>
         public virtual Slot TryExecuteMethod(VirtualMachine virtualMachine, MethodBase method, CallArgs args)
         {
@@ -242,7 +243,7 @@ namespace Ilrun
             {
                 return null;
             }
-            if (!method.IsStatic && args.This != null && Utility.IsInterpretedObject(args.This))
+            if (!method.IsStatic && args.This != null && (Utility.IsInterpretedObject(args.This) || args.This is HostObjectSlot.HostObjectSlot))
             {
                 if (DefaultHostUtility.GetMethodBodyNoThrow(method) != null)
                 {
