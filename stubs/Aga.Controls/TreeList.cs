@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
@@ -38,21 +37,22 @@ namespace Aga.Controls.Tree
     {
         public FilterEventArgs(Predicate<object> filter)
         {
+            Filter = filter;
         }
+
+        public Predicate<object> Filter { get; }
     }
 
     public class TreeNode : INotifyPropertyChanged
     {
         private readonly TreeList _tree;
         private List<TreeNode> _children;
-        private bool _isExpanded;
 
         internal TreeNode(TreeList tree, TreeNode parent, object tag)
         {
             _tree = tree;
             Parent = parent;
             Tag = tag;
-            _isExpanded = tag != null && tree.Model.GetIsExpanded(tag);
         }
 
         public object Tag { get; }
@@ -62,22 +62,18 @@ namespace Aga.Controls.Tree
         /// <summary>The row of this node in the tree list; -1 while it isn't shown.</summary>
         public int Index => _tree.Rows.IndexOf(this);
 
+        /// <summary>Read from the model, which the model's own code may also expand or collapse.</summary>
         public bool IsExpanded
         {
-            get { return _isExpanded; }
+            get { return Tag != null && _tree.Model.GetIsExpanded(Tag); }
             set
             {
-                if (_isExpanded == value)
+                if (Tag == null || IsExpanded == value)
                 {
                     return;
                 }
 
-                _isExpanded = value;
-                if (Tag != null)
-                {
-                    _tree.Model.SetIsExpanded(Tag, value);
-                }
-
+                _tree.Model.SetIsExpanded(Tag, value);
                 _tree.RefreshRows();
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsExpanded)));
             }
@@ -88,14 +84,33 @@ namespace Aga.Controls.Tree
             return _children ?? (_children = _tree.Model.GetChildren(Tag).Cast<object>().Select(c => new TreeNode(_tree, this, c)).ToList());
         }
 
+        /// <summary>The node of tag (this one or one below) reads its children from the model again.</summary>
+        internal void ForgetChildren(object tag)
+        {
+            if (Equals(Tag, tag))
+            {
+                _children = null;
+            }
+
+            _children?.ForEach(child => child.ForgetChildren(tag));
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
     }
 
     public class TreeRows : ObservableCollection<TreeNode>
     {
+        private readonly TreeList _tree;
+
+        internal TreeRows(TreeList tree)
+        {
+            _tree = tree;
+        }
+
+        /// <summary>The rows are made anew from the model (its expanded nodes) under the current filter.</summary>
         public void OnReset()
         {
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            _tree.RefreshRows();
         }
     }
 
@@ -116,10 +131,11 @@ namespace Aga.Controls.Tree
 
         public TreeList()
         {
+            Rows = new TreeRows(this);
             ItemsSource = Rows;
         }
 
-        public TreeRows Rows { get; } = new TreeRows();
+        public TreeRows Rows { get; }
 
         public ITreeModel Model
         {
@@ -180,6 +196,13 @@ namespace Aga.Controls.Tree
                 _unfilteredWhileSearching.Add(node);
             }
 
+            RefreshRows();
+        }
+
+        /// <summary>The model's children of tag changed: they are read again.</summary>
+        public void ReloadChildren(object tag)
+        {
+            _root?.ForgetChildren(tag);
             RefreshRows();
         }
 

@@ -11,6 +11,7 @@ namespace Tests.Views
         [InlineData("020_DebuggerShared/src/Visualizer/Tracepoints/TracepointsControl.xaml")]
         [InlineData("020_DebuggerShared/src/Visualizer/Exceptions/ExceptionsControl.xaml")]
         [InlineData("020_DebuggerShared/src/Visualizer/ForEach/Control/ForEachControl.xaml")]
+        [InlineData("020_DebuggerShared/src/Search/IntelliSearchBox.xaml")]
         [InlineData("020_DebuggerShared/src/Visualizer/Pinned/Control/PinnedControl.xaml")]
         [InlineData("020_DebuggerShared/src/Commands/Compare/ComparisonCandidateSelectorView.xaml")]
         [InlineData("020_DebuggerShared/src/Hud/Implementation/FluentAnalysis/FluentExceptionView.xaml")]

@@ -580,9 +580,9 @@ namespace DebuggerShared.Helpers.JsonSerializedDebugValues
 
                         if (propertyName == "$HasMembers")
                         {
-                            // The $HasMembers value is read only to consume its token; its
-                            // presence alone marks the node for lazy member loading.
-                            ReadValue(reader, propertyName, expando, location, propertyName);
+                            // The $HasMembers value is the single token the reader now sits on,
+                            // and it is not indexed; its presence alone marks the node for lazy
+                            // member loading.
                             expando.HasLazyLoadMembers = true;
                             break;
                         }

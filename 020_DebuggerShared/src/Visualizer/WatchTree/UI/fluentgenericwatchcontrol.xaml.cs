@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
@@ -259,6 +260,10 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
                     ((INotifyCollectionChanged)model.ItemsBeingCompared).CollectionChanged -= view.GenericWatchControl_ComparedObjectsCollectionChanged;
                     model.CollectionFilteringChanged -= view.TreeModel_CollectionFilteringChanged;
                     model.NodeExpanded -= view.TreeModel_NodeExpanded;
+                    model.NodeSelected -= view.TreeModel_NodeSelected;
+                    model.FilterChanged -= view.TreeModel_FilterChanged;
+                    model.NodeHasChildrenChanged -= view.TreeModel_NodeHasChildrenChanged;
+                    model.SearchOrchestrator.OnSearchComplete -= view.OnSearchComplete;
                     model.ClearSelection -= view.TreeModel_ClearSelection;
                     model.SearchOrchestrator.SearchingWithSerialization -= view.OnSearchingWithSerialization;
                     model.SearchOrchestrator.OnCancelSearch -= view.CancelSearch;
@@ -277,11 +282,17 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
                 view.Model.MemberToEmphasize = view.MemberToEmphasize;
                 view.Model.NodeExpanded += view.TreeModel_NodeExpanded;
                 view.Model.NodeCollapsed += view.TreeModel_NodeCollapsed;
+                view.Model.NodeSelected += view.TreeModel_NodeSelected;
+                view.Model.FilterChanged += view.TreeModel_FilterChanged;
+                view.Model.NodeHasChildrenChanged += view.TreeModel_NodeHasChildrenChanged;
+                view.Model.SearchOrchestrator.OnSearchComplete += view.OnSearchComplete;
                 view.Model.SearchOrchestrator.SearchingWithSerialization += view.OnSearchingWithSerialization;
                 view.Model.SearchOrchestrator.OnCancelSearch += view.CancelSearch;
                 view.Model.ClearSelection += view.TreeModel_ClearSelection;
                 view.ShowEmptyElementsTextBlock();
+                view.txtSearchBox.SearchOrchestrator = view.Model.SearchOrchestrator;
                 view.txtSearchBox.Reset();
+                view.txtSearchBox.NodeForIntelliSense = view.Model.Root;
             }
         }
 
@@ -306,6 +317,26 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
         private void TreeModel_NodeExpanded(object sender, Aga.Controls.Tree.NodeEventArgs e)
         {
             RaiseEvent(new RoutedEventArgs(NodeWasExpandedEvent));
+        }
+
+        private void TreeModel_NodeSelected(object sender, Aga.Controls.Tree.NodeEventArgs e)
+        {
+            var row = _Tree.Rows.FirstOrDefault(r => r.Tag == e.Node);
+            if (row != null)
+            {
+                _Tree.SelectedItem = row;
+                _Tree.ScrollIntoView(row);
+            }
+        }
+
+        private void TreeModel_FilterChanged(object sender, Aga.Controls.Tree.FilterEventArgs e)
+        {
+            _Tree.ChangeFilter(e.Filter);
+        }
+
+        private void TreeModel_NodeHasChildrenChanged(object sender, Aga.Controls.Tree.NodeEventArgs e)
+        {
+            _Tree.ReloadChildren(e.Node);
         }
 
         public static DependencyProperty ModelProperty =
@@ -892,9 +923,21 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
         }
 
 
+        /// <summary>
+        /// The column's cell shows the row node's value for this column: its value of the column's name.
+        /// </summary>
         public override DataTemplate SelectTemplate(object item, DependencyObject container)
         {
-            return _oTemplate;
+            var node = (item as TreeNode)?.Tag as WatchTreeNode;
+            if (node == null)
+            {
+                return null;
+            }
+
+            var cell = new FrameworkElementFactory(typeof(ContentPresenter));
+            cell.SetBinding(ContentPresenter.ContentProperty, new Binding($"Tag.Values[{Math.Max(0, Array.FindIndex(node.Values, v => v.ColumnName == _headerContent))}]"));
+            cell.SetValue(ContentPresenter.ContentTemplateProperty, _oTemplate);
+            return new DataTemplate { VisualTree = cell };
         }
 
 
