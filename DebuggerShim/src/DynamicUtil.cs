@@ -1,4 +1,5 @@
 #if !NET35
+using System;
 using System.Dynamic;
 using System.Reflection;
 
@@ -48,6 +49,15 @@ namespace DebuggerShim
 
                 result = null;
                 return false;
+            }
+
+            public override bool TryGetIndex(GetIndexBinder binder, object[] indexes, out object result)
+            {
+                var array = RealObject as Array;
+                result = AsDynamic(array != null
+                    ? array.GetValue(Array.ConvertAll(indexes, Convert.ToInt64))
+                    : RealObject.GetType().InvokeMember(string.Empty, BindingFlags.GetProperty, null, RealObject, indexes));
+                return true;
             }
 
             public override string ToString()

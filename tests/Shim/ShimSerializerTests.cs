@@ -153,6 +153,18 @@ namespace Tests.Shim
             Assert.Same(x, ((dynamic)ShimDynamicUtil.AsDynamic(x)).RealObject);
         }
 
+        /// <summary>
+        /// A depth-cut element of a list under an anonymous object's member, fetched again:
+        /// "(DebuggerShim.DynamicUtil.AsDynamic(holder.Info).Tags)[1]" with SerializeObjectGraphOperation's ".RealObject".
+        /// </summary>
+        [Fact]
+        public void TheAsDynamicViewIndexesTheObjectItWraps()
+        {
+            var holder = new { Info = new { Tags = new List<string> { "a", "b" } } };
+
+            Assert.Equal("b", (ShimDynamicUtil.AsDynamic(holder.Info).Tags)[1].RealObject);
+        }
+
         private static string Serialize(SerializeObjectGraphOperation operation, string path, object graph, int depth, int timeout)
         {
             return ShimSerializer.SerializeToJsonFile(path, graph, depth, Name(operation, "_cancellationSignalName"), Name(operation, "_pipeName"),
