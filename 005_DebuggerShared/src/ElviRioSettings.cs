@@ -20,8 +20,6 @@ namespace DebuggerShared
     [GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "15.0.0.0")]
     public sealed class ElviRioSettings : ApplicationSettingsBase
     {
-        private readonly StarredExpressionIDsByTypeFullName _starredItems;
-        private readonly CustomExpressionsByTypeFullName _customExpressions;
         internal static bool DontSaveSettingsFile = false;
         private readonly Mutex _settingsFileMutex;
 
@@ -47,18 +45,16 @@ namespace DebuggerShared
                 UsageStatistics = new UsageStatisticsByTelemetryKey();
             if (UserMarkedPureMethods == null)
                 UserMarkedPureMethods = new List<string>();
-            _starredItems = StarredItems;
-            _customExpressions = CustomExpressions;
         }
 
         public List<string> GetStarredItemsUniqueIDs(string typeName)
         {
-            return _starredItems.GetOrCreateValue(typeName, _ => new List<string>());
+            return StarredItems.GetOrCreateValue(typeName, _ => new List<string>());
         }
 
         public List<CustomExpressionObjectPath> GetCustomExpressions(string typeName)
         {
-            return _customExpressions.GetOrCreateValue(typeName, _ => new List<CustomExpressionObjectPath>());
+            return CustomExpressions.GetOrCreateValue(typeName, _ => new List<CustomExpressionObjectPath>());
         }
 
         protected override void OnSettingsSaving(object sender, System.ComponentModel.CancelEventArgs e)

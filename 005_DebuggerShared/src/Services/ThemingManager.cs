@@ -78,6 +78,7 @@ namespace DebuggerShared.Services
 
                 UpdateAnnotationColors();
                 UpdateBooleanColors();
+                UpdateFonts();
                 ElviRioSettings.Default.PropertyChanged += OnElviRioSettings_PropertyChanged;
             }
             catch (Exception e)

@@ -35,7 +35,7 @@ namespace DebuggerShared.Visualizer.ContextMenuProvider.Factory
     }
 
     /// <summary>
-    /// Snapshots of values kept for later comparisons: the value is serialised (as for the search) into the settings
+    /// Snapshots of values kept for later comparisons: the value is serialised (as for the search, to the snapshot depth) into the settings
     /// folder and listed in the settings, from where ComparisonCandidateFinder offers it again.
     /// </summary>
     [Export]
@@ -75,7 +75,7 @@ namespace DebuggerShared.Visualizer.ContextMenuProvider.Factory
         private void SaveValue(DebugValue value, string name)
         {
             var engine = new JsonSerializationEngine(_debugController.GetUpdatedParseData().SemanticPosition);
-            if (!engine.Serialize(value.InternalName, ElviRioSettings.Default.SearchDepth, out var dumpPath))
+            if (!engine.Serialize(value.InternalName, ElviRioSettings.Default.SnapshotDepth, out var dumpPath))
             {
                 return;
             }

@@ -26,11 +26,13 @@ namespace DebuggerShared.Hud.Implementation.Precognition
         public void Add(ISymbol s)
         {
             ElviRioSettings.Default.UserMarkedPureMethods.Add(s.GetDocumentationCommentId());
+            ElviRioSettings.Default.Save();
         }
 
         public void Remove(ISymbol s)
         {
             ElviRioSettings.Default.UserMarkedPureMethods.Remove(s.GetDocumentationCommentId());
+            ElviRioSettings.Default.Save();
         }
     }
 }
