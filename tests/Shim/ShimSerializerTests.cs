@@ -182,7 +182,7 @@ namespace Tests.Shim
         /// <summary>
         /// The names of the signals and pipes the operation hands to the debuggee in its evaluation.
         /// </summary>
-        private static string Name(SerializeObjectGraphOperation operation, string field)
+        internal static string Name(SerializeObjectGraphOperation operation, string field)
         {
             return (string)typeof(SerializeObjectGraphOperation).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(operation);
         }

@@ -57,14 +57,22 @@ namespace Tests.Views
             return dir?.FullName ?? throw new DirectoryNotFoundException("SolvaVex.sln not found above " + AppDomain.CurrentDomain.BaseDirectory);
         }
 
-        private static void Open()
+        /// <summary>
+        /// The .NET Framework 4.8 reference assemblies (WPF's among them) from the NuGet cache.
+        /// </summary>
+        public static string ReferenceAssembliesDirectory()
         {
             var packages = Environment.GetEnvironmentVariable("NUGET_PACKAGES");
             if (string.IsNullOrEmpty(packages) || !Directory.Exists(packages))
                 packages = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".nuget", "packages");
-            var refDir = Directory.GetDirectories(Path.Combine(packages, "microsoft.netframework.referenceassemblies.net48"))
+            return Directory.GetDirectories(Path.Combine(packages, "microsoft.netframework.referenceassemblies.net48"))
                 .Select(v => Path.Combine(v, "build", ".NETFramework", "v4.8")).Where(Directory.Exists)
                 .OrderByDescending(v => v, StringComparer.Ordinal).First();
+        }
+
+        private static void Open()
+        {
+            var refDir = ReferenceAssembliesDirectory();
             paths = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll").ToDictionary(Path.GetFileNameWithoutExtension, StringComparer.OrdinalIgnoreCase);
             foreach (var dll in Directory.GetFiles(refDir, "*.dll").Concat(Directory.GetFiles(Path.Combine(refDir, "Facades"), "*.dll")))
                 if (!paths.ContainsKey(Path.GetFileNameWithoutExtension(dll))) paths[Path.GetFileNameWithoutExtension(dll)] = dll;

@@ -1,18 +1,44 @@
+extern alias shim;
+
+using System.IO;
 using System.Linq;
+using System.Threading;
 using DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues;
+using DebuggerShared.Helpers.JsonSerializedDebugValues;
+using DebuggerShared.Search;
+using DebuggerShared.Visualizer;
 using Lucene.Net.Documents;
 using Lucene.Net.Store;
+using Microsoft.CodeAnalysis.CSharp;
+using Tests.Shim;
 using Xunit;
+using ShimSerializer = shim::DebuggerShim.SerializeIntoJson.Serializer;
 
 namespace Tests.WatchTree
 {
     /// <summary>
     /// Search in values: the serialised values are indexed with Lucene (one document per value: "name -|- value"
     /// and where it is in the tree, as JsonDebugPropertyDocumentProvider makes them) and searched by what the user types.
-    /// The document provider itself reads JsonDebugProperty, whose WPF glyph mono can't load.
     /// </summary>
     public class ValueSearchTests
     {
+        // Before mono compiles a test that names JsonDebugProperty or SearchOrchestrator.
+        static ValueSearchTests()
+        {
+            WpfTypeNames.Register();
+        }
+
+        private class Shop
+        {
+            public bool Open = true;
+            public Owner Owner = new Owner();
+        }
+
+        private class Owner
+        {
+            public string Name = "Ada";
+        }
+
         private static LuceneSearcher IndexCustomer()
         {
             var searcher = new LuceneSearcher(new RAMDirectory());
@@ -75,6 +101,37 @@ namespace Tests.WatchTree
             searcher.Close();
 
             Assert.Empty(searcher.Search("ada"));
+        }
+
+        /// <summary>
+        /// A value the debuggee serialised (DebuggerShim, one level deep, so the owner is cut and written with only its
+        /// "$HasMembers": true marker), read back through JsonSerializationEngine into the search orchestrator's index.
+        /// The semantic model stands for the debugger's at the break (`shop` in scope), from which the converter
+        /// types the members; the orchestrator is handed its searcher as its Initialize would make it (reached only
+        /// through a WatchTree serialising in the debuggee).
+        /// </summary>
+        [Fact]
+        public void SearchingTrueFindsTheTrueValueButNotTheObjectCutAtTheSearchDepth()
+        {
+            var path = Path.GetTempFileName();
+            using (var operation = new SerializeObjectGraphOperation("shop", path, 1, false, 30000, false, true))
+            {
+                Assert.Null(ShimSerializer.SerializeToJsonFile(path, new Shop(), 1, ShimSerializerTests.Name(operation, "_cancellationSignalName"),
+                    ShimSerializerTests.Name(operation, "_pipeName"), null, 30000, false, false, true));
+            }
+            const string code = "class Shop { bool Open; Owner Owner; } class Owner { string Name; } class C { void M(Shop shop) { } }";
+            var tree = CSharpSyntaxTree.ParseText(code);
+            var model = CSharpCompilation.Create("T", new[] { tree }, new[] { Microsoft.CodeAnalysis.MetadataReference.CreateFromFile(typeof(object).Assembly.Location) }).GetSemanticModel(tree);
+            var orchestrator = new SearchOrchestrator { Searcher = new LuceneSearcher(new RAMDirectory()) };
+            orchestrator.Searcher.Indexer.Initialize();
+
+            new JsonSerializationEngine(new SemanticPosition(model, code.IndexOf("{ }") + 1)).ToDebugProperty("shop", null, path, indexer: orchestrator.Searcher.Indexer);
+            Assert.True(SpinWait.SpinUntil(() => !orchestrator.Searcher.Indexer.IsInIndexingProgress, 5000));
+
+            var hit = Assert.Single(orchestrator.Search("true"));
+            Assert.Equal("Open" + JsonDebugPropertyDocumentProvider.Separator + "True", hit.GetField("Content").GetStringValue());
+            orchestrator.Searcher.Close();
+            File.Delete(path);
         }
     }
 }
