@@ -358,8 +358,33 @@ namespace Ilrun
 
         internal static Slot Execute(VirtualMachine vm, MethodBase method, CallArgs args)
         {
-            DirectExecuteHook hook = new DirectExecuteHook(new ProxyMarshaller(vm));
-            return hook.Execute(vm, method, args);
+            // Pointers into the interpreter's strings and arrays reach host code as pointers into pinned strings and array copies.
+            var release = new List<Action>();
+            try
+            {
+                for (int i = 0; i < args.Args.Length; i++)
+                {
+                    var stringPointer = args.Args[i] as StringPointerSlot;
+                    if (stringPointer != null && stringPointer.GetType() == typeof(StringPointerSlot) && method.GetParameters()[i].ParameterType.IsPointer)
+                    {
+                        args.Args[i] = stringPointer.PinForHost(release);
+                    }
+                    var elementAddress = args.Args[i] as ArrayElementAddressSlot;
+                    if (elementAddress != null && method.GetParameters()[i].ParameterType.IsPointer)
+                    {
+                        args.Args[i] = elementAddress.PinForHost(vm, release);
+                    }
+                }
+                DirectExecuteHook hook = new DirectExecuteHook(new ProxyMarshaller(vm));
+                return hook.Execute(vm, method, args);
+            }
+            finally
+            {
+                foreach (Action pinned in release)
+                {
+                    pinned();
+                }
+            }
         }
 
         /// <summary>

@@ -42,6 +42,7 @@ namespace Queries {
     public struct Seg { public Pt A, B; }
     public class NestedQuery { public object[] EntryQuery(object t, object[] a) { var h = (Holder)t; var s = (Seg[])a[0]; h.P.Y = 9; return new object[] { h.P.Y, s[0].B.X }; } }
     public class ListWriteQuery { public object[] EntryQuery(object t, object[] a) { var l = (List<int>)t; l.Add(7); l[0] = 55; return new object[] { l.Count, l[0] }; } }
+    public class SortQuery { public object[] EntryQuery(object t, object[] a) { var l = (List<int>)t; var sb = (System.Text.StringBuilder)a[0]; l.Sort(); return new object[] { l[0], l[2], sb.ToString(), sb.Length }; } }
     public class IndexQuery { public object[] EntryQuery(object t, object[] a) { var d = (Dictionary<string, Node>)t; return new object[] { d.Count, d[""bob""].Value, d.ContainsKey(""zed"") }; } }
 }";
 
@@ -118,7 +119,8 @@ namespace Queries {
         [Fact]
         public void LiveObjects_KeepTheQuerysWritesOutOfTheProgram()
         {
-            // A struct in a live object's field or array element is read through its address (ldflda); a query's writes stay in the interpreter.
+            // A struct in a live object's field or array element is read through its address (ldflda); a query's writes (List.Sort too) stay in the interpreter,
+            // where the query sees them; a live StringBuilder's characters reach host code through pinned pointers.
             System.Reflection.Assembly queries = System.Reflection.Assembly.LoadFrom(s_queryAssembly.Value);
             System.Type pt = queries.GetType("Queries.Pt"), seg = queries.GetType("Queries.Seg");
             object holder = Activator.CreateInstance(queries.GetType("Queries.Holder"));
@@ -133,6 +135,9 @@ namespace Queries {
             Assert.Equal(new object[] { 4, 55 }, Run(true, ints, new object[0], null, "Queries.ListWriteQuery"));
             Assert.Equal(2, pt.GetField("Y").GetValue(holder.GetType().GetField("P").GetValue(holder)));
             Assert.Equal(new[] { 1, 2, 3 }, ints);
+            var unsorted = new System.Collections.Generic.List<int> { 3, 1, 2 };
+            Assert.Equal(new object[] { 1, 3, "ab", 2 }, Run(true, unsorted, new object[] { new System.Text.StringBuilder("ab") }, null, "Queries.SortQuery"));
+            Assert.Equal(new[] { 3, 1, 2 }, unsorted);
         }
 
         [Fact]

@@ -209,8 +209,9 @@ namespace Ilrun
             PrimitiveValue pa = SlotDecoder.TryGetAsPrimitive(a);
             if (pa == null)
             {
-                // Addresses and object references converted to native integers stay as they are.
-                return a;
+                // Addresses and object references converted to native integers stay as they are; a pinned
+                // string becomes the address of its object, its characters at the offset to string data.
+                return a is StringSlot ? DefaultHostUtility.GetAddressOfFirstChar(a).PointerAdd(-((DefaultSlot)a).DefaultHost.GetOffsetToStringData()) : a;
             }
             bool fOverflow = op.StartsWith("conv.ovf.", StringComparison.Ordinal);
             bool fUnsignedSource = op.EndsWith(".un", StringComparison.Ordinal);

@@ -567,7 +567,7 @@ namespace Ilrun
                         }
                     }
                     Array hostArray = hostArgs[i] as Array;
-                    if (hostArray != null && args.Args[i] is ArraySlot)
+                    if (hostArray != null && (args.Args[i] is ArraySlot || args.Args[i] is HostObjectSlot.HostObjectSlot))
                     {
                         Type elementType = args.Args[i].GetTypeX().GetElementType();
                         for (int j = 0; j < hostArray.Length; j++)

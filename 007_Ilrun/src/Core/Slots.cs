@@ -382,28 +382,8 @@ namespace Ilrun
             {
                 return ReflectionSubsystem.InvokeGenericMethod(virtualMachine, method, callArguments);
             }
-            // Pointers into the interpreter's strings reach host code as pointers to the pinned strings' characters.
-            var pinned = new List<System.Runtime.InteropServices.GCHandle>();
-            try
-            {
-                for (int i = 0; i < callArguments.Args.Length; i++)
-                {
-                    var stringPointer = callArguments.Args[i] as StringPointerSlot;
-                    if (stringPointer != null && stringPointer.GetType() == typeof(StringPointerSlot) && method.GetParameters()[i].ParameterType.IsPointer)
-                    {
-                        callArguments.Args[i] = stringPointer.PinForHost(pinned);
-                    }
-                }
-                Slot ret = ProxyMarshaller.Execute(virtualMachine, method, callArguments);
-                return ret ?? Utility.GetSlotForNull(virtualMachine.SlotFactory);
-            }
-            finally
-            {
-                foreach (System.Runtime.InteropServices.GCHandle handle in pinned)
-                {
-                    handle.Free();
-                }
-            }
+            Slot ret = ProxyMarshaller.Execute(virtualMachine, method, callArguments);
+            return ret ?? Utility.GetSlotForNull(virtualMachine.SlotFactory);
         }
 
         protected Slot ThrowMethodNotHooked(MethodBase method)
@@ -727,6 +707,29 @@ namespace Ilrun
         {
             m_array.StoreElement(m_index, value);
         }
+
+        /// <summary>
+        /// The address of this element in a pinned host copy of the array, as host reflection takes a pointer;
+        /// the caller's release frees it and stores the elements the host changed back into the array.
+        /// </summary>
+        internal Slot PinForHost(VirtualMachine vm, List<Action> release)
+        {
+            var copy = (System.Array)new DirectExecuteMarshaller(false, vm).ConvertSlotToValue(m_array);
+            var given = (System.Array)copy.Clone();
+            var handle = System.Runtime.InteropServices.GCHandle.Alloc(copy, System.Runtime.InteropServices.GCHandleType.Pinned);
+            release.Add(() =>
+            {
+                handle.Free();
+                for (int i = 0; i < copy.Length; i++)
+                {
+                    if (!Equals(copy.GetValue(i), given.GetValue(i)))
+                    {
+                        m_array.StoreElement(i, DefaultHostUtility.GetValueToStoreInArray(vm, m_array.GetTypeX().GetElementType(), Utility.GetSlotForObject(vm, copy.GetValue(i)), false));
+                    }
+                }
+            });
+            return Utility.GetSlotForObject(SlotFactory, System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(copy, m_index));
+        }
     }
 
     /// <summary>
@@ -860,12 +863,12 @@ namespace Ilrun
 
         /// <summary>
         /// The address of these characters in the pinned string, as host reflection takes a pointer;
-        /// the handle joins the list for the caller to free.
+        /// the caller's release frees the handle.
         /// </summary>
-        internal Slot PinForHost(List<System.Runtime.InteropServices.GCHandle> pinned)
+        internal Slot PinForHost(List<Action> release)
         {
             var handle = System.Runtime.InteropServices.GCHandle.Alloc(SlotDecoder.GetAsString(m_string), System.Runtime.InteropServices.GCHandleType.Pinned);
-            pinned.Add(handle);
+            release.Add(handle.Free);
             return Utility.GetSlotForObject(SlotFactory, handle.AddrOfPinnedObject() + m_offsetInBytes);
         }
 
