@@ -1,8 +1,11 @@
+using System.ComponentModel;
 using System.ComponentModel.Composition;
+using System.Configuration;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using DebuggerShared;
 using DebuggerShared.Hud;
 using DebuggerShared.Hud.Implementation.Simplify;
 using DebuggerShared.Hud.Implementation.Simplify.Colorizer;
@@ -19,6 +22,7 @@ namespace Tests.Analysis
     /// with WPF brushes) and the drawing, which reads the view models, hold WPF types mono can't load: the
     /// visualization is handed in unbuilt.
     /// </summary>
+    [Collection(nameof(ElviRioSettings))] // ElviRioSettings.Default and its subscribers are shared
     public class SimplifyColorizerTests
     {
         [Fact]
@@ -34,6 +38,14 @@ namespace Tests.Analysis
 
             var visualization = typeof(HudVisualizationControllerBase).GetField("_visualization", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
             Assert.Same(colorizer, visualization);
+
+            // The controller stays subscribed to the settings, and its update can't run under mono: unsubscribe it, so the
+            // settings other tests change don't reach it.
+            var handlers = typeof(ApplicationSettingsBase).GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
+                .Single(f => f.FieldType == typeof(PropertyChangedEventHandler)).GetValue(ElviRioSettings.Default) as PropertyChangedEventHandler;
+            foreach (PropertyChangedEventHandler handler in handlers.GetInvocationList())
+                if (handler.Target?.GetType().GetFields().Any(f => f.GetValue(handler.Target) == controller) == true)
+                    ElviRioSettings.Default.PropertyChanged -= handler;
         }
     }
 }

@@ -19,6 +19,7 @@ namespace Tests.Start
     /// The settings are saved under a folder of the test's own (mono keeps user settings under XDG_DATA_HOME; Default
     /// saves through a provider made there), with telemetry off (it logs through WPF types mono can't load).
     /// </summary>
+    [Collection(nameof(ElviRioSettings))] // ElviRioSettings.Default and its subscribers are shared
     public class OptionsOkTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "OptionsOkTests-" + Guid.NewGuid().ToString("N"));
