@@ -1192,6 +1192,14 @@ namespace Microsoft.MetadataReader
             }
         }
 
+        /// <summary>The interfaces a type definition lists itself (its InterfaceImpl rows).</summary>
+        internal IEnumerable<System.Type> GetInterfaceImpls(int typeDefToken, GenericContext context)
+        {
+            TypeDefinition def = Reader.GetTypeDefinition((TypeDefinitionHandle)MetadataTokens.EntityHandle(typeDefToken));
+            foreach (InterfaceImplementationHandle h in def.GetInterfaceImplementations())
+                yield return ResolveTypeInner(MetadataTokens.GetToken(Reader.GetInterfaceImplementation(h).Interface), context);
+        }
+
         /// <summary>The generic parameter a GenericParam token names.</summary>
         internal Type ResolveGenericParameter(Token token)
         {
@@ -1428,6 +1436,7 @@ namespace Microsoft.MetadataReader
             System.Type iface = LmrContext.Unwrap(interfaceType);
             R.MethodInfo[] interfaceMethods = iface.GetMethods(R.BindingFlags.Public | R.BindingFlags.NonPublic | R.BindingFlags.Instance | R.BindingFlags.DeclaredOnly);
             var targets = new R.MethodInfo[interfaceMethods.Length];
+            bool fListed = false;
             for (System.Type t = Inner; t != null; t = t.BaseType)
             {
                 System.Type definition = t.IsConstructedGenericType ? t.GetGenericTypeDefinition() : t;
@@ -1444,7 +1453,10 @@ namespace Microsoft.MetadataReader
                             targets[i] = (R.MethodInfo)FindByToken(t, module.ResolveMethodInner(impl.Key, context).MetadataToken);
                     }
                 }
-                // Then public virtual methods of the same name and signature.
+                // Then public virtual methods of the same name and signature, once a type lists the interface itself
+                // (one that only inherits it keeps its base's map; its overrides are found by the caller's dispatch).
+                fListed = fListed || module.GetInterfaceImpls(definition.MetadataToken, context).Any(d => iface.IsAssignableFrom(d));
+                if (!fListed) continue;
                 R.MethodInfo[] declared = t.GetMethods(R.BindingFlags.Public | R.BindingFlags.Instance | R.BindingFlags.DeclaredOnly);
                 for (int i = 0; i < interfaceMethods.Length; i++)
                 {

@@ -236,6 +236,35 @@ class P {
             Assert.Equal("1-2\n42x\n0 6\n".Replace("\n", Environment.NewLine), interpreted.ToString());
         }
 
+        /// <summary>
+        /// conv.u8 of an int32 zero-extends it (mcs emits ldc.i4 -2; conv.u8 for 4294967294), an interface call on a
+        /// type that inherits the interface lands on its base's explicit implementation, not on its own method of that
+        /// name, and an exception thrown in a finally (run on the way out of a throw, or by a leave) is caught around it.
+        /// </summary>
+        [Fact]
+        public void ZeroExtensionsInheritedInterfaceMapsAndThrowingFinallyBlocksGiveTheDirectOutput()
+        {
+            string exe = Compile(@"
+using System;
+interface I { string S(); }
+class A : I { public virtual string S() { return ""A""; } string I.S() { return ""A.I""; } }
+class B : A { public override string S() { return ""B""; } }
+class P {
+  static int Main(string[] a) {
+    long big = 4294967294; uint u = 3000000000u; long sum = u + (uint)(a.Length + 1); I b = new B(); string r = """";
+    try { try { throw new ArgumentException(); } finally { throw new FormatException(); } } catch (Exception e) { r = e.GetType().Name; }
+    try { try { r += "" ""; } finally { r += ""f""; throw new InvalidOperationException(); } } catch (InvalidOperationException) { r += ""c""; }
+    Console.WriteLine(big + "" "" + sum + "" "" + b.S() + "" "" + r);
+    return (int)(big >> 32);
+  }
+}");
+            var interpreted = new StringWriter();
+            Slot result = RunInterpreted(exe, new string[0], interpreted);
+
+            Assert.Equal("4294967294 3000000001 A.I FormatException fc" + Environment.NewLine, interpreted.ToString());
+            Assert.Equal(0, SlotDecoder.GetAsInt32(result));
+        }
+
         [Fact]
         public void OutCopiesTheProgramsOutputToAFile()
         {
@@ -283,6 +312,7 @@ class P {
         [InlineData("int zero = a.Length; System.Console.WriteLine(1 / zero);", "System.DivideByZeroException")]
         [InlineData("string s = a.Length == 0 ? null : \"\"; System.Console.WriteLine(s.Length);", "System.NullReferenceException")]
         [InlineData("int[] v = new int[2]; v[a.Length + 2] = 1;", "System.IndexOutOfRangeException")]
+        [InlineData("object[] o = new string[1]; o[0] = a.Length;", "System.ArrayTypeMismatchException")]
         public void TheRuntimesRulesRaiseTheirExceptionInTheProgram(string statement, string exceptionType)
         {
             string exe = Compile("class P { static int Main(string[] a) { try { " + statement + " } catch (" + exceptionType + ") { return 1; } return 0; } }");

@@ -230,6 +230,11 @@ namespace Ilrun
             PrimitiveType to = GetTarget(target);
             if (!fOverflow)
             {
+                if ((to == PrimitiveType.U8 || to == PrimitiveType.U) && GetKind(pa) == StackKind.I4)
+                {
+                    // conv.u8 and conv.u zero-extend an int32
+                    value = unchecked((uint)PrimitiveImpl.GetRawBits(value));
+                }
                 object converted = PrimitiveImpl.ConvertUnchecked(value, to);
                 if (to == PrimitiveType.R4)
                 {

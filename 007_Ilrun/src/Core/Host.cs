@@ -603,7 +603,9 @@ namespace Ilrun
             Type declaringType = method.DeclaringType;
             if (declaringType.IsInterface)
             {
-                return ResolveInterfaceMethod(objectType, mi) ?? method;
+                // the method implementing the interface method, as the object's type overrides it
+                MethodBase implementation = ResolveInterfaceMethod(objectType, mi);
+                return implementation == null ? method : ResolveVirtualMethodUncached(objectType, implementation);
             }
             MethodInfo baseDefinition = mi.GetBaseDefinition();
             MethodInfo genericDefinition = mi.IsGenericMethod ? mi.GetGenericMethodDefinition() : null;

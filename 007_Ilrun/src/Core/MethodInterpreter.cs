@@ -154,7 +154,12 @@ namespace Ilrun
                 {
                     exception = new InterpreterException(Utility.GetSlotForObject(m_vm, e));
                 }
+                catch (ArrayTypeMismatchException e)
+                {
+                    exception = new InterpreterException(Utility.GetSlotForObject(m_vm, e));
+                }
 
+            findHandler:
                 var pendingFinallies = new List<ExceptionHandlingClause>();
                 ExceptionHandlingClause handler = null;
                 foreach (ExceptionHandlingClause clause in m_clauses)
@@ -191,7 +196,16 @@ namespace Ilrun
 
                 foreach (ExceptionHandlingClause clause in pendingFinallies)
                 {
-                    RunFinally(clause);
+                    try
+                    {
+                        RunFinally(clause, ref instructionStart);
+                    }
+                    catch (InterpreterException ie)
+                    {
+                        // an exception thrown in the finally replaces this one
+                        exception = ie;
+                        goto findHandler;
+                    }
                 }
                 if (handler == null)
                 {
@@ -216,20 +230,31 @@ namespace Ilrun
             return pc >= clause.HandlerOffset && pc < clause.HandlerOffset + clause.HandlerLength;
         }
 
-        private void RunFinally(ExceptionHandlingClause clause)
+        /// <summary>
+        /// Runs a finally block; an exception thrown in it leaves with at inside the finally, so the clauses around it handle it.
+        /// </summary>
+        private void RunFinally(ExceptionHandlingClause clause, ref int at)
         {
             List<Slot> saved = new List<Slot>(Stack);
             Stack.Clear();
             Slot ignored;
-            RunBlock(clause.HandlerOffset, clause.HandlerOffset, clause.HandlerOffset + clause.HandlerLength, out ignored);
+            try
+            {
+                RunBlock(clause.HandlerOffset, clause.HandlerOffset, clause.HandlerOffset + clause.HandlerLength, out ignored);
+            }
+            catch (InterpreterException)
+            {
+                at = clause.HandlerOffset;
+                throw;
+            }
             Stack.Clear();
             Stack.AddRange(saved);
         }
 
         /// <summary>
-        /// leave: the finally blocks of the try regions left run, innermost first.
+        /// leave: the finally blocks of the try regions left run, innermost first (one that throws sets at inside it).
         /// </summary>
-        private void Leave(int from, int target, int blockStart, int blockEnd)
+        private void Leave(int from, int target, int blockStart, int blockEnd, ref int at)
         {
             Stack.Clear();
             foreach (ExceptionHandlingClause clause in m_clauses)
@@ -238,7 +263,7 @@ namespace Ilrun
                     && TryContains(clause, from) && !TryContains(clause, target)
                     && clause.TryOffset >= blockStart && clause.TryOffset + clause.TryLength <= blockEnd)
                 {
-                    RunFinally(clause);
+                    RunFinally(clause, ref at);
                 }
             }
             m_activeCatches.RemoveAll(p => HandlerContains(p.Key, from) && !HandlerContains(p.Key, target));
@@ -733,7 +758,7 @@ namespace Ilrun
                     case "leave.s":
                         {
                             int target = BranchTarget(op, ref pc);
-                            Leave(instructionStart, target, blockStart, blockEnd);
+                            Leave(instructionStart, target, blockStart, blockEnd, ref instructionStart);
                             pc = target;
                         }
                         break;
