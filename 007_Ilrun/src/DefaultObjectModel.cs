@@ -281,6 +281,10 @@ namespace Ilrun
                 {
                     elemType = expectedType.GetGenericArguments()[0]; // An array passed as IEnumerable<T>, IList<T>...: an array of T
                 }
+                else if (foundType.GetElementType().IsPrimitive)
+                {
+                    elemType = foundType.GetElementType(); // An array of primitives passed as Array or Object stays one (Buffer.BlockCopy takes only those)
+                }
                 else
                 {
                     elemType = LmrPlumbing.GetTypeUniverseForType(expectedType).GetBuiltInType(CorElementType.Object); // If we were not expecting an array type, assume we've got an array of ref(Object)

@@ -236,6 +236,100 @@ class P {
             Assert.Equal("1-2\n42x\n0 6\n".Replace("\n", Environment.NewLine), interpreted.ToString());
         }
 
+        /// <summary>
+        /// Copies of an array of the program's struct (Array.Copy, List&lt;T&gt;.ToArray, Clone) hold copies of its values
+        /// and Array.Reverse reorders it; the program's Console.SetOut redirects its own console, and restoring the
+        /// writer it read from Console.Out brings its output back, while the real console stays the runner's.
+        /// </summary>
+        [Fact]
+        public void CopiesOfStructArraysAndARestoredConsoleGiveTheDirectOutput()
+        {
+            string exe = Compile(@"
+using System; using System.Collections.Generic; using System.IO;
+struct Cell { public int V; }
+class P {
+  static string S(Cell[] a) { string r = """"; foreach (var c in a) r += c.V; return r; }
+  static int Main() {
+    var a = new Cell[3]; a[0].V = 1; a[2].V = 3;
+    var b = new Cell[3]; Array.Copy(a, b, 3); b[0].V = 7;
+    var l = new List<Cell>(a); var t = l.ToArray(); t[1].V = 8;
+    var c = (Cell[])a.Clone(); c[2].V = 9;
+    Array.Reverse(a);
+    var sw = new StringWriter(); TextWriter o = Console.Out;
+    Console.SetOut(sw); Console.WriteLine(""captured "" + S(b) + "" "" + S(t) + "" "" + S(c) + "" "" + l[1].V);
+    Console.SetOut(o);
+    Console.WriteLine(""sw has ["" + sw.ToString().Trim() + ""] "" + S(a));
+    return 3;
+} }");
+            TextWriter saved = Console.Out;
+            var interpreted = new StringWriter();
+            Slot result;
+            TextWriter after;
+            try
+            {
+                result = RunInterpreted(exe, new string[0], interpreted);
+                after = Console.Out;
+            }
+            finally
+            {
+                Console.SetOut(saved);
+            }
+
+            Assert.Equal("sw has [captured 703 183 109 0] 301" + Environment.NewLine, interpreted.ToString());
+            Assert.Equal(3, SlotDecoder.GetAsInt32(result));
+            Assert.Same(saved, after);
+        }
+
+        /// <summary>
+        /// Clones of the program's int arrays (one and two dimensions) are arrays of their type, independent of the
+        /// original; Buffer.BlockCopy fills the program's byte array; GroupBy with key, element and result selectors
+        /// groups a list of the program's objects.
+        /// </summary>
+        [Fact]
+        public void ClonesBlockCopyAndGroupByWithSelectorsGiveTheDirectOutput()
+        {
+            string exe = Compile(@"
+using System; using System.Collections.Generic; using System.Linq;
+class Emp { public string Name; public int Age; }
+class P { static int Main() {
+  var a = new[] { 1, 2 }; var c = (int[])a.Clone(); c[0] = 9;
+  var m = new int[2, 2]; m[1, 1] = 5; var n = (int[,])m.Clone(); n[1, 1] = 8;
+  var src = new byte[] { 1, 2, 3, 4 }; var dst = new byte[4]; Buffer.BlockCopy(src, 1, dst, 0, 2);
+  var es = new List<Emp> { new Emp { Name = ""Ann"", Age = 30 }, new Emp { Name = ""Bob"", Age = 45 }, new Emp { Name = ""Cid"", Age = 30 } };
+  var g = es.GroupBy(e => e.Age, e => e.Name, (age, names) => age + ""="" + string.Join("""", names));
+  Console.WriteLine(a[0] + "" "" + c[0] + "" "" + m[1, 1] + "" "" + n[1, 1] + "" "" + string.Join("","", dst) + "" "" + string.Join("" "", g));
+  return g.Count();
+} }");
+            var interpreted = new StringWriter();
+            Slot result = RunInterpreted(exe, new string[0], interpreted);
+
+            Assert.Equal("1 9 5 8 2,3,0,0 30=AnnCid 45=Bob" + Environment.NewLine, interpreted.ToString());
+            Assert.Equal(2, SlotDecoder.GetAsInt32(result));
+        }
+
+        /// <summary>
+        /// MakeGenericType takes the program's array of types; a delegate made from an instance method gives its
+        /// Target and its Method.
+        /// </summary>
+        [Fact]
+        public void MakeGenericTypeAndADelegatesTargetAndMethodGiveTheDirectOutput()
+        {
+            string exe = Compile(@"
+using System; using System.Collections.Generic;
+class Acc { public int T; public void Add(int x) { T += x; } }
+class P { static int Main() {
+  var acc = new Acc(); Action<int> f = acc.Add; f(2);
+  Type t = typeof(List<>).MakeGenericType(typeof(int));
+  Console.WriteLine((t == typeof(List<int>)) + "" "" + t.Name + "" "" + (f.Target == acc) + "" "" + f.Method.Name);
+  return acc.T;
+} }");
+            var interpreted = new StringWriter();
+            Slot result = RunInterpreted(exe, new string[0], interpreted);
+
+            Assert.Equal("True List`1 True Add" + Environment.NewLine, interpreted.ToString());
+            Assert.Equal(2, SlotDecoder.GetAsInt32(result));
+        }
+
         [Fact]
         public void OutCopiesTheProgramsOutputToAFile()
         {

@@ -15,6 +15,7 @@ namespace Tests.VilHosts
     {
         private const string QuerySource = @"
 using System.Collections.Generic;
+using System.Linq;
 namespace Queries {
     public class Query {
         public object[] EntryQuery(object thisArg, object[] args) {
@@ -43,6 +44,7 @@ namespace Queries {
     public class NestedQuery { public object[] EntryQuery(object t, object[] a) { var h = (Holder)t; var s = (Seg[])a[0]; h.P.Y = 9; return new object[] { h.P.Y, s[0].B.X }; } }
     public class ListWriteQuery { public object[] EntryQuery(object t, object[] a) { var l = (List<int>)t; l.Add(7); l[0] = 55; return new object[] { l.Count, l[0] }; } }
     public class SortQuery { public object[] EntryQuery(object t, object[] a) { var l = (List<int>)t; var sb = (System.Text.StringBuilder)a[0]; l.Sort(); return new object[] { l[0], l[2], sb.ToString(), sb.Length }; } }
+    public class SumQuery { public object[] EntryQuery(object t, object[] a) { return new object[] { ((Pt[])t).Sum(q => q.X) }; } }
     public class IndexQuery { public object[] EntryQuery(object t, object[] a) { var d = (Dictionary<string, Node>)t; return new object[] { d.Count, d[""bob""].Value, d.ContainsKey(""zed"") }; } }
 }";
 
@@ -53,7 +55,7 @@ namespace Queries {
             string path = Path.Combine(dir, "Queries.dll");
             using (var provider = new Microsoft.CSharp.CSharpCodeProvider())
             {
-                CompilerResults results = provider.CompileAssemblyFromSource(new CompilerParameters { OutputAssembly = path }, QuerySource);
+                CompilerResults results = provider.CompileAssemblyFromSource(new CompilerParameters(new[] { "System.Core.dll" }) { OutputAssembly = path }, QuerySource);
                 Assert.False(results.Errors.HasErrors, results.Errors.Count > 0 ? results.Errors[0].ToString() : "");
             }
             return path;
@@ -138,6 +140,18 @@ namespace Queries {
             var unsorted = new System.Collections.Generic.List<int> { 3, 1, 2 };
             Assert.Equal(new object[] { 1, 3, "ab", 2 }, Run(true, unsorted, new object[] { new System.Text.StringBuilder("ab") }, null, "Queries.SortQuery"));
             Assert.Equal(new[] { 3, 1, 2 }, unsorted);
+        }
+
+        [Fact]
+        public void LiveStructArray_AnswersItsGenericInterfaces()
+        {
+            // Enumerable.Sum over a live array of the program's struct asks the array's IEnumerable<Pt>, which the interpreter answers.
+            System.Type pt = System.Reflection.Assembly.LoadFrom(s_queryAssembly.Value).GetType("Queries.Pt");
+            Array points = Array.CreateInstance(pt, 2);
+            points.SetValue(Activator.CreateInstance(pt, 1, 2), 0);
+            points.SetValue(Activator.CreateInstance(pt, 3, 4), 1);
+
+            Assert.Equal(new object[] { 4 }, Run(true, points, new object[0], null, "Queries.SumQuery"));
         }
 
         [Fact]

@@ -476,7 +476,17 @@ namespace Ilrun
             for (int i = 0; i < hostArgs.Length; i++)
             {
                 object o;
-                if (!SlotDecoder.TryGetAsHostObject(args.Args[i], out o))
+                if (args.Args[i] is ArraySlot)
+                {
+                    // An array of types (MakeGenericType's, GetMethod's) is handed on as the universe's types.
+                    var types = new Type[args.Args[i].GetArrayLength()];
+                    for (int j = 0; j < types.Length; j++)
+                    {
+                        types[j] = (Type)ClrVersionUtility.GetReflectionObject(args.Args[i].GetElement(j));
+                    }
+                    o = types;
+                }
+                else if (!SlotDecoder.TryGetAsHostObject(args.Args[i], out o))
                 {
                     o = ClrVersionUtility.GetReflectionObject(args.Args[i]);
                 }

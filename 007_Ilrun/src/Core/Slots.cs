@@ -977,10 +977,16 @@ namespace Ilrun
         }
 
         /// <summary>
-        /// Invoke calls the target method with the delegate's target as its "this".
+        /// Invoke calls the target method with the delegate's target as its "this"; Target and Method give them.
         /// </summary>
         internal override Slot TryExecute(VirtualMachine virtualMachine, MethodBase method, CallArgs callArguments, out bool useInterpreter)
         {
+            if (method.Name == "get_Target" || method.Name == "get_Method")
+            {
+                // The target and the method the delegate was made from (a MethodInfo over the universe's method).
+                useInterpreter = false;
+                return method.Name == "get_Target" ? m_target : new MethodBaseSlot(Host, m_method, ((MethodInfo)method).ReturnType);
+            }
             if (method.Name != "Invoke")
             {
                 useInterpreter = true;

@@ -857,6 +857,8 @@ namespace Ilrun
 
         internal static Slot GetValueToStoreInArray(VirtualMachine vm, Type elementType, Slot value, bool fCheckType)
         {
+            // An array holds its own copy of a value (a proxy hands back the value it stands for).
+            value = value.IsValueType ? value.MakeValueTypeCopy() : value;
             if (!elementType.IsValueType && value.IsValueType)
             {
                 value = Utility.Box(vm, value);

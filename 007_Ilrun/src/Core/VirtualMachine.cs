@@ -420,9 +420,11 @@ namespace Ilrun
             var host = (DefaultHost)m_host;
 
             // The host builds objects of its own types through their public constructors; objects of other
-            // types, and those a non-public constructor builds, are the interpreter's.
+            // types, those a non-public constructor builds and those of private nested types (iterators, closures:
+            // the code that makes them fills their fields) are the interpreter's.
             if (Utility.IsDelegateType(type)
-                || (host.IsHostExecuted(type) && !type.IsArray && constructor.IsPublic && !Utility.IsNullableType(type) && DefaultHost.CanPassToHost(constructor, new CallArgs(null, args))))
+                || (host.IsHostExecuted(type) && !type.IsArray && constructor.IsPublic && !Utility.IsNullableType(type) && DefaultHost.CanPassToHost(constructor, new CallArgs(null, args))
+                    && (type.Attributes & System.Reflection.TypeAttributes.VisibilityMask) != System.Reflection.TypeAttributes.NestedPrivate))
             {
                 Slot created = CallFromInterpreter(constructor, new CallArgs(null, args), false);
                 if (created == null)
@@ -668,7 +670,7 @@ namespace Ilrun
         /// <summary>
         /// The methods the interpreter answers itself: System.Object's methods on the objects it
         /// built and on enum values (ValueType.Equals and GetHashCode on its values, Type comparisons of its types, an
-        /// array's generic interfaces), the console when its output is redirected, and array initialization.
+        /// array's generic interfaces, Array.Reverse of its arrays), the console when its output is redirected, and array initialization.
         /// </summary>
         private bool TryExecuteBuiltIn(MethodBase method, CallArgs args, out Slot result)
         {
@@ -712,9 +714,9 @@ namespace Ilrun
             {
                 return TryExecuteArrayMethod(method, args, out result);
             }
-            if (args.This is ArraySlot && declaringType.IsInterface && declaringType.IsGenericType)
+            if ((args.This is ArraySlot || (args.This is HostObjectSlot.HostObjectSlot && args.This.GetTypeX().IsArray)) && declaringType.IsInterface && declaringType.IsGenericType)
             {
-                // An array's IEnumerable<T>, ICollection<T>, IList<T> and read-only kin: answered from its length and elements.
+                // An array's IEnumerable<T>, ICollection<T>, IList<T> and read-only kin (a live array's too): answered from its length and elements.
                 return TryExecuteArrayInterfaceMethod(method, args, out result);
             }
             if (typeName == "System.ValueType" && (method.Name == "Equals" || method.Name == "GetHashCode") && args.This != null)
@@ -752,6 +754,20 @@ namespace Ilrun
                     result = Utility.GetSlotForString(SlotFactory, GetEnumName(enumType, SlotDecoder.GetAsPrimitive(thisSlot).BoxedValue));
                     return true;
                 }
+            }
+            if (typeName == "System.Array" && method.Name == "Reverse" && args.Args[0] is ArraySlot)
+            {
+                // The elements trade places (the runtime's generic Reverse reaches them through raw references).
+                Slot array = args.Args[0];
+                int first = args.Args.Length > 1 ? SlotDecoder.GetAsInt32(args.Args[1]) : 0;
+                int last = (args.Args.Length > 1 ? first + SlotDecoder.GetAsInt32(args.Args[2]) : array.GetArrayLength()) - 1;
+                for (int i = first, j = last; i < j; i++, j--)
+                {
+                    Slot element = array.GetElement(i);
+                    array.StoreElement(i, array.GetElement(j));
+                    array.StoreElement(j, element);
+                }
+                return true;
             }
             if (typeName == "System.Console" && ConsoleOutput != null)
             {
@@ -857,6 +873,15 @@ namespace Ilrun
                 case "GetGenericValueImpl":
                     args.Args[1].StoreIndirect(array.GetElement(indices));
                     return true;
+                case "Clone" when array is ArraySlot:
+                    // A new array of the same shape, holding copies of the values.
+                    result = SlotFactory.CreateArray(array.GetTypeX().GetElementType(), dimensions, array.GetLowerBounds());
+                    for (int i = 0; i < array.GetArrayLength(); i++)
+                    {
+                        Slot element = array.GetElement(i);
+                        result.StoreElement(i, element.IsValueType ? element.MakeValueTypeCopy() : element);
+                    }
+                    return true;
                 case "get_Length":
                     result = Utility.GetSlotForInteger(SlotFactory, array.GetArrayLength());
                     return true;
@@ -942,7 +967,7 @@ namespace Ilrun
         }
 
         /// <summary>
-        /// Console.Out and the Console.Write/WriteLine overloads go to the redirected writer.
+        /// Console.Out and the Console.Write/WriteLine overloads go to the redirected writer; Console.SetOut replaces it.
         /// </summary>
         private bool TryExecuteConsoleMethod(MethodBase method, CallArgs args, out Slot result)
         {
@@ -951,6 +976,13 @@ namespace Ilrun
             if (method.Name == "get_Out")
             {
                 result = writerSlot;
+                return true;
+            }
+            object writer;
+            if (method.Name == "SetOut" && SlotDecoder.TryGetAsHostObject(args.Args[0], out writer) && writer is System.IO.TextWriter)
+            {
+                // The program's console is its own: the real one (the runner's) stays as it is.
+                ConsoleOutput = (System.IO.TextWriter)writer;
                 return true;
             }
             if (method.Name != "Write" && method.Name != "WriteLine")
