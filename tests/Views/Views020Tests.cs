@@ -1,3 +1,8 @@
+using System;
+using System.IO;
+using System.Linq;
+using Mono.Cecil;
+using Mono.Cecil.Cil;
 using Xunit;
 
 namespace Tests.Views
@@ -29,6 +34,30 @@ namespace Tests.Views
         public void ViewBindsItsDataContextAndHandlers(string xaml)
         {
             Assert.Empty(XamlViewCheck.Problems(xaml));
+        }
+
+        /// <summary>
+        /// WPF doesn't run here, so this follows the operator counter's code-behind as WPF calls it: a view's
+        /// DataContextChanged comes before its children inherit the new DataContext, a child's own once it has it.
+        /// The data-tip behavior reads its view model from the counter's DataContext when attached (OnAttached), so a new
+        /// one is added for each part from the counter's DataContextChanged, and the previous one goes from the view's.
+        /// </summary>
+        [Fact]
+        public void OperatorCounterGetsItsDataTipBehaviorOnceItHoldsThePart()
+        {
+            using (var module = ModuleDefinition.ReadModule(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DebuggerShared.dll")))
+            {
+                var view = module.GetType("DebuggerShared.Hud.Implementation.FluentAnalysis.FluentExpressionPartView");
+                // ldarg.0 [ldfld Counter] ldarg.0 ldftn handler newobj add_DataContextChanged: the element subscribed to and its handler.
+                var subscribed = view.Methods.Single(m => m.IsConstructor).Body.Instructions
+                    .Where(i => (i.Operand as MethodReference)?.Name == "add_DataContextChanged")
+                    .ToDictionary(i => ((MethodReference)i.Previous.Previous.Operand).Name, i => (i.Previous.Previous.Previous.Previous.Operand as FieldReference)?.Name ?? "view");
+                string Handler(string calledMethod) => subscribed.Keys.Single(handler => view.Methods.Single(m => m.Name == handler).Body.Instructions
+                    .Any(i => (i.OpCode == OpCodes.Newobj || i.OpCode == OpCodes.Callvirt) && (i.Operand as MethodReference)?.FullName.Contains(calledMethod) == true));
+
+                Assert.Equal("Counter", subscribed[Handler("FluentPartDataTipScrubbingBehavior::.ctor")]);
+                Assert.Equal("view", subscribed[Handler("ScrubbingBehavior::Dispose")]);
+            }
         }
     }
 }

@@ -16,10 +16,12 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
         {
             InitializeComponent();
             DataContextChanged += OnDataContextChanged;
+            Counter.DataContextChanged += OnCounterDataContextChanged;
         }
 
         /// <summary>
-        /// Views are pooled: each part the view is given gets its own scrubbing behavior, the previous one goes.
+        /// Views are pooled: each part the view is given gets its own scrubbing behavior, the previous one goes
+        /// (here, while the counter still holds the previous part).
         /// </summary>
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
@@ -29,10 +31,16 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
                 previous.Dispose();
                 behaviors.Remove(previous);
             }
+        }
 
+        /// <summary>
+        /// The counter inherits the part after the view's DataContextChanged; the behavior reads it from the counter when attached.
+        /// </summary>
+        private void OnCounterDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
             if (e.NewValue is FluentExpressionPartViewModel)
             {
-                behaviors.Add(new FluentPartDataTipScrubbingBehavior { Connection = Connection });
+                Interaction.GetBehaviors(Counter).Add(new FluentPartDataTipScrubbingBehavior { Connection = Connection });
             }
         }
     }
