@@ -44,6 +44,8 @@ static class Sequences
 {
     public static IEnumerable<T> EveryOther<T>(this IEnumerable<T> items) => items.Where((item, i) => i % 2 == 0);
     public static int CountTwice<T>(this IEnumerable<T> items) => items.Count() * 2;
+    public static string JoinAll<T>(this IEnumerable<T> items) => string.Join(""+"", items);
+    public static void VisitAll<T>(this IEnumerable<T> items, System.Action<T> visit) { foreach (var item in items) visit(item); }
 }";
 
         static readonly MetadataReference[] FrameworkReferences =
@@ -176,6 +178,47 @@ static class Sequences
         }
 
         [Fact]
+        public void AUserMethodReturningAStringGivesTheString()
+        {
+            Assert.Equal(new object[] { "5+4+2" }, Items(RunThroughProbe("numbers.Where(x => x > 1).JoinAll()", 5, 1, 4, 2), 2));
+        }
+
+        [Fact]
+        public void AVoidUserMethodRunsOverTheItemsOfItsSource()
+        {
+            var analyzer = RunThroughProbe("numbers.Where(x => x > 1).VisitAll(x => x.ToString())", 5, 1, 4, 2);
+            Assert.Equal(new object[] { 5, 4, 2 }, Items(analyzer, 1));
+            Assert.Equal(new[] { 1 }, analyzer.GetProducedIndexes(0, 2));
+            Assert.Empty(Items(analyzer, 2));
+            Assert.Equal(new[] { 4, 3, 0 }, Trace("numbers.Where(x => x > 1).VisitAll(x => x.ToString())", 5, 1, 4, 2).OrderBy(t => t.Key).Select(t => t.Value.NumberOfItems));
+        }
+
+        [Fact]
+        public void IndexedSelectManyWithoutAResultSelectorRecordsTheItemsItMakes()
+        {
+            var analyzer = RunThroughProbe("numbers.SelectMany((n, i) => Enumerable.Repeat(n, i))", 5, 1, 4);
+            Assert.Equal(new object[] { 1, 4, 4 }, Items(analyzer, 1));
+            Assert.Equal(new[] { 1, 2 }, analyzer.GetProducedIndexes(0, 2));
+        }
+
+        [Fact]
+        public void MaxWithASelectorOverAnEmptySourceGivesNull()
+        {
+            Assert.Equal(new object[] { null }, Items(RunThroughProbe("numbers.Max(w => w)", "List<string>", new System.Collections.Generic.List<string>()), 1));
+        }
+
+        [Fact]
+        public void OfTypeAndCastOverANonGenericSourceTestAndCastItsItems()
+        {
+            const string list = "new System.Collections.ArrayList(numbers) { \"a\", null }";
+            var analyzer = RunThroughProbe(list + ".OfType<string>()", 5, 1);
+            Assert.Equal(new object[] { "a" }, Items(analyzer, 1));
+            Assert.Equal(new[] { 0 }, analyzer.GetProducedIndexes(0, 2));
+            Assert.Equal(new object[] { 5, 1 }, Items(RunThroughProbe("new System.Collections.ArrayList(numbers).Cast<int>()", 5, 1), 1));
+            Assert.Equal(new[] { 4, 1 }, Trace(list + ".OfType<string>()", 5, 1).OrderBy(t => t.Key).Select(t => t.Value.NumberOfItems));
+        }
+
+        [Fact]
         public void FlowTracerCountsEachOperationAndPutsAnExceptionOnTheOperationThatThrew()
         {
             var traceInfos = Trace("numbers.Where(n => n > 1).Select(n => 10 / (n - 2)).Count()", 3, 1, 2);
@@ -200,7 +243,7 @@ using System.Collections.Generic;
 using System.Linq;
 static class Numbers
 {
-    public static object Query(int[] numbers) => " + query + @";
+    public static void Query(int[] numbers) => " + query + @";
 }" + Sequences;
             var compilation = CSharpCompilation.Create("User", new[] { CSharpSyntaxTree.ParseText(code) }, FrameworkReferences, new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
             var tree = compilation.SyntaxTrees[0];
@@ -208,8 +251,9 @@ static class Numbers
 
             var tracer = new FlowTracerSyntaxRewriter((InvocationExpressionSyntax)invocation, compilation.GetSemanticModel(tree), false).Visit(invocation);
 
-            // The debuggee evaluates the tracer in place of the query.
-            var traced = tree.GetRoot().ReplaceNode(invocation, tracer);
+            // The debuggee evaluates the tracer in place of the query (a statement in Query: a void one too) and gives back its text.
+            var method = (MethodDeclarationSyntax)invocation.Parent.Parent;
+            var traced = tree.GetRoot().ReplaceNode(method, method.ReplaceNode(invocation, tracer).WithReturnType(SyntaxFactory.ParseTypeName("object ")));
             compilation = compilation.ReplaceSyntaxTree(tree, tree.WithRootAndOptions(traced, tree.Options));
             var assembly = System.Reflection.Assembly.Load(Emit(compilation));
             return FlowTracer.ParseIndexes((string)assembly.GetType("Numbers").GetMethod("Query").Invoke(null, new object[] { numbers }));
@@ -221,7 +265,7 @@ static class Numbers
         static FlowGraphAnalyzer RunThroughProbe(string query, params int[] numbers) => RunThroughProbe(query, "int[]", numbers);
 
         /// <summary>
-        /// The same over a source "numbers" of sourceType.
+        /// The same over a source "numbers" of sourceType (the body of a void Query: a query of any type, a void one too).
         /// </summary>
         static FlowGraphAnalyzer RunThroughProbe(string query, string sourceType, object numbers)
         {
@@ -230,7 +274,7 @@ using System.Collections.Generic;
 using System.Linq;
 static class Numbers
 {
-    static object Query(" + sourceType + " numbers) => " + query + @";
+    static void Query(" + sourceType + " numbers) => " + query + @";
 }" + Sequences;
             var compilation = CSharpCompilation.Create("User", new[] { CSharpSyntaxTree.ParseText(code) }, FrameworkReferences, new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
             var tree = compilation.SyntaxTrees[0];

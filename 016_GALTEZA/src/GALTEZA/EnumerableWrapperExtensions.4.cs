@@ -31,7 +31,13 @@ namespace GALTEZA {
 			var sourceQueue = source.ToArray();
 			var s = sourceQueue.Select(w => w.Part);
 			var calculatedItem = findItemFromCollection(s, selector);
-			var matchWrapper = sourceQueue.First(sourceItem => object.Equals(selector(sourceItem.Part), calculatedItem));
+			var matchWrapper = sourceQueue.FirstOrDefault(sourceItem => object.Equals(selector(sourceItem.Part), calculatedItem));
+			if (matchWrapper == null) {
+				//an empty source: LINQ gives null (of a nullable or reference item), drawn from no item
+				var nullWrapper = Wrap(calculatedItem);
+				AddNode(nullWrapper, lambdaMetaData, true);
+				return new[] { nullWrapper };
+			}
 			
 			var matchWrapperNode = GetWrapperNode(matchWrapper);
 			var targetWrapper = Wrap(calculatedItem, matchWrapper);

@@ -35,6 +35,14 @@ namespace GALTEZA
             return new WrapSourceIterator<TSource>(-2) { sourceParameter = source, lambdaMetaDataParameter = lambdaMetaData };
         }
 
+        /// <summary>
+        /// The same over a non-generic source (an ArrayList): its items as objects.
+        /// </summary>
+        public static IEnumerable<IWrapperWithPart<object>> WrapSource(System.Collections.IEnumerable source, OperatorLambdaMetaData lambdaMetaData)
+        {
+            return WrapSource(source.Cast<object>(), lambdaMetaData);
+        }
+
         public static IEnumerable<IWrapperWithPart<TSource>> WrapWhere<TSource>(this IEnumerable<IWrapperWithPart<TSource>> source, Func<TSource, bool> predicate, OperatorLambdaMetaData lambdaMetaData)
         {
             return new WhereIterator<TSource>(-2) { sourceParameter = source, predicateParameter = predicate, lambdaMetaDataParameter = lambdaMetaData };

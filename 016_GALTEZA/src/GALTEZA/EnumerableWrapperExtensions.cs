@@ -78,6 +78,10 @@ namespace GALTEZA
        {
            return source.WrapSelectMany((item, i) => selector(item), (item, result) => result, lambdaMetaData);
        }
+       public static IEnumerable<IWrapperWithPart<TResult>> WrapSelectMany<TSource, TResult>(this IEnumerable<IWrapperWithPart<TSource>> source, Func<TSource, int, IEnumerable<TResult>> selector, OperatorLambdaMetaData lambdaMetaData)
+       {
+           return source.WrapSelectMany(selector, (item, result) => result, lambdaMetaData);
+       }
        public static IEnumerable<IWrapperWithPart<TResult>> WrapSelectMany<TSource, TCollection, TResult>(this IEnumerable<IWrapperWithPart<TSource>> source, Func<TSource, IEnumerable<TCollection>> collectionSelector, Func<TSource, TCollection, TResult> resultSelector, OperatorLambdaMetaData lambdaMetaData)
        {
            return source.WrapSelectMany((item, i) => collectionSelector(item), resultSelector, lambdaMetaData);

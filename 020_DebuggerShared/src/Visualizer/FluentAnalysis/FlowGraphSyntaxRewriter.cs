@@ -12,7 +12,7 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
     /// Rewrites a chain of LINQ to Objects calls (source.Op1(...).Op2(...)) into the probe's graph-building form:
     /// GALTEZA.EnumerableWrapperExtensions.BuildGraph(() => GALTEZA.EnumerableWrapperExtensions.WrapOp1(GALTEZA.EnumerableWrapperExtensions.WrapSource(source, meta0), ..., meta1)...),
     /// where metaN is new GALTEZA.OperatorLambdaMetaData(N, "OpN"). An operator the probe has no Wrap form of runs whole
-    /// inside SelectWithOperatorResult (or WrapCustomOperatorThatReturnOneItem when it returns a single value).
+    /// inside SelectWithOperatorResult (or WrapCustomOperatorThatReturnOneItem when it returns a single value, WrapCustomOperatorWithAction when it returns nothing).
     /// <see cref="ExtensionsByIndex"/> lists the source and the operator calls of the chain by operation index.
     /// </summary>
     public class FlowGraphSyntaxRewriter : CSharpSyntaxRewriter
@@ -86,8 +86,9 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
             var operatorCall = SyntaxFactory.InvocationExpression(
                 SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, SyntaxFactory.IdentifierName(items), name.WithoutTrivia()),
                 invocation.ArgumentList.WithoutTrivia());
-            var returnsSequence = (_semanticModel.GetSymbolInfo(invocation).Symbol as IMethodSymbol)?.ReturnType.AllInterfaces.Any(i => i.ToDisplayString() == "System.Collections.IEnumerable") ?? true;
-            var wrapper = returnsSequence ? "SelectWithOperatorResult" : "WrapCustomOperatorThatReturnOneItem";
+            var returnType = (_semanticModel.GetSymbolInfo(invocation).Symbol as IMethodSymbol)?.ReturnType;
+            var returnsSequence = returnType == null || returnType.SpecialType != SpecialType.System_String && returnType.AllInterfaces.Any(i => i.ToDisplayString() == "System.Collections.IEnumerable");
+            var wrapper = returnsSequence ? "SelectWithOperatorResult" : returnType.SpecialType == SpecialType.System_Void ? "WrapCustomOperatorWithAction" : "WrapCustomOperatorThatReturnOneItem";
 
             return Invoke(chain, SyntaxFactory.IdentifierName(wrapper), new[] { SyntaxFactory.Argument(SyntaxFactory.SimpleLambdaExpression(SyntaxFactory.Parameter(items), operatorCall)), metaData });
         }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using DebuggerShared.Roslyn;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
@@ -45,7 +46,8 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
             var operationsCount = calls.Count + 1;
             // The operation whose count stands for an operation that is not counted (one followed by ThenBy keeps its order).
             var countedAs = Enumerable.Range(0, operationsCount).ToArray();
-            var chain = new StringBuilder(source.WithoutTrivia().ToString());
+            // A non-generic source (an ArrayList) is read as objects, so the counting Select can take it.
+            var chain = new StringBuilder(_semanticModel.GetTypeInfo(source).Type.IsOrImplementGenericIEnumerable() ? source.WithoutTrivia().ToString() : $"global::System.Linq.Enumerable.Cast<object>({source.WithoutTrivia()})");
 
             for (var operationIndex = 0; operationIndex < operationsCount; operationIndex++)
             {
@@ -84,9 +86,10 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
             }
 
             var last = operationsCount - 1;
+            var returnsVoid = calls.Count > 0 && ((IMethodSymbol)_semanticModel.GetSymbolInfo(calls[last - 1]).Symbol).ReturnsVoid;
             var run = calls.Count == 0 || ReturnsSequence(calls[last - 1])
-                ? $"foreach (var __item in {Result}) {{ }}"
-                : $"{Counts}[{last}] = 1;";
+                ? $"var {Result} = {chain}; foreach (var __item in {Result}) {{ }}"
+                : returnsVoid ? $"{chain};" : $"var {Result} = {chain}; {Counts}[{last}] = 1;";
             var originalItems = _traceOriginalItems
                 ? $" + \"|\" + global::System.String.Join(\"|\", global::System.Linq.Enumerable.Select(global::System.Linq.Enumerable.Cast<object>({source.WithoutTrivia()}), __item => global::System.Convert.ToBase64String(global::System.Text.Encoding.UTF8.GetBytes(\"\" + __item))))"
                 : string.Empty;
@@ -100,7 +103,6 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
     string {Error} = null;
     try
     {{
-        var {Result} = {chain};
         {run}
     }}
     catch (global::System.Exception __exception)
