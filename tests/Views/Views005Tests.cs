@@ -25,6 +25,7 @@ namespace Tests.Views
         [InlineData("Visualizer/Dialogs/Options/HudOptionsView.xaml")]
         [InlineData("Visualizer/ContextActions/ContextActionsControl.xaml")]
         [InlineData("Visualizer/Dialogs/AboutWindow.xaml")]
+        [InlineData("Visualizer/DataTip_replacement/DataTipWindow.xaml")]
         public void ViewBindsItsViewModelAndWiresItsHandlers(string view)
         {
             Assert.Empty(XamlViewCheck.Problems("005_DebuggerShared/src/" + view));

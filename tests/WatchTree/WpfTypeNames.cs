@@ -72,7 +72,9 @@ namespace Tests.WatchTree
                     return types[type] = enumBuilder.CreateType();
                 }
                 var attributes = TypeAttributes.Public | (type.IsInterface ? TypeAttributes.Interface | TypeAttributes.Abstract : type.IsSealed ? TypeAttributes.Sealed : 0);
-                return types[type] = module.DefineType(type.FullName, attributes, type.IsInterface ? null : Runtime(type.BaseType)).CreateType();
+                // A delegate's stand-in is a plain class: MulticastDelegate has no default constructor to derive from.
+                var baseType = type.IsInterface || type.BaseType.FullName == "System.MulticastDelegate" ? null : Runtime(type.BaseType);
+                return types[type] = module.DefineType(type.FullName, attributes, baseType).CreateType();
             }
 
             using (var pe = new PEReader(File.OpenRead(typeof(DebuggerShared.Visualizer.SemanticPosition).Assembly.Location)))
