@@ -2,14 +2,13 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
+using Tests.Views;
 using Xunit;
 
 namespace Tests.CreateVsix2017 {
     public class CreateVsix2017Tests {
-        private const string Manifest =
-            "<PackageManifest><Installation>" +
-            "<InstallationTarget Id=\"Microsoft.VisualStudio.Community\" Version=\"[14.0, 16.0)\" />" +
-            "</Installation></PackageManifest>";
+        /// <summary>The product's own manifest (022's), packed as a VSIX packs it.</summary>
+        private static readonly string Manifest = File.ReadAllText(Path.Combine(XamlViewCheck.RepoRoot(), "022_Visualizer2010", "source.extension.vsixmanifest"));
 
         private static string RunTool(params string[] args) {
             var writer = new StringWriter();
