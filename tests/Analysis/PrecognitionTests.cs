@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
@@ -16,6 +17,7 @@ using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using ProfilingServerShared;
 using SafeDebuggerShared.Helpers;
+using SolvaVex.Infrastructure.Common.Services;
 using Xunit;
 
 namespace Tests.Analysis
@@ -163,6 +165,24 @@ class C
 
             Assert.Null(analyzer.DetectArgumentException(_model, call, new Thrown("System.ArgumentNullException", Known.With("ParamName", "other"))));
             Assert.Null(analyzer.DetectArgumentException(_model, call, new Thrown("System.InvalidOperationException", Known.With("ParamName", "text"))));
+        }
+
+        /// <summary>
+        /// Calls to framework members free of side effects (the embedded pureMethods.txt) are evaluated ahead of the
+        /// statement; the repository reads them when the package's start-up starts it.
+        /// </summary>
+        [Fact]
+        public void Math_Abs_is_known_pure_and_a_user_method_is_not()
+        {
+            var container = new CompositionContainer(new TypeCatalog(typeof(ExternalAnnotationsMethodRepository)));
+            foreach (var startable in container.GetExportedValues<IStartable>())
+                startable.Start();
+            var repository = container.GetExportedValue<ExternalAnnotationsMethodRepository>();
+
+            var abs = _model.Compilation.GetTypeByMetadataName("System.Math").GetMembers("Abs").OfType<IMethodSymbol>()
+                .Single(m => m.Parameters.Single().Type.SpecialType == SpecialType.System_Int32);
+            Assert.True(repository.Contains(abs));
+            Assert.False(repository.Contains(_model.Compilation.GetTypeByMetadataName("C").GetMembers("Parse").Single()));
         }
 
         /// <summary>An exception as the debugger reports it.</summary>
