@@ -26,6 +26,7 @@ namespace Tests.Views
         [InlineData("020_DebuggerShared/src/Hud/Implementation/SetterBreakpointHit/SetterBreakpointHitNotificationView.xaml")]
         [InlineData("020_DebuggerShared/src/Extension_Methods/Helpers/StackFramePopup.xaml")]
         [InlineData("020_DebuggerShared/src/Hud/Implementation/Recursion/RecursionAnnotationView.xaml")]
+        [InlineData("020_DebuggerShared/src/Visualizer/WatchTree/UI/SharedResources.xaml")]
         public void ViewBindsItsDataContextAndHandlers(string xaml)
         {
             Assert.Empty(XamlViewCheck.Problems(xaml));

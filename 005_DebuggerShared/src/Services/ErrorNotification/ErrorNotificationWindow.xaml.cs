@@ -114,7 +114,7 @@ namespace DebuggerShared.Services.ErrorNotification {
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e) {
             if (!closeCompleted) {
-                ((System.Windows.Media.Animation.Storyboard)FindResource("FormFadeOut")).Begin();
+                ((System.Windows.Media.Animation.Storyboard)FindResource("FormFadeOut")).Begin(this);
                 e.Cancel = true;
             }
         }

@@ -14,7 +14,7 @@ using SolvaVex.Infrastructure.Common.Events;
 
 namespace DebuggerShared.Hud.Implementation.FluentAnalysis
 {
-    internal class FluentExpressionPartViewModel : ObservableObject, IInterlineExpansionModeDecider
+    internal class FluentExpressionPartViewModel : ObservableObject, IInterlineViewModel, IInterlineExpansionModeDecider
     {
         public const string NotAvailable = "?";
         public const string DestinationIndexNotAvailable = "-";
