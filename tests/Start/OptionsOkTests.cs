@@ -76,6 +76,19 @@ namespace Tests.Start
         }
 
         [Fact]
+        public void CustomExpressionsShownBeforeOkSaveTheirEdits()
+        {
+            var expression = new CustomExpressionObjectPath("Person" + Guid.NewGuid().ToString("N"), "[obj].Name");
+            expression.Save();
+            Ok();
+            ElviRioSettings.Default.GetCustomExpressions(expression.RelatedToType); // the tree shows its rows (CustomExpressionFinder)
+            expression.InternalName = "[obj].Age"; // editing its row (ExpressionTreeNode.NodeEditText)
+            expression.Save();
+
+            Assert.Equal(new[] { "[obj].Age" }, new ElviRioSettings().GetCustomExpressions(expression.RelatedToType).Select(e => e.InternalName));
+        }
+
+        [Fact]
         public void MethodsMarkedPureStayMarkedAfterOk()
         {
             var method = CSharpCompilation.Create("Marked", new[] { CSharpSyntaxTree.ParseText("class Marked { int Get() => 1; }") })

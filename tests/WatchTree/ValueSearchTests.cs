@@ -1,18 +1,30 @@
 extern alias shim;
 
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
+using DebuggerShared;
 using DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues;
 using DebuggerShared.Helpers.JsonSerializedDebugValues;
+using DebuggerShared.Helpers.Wpf;
+using DebuggerShared.Package;
 using DebuggerShared.Search;
 using DebuggerShared.Visualizer;
+using DebuggerShared.Visualizer.WatchTree.Model;
 using Lucene.Net.Documents;
 using Lucene.Net.Store;
 using Microsoft.CodeAnalysis.CSharp;
+using ProfilingServerShared;
+using SafeDebuggerShared.Visualizer.Controller;
 using Tests.Shim;
 using Xunit;
 using ShimSerializer = shim::DebuggerShim.SerializeIntoJson.Serializer;
+using WatchTreeModel = DebuggerShared.Visualizer.WatchTree.Model.WatchTree;
 
 namespace Tests.WatchTree
 {
@@ -104,19 +116,17 @@ namespace Tests.WatchTree
         }
 
         /// <summary>
-        /// A value the debuggee serialised (DebuggerShim, one level deep, so the owner is cut and written with only its
-        /// "$HasMembers": true marker), read back through JsonSerializationEngine into the search orchestrator's index.
-        /// The semantic model stands for the debugger's at the break (`shop` in scope), from which the converter
-        /// types the members; the orchestrator is handed its searcher as its Initialize would make it (reached only
-        /// through a WatchTree serialising in the debuggee).
+        /// A shop the debuggee serialised (DebuggerShim, depth levels deep), read back through JsonSerializationEngine
+        /// into the search orchestrator's index. The semantic model stands for the debugger's at the break (`shop` in
+        /// scope), from which the converter types the members; the orchestrator is handed its searcher as its
+        /// Initialize would make it (reached only through a WatchTree serialising in the debuggee).
         /// </summary>
-        [Fact]
-        public void SearchingTrueFindsTheTrueValueButNotTheObjectCutAtTheSearchDepth()
+        private static SearchOrchestrator SerialisedShop(int depth, out JsonDebugProperty shop, out StubTypeFinder types)
         {
             var path = Path.GetTempFileName();
-            using (var operation = new SerializeObjectGraphOperation("shop", path, 1, false, 30000, false, true))
+            using (var operation = new SerializeObjectGraphOperation("shop", path, depth, false, 30000, false, true))
             {
-                Assert.Null(ShimSerializer.SerializeToJsonFile(path, new Shop(), 1, ShimSerializerTests.Name(operation, "_cancellationSignalName"),
+                Assert.Null(ShimSerializer.SerializeToJsonFile(path, new Shop(), depth, ShimSerializerTests.Name(operation, "_cancellationSignalName"),
                     ShimSerializerTests.Name(operation, "_pipeName"), null, 30000, false, false, true));
             }
             const string code = "class Shop { bool Open; Owner Owner; } class Owner { string Name; } class C { void M(Shop shop) { } }";
@@ -125,13 +135,61 @@ namespace Tests.WatchTree
             var orchestrator = new SearchOrchestrator { Searcher = new LuceneSearcher(new RAMDirectory()) };
             orchestrator.Searcher.Indexer.Initialize();
 
-            new JsonSerializationEngine(new SemanticPosition(model, code.IndexOf("{ }") + 1)).ToDebugProperty("shop", null, path, indexer: orchestrator.Searcher.Indexer);
+            shop = new JsonSerializationEngine(new SemanticPosition(model, code.IndexOf("{ }") + 1)).ToDebugProperty("shop", null, path, indexer: orchestrator.Searcher.Indexer);
             Assert.True(SpinWait.SpinUntil(() => !orchestrator.Searcher.Indexer.IsInIndexingProgress, 5000));
+            types = new StubTypeFinder(model, code.IndexOf("{ }") + 1);
+            File.Delete(path);
+            return orchestrator;
+        }
+
+        /// <summary>
+        /// Searching the serialised shop, one level deep, so the owner is cut and written with only its
+        /// "$HasMembers": true marker.
+        /// </summary>
+        [Fact]
+        public void SearchingTrueFindsTheTrueValueButNotTheObjectCutAtTheSearchDepth()
+        {
+            var orchestrator = SerialisedShop(1, out _, out _);
 
             var hit = Assert.Single(orchestrator.Search("true"));
             Assert.Equal("Open" + JsonDebugPropertyDocumentProvider.Separator + "True", hit.GetField("Content").GetStringValue());
             orchestrator.Searcher.Close();
-            File.Delete(path);
+        }
+
+        /// <summary>
+        /// Filter after a search (SearchOrchestrator.EnterFilterMode and its timer's batch) keeps a row while it is a
+        /// search match: both its filter and the filter toggle's ask IsSearchMatch. The search's tree shows the shop
+        /// (two levels), with what the package sets at start for it: the debugger's names of its special rows, the type
+        /// finder at the break, the debug controller (no break state). The tree is made without its MEF constructor,
+        /// which names WPF's CommandManager (mono has no PresentationCore), and given the collections that makes.
+        /// </summary>
+        [Fact]
+        public void FilterAfterASearchKeepsOnlyTheMatchesAndTheRowsThatLeadToThem()
+        {
+            var orchestrator = SerialisedShop(2, out var shop, out var types);
+            VisualStudioLocalizedStrings.DynamicView = "Dynamic View";
+            VisualStudioLocalizedStrings.NonPublicMembers = "Non-Public members";
+            VisualStudioLocalizedStrings.StaticMembers = "Static members";
+            VisualStudioLocalizedStrings.RawView = "Raw View";
+            VisualStudioLocalizedStrings.ResultsView = "Results View";
+            VisualizerShared.TypeFinder = types;
+            typeof(VisualizerShared).GetProperty(nameof(VisualizerShared.DebugController)).SetValue(null, FormatterServices.GetUninitializedObject(typeof(DebugController)));
+            var tree = (WatchTreeModel)FormatterServices.GetUninitializedObject(typeof(WatchTreeModel));
+            var values = new ObservableRangeCollection<IDataValue>();
+            foreach (var field in new (string name, object value)[] { ("_itemsBeingCompared", values), ("_itemsBeingComparedReadOnly", new ReadOnlyObservableCollection<IDataValue>(values)),
+                                                                      ("_root", new RootTreeNode(tree, null)), ("_expandedNodes", new List<NodeUniqueIdentifier>()) })
+                typeof(WatchTreeModel).GetField(field.name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(tree, field.value);
+            orchestrator.SetWatchTree(tree);
+            tree.SetVariablesBeingPresented(new DebugValue(shop, true));
+
+            orchestrator.Search("ada");
+            orchestrator.EnterFilterMode();
+            typeof(SearchOrchestrator).GetMethod("ShowFilteredItemsInBatch", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(orchestrator, new object[] { null, EventArgs.Empty });
+
+            var kept = new List<string>();
+            tree.Root.ForEachLoadedNode(row => { if (row.IsSearchMatch) kept.Add(row.NodeDisplayText); });
+            Assert.Equal(new[] { "shop", "Owner", "Name" }, kept);
+            orchestrator.Searcher.Close();
         }
     }
 }

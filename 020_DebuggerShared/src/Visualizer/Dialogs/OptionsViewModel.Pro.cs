@@ -110,7 +110,9 @@ namespace DebuggerShared.Visualizer.Dialogs
         {
             foreach (SettingsProperty prop in sourceSettings.Properties)
             {
-                targetSettings[prop.Name] = sourceSettings[prop.Name];
+                // The custom expressions stay the settings' own: the rows shown hold them and save their edits through them.
+                if (prop.Name != nameof(ElviRioSettings.CustomExpressions))
+                    targetSettings[prop.Name] = sourceSettings[prop.Name];
             }
         }
 

@@ -36,7 +36,7 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
         private readonly Dictionary<IDataValue, IDataValue> _valueForComparedObject = new Dictionary<IDataValue, IDataValue>();
         private List<ExpressionTreeNode> _children;
         private List<DiffModelMappedToColumnName> _differences;
-        private bool _isSearchMatch = true;
+        private bool _isSearchMatch;
         private bool _isSelectedSearchMatch;
         private bool _matchesCollectionFilter = true;
         private bool _isCollectionFilterOn;

@@ -331,7 +331,8 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
 
         private void TreeModel_FilterChanged(object sender, Aga.Controls.Tree.FilterEventArgs e)
         {
-            _Tree.ChangeFilter(e.Filter);
+            // The search's worker thread raises it too (SearchOrchestrator.Search leaves filter mode).
+            Dispatcher.Invoke(() => _Tree.ChangeFilter(e.Filter));
         }
 
         private void TreeModel_NodeHasChildrenChanged(object sender, Aga.Controls.Tree.NodeEventArgs e)
