@@ -32,6 +32,7 @@ namespace DebuggerShared.Services
         {
             if (package == null) throw new ArgumentNullException(nameof(package));
             _serviceProvider = package;
+            _dummyInvokeWindow = _dummyInvokeWindow ?? new Window(); // the packages initialise on the UI thread
         }
 
         public static IServiceProvider Package => _serviceProvider;
@@ -94,10 +95,10 @@ namespace DebuggerShared.Services
         public static string VisualStudioCommon7Path => Path.GetDirectoryName(Path.GetDirectoryName(Dte.FullName));
 
         /// <summary>
-        /// A window never shown, created on the thread that first reads it: its Dispatcher runs
-        /// work on the UI thread.
+        /// A window never shown, created on the UI thread by Initialize: its Dispatcher runs work on
+        /// the UI thread, whatever thread reads it.
         /// </summary>
-        public static Window DummyInvokeWindow => _dummyInvokeWindow ?? (_dummyInvokeWindow = new Window());
+        public static Window DummyInvokeWindow => _dummyInvokeWindow;
 
         public static Version GetVisualStudioVersion()
         {

@@ -299,6 +299,13 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
         private void TreeModel_NodeCollapsed(
             object sender, Aga.Controls.Tree.NodeEventArgs e)
         {
+            if (!Dispatcher.CheckAccess())
+            {
+                // The search's worker thread collapses the filtered rows too (SearchOrchestrator.LeaveFilterMode).
+                Dispatcher.Invoke(() => TreeModel_NodeCollapsed(sender, e));
+                return;
+            }
+
             var collapsedNode = (WatchTreeNode) e.Node;
             // ReSharper disable once SuspiciousTypeConversion.Global
             if (Model != null && Model.IsShowingCollectionAtRoot && collapsedNode != null && collapsedNode.Depth == 1)
