@@ -95,10 +95,10 @@ namespace DebuggerShared.Services
         public static string VisualStudioCommon7Path => Path.GetDirectoryName(Path.GetDirectoryName(Dte.FullName));
 
         /// <summary>
-        /// A window never shown, created on the UI thread by Initialize: its Dispatcher runs work on
-        /// the UI thread, whatever thread reads it.
+        /// A window never shown, created on the UI thread by Initialize (before it, by the first reader): its
+        /// Dispatcher runs work on the UI thread, whatever thread reads it.
         /// </summary>
-        public static Window DummyInvokeWindow => _dummyInvokeWindow;
+        public static Window DummyInvokeWindow => _dummyInvokeWindow ?? (_dummyInvokeWindow = new Window());
 
         public static Version GetVisualStudioVersion()
         {
