@@ -813,11 +813,7 @@ namespace Ilrun
                     array.StoreElement(SlotDecoder.GetAsInt32(args.Args[0]), args.Args[1]);
                     return true;
                 case "CopyTo":
-                    for (int i = 0; i < array.GetArrayLength(); i++)
-                    {
-                        Slot element = array.GetElement(i);
-                        args.Args[0].StoreElement(SlotDecoder.GetAsInt32(args.Args[1]) + i, element.IsValueType ? element.MakeValueTypeCopy() : element);
-                    }
+                    CopyElements(array, args.Args[0], SlotDecoder.GetAsInt32(args.Args[1]));
                     return true;
                 case "IndexOf":
                 case "Contains":
@@ -842,6 +838,18 @@ namespace Ilrun
                     throw new InterpreterException(Utility.GetSlotForObject(this, new NotSupportedException("Collection was of a fixed size.")));
             }
             return false;
+        }
+
+        /// <summary>
+        /// Stores copies of an array's values (flat order) into another from an index on.
+        /// </summary>
+        private static void CopyElements(Slot source, Slot target, int start)
+        {
+            for (int i = 0; i < source.GetArrayLength(); i++)
+            {
+                Slot element = source.GetElement(i);
+                target.StoreElement(start + i, element.IsValueType ? element.MakeValueTypeCopy() : element);
+            }
         }
 
         /// <summary>
@@ -876,11 +884,7 @@ namespace Ilrun
                 case "Clone" when array is ArraySlot:
                     // A new array of the same shape, holding copies of the values.
                     result = SlotFactory.CreateArray(array.GetTypeX().GetElementType(), dimensions, array.GetLowerBounds());
-                    for (int i = 0; i < array.GetArrayLength(); i++)
-                    {
-                        Slot element = array.GetElement(i);
-                        result.StoreElement(i, element.IsValueType ? element.MakeValueTypeCopy() : element);
-                    }
+                    CopyElements(array, result, 0);
                     return true;
                 case "get_Length":
                     result = Utility.GetSlotForInteger(SlotFactory, array.GetArrayLength());
