@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Reflection.Metadata;
-using System.Reflection.Metadata.Ecma335;
-using System.Reflection.PortableExecutable;
 using System.Xml.Linq;
+using Mono.Cecil;
+using Mono.Cecil.Cil;
 using Tests.Views;
 using Xunit;
 
@@ -35,42 +33,21 @@ namespace Tests.Commands
 
         private static List<string> IconNames()
         {
-            var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DebuggerShared.dll");
-            var refDir = XamlViewCheck.ReferenceAssembliesDirectory();
-            var paths = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll").ToDictionary(Path.GetFileNameWithoutExtension, StringComparer.OrdinalIgnoreCase);
-            foreach (var dll in Directory.GetFiles(refDir, "*.dll").Concat(Directory.GetFiles(Path.Combine(refDir, "Facades"), "*.dll")))
-                if (!paths.ContainsKey(Path.GetFileNameWithoutExtension(dll))) paths[Path.GetFileNameWithoutExtension(dll)] = dll;
-
-            var names = new List<string>();
-            using (var context = new MetadataLoadContext(new PathAssemblyResolver(paths.Values), "mscorlib"))
-            using (var pe = new PEReader(File.OpenRead(path)))
+            using (var module = ModuleDefinition.ReadModule(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DebuggerShared.dll")))
             {
-                var strings = pe.GetMetadataReader();
-                var assembly = context.LoadFromAssemblyPath(path);
-                var builder = assembly.GetType("DebuggerShared.Commands.Menus.MenuItemBuilder", true);
-                foreach (var type in LoadableTypes(assembly).Where(t => IsSubclass(t, builder)))
-                foreach (var method in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                             .Where(m => m.Name == "GetIcon" || m.Name == "get_Icon"))
-                {
-                    var il = method.GetMethodBody()?.GetILAsByteArray() ?? new byte[0];
-                    for (var i = 0; i + 4 < il.Length; i++)
-                        if (il[i] == 0x72 && il[i + 4] == 0x70) // ldstr of a user string
-                            names.Add(strings.GetUserString(MetadataTokens.UserStringHandle(BitConverter.ToInt32(il, i + 1) & 0xFFFFFF)));
-                }
+                return module.GetTypes().Where(t => IsSubclass(t, "DebuggerShared.Commands.Menus.MenuItemBuilder"))
+                    .SelectMany(t => t.Methods).Where(m => !m.IsStatic && m.HasBody && (m.Name == "GetIcon" || m.Name == "get_Icon"))
+                    .SelectMany(m => m.Body.Instructions).Where(i => i.OpCode == OpCodes.Ldstr).Select(i => (string)i.Operand)
+                    .Distinct().ToList();
             }
-            return names.Distinct().ToList();
         }
 
-        private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+        /// <summary>Derives from the named type through the module's own types.</summary>
+        private static bool IsSubclass(TypeDefinition type, string baseType)
         {
-            try { return assembly.GetTypes(); }
-            catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
-        }
-
-        private static bool IsSubclass(Type type, Type baseType)
-        {
-            try { return type.IsSubclassOf(baseType); }
-            catch (FileNotFoundException) { return false; }
+            for (var b = type.BaseType; b != null; b = (b.GetElementType() as TypeDefinition)?.BaseType)
+                if (b.FullName == baseType) return true;
+            return false;
         }
     }
 }
