@@ -81,7 +81,6 @@ namespace Tests.Start
             var expression = new CustomExpressionObjectPath("Person" + Guid.NewGuid().ToString("N"), "[obj].Name");
             expression.Save();
             Ok();
-            ElviRioSettings.Default.GetCustomExpressions(expression.RelatedToType); // the tree shows its rows (CustomExpressionFinder)
             expression.InternalName = "[obj].Age"; // editing its row (ExpressionTreeNode.NodeEditText)
             expression.Save();
 

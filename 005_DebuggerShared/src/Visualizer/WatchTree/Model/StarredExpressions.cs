@@ -236,10 +236,12 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
         {
             if (_customExpressionRawText != ObjKeyword)
             {
+                // Read even when saved already: the provider writes the setting only when it was read since the last save
+                var customExpressions = ElviRioSettings.Default.GetCustomExpressions(RelatedToType);
                 if (HasntBeenSavedYet)
                 {
                     //Add it if this is a new one
-                    ElviRioSettings.Default.GetCustomExpressions(RelatedToType).Add(this);
+                    customExpressions.Add(this);
                 }
                 ElviRioSettings.Default.Save();
                 HasntBeenSavedYet = false;
