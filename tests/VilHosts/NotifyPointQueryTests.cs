@@ -45,6 +45,12 @@ namespace Queries {
     public class ListWriteQuery { public object[] EntryQuery(object t, object[] a) { var l = (List<int>)t; l.Add(7); l[0] = 55; return new object[] { l.Count, l[0] }; } }
     public class SortQuery { public object[] EntryQuery(object t, object[] a) { var l = (List<int>)t; var sb = (System.Text.StringBuilder)a[0]; l.Sort(); return new object[] { l[0], l[2], sb.ToString(), sb.Length }; } }
     public class SumQuery { public object[] EntryQuery(object t, object[] a) { return new object[] { ((Pt[])t).Sum(q => q.X) }; } }
+    public class Item { public int Price; public string Name; public Item(string n, int p) { Name = n; Price = p; } }
+    public class Order { public List<Item> Lines; public System.Func<Item, bool> Filter; public Order(List<Item> l, System.Func<Item, bool> f) { Lines = l; Filter = f; }
+        public int Total() { return Lines.Sum(i => i.Price); }
+        public static Order Make() { return new Order(new List<Item> { new Item(""apple"", 3), new Item(""bread"", 7), new Item(""avocado"", 2) }, i => i.Name.StartsWith(""a"")); } }
+    public class TotalQuery { public object[] EntryQuery(object t, object[] a) { return new object[] { ((Order)t).Total() }; } }
+    public class FilterQuery { public object[] EntryQuery(object t, object[] a) { var o = (Order)t; return new object[] { o.Lines.Count(o.Filter), o.Filter(o.Lines[0]) }; } }
     public class IndexQuery { public object[] EntryQuery(object t, object[] a) { var d = (Dictionary<string, Node>)t; return new object[] { d.Count, d[""bob""].Value, d.ContainsKey(""zed"") }; } }
 }";
 
@@ -152,6 +158,20 @@ namespace Queries {
             points.SetValue(Activator.CreateInstance(pt, 3, 4), 1);
 
             Assert.Equal(new object[] { 4 }, Run(true, points, new object[0], null, "Queries.SumQuery"));
+        }
+
+        [Fact]
+        public void LiveDelegatesOverTheProgramsTypes_AreCalled()
+        {
+            // The program ran Total (its lambda's cache now holds a real delegate) and made Filter: the query calls both as the program would.
+            System.Type order = System.Reflection.Assembly.LoadFrom(s_queryAssembly.Value).GetType("Queries.Order");
+            object live = order.GetMethod("Make").Invoke(null, null), filter = order.GetField("Filter").GetValue(live);
+            Assert.Equal(12, order.GetMethod("Total").Invoke(live, null));
+
+            Assert.Equal(new object[] { 12 }, Run(true, live, new object[0], null, "Queries.TotalQuery"));
+            Assert.Equal(new object[] { 2, true }, Run(true, live, new object[0], null, "Queries.FilterQuery"));
+            Assert.Equal(3, ((System.Collections.IList)order.GetField("Lines").GetValue(live)).Count);
+            Assert.Same(filter, order.GetField("Filter").GetValue(live));
         }
 
         [Fact]

@@ -235,13 +235,20 @@ namespace Ilrun
         /// execute it; a method the host ran without a return value answers a null slot.
         /// The framework's methods run directly in this process, unless their "this" is an object the
         /// interpreter built (whose base-class code must see its fields) or a live object of the
-        /// in-process host (whose slot keeps the query's writes away from the program).
+        /// in-process host (whose slot keeps the query's writes away from the program). A live delegate
+        /// over the program's own types has no IL for Invoke: its method is interpreted on its target.
         /// </summary>
         public virtual Slot TryExecuteMethod(VirtualMachine virtualMachine, MethodBase method, CallArgs args)
         {
             if (!IsHostExecuted(method.DeclaringType))
             {
-                return null;
+                if (method.Name != "Invoke" || !(args.This is HostObjectSlot.HostObjectSlot live) || !Utility.IsDelegateType(method.DeclaringType))
+                {
+                    return null;
+                }
+                MethodBase invoked = live.GetMethodOfDelegate();
+                CallArgs call = new CallArgs(invoked.IsStatic ? null : live.GetTargetObjectOfDelegate(), args.Args);
+                return virtualMachine.ExecuteMethod(invoked, call, invoked.IsVirtual) ?? Utility.GetSlotForNull(virtualMachine.SlotFactory);
             }
             if (!method.IsStatic && args.This != null && (Utility.IsInterpretedObject(args.This) || args.This is HostObjectSlot.HostObjectSlot))
             {
