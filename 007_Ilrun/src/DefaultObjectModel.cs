@@ -835,6 +835,13 @@ namespace Ilrun
                 return SlotDecoder.GetAsCultureInfo(slot, m_vm);
             }
 
+            // An interpreted delegate of a framework delegate type (an array's element, a callback's result) as its host delegate.
+            var delegateSlot = slot as DelegateSlot;
+            if (delegateSlot != null && ((DefaultHost)m_vm.Host).IsHostExecuted(slot.GetTypeX()))
+            {
+                return ((RealObjectSlot)delegateSlot.GetHostDelegate(m_vm, slot.GetTypeX())).RealObject;
+            }
+
             if (m_fProxy)
             {
                 return MarshalProxiedObject(slot);

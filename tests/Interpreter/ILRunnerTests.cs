@@ -359,6 +359,75 @@ class P { static int Main() {
             Assert.Equal(2, SlotDecoder.GetAsInt32(result));
         }
 
+        /// <summary>
+        /// Generic interfaces reached through their variance: a List&lt;Circle&gt; enumerated as IEnumerable&lt;IShape&gt;,
+        /// an IComparer&lt;IShape&gt; called as IComparer&lt;Circle&gt;.
+        /// </summary>
+        [Fact]
+        public void VariantGenericInterfacesGiveTheDirectOutput()
+        {
+            string exe = Compile(@"
+using System; using System.Collections.Generic;
+interface IShape { int A { get; } }
+class Circle : IShape { public int A { get { return 3; } } }
+class ByA : IComparer<IShape> { public int Compare(IShape a, IShape b) { return a.A - b.A + 5; } }
+class P { static int Main() {
+  IEnumerable<IShape> s = new List<Circle> { new Circle(), new Circle() }; int n = 0; foreach (var x in s) n += x.A;
+  IComparer<Circle> c = new ByA();
+  Console.WriteLine(""cov "" + n);
+  return c.Compare(new Circle(), new Circle());
+} }");
+            var interpreted = new StringWriter();
+            Slot result = RunInterpreted(exe, new string[0], interpreted);
+
+            Assert.Equal("cov 6" + Environment.NewLine, interpreted.ToString());
+            Assert.Equal(5, SlotDecoder.GetAsInt32(result));
+        }
+
+        /// <summary>
+        /// Lambdas reach framework code as elements of an array (Array.IndexOf, Aggregate) and as the results of
+        /// other lambdas (Select), and are called from there.
+        /// </summary>
+        [Fact]
+        public void LambdasInArraysAndReturnedByLambdasGiveTheDirectOutput()
+        {
+            string exe = Compile(@"
+using System; using System.Linq;
+class P { static int Main() {
+  Func<int, int> inc = x => x + 1, dbl = x => x * 2;
+  var f = new[] { inc, dbl }.Aggregate((a, b) => x => b(a(x)));
+  var fs = new[] { 1, 2 }.Select(i => (Func<int, int>)(x => x + i)).ToList();
+  Console.WriteLine(Array.IndexOf(new[] { inc, dbl }, dbl) + "" "" + f(1));
+  return fs[1](3);
+} }");
+            var interpreted = new StringWriter();
+            Slot result = RunInterpreted(exe, new string[0], interpreted);
+
+            Assert.Equal("1 4" + Environment.NewLine, interpreted.ToString());
+            Assert.Equal(5, SlotDecoder.GetAsInt32(result));
+        }
+
+        /// <summary>
+        /// Equals between two lambdas, and List&lt;Action&lt;C&gt;&gt;.Remove (as an event's remove accessor does).
+        /// </summary>
+        [Fact]
+        public void EqualsAndRemoveOfLambdasGiveTheDirectOutput()
+        {
+            string exe = Compile(@"
+using System; using System.Collections.Generic;
+class C { }
+class P { static int Main() {
+  Action<C> h1 = c => { }, h2 = c => { }; var hs = new List<Action<C>> { h1, h2 };
+  Console.WriteLine(h1.Equals(h2) + "" "" + h2.Equals(h2) + "" "" + hs.Remove(h2));
+  return hs.Count;
+} }");
+            var interpreted = new StringWriter();
+            Slot result = RunInterpreted(exe, new string[0], interpreted);
+
+            Assert.Equal("False True True" + Environment.NewLine, interpreted.ToString());
+            Assert.Equal(1, SlotDecoder.GetAsInt32(result));
+        }
+
         [Fact]
         public void OutCopiesTheProgramsOutputToAFile()
         {

@@ -640,6 +640,17 @@ namespace Ilrun
         {
             Type iface = method.DeclaringType;
             MethodInfo lookup = method.IsGenericMethod ? method.GetGenericMethodDefinition() : method;
+            Type[] interfaces = objectType.GetInterfaces();
+            if (iface.IsGenericType && Array.IndexOf(interfaces, iface) < 0)
+            {
+                // reached through variance: the interface of the same definition that the type implements
+                Type variant = Array.Find(interfaces, i => i.IsGenericType && i.GetGenericTypeDefinition().Equals(iface.GetGenericTypeDefinition()) && iface.IsAssignableFrom(i));
+                if (variant != null)
+                {
+                    iface = variant;
+                    lookup = Array.Find(variant.GetMethods(DeclaredInstance), m => m.MetadataToken == lookup.MetadataToken);
+                }
+            }
             for (Type t = objectType; t != null; t = t.BaseType)
             {
                 InterfaceMapping map;

@@ -977,10 +977,18 @@ namespace Ilrun
         }
 
         /// <summary>
-        /// Invoke calls the target method with the delegate's target as its "this"; Target and Method give them.
+        /// Invoke calls the target method with the delegate's target as its "this"; Target and Method give them;
+        /// Equals compares type, method and target.
         /// </summary>
         internal override Slot TryExecute(VirtualMachine virtualMachine, MethodBase method, CallArgs callArguments, out bool useInterpreter)
         {
+            if (method.Name == "Equals" && callArguments.Args.Length == 1)
+            {
+                var other = callArguments.Args[0] as DelegateSlot;
+                useInterpreter = false;
+                return Utility.GetSlotForBool(virtualMachine.SlotFactory, other != null && other.m_type.Equals(m_type)
+                    && other.m_method.Equals(m_method) && Slot.IsEqual(other.m_target, m_target));
+            }
             if (method.Name == "get_Target" || method.Name == "get_Method")
             {
                 // The target and the method the delegate was made from (a MethodInfo over the universe's method).
