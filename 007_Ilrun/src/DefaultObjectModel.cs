@@ -748,7 +748,8 @@ namespace Ilrun
             int len = hostArgs.Length;
             for (int i = 0; i < len; i++)
             {
-                if (oResult == hostArgs[i])
+                // A by-ref argument's entry holds the value written through it, not the argument (an address).
+                if (oResult == hostArgs[i] && !args.Args[i].GetTypeX().IsByRef)
                     return args.Args[i];
             }
 

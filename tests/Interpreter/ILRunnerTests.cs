@@ -359,6 +359,53 @@ class P { static int Main() {
             Assert.Equal(2, SlotDecoder.GetAsInt32(result));
         }
 
+        /// <summary>
+        /// Out arguments a framework method fills with a string, a decimal, a DateTime and the program's enum hold those values.
+        /// </summary>
+        [Fact]
+        public void OutArgumentsOfStringsStructsAndEnumsFromFrameworkMethodsGiveTheDirectOutput()
+        {
+            string exe = Compile(@"
+using System; using System.Collections.Generic; using System.Globalization;
+enum Days { Mon = 1, Sun = 64 }
+class P { static int Main() {
+  var d = new Dictionary<int, string> { { 1, ""xy"" } }; string s; d.TryGetValue(1, out s);
+  var m = new Dictionary<string, decimal> { { ""a"", 5m } }; decimal v; m.TryGetValue(""a"", out v);
+  DateTime t; DateTime.TryParse(""2024-01-02"", CultureInfo.InvariantCulture, DateTimeStyles.None, out t);
+  Days e; Enum.TryParse(""sun"", true, out e);
+  Console.WriteLine(s + "" "" + v + "" "" + t.Year + "" "" + e);
+  return s.Length + (int)e;
+} }");
+            var interpreted = new StringWriter();
+            Slot result = RunInterpreted(exe, new string[0], interpreted);
+
+            Assert.Equal("xy 5 2024 Sun" + Environment.NewLine, interpreted.ToString());
+            Assert.Equal(66, SlotDecoder.GetAsInt32(result));
+        }
+
+        /// <summary>
+        /// A field stored into a copy of a ValueTuple leaves the original as it was; a struct's interface method
+        /// called on a box takes its "this" as a value.
+        /// </summary>
+        [Fact]
+        public void AStoreIntoACopiedValueTupleAndAStructsInterfaceMethodOnABoxGiveTheDirectOutput()
+        {
+            string exe = Compile(@"
+using System;
+struct V : IComparable<V> { public int X; static int Mul(V a, V b) { return a.X * b.X; } public int CompareTo(V o) { return Mul(this, this) - o.X; } }
+class P { static int Main() {
+  var pair = (1, ""a""); var copy = pair; copy.Item1 = 2;
+  IComparable<V> ic = new V { X = 3 }; int c = ic.CompareTo(new V { X = 1 });
+  Console.WriteLine(pair.Item1 + "" "" + copy.Item1 + "" "" + c);
+  return c;
+} }");
+            var interpreted = new StringWriter();
+            Slot result = RunInterpreted(exe, new string[0], interpreted);
+
+            Assert.Equal("1 2 8" + Environment.NewLine, interpreted.ToString());
+            Assert.Equal(8, SlotDecoder.GetAsInt32(result));
+        }
+
         [Fact]
         public void OutCopiesTheProgramsOutputToAFile()
         {

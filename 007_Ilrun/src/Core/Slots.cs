@@ -358,6 +358,19 @@ namespace Ilrun
             return Utility.GetSlotForObject(SlotFactory, hostField.GetValue(m_realObject));
         }
 
+        public override void SetField(Slot value, FieldInfo field)
+        {
+            object hostValue;
+            if (SlotDecoder.TryGetAsHostObject(value, out hostValue))
+            {
+                HostObjectSlot.HostAdapter.GetHostFieldFromLmrField(field).SetValue(m_realObject, hostValue);
+            }
+            else
+            {
+                base.SetField(value, field);
+            }
+        }
+
         public override Slot GetUnboxValue()
         {
             return this;
@@ -365,7 +378,10 @@ namespace Ilrun
 
         public override Slot MakeValueTypeCopy()
         {
-            return this;
+            // A value type's copy holds a copy of the host value (GetObjectValue copies a boxed value).
+            return m_type.IsValueType
+                ? new RealObjectSlot(Host, System.Runtime.CompilerServices.RuntimeHelpers.GetObjectValue(m_realObject), m_type)
+                : this;
         }
 
         internal override Slot TryExecute(VirtualMachine virtualMachine, MethodBase method, CallArgs callArguments, out bool useInterpreter)

@@ -572,6 +572,11 @@ namespace Ilrun
                         thisType = thisType.GetElementType();
                     }
                     method = ((DefaultHost)m_host).VirtualDispatchResolver.ResolveVirtualMethod(thisType, method);
+                    if (args.This.IsBox && method.DeclaringType.IsValueType)
+                    {
+                        // A value type's method gets the address of the boxed value as "this".
+                        args.This = new PlaceholderSlot(thisType, args.This.GetUnboxValue(), false);
+                    }
                 }
             }
 
