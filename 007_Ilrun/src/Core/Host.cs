@@ -246,9 +246,7 @@ namespace Ilrun
                 {
                     return null;
                 }
-                MethodBase invoked = live.GetMethodOfDelegate();
-                CallArgs call = new CallArgs(invoked.IsStatic ? null : live.GetTargetObjectOfDelegate(), args.Args);
-                return virtualMachine.ExecuteMethod(invoked, call, invoked.IsVirtual) ?? Utility.GetSlotForNull(virtualMachine.SlotFactory);
+                return DelegateSlot.Invoke(virtualMachine, live.GetMethodOfDelegate(), live.GetTargetObjectOfDelegate(), args.Args);
             }
             if (!method.IsStatic && args.This != null && (Utility.IsInterpretedObject(args.This) || args.This is HostObjectSlot.HostObjectSlot))
             {
@@ -647,8 +645,8 @@ namespace Ilrun
         {
             Type iface = method.DeclaringType;
             MethodInfo lookup = method.IsGenericMethod ? method.GetGenericMethodDefinition() : method;
-            Type[] interfaces = objectType.GetInterfaces();
-            if (iface.IsGenericType && Array.IndexOf(interfaces, iface) < 0)
+            Type[] interfaces = iface.IsGenericType ? objectType.GetInterfaces() : null;
+            if (interfaces != null && Array.IndexOf(interfaces, iface) < 0)
             {
                 // reached through variance: the interface of the same definition that the type implements
                 Type variant = Array.Find(interfaces, i => i.IsGenericType && i.GetGenericTypeDefinition().Equals(iface.GetGenericTypeDefinition()) && iface.IsAssignableFrom(i));

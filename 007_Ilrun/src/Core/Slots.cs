@@ -1017,16 +1017,24 @@ namespace Ilrun
                 return null;
             }
             useInterpreter = false;
-            Slot thisSlot = m_method.IsStatic || m_target.IsNull() ? null : m_target;
-            var args = new CallArgs(thisSlot, callArguments.Args);
-            if (m_method.IsStatic && !m_target.IsNull())
+            return Invoke(virtualMachine, m_method, m_target, callArguments.Args);
+        }
+
+        /// <summary>
+        /// Runs a delegate's method on its target (a static method with a target takes it as its first argument).
+        /// </summary>
+        internal static Slot Invoke(VirtualMachine virtualMachine, MethodBase method, Slot target, Slot[] arguments)
+        {
+            Slot thisSlot = method.IsStatic || target.IsNull() ? null : target;
+            var args = new CallArgs(thisSlot, arguments);
+            if (method.IsStatic && !target.IsNull())
             {
-                var closedArgs = new Slot[callArguments.Args.Length + 1];
-                closedArgs[0] = m_target;
-                callArguments.Args.CopyTo(closedArgs, 1);
+                var closedArgs = new Slot[arguments.Length + 1];
+                closedArgs[0] = target;
+                arguments.CopyTo(closedArgs, 1);
                 args = new CallArgs(null, closedArgs);
             }
-            Slot ret = virtualMachine.ExecuteMethod(m_method, args, m_method.IsVirtual && !m_method.IsStatic);
+            Slot ret = virtualMachine.ExecuteMethod(method, args, method.IsVirtual && !method.IsStatic);
             return ret ?? Utility.GetSlotForNull(virtualMachine.SlotFactory);
         }
 
