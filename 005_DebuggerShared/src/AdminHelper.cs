@@ -11,9 +11,11 @@ internal static class AdminHelper
 {
     public static bool IsCurrentUserAdministrator()
     {
-        var currentUser = WindowsIdentity.GetCurrent();
-        if (currentUser == null) return false;
-        var principal = new WindowsPrincipal(currentUser);
-        return principal.IsInRole(WindowsBuiltInRole.Administrator);
+        using (var currentUser = WindowsIdentity.GetCurrent())
+        {
+            if (currentUser == null) return false;
+            var principal = new WindowsPrincipal(currentUser);
+            return principal.IsInRole(WindowsBuiltInRole.Administrator);
+        }
     }
 }
