@@ -153,9 +153,10 @@ namespace DebuggerShared.Behaviors
             {
                 _menuItemPopUp.Placement = _previousPlacementMode;
                 _menuItemPopUp.CustomPopupPlacementCallback = _previousCallback;
-                // Only the callback reference is cleared; the restored placement mode is not
+                // The callback and Popup references are cleared; the restored placement mode is not
                 // reset.
                 _previousCallback = null;
+                _menuItemPopUp = null;
             }            
         }
 
