@@ -24,7 +24,27 @@ namespace DebuggerShared.Behaviors
         public static readonly DependencyProperty WindowProviderProperty =
             DependencyProperty.Register("WindowProvider",
                 typeof(IShowWindowProvider), typeof(ToolTipBehavior),
-                new PropertyMetadata(new DummyWindowProvider()));
+                new PropertyMetadata(new DummyWindowProvider(), OnWindowProviderChanged));
+
+        private static void OnWindowProviderChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var behavior = (ToolTipBehavior) d;
+            if (behavior.AssociatedObject == null)
+            {
+                return;
+            }
+            var oldProvider = e.OldValue as IShowWindowProvider;
+            if (oldProvider != null)
+            {
+                oldProvider.Closed -= behavior.OnProvidedWindowClosed;
+            }
+            var newProvider = e.NewValue as IShowWindowProvider;
+            if (newProvider != null)
+            {
+                newProvider.Closed += behavior.OnProvidedWindowClosed;
+            }
+            behavior._showingToolTip = false;
+        }
 
         private DispatcherTimer _toolTipTimer;
 
@@ -52,7 +72,8 @@ namespace DebuggerShared.Behaviors
             _toolTipTimer = new DispatcherTimer(DispatcherPriority.Normal);
             _toolTipTimer.Tick += ToolTipTimerOnTick;
             _showingToolTip = false;
-            // Subscribes to the provider that is set at the moment of attaching.
+            // Subscribes to the provider that is set at the moment of attaching; later changes
+            // move the subscription in OnWindowProviderChanged.
             WindowProvider.Closed += OnProvidedWindowClosed;
         }
 
