@@ -493,6 +493,7 @@ namespace DebuggerShared
 			catch (Exception ex)
 			{
 				Logger.SolvaVex.InfoFormat("User tried to change value of variable {0} from {1} to {2}, which failed with the following exception: {3} ", ExpressionName, _expressionValue, newValueExpression, ex);
+				throw;
 			}
 		}
 
