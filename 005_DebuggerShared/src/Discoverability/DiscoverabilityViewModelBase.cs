@@ -24,6 +24,7 @@ namespace DebuggerShared.Discoverability
         private readonly string _lightAnimationPath;
         private string _animationPath;
         private bool _isHigh;
+        private readonly IThemingManager _themingManager;
 
         protected DiscoverabilityViewModelBase(String viewName,string darkAnimationPath, string lightAnimationPath, Action closeAction, string title, IThemingManager themingManager)
         {
@@ -39,6 +40,7 @@ namespace DebuggerShared.Discoverability
 
             GotItCommand = new RelayCommand(GotIt);
 
+            _themingManager = themingManager;
             if (themingManager != null)
                 themingManager.ThemeChanged += ThemingManagerOnThemeChanged;
         }
@@ -62,6 +64,8 @@ namespace DebuggerShared.Discoverability
         {
             // Closing does not store the checkbox value; SaveShouldNotShowAgain has to be called
             // separately.
+            if (_themingManager != null)
+                _themingManager.ThemeChanged -= ThemingManagerOnThemeChanged;
             _closeAction.Invoke();
         }
 
