@@ -61,15 +61,20 @@ namespace DebuggerShared
         {
             SettingsSaved = true;
             if (DontSaveSettingsFile)
+            {
+                e.Cancel = true;
                 return;
+            }
+            bool mutexAcquired = false;
             try
             {
                 try
                 {
-                    _settingsFileMutex.WaitOne(TimeSpan.FromSeconds(10));
+                    mutexAcquired = _settingsFileMutex.WaitOne(TimeSpan.FromSeconds(10));
                 }
                 catch (AbandonedMutexException)
                 {
+                    mutexAcquired = true;
                     Logger.SolvaVex.Warn("AbandonedMutexException occured when obtaining settingsFileMutex, " +
                                      "this probably means an instance of Visual Studio was killed.");
                 }
@@ -78,7 +83,8 @@ namespace DebuggerShared
             }
             finally
             {
-                _settingsFileMutex.ReleaseMutex();
+                if (mutexAcquired)
+                    _settingsFileMutex.ReleaseMutex();
             }
         }
 
