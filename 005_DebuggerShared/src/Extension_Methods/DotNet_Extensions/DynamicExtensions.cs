@@ -24,7 +24,11 @@ namespace DebuggerShared.Extension_Methods.DotNet_Extensions
             private TResult InvokeImplementation<TResult>(Expression expression)
             {
                 if (expression is UnaryExpression)
-                    return InvokeImplementation<TResult>(((UnaryExpression) expression).Operand);
+                {
+                    var unaryExpression = (UnaryExpression) expression;
+                    var operandValue = InvokeImplementation<object>(unaryExpression.Operand);
+                    return (TResult) Expression.Lambda<Func<object>>(Expression.Convert(unaryExpression.Update(Expression.Constant(operandValue, unaryExpression.Operand.Type)), typeof(object))).Compile()();
+                }
 
                 if (expression is MemberExpression)
                 {
