@@ -14,7 +14,7 @@ namespace DebuggerShared.Extension_Methods.DotNet_Extensions
                         var memberExpression = (MemberExpression)expression;
                         if (fullPath)
                         {
-                            var prefix = GetMemberName(memberExpression.Expression);
+                            var prefix = memberExpression.Expression == null ? String.Empty : GetMemberName(memberExpression.Expression);
                             if (String.IsNullOrEmpty(prefix))
                                 return memberExpression.Member.Name;
 
@@ -26,7 +26,7 @@ namespace DebuggerShared.Extension_Methods.DotNet_Extensions
                 case ExpressionType.Call:
                         return ((MethodCallExpression)expression).Method.Name;
                 case ExpressionType.Convert:
-                        return GetMemberName(((UnaryExpression)expression).Operand);
+                        return GetMemberName(((UnaryExpression)expression).Operand, fullPath);
                 case ExpressionType.Constant:
                 case ExpressionType.Parameter:
                         return String.Empty;
