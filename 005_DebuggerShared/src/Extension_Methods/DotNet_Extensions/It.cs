@@ -15,7 +15,7 @@ namespace DebuggerShared.Extension_Methods.DotNet_Extensions
         [DebuggerStepThrough]
         public static Matcher<T,T> IsAny<T>(this T @this)
         {
-            return new DelegatingMatcher<T, T>(value => Option<T>.Some(@this));
+            return new DelegatingMatcher<T, T>(value => Option<T>.Some(value));
         }
 
         [DebuggerStepThrough]
