@@ -62,5 +62,15 @@ namespace Tests.Breakpoints
             Assert.Null(DebuggerExpressionGenerator.GetIdFromMessage(output));
             Assert.Equal(output, DebuggerExpressionGenerator.ConvertParsedMessageToRawMessage(output));
         }
+
+        [Fact]
+        public void CallStackFrameIsReadIntoMethodTypeAndParameterTypes()
+        {
+            var frame = new DebuggerShared.Visualizer.TracePoints.TracepointStackFrame("Shop.Checkout(System.DateTime, int)");
+
+            Assert.Equal("Checkout", frame.MethodOrPropertyName);
+            Assert.Equal("Shop", frame.MethodType);
+            Assert.Equal(new[] { "System.DateTime", "int" }, frame.ParametersTypes);
+        }
     }
 }

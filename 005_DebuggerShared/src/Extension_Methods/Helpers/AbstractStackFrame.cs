@@ -29,7 +29,7 @@ namespace DebuggerShared.Extension_Methods.Helpers
 
         public string GetMethodOrPropertyNameWithTypeArgumentsIfAny(string methodSignature)
         {
-            return methodSignature.Split(new[] {'.'}).Last().Split(new[] {'('}).First();
+            return methodSignature.Split(new[] {'('}).First().Split(new[] {'.'}).Last();
         }
 
         public int ParseTypeArgumentsOfMethodCount(string methodSignature)
@@ -56,7 +56,7 @@ namespace DebuggerShared.Extension_Methods.Helpers
 
         public string ParseMethodType(string methodSignature)
         {
-            var lastDotIndex = methodSignature.LastIndexOf('.');
+            var lastDotIndex = methodSignature.Split(new[] {'('}).First().LastIndexOf('.');
             return  methodSignature.Substring(0, lastDotIndex);
         }
 
@@ -68,7 +68,7 @@ namespace DebuggerShared.Extension_Methods.Helpers
             if (openingParanthesisIndex > closingParanthesisIndex)
                 return null;
 
-            return methodSignature.Substring(openingParanthesisIndex,  closingParanthesisIndex - openingParanthesisIndex);
+            return methodSignature.Substring(openingParanthesisIndex,  closingParanthesisIndex - openingParanthesisIndex + 1);
         }
 
         private IEnumerable<string> GetParamNamesAndTypes(string methodSignature)
