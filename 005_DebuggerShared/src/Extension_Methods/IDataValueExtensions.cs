@@ -90,8 +90,8 @@ namespace DebuggerShared.Extension_Methods
 		public static bool IsNullableEnum(this IDataValue value)
 		{
 			// value.Type being null means it's the null reference
-			var type = value.GetDeclaredType();
-			return type != null && type.SpecialType == SpecialType.System_Enum;
+			var type = value.GetDeclaredType().GetUnderlyingTypeIfNullable();
+			return type != null && type.IsEnum();
 		}
 
 		public static bool IsStringOrPrimitiveOrEnum(this IDataValue v)
