@@ -282,7 +282,9 @@ namespace DebuggerShared.Extension_Methods
 
 			const string versionPattern = @"\d+.\d+(.\d+(.\d+)?)?";
 			Regex versionRegex = new Regex(versionPattern);
-			return Version.Parse(versionRegex.Match(modules[0].m_bstrVersion).Value);
+			if (modules[0].m_bstrVersion == null)
+				return null;
+			return Version.TryParse(versionRegex.Match(modules[0].m_bstrVersion).Value, out var version) ? version : null;
 		}
 
 		public static bool IsUserCode(this IDebugModule3 module)

@@ -65,7 +65,7 @@ namespace SafeDebuggerShared.Visualizer.Controller {
 			if (MscorlibModule == null)
 				return false;
 			var version = MscorlibModule.GetVersion ();
-			return version.Major >= 4;
+			return version != null && version.Major >= 4;
 		}
 
 		public WindowsPhoneSdk WindowsPhoneSdkVersion { get { return _windowsPhoneSdk.Value; } }
