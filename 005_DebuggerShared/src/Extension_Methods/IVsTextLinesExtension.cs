@@ -15,7 +15,7 @@ namespace DebuggerShared.Extension_Methods
 
 			int lastColumn = textLines.GetLastColumnOfLine1Based(line);
 			string lineText;
-			textLines.GetLineText(line - 1, 0, line - 1, lastColumn, out lineText);
+			textLines.GetLineText(line - 1, 0, line - 1, lastColumn - 1, out lineText);
 			return lineText.FirstIndexWhere((c, i) => c != ' ' && c != '\t') + 1;
 		}
 
