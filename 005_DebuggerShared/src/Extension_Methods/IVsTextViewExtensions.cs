@@ -146,9 +146,11 @@ namespace DebuggerShared.Extension_Methods
         public static int GetLogicalBottomLine1Based(this IVsTextView view)
         {
             var topLayer = view.GetTopLayer();
-            int layerLines = topLayer.GetLineCount();
-            int bottomLocalPhysicalIndex = view.GetPhysicalTopLine() + layerLines;
-            return topLayer.LocalLineIndexToBase(bottomLocalPhysicalIndex, 0).Line;
+            int num, second, visibleLines, firstVisibleUnit;
+            GetScrollInfo(view, ScrollBarConstants.SB_VERT,
+                out num, out second, out visibleLines, out firstVisibleUnit);
+            int bottomLocalPhysicalIndex = firstVisibleUnit + Math.Max(visibleLines - 1, 0);
+            return topLayer.LocalLineIndexToBase(bottomLocalPhysicalIndex, 0).Line + 1;
         }
 
         /// <summary>
@@ -164,7 +166,10 @@ namespace DebuggerShared.Extension_Methods
         public static void SetLogicalBottonLine1Based(this IVsTextView view, int lineNumber)
         {
             Guard.Assert(lineNumber > 0, "Line number must be bigger than 0");
-            view.SetScrollPosition((int)ScrollBarConstants.SB_VERT, lineNumber);
+            int num, second, visibleLines, firstVisibleUnit;
+            GetScrollInfo(view, ScrollBarConstants.SB_VERT,
+                out num, out second, out visibleLines, out firstVisibleUnit);
+            view.SetScrollPosition((int)ScrollBarConstants.SB_VERT, Math.Max(lineNumber - visibleLines, 0));
         }
 
         /// <summary>
