@@ -35,6 +35,10 @@ namespace DebuggerShared.Helpers.AttachedProperties
             var collection = e.NewValue as ICollection<UIElement>;
 
             panel.Children.Clear();
+            if (collection == null)
+            {
+                return;
+            }
             foreach (UIElement child in collection)
             {
                 panel.Children.Add(child);
