@@ -986,7 +986,7 @@ namespace DebuggerShared.Helpers.Simplify
                 case SyntaxKind.AddAssignmentExpression:
                     return SyntaxKind.AddExpression;
                 case SyntaxKind.AndAssignmentExpression:
-                    return SyntaxKind.LogicalAndExpression;
+                    return SyntaxKind.BitwiseAndExpression;
                 case SyntaxKind.DivideAssignmentExpression:
                     return SyntaxKind.DivideExpression;
                 case SyntaxKind.ExclusiveOrAssignmentExpression:
@@ -998,7 +998,7 @@ namespace DebuggerShared.Helpers.Simplify
                 case SyntaxKind.MultiplyAssignmentExpression:
                     return SyntaxKind.MultiplyExpression;
                 case SyntaxKind.OrAssignmentExpression:
-                    return SyntaxKind.LogicalOrExpression;
+                    return SyntaxKind.BitwiseOrExpression;
                 case SyntaxKind.RightShiftAssignmentExpression:
                     return SyntaxKind.RightShiftExpression;
                 case SyntaxKind.SubtractAssignmentExpression:
