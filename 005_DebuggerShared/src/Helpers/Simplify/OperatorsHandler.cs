@@ -19,8 +19,8 @@ namespace DebuggerShared.Helpers.Simplify {
         }
 
         public IDataValue PerformUnaryOperation(IDataValue operand, Microsoft.CodeAnalysis.CSharp.SyntaxKind unaryOperation) {
-            operand = ConvertEnumToPrimitiveRepresentation(operand);
-            object result = _unaryOps[unaryOperation](operand.PrimitiveValue);
+            var primitiveOperand = ConvertEnumToPrimitiveRepresentation(operand);
+            object result = _unaryOps[unaryOperation](primitiveOperand.PrimitiveValue);
 
             if (!operand.IsEnum())
                 return new DebugValue(new PrimitiveDebugProperty(result), false);
