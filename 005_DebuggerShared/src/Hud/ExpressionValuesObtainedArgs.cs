@@ -36,6 +36,7 @@ namespace DebuggerShared.Hud
         readonly ExpressionEvaluationCache _expressionEvaluationCache;
         readonly ImmutableArray<SyntaxNode> _expressions;
         readonly bool _shouldEvaluateFromInnerMostStackFrame;
+        readonly uint? _timeoutMilliseconds;
         CancellationToken _currentToken;
 
         public ExpressionValuesObtainer(string fileName, DebuggerStateCancellationTokenSource cancellationTokenSource, ExpressionEvaluationCache expressionEvaluationCache, bool shouldEvaluateFromInnerMostStackFrame, IEnumerable<SyntaxNode> expressions, uint? timeoutMilliseconds = null)
@@ -45,6 +46,7 @@ namespace DebuggerShared.Hud
             _shouldEvaluateFromInnerMostStackFrame = shouldEvaluateFromInnerMostStackFrame;
             _expressionEvaluationCache = expressionEvaluationCache;
             _expressions = expressions.ToImmutableArray();
+            _timeoutMilliseconds = timeoutMilliseconds;
 
             _expressionEvaluationCache.ExpressionValuesInvalidated += OnExpressionValuesInvalidated;
 
@@ -75,7 +77,7 @@ namespace DebuggerShared.Hud
                 .ContinueWith(t => new ExpressionWithValue(node, t.Result), TaskContinuationOptions.NotOnCanceled);
         }
 
-        void OnExpressionValuesInvalidated(object sender, EventArgs e) => BeginEvaluation();
+        void OnExpressionValuesInvalidated(object sender, EventArgs e) => BeginEvaluation(_timeoutMilliseconds);
 
         public event EventHandler<ExpressionValuesObtainedArgs> ExpressionValuesObtained;
     }
