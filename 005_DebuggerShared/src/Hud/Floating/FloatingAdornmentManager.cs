@@ -94,8 +94,8 @@ namespace DebuggerShared.Hud.Floating
                 {
                     Interaction.GetBehaviors(newGuy.AdornmentWrapper).Add(new LegacyMouseDragElementBehavior());                    
                 }
+                newGuy.AdornmentWrapper.SizeChanged += (sender, args) => OnAdornmentUpdated.Raise(new object());
             }
-            _adornments.ForEach(a => a.Value.AdornmentWrapper.SizeChanged += (sender, args) => OnAdornmentUpdated.Raise(new object()));
 
             PositionAdornments();
             
