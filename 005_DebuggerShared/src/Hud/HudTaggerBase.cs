@@ -31,7 +31,7 @@ namespace DebuggerShared.Hud
                     return tagSpans;
 
                 if (spans.First().Snapshot != _entries.First().Span.Snapshot)
-                    UpdateSpansToSnapshot(_view.TextSnapshot);
+                    UpdateSpansToSnapshot(spans.First().Snapshot);
 
                 var request = new SnapshotSpan(spans[0].Start, spans[spans.Count - 1].End);
                 foreach (var entry in _entries.Where(e => e.Span.IntersectsWith(request)))
