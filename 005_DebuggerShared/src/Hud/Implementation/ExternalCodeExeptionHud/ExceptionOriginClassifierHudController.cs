@@ -119,7 +119,7 @@ namespace DebuggerShared.Hud.Implementation.ExternalCodeExeptionHud
                 {
                     var propSymbol = nameSymbol as IPropertySymbol;
                     if (propSymbol != null) {
-                        return propSymbol.ContainingType.GetFullyQualifiedMetadataName().Equals(propertyTypeName);
+                        return propSymbol.ContainingType.GetFullyQualifiedMetadataName().Replace('+', '.').Equals(propertyTypeName);
                     }
                 }
             }
