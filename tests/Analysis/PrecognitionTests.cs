@@ -185,6 +185,16 @@ class C
             Assert.False(repository.Contains(_model.Compilation.GetTypeByMetadataName("C").GetMembers("Parse").Single()));
         }
 
+        [Fact]
+        public void In_a_switch_section_the_next_statement_is_the_sections_next_one_then_the_switchs_close_brace()
+        {
+            var section = CSharpSyntaxTree.ParseText("class S { void M(int k, bool ready) { switch (k) { case 1: if (ready) Go(); Wait(); break; case 2: break; } } }")
+                .GetRoot().DescendantNodes().OfType<SwitchSectionSyntax>().First();
+
+            Assert.Equal("Wait();", BranchingPrecognitionAnalyzer.FindNextStatementAfter(section.Statements[0]).ToString());
+            Assert.Equal("}", BranchingPrecognitionAnalyzer.FindNextStatementAfter(section.Statements[2]).ToString());
+        }
+
         /// <summary>An exception as the debugger reports it.</summary>
         private class Thrown : ISolvaVexExceptionDetails
         {

@@ -196,7 +196,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.BooleanPrecognition
         public static SyntaxNodeOrToken FindNextStatementAfter(SyntaxNode node)
         {
             var parent =
-                node.AncestorsAndSelf(true).FirstOrDefault(c => c is BlockSyntax || c is SwitchStatementSyntax);
+                node.AncestorsAndSelf(true).FirstOrDefault(c => c is BlockSyntax || c is SwitchSectionSyntax);
            
             if (parent == null)
             {
