@@ -27,7 +27,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition {
         }
 
         private static Dictionary<AssemblyIdentity, HashSet<string>> GetPureEntries() {
-            var s = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(ResourceName));
+            using (var s = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(ResourceName))) {
             var pureEntries = new Dictionary<AssemblyIdentity, HashSet<string>>();
             string line;
             while ((line = s.ReadLine()) != null) {
@@ -40,6 +40,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition {
                 pureEntry.Add(memberName);
             }
             return pureEntries;
+            }
         }
 
         internal Dictionary<AssemblyIdentity, HashSet<string>> PureEntries {
