@@ -139,7 +139,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition {
             FindExpressionValuesVisitor fevv = _languageService.CreateHudPrecognitionFindExpressionValuesVisitor(token, _semanticModel, dte, expressionValueBinder, asyncInvocationResultObtainer, _sideEffectAnalyzer);
             Task.Run(() => fevv.FindValues(_expression), token).ContinueWith(t => {
                 var result = t.IsCompleted && !t.IsFaulted && !t.IsCanceled && t.Result.Succeeded;
-                ExpressionEvaluationDone.Raise(this, new ExpressionEvaluationDoneEventArgs(result, _semanticModel, t.Result));
+                ExpressionEvaluationDone.Raise(this, new ExpressionEvaluationDoneEventArgs(result, _semanticModel, t.IsFaulted || t.IsCanceled ? null : t.Result));
             }, token, TaskContinuationOptions.NotOnCanceled, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
