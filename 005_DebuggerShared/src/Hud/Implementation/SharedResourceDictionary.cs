@@ -47,7 +47,7 @@ namespace DebuggerShared.Hud.Implementation
 
                 try
                 {
-                    _sourceUri = new Uri(value.OriginalString);
+                    _sourceUri = new Uri(value.OriginalString, UriKind.RelativeOrAbsolute);
                 }
                 catch
                     // ReSharper disable EmptyGeneralCatchClause
