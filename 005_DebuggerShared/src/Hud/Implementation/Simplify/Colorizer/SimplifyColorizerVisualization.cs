@@ -140,7 +140,7 @@ namespace DebuggerShared.Hud.Implementation.Simplify.Colorizer
             {
                 bolds.Add(target);
                 var before = Microsoft.CodeAnalysis.Text.TextSpan.FromBounds(0, activeVM.ExpressionBeingVisualized.Span.Start);
-                var after = Microsoft.CodeAnalysis.Text.TextSpan.FromBounds(activeVM.ExpressionBeingVisualized.Span.End, vm.ExpressionBeingVisualized.SyntaxTree.Length - 1);
+                var after = Microsoft.CodeAnalysis.Text.TextSpan.FromBounds(activeVM.ExpressionBeingVisualized.Span.End, vm.ExpressionBeingVisualized.SyntaxTree.Length);
                 semiTransparents.Add(new VisualizationTarget(node, before));
                 semiTransparents.Add(new VisualizationTarget(node, after));
             }
