@@ -135,7 +135,7 @@ namespace DebuggerShared.Hud.Implementation.Simplify {
         }
 
         public void UpdateOnStep(ulong currentStackPointer, ulong mostNestedStackPointer, int? oldDebuggerPostion, int? newDebuggerPosition) {
-            bool changed = _viewModels.Where(vmd => vmd.StackPointer < mostNestedStackPointer).Select(kvp => kvp.ViewModel).ToList().Any(vm => RemoveViewModel(vm, false));
+            bool changed = _viewModels.Where(vmd => vmd.StackPointer < mostNestedStackPointer).Select(kvp => kvp.ViewModel).ToList().Count(vm => RemoveViewModel(vm, false)) > 0;
 
             foreach (var vmd in _viewModels) {
                 bool isVisible = vmd.StackPointer == currentStackPointer;
