@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.Controller;
@@ -19,6 +20,7 @@ namespace DebuggerShared.Hud.Implementation.Simplify
     internal sealed class SimplifyAnnotationHideMouseHoverProcessorProvider : IMouseProcessorProvider, IStartable
     {
         private SimplifyAnnotationHideMouseHoverProcessor _mouseProcessor;
+        private readonly List<SimplifyAnnotationHideMouseHoverProcessor> _inactiveProcessors = new List<SimplifyAnnotationHideMouseHoverProcessor>();
         private bool _active;
         private readonly IRoslynServices _roslyn;
         private readonly DebugController _debugController;
@@ -46,6 +48,8 @@ namespace DebuggerShared.Hud.Implementation.Simplify
             try
             {
                 _mouseProcessor = new SimplifyAnnotationHideMouseHoverProcessor(wpfTextView, _roslyn, _debugController, _active);
+                if (!_active)
+                    _inactiveProcessors.Add(_mouseProcessor);
                 return _mouseProcessor;
             }
             catch (System.Exception e)
@@ -58,7 +62,9 @@ namespace DebuggerShared.Hud.Implementation.Simplify
         public void Start()
         {
             _active = true;
-            _mouseProcessor?.Activate();
+            foreach (var processor in _inactiveProcessors)
+                processor.Activate();
+            _inactiveProcessors.Clear();
         }
     }
 }
