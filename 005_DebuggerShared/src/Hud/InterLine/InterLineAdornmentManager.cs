@@ -308,7 +308,7 @@ namespace DebuggerShared.Hud.InterLine
                 if (lineEndX < adornmentStartX)
                 {
                     double lineHeight = line.Height;
-                    return lineHeight * 0.4;
+                    return sum + lineHeight * 0.4;
                 }
                 return sum;
             }
@@ -352,7 +352,7 @@ namespace DebuggerShared.Hud.InterLine
 
         private void RefreshSizes()
         {
-            if (_tags.Any(t => t.IsAddedToAdornmentLayer && (t.Adornment == null || t.Adornment.Child == null || t.Adornment.Child.ActualWidth <= 0)))
+            if (_tags.Any(t => t.Adornment == null || t.Adornment.Child == null || t.Adornment.Child.ActualWidth <= 0))
                 return;
 
             foreach (var t in _tags)
