@@ -60,6 +60,7 @@ public class InterLineHudAdornmentTagger : ITagger<InterLineAdornmentTag>, IText
 
         // Each target's span is built on the view's current snapshot, so a key matches only if it
         // is on that snapshot with the same start and length.
+        UpdateSpansToSnapshot(_textView.TextSnapshot);
         var snapshotSpans = new List<SnapshotSpan>(_tags.Keys.Where(t => targets.Select(target => TranslateToSnapshotSpan(target.TextSpan)).Any(s => s.Equals(t))));
         ClearTags(snapshotSpans);
     }
@@ -117,7 +118,7 @@ public class InterLineHudAdornmentTagger : ITagger<InterLineAdornmentTag>, IText
             {
                 // EdgeExclusive keeps text typed at either end of a span outside it. For example,
                 // a span 10..15 with two characters inserted at offset 10 becomes 12..17.
-                _tags = _tags.ToDictionary(kvp => kvp.Key.TranslateTo(targetSnapshot, SpanTrackingMode.EdgeExclusive), kvp => kvp.Value);
+                _tags = _tags.GroupBy(kvp => kvp.Key.TranslateTo(targetSnapshot, SpanTrackingMode.EdgeExclusive)).ToDictionary(g => g.Key, g => g.First().Value);
             }
         }
     }
