@@ -22,7 +22,7 @@ namespace DebuggerShared.Hud
                                             .ToList();
             var currRectangle = CalculateRectangleOfAdornment(element);
             if (overlappingOthers.None(r => r.IntersectsWith(currRectangle.Value) && !r.IsEmpty)) return defaultPosition;
-            var highestOverlappingAdorner = overlappingOthers.OrderBy(r => r.Y).FirstOrDefault();
+            var highestOverlappingAdorner = overlappingOthers.Where(r => r.IntersectsWith(currRectangle.Value) && !r.IsEmpty).OrderBy(r => r.Y).FirstOrDefault();
             return new Point(defaultPosition.X, highestOverlappingAdorner.Y - currRectangle.Value.Height);
         }
 
