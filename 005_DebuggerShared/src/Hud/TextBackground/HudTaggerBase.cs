@@ -1,8 +1,8 @@
 /*
  * Keeps a list of tagged snapshot spans for one view and reports them to the editor as tags.
  * Visualize and Clear add and remove spans taken from targets, and each change raises TagsChanged
- * so the editor asks again through GetTags. Before each change, and whenever a request arrives on
- * a different snapshot, all entries are moved to the view's current snapshot. This keeps every
+ * so the editor asks again through GetTags. Before each change all entries are moved to the view's
+ * current snapshot, and whenever a request arrives on a different snapshot, to the requested one. This keeps every
  * entry on one shared snapshot.
  */
 using System;
@@ -52,10 +52,10 @@ namespace DebuggerShared.Hud.TextBackground
                     return ret;
                 }
                 // Checking only the first entry is enough because every update moves all entries
-                // together onto the view's current snapshot.
+                // together onto one snapshot.
                 if (spans.First().Snapshot != _entries.First().Span.Snapshot)
                 {
-                    UpdateSpansToSnapshot(_view.TextSnapshot);
+                    UpdateSpansToSnapshot(spans.First().Snapshot);
                 }
 
                 // Spans from the first requested start to the last requested end, so entries in
