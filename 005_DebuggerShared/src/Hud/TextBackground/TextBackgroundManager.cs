@@ -75,7 +75,7 @@ namespace DebuggerShared.Hud.TextBackground
                     var start = intersection.Value.Start;
                     var end = intersection.Value.End;
 
-                    var startXCoordinate = line.ContainsBufferPosition(start - 1) ? line.GetCharacterBounds(start - 1).Right : 0;
+                    var startXCoordinate = start.Position > 0 && line.ContainsBufferPosition(start - 1) ? line.GetCharacterBounds(start - 1).Right : 0;
                     var endXCoordinate = line.ContainsBufferPosition(end - 1) ? line.GetCharacterBounds(end).Left : line.Right;
 
                     var coverEntireLine = entry.Tag.BackgroundCoverage != TextBackgroundOptions.CoverTextItself;
