@@ -31,7 +31,7 @@ namespace DebuggerShared.Hud.TextClassifier.FormatDefinitions
             try
             {
                 
-                DisplayName = "SolvaVex Non-Branching Statement";
+                DisplayName = "SolvaVex Non-Branching Statement (Semi-Transparent)";
                 ForegroundOpacity = 0.65;
             }
             catch (Exception e)
