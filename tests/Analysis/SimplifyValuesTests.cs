@@ -92,5 +92,17 @@ class C
             Assert.Equal(new[] { "fallback" }, Unevaluated(coalesce));
             Assert.Equal("a", ValueOf(coalesce, "first ?? fallback"));
         }
+
+        [Fact]
+        public void An_orderby_clause_highlights_its_whole_ordering_and_a_node_at_column_zero_begins_its_line()
+        {
+            var query = CSharpSyntaxTree.ParseText("class Q { object M(int[] a) => from n in a orderby n select n; }").GetRoot();
+            var orderBy = query.DescendantNodes().OfType<OrderByClauseSyntax>().Single();
+            var span = Microsoft.CodeAnalysis.CSharp.Extensions.SyntaxNodeExtensions.GetSpanForExpression(orderBy);
+            Assert.Equal("n", query.ToFullString().Substring(span.Start, span.Length));
+
+            var field = CSharpSyntaxTree.ParseText("class Q\n{\nint f;\n}").GetRoot().DescendantNodes().OfType<FieldDeclarationSyntax>().Single();
+            Assert.True(Microsoft.CodeAnalysis.CSharp.Extensions.SyntaxNodeExtensions.IsAtBeginningOfLine(field));
+        }
     }
 }

@@ -16,8 +16,9 @@ namespace Microsoft.CodeAnalysis.CSharp.Extensions
     {
         public static bool IsAtBeginningOfLine(this SyntaxNode node)
         {
-            // Only leading trivia is checked, so a node with no leading trivia yields false.
-            return node.GetLeadingTrivia().Any(l => l.GetLocation().GetLineSpan().StartLinePosition.Character == 0);
+            // The node's own start and its leading trivia are checked for column zero.
+            return node.GetLocation().GetLineSpan().StartLinePosition.Character == 0
+                || node.GetLeadingTrivia().Any(l => l.GetLocation().GetLineSpan().StartLinePosition.Character == 0);
         }
 
         public static ConditionalAccessExpressionSyntax GetParentConditionalAccessExpression(this SyntaxNode node) {
@@ -57,7 +58,7 @@ namespace Microsoft.CodeAnalysis.CSharp.Extensions
                 .Case<WhereClauseSyntax>(n => TextSpan.FromBounds(node.SpanStart + 6, node.Span.End))
                 .Case<SelectClauseSyntax>(n => TextSpan.FromBounds(node.SpanStart + 7, node.Span.End))
                 .Case<LetClauseSyntax>(n => TextSpan.FromBounds(node.SpanStart + 4, node.Span.End))
-                .Case<OrderByClauseSyntax>(n => TextSpan.FromBounds(node.SpanStart + 9, node.Span.End))
+                .Case<OrderByClauseSyntax>(n => TextSpan.FromBounds(node.SpanStart + 8, node.Span.End))
                 .Case<JoinClauseSyntax>(n => TextSpan.FromBounds(node.SpanStart + 5, node.Span.End))
                 .Case<GroupClauseSyntax>(n => TextSpan.FromBounds(node.SpanStart + 6, node.Span.End))
                 .Default(_ => node.Span);
