@@ -22,7 +22,7 @@ namespace DebuggerShared.Misc
 
         public int GetHashCode(T obj)
         {
-            return obj.ToString().ToLower().GetHashCode();
+            return 0;
         }
     }
 }
