@@ -83,7 +83,46 @@ namespace DebuggerShared.Package.Menus
             {
                 return true;
             }
-            return true;
+            foreach (Project project in solution.Projects)
+            {
+                if (IsCSharpProject(project))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        private static bool IsCSharpProject(Project project)
+        {
+            if (project == null)
+            {
+                return false;
+            }
+            try
+            {
+                if (project.CodeModel?.Language == CodeModelLanguageConstants.vsCMLanguageCSharp)
+                {
+                    return true;
+                }
+            }
+            catch (Exception)
+            {
+                // Unloaded and other unmodeled projects throw instead of returning no code model.
+                return false;
+            }
+            if (project.ProjectItems == null)
+            {
+                return false;
+            }
+            foreach (ProjectItem item in project.ProjectItems)
+            {
+                if (IsCSharpProject(item.SubProject))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         protected MenuCommand GetEnabledOnlyInDebugMenuItem(CommandID commandId, Action userInvokedAction)
