@@ -39,6 +39,7 @@ namespace DebuggerShared.Package
         public static DebugController DebugController { get; private set; }
         public static ITypeFinder TypeFinder { get; set; }
         private IEnumerable<MenuCommand> _commands;
+        private Dispatcher _dispatcher;
 
 
         [ImportingConstructor]
@@ -70,7 +71,8 @@ namespace DebuggerShared.Package
                 try
                 {
                     WarnUserIfTempFolderFull();
-                    Dispatcher.CurrentDispatcher.UnhandledException += Application_DispatcherUnhandledException;
+                    _dispatcher = Dispatcher.CurrentDispatcher;
+                    _dispatcher.UnhandledException += Application_DispatcherUnhandledException;
                     Trace.Listeners.Clear();
                     Trace.Listeners.Add(new DefaultTraceListener());
 
@@ -205,6 +207,11 @@ namespace DebuggerShared.Package
         {
             try
             {
+                if (_dispatcher != null)
+                {
+                    _dispatcher.UnhandledException -= Application_DispatcherUnhandledException;
+                }
+                AppDomain.CurrentDomain.AssemblyResolve -= CurrentDomain_AssemblyResolve;
                 _startableServicesHandler.Dispose();
             }
             catch (Exception e)
