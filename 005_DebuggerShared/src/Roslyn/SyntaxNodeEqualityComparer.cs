@@ -15,7 +15,7 @@ namespace DebuggerShared.Roslyn
             if (obj == null)
                 return 0;
 
-            return obj.GetHashCode();
+            return obj.RawKind;
         }
     }
 }
