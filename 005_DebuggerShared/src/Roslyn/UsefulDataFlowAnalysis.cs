@@ -47,7 +47,8 @@ namespace DebuggerShared.Roslyn
             foreach (var paramObject in paramsList)
             {
                 var symbolInfo = model.GetSpeculativeSymbolInfo(position, SyntaxFactory.ParseName(paramObject.Identifier.Text), SpeculativeBindingOption.BindAsExpression);
-                paramsSymList.Add(symbolInfo.Symbol);
+                if (symbolInfo.Symbol != null)
+                    paramsSymList.Add(symbolInfo.Symbol);
             }
 
             return paramsSymList;
