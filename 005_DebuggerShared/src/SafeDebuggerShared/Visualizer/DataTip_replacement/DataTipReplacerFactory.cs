@@ -29,6 +29,7 @@ namespace SafeDebuggerShared.Visualizer.DataTip_replacement {
 					?? Dummy;
 			} catch (Exception e) {
 				ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Error in MEF ctor", e);
+				_dataTipReplacer = Dummy;
 			}
 		}
 
