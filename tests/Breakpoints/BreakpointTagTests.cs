@@ -56,5 +56,13 @@ namespace Tests.Breakpoints
 
             Assert.False(BreakpointTagHelper.TryParse(tag, out identifier, out data));
         }
+
+        [Fact]
+        public void ACopyOfAnEnabledBreakpointIsEnabledAndEqualsIt()
+        {
+            var info = new BreakpointInfo(new BreakpointIdentifier("SolvaVexTracepoint", Guid.NewGuid())) { Enabled = true };
+
+            Assert.Equal(info, info.Clone());
+        }
     }
 }

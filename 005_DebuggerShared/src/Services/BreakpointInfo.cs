@@ -24,7 +24,8 @@ namespace DebuggerShared.Services
             {
                 Location = Location,
                 ActualLocation = ActualLocation,
-                AdditionalData = AdditionalData
+                AdditionalData = AdditionalData,
+                Enabled = Enabled
             };
             return clone;
         }
