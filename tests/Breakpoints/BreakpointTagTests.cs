@@ -64,5 +64,15 @@ namespace Tests.Breakpoints
 
             Assert.Equal(info, info.Clone());
         }
+
+        [Fact]
+        public void FileLocationsThatDifferOnlyInTheFileNamesCaseShareAHash()
+        {
+            var location = new FileBreakpointLocation(@"C:\Src\Order.cs", 10, 4);
+            var sameFile = new FileBreakpointLocation(@"c:\src\order.cs", 10, 4);
+
+            Assert.Equal(location, sameFile);
+            Assert.Contains(sameFile, new System.Collections.Generic.HashSet<FileBreakpointLocation> { location });
+        }
     }
 }

@@ -192,9 +192,9 @@ namespace DebuggerShared.Services
         {
             unchecked
             {
-                // Same 397 mixing as the function location, with the file name's string hash as
-                // the seed.
-                var hashCode = (File != null ? File.GetHashCode() : 0);
+                // Same 397 mixing as the function location, seeded with zero because file names
+                // compare through IsSameFileName rather than by string hash.
+                var hashCode = 0;
                 hashCode = (hashCode * 397) ^ FileLine;
                 hashCode = (hashCode * 397) ^ FileColumn;
                 return hashCode;
