@@ -156,6 +156,7 @@ namespace DebuggerShared.Services.Exceptions
                 VisualStudioEvents.DebuggerEnterRunMode -= VisualStudioEvents_DebuggerEnterRunMode;
                 VisualStudioEvents.DebuggerEnterDesignMode -= VisualStudioEvents_DebuggerEnterDesignMode;
                 _wpfTextView.Closed -= _wpfTextView_Closed;
+                if (_adornmentLayerAsPanel == null) return;
                 _adornmentLayerAsPanel.Loaded -= AdornmentLayerAsPanelOnLoaded;
                 _adornmentLayerAsPanel.LayoutUpdated -= AdornmentLayerAsPanelOnLayoutUpdated;
             }
