@@ -174,8 +174,9 @@ namespace DebuggerShared.Services
 			{
 				try
 				{
-					// Scroll info is forwarded for any scroll bar, without the bar index or
-					// minimum unit; the maximum units act as the total line count.
+					// Scroll info is forwarded only for the vertical scroll bar (SB_VERT), without
+					// the minimum unit; the maximum units act as the total line count.
+					if (iBar != 1) return;
 					_parent.OnTextViewEvents_OnChangeScrollInfo(pView, iMaxUnits, iFirstVisibleUnit, iVisibleUnits);
 				}
 				catch (Exception exception)
