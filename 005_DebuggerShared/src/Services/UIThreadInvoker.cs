@@ -7,7 +7,8 @@ namespace DebuggerShared.Services
     {
         public static void Invoke(Delegate method)
         {
-            Dispatcher.CurrentDispatcher.Invoke(method);
+            var app = System.Windows.Application.Current;
+            (app != null ? app.Dispatcher : Dispatcher.CurrentDispatcher).Invoke(method);
         }
     }
 }
