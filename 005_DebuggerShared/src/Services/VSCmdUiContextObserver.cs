@@ -14,7 +14,7 @@ namespace DebuggerShared.Services
     /// This is the mechanism that updates your visibility definition (see VSNCT.H) and it's sometimes very beneficial to watch it to know exactly when things are about to
     /// change - for example on your ToolWindowPane.IsVisibleChanging event.
     /// </summary>
-    public class VSCmdUiContextObserver
+    public class VSCmdUiContextObserver : IDisposable
     {
         public VSCmdUiContextObserver(params Guid[] uiContextGuids)
         {
@@ -22,6 +22,12 @@ namespace DebuggerShared.Services
         }
 
         private VSSelectionEventListener _vsSelectionEvents;
+
+        public void Dispose()
+        {
+            _vsSelectionEvents?.Dispose();
+            _vsSelectionEvents = null;
+        }
 
         /// <summary>
         /// Your match event, typically use to notify your <see cref="ToolWindowPane"/> of changes in its environment.
