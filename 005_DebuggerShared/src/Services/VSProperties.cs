@@ -101,7 +101,11 @@ namespace DebuggerShared.Services
 
         private string GetHiveName()
         {
-            var path = UserSettingsRoot.Name;
+            string path;
+            using (var userSettingsRoot = UserSettingsRoot)
+            {
+                path = userSettingsRoot.Name;
+            }
             // Takes the last path segment of the key name. If there is no backslash, LastIndexOf
             // returns -1 and the whole name is used.
             return path.Substring(path.LastIndexOf(@"\") + 1);
