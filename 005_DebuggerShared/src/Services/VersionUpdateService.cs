@@ -199,10 +199,11 @@ namespace DebuggerShared.Services
         {
             using (var client = new WebClient())
             {
-                client.OpenRead(remoteSetupPath);
-
-                // ReSharper disable once AssignNullToNotNullAttribute
-                return Convert.ToInt64(client.ResponseHeaders["Content-Length"]);
+                using (client.OpenRead(remoteSetupPath))
+                {
+                    // ReSharper disable once AssignNullToNotNullAttribute
+                    return Convert.ToInt64(client.ResponseHeaders["Content-Length"]);
+                }
             }
         }
 
