@@ -45,11 +45,13 @@ namespace DebuggerShared
                         if (i != IntPtr.Zero)
                         {
                             typesFound.Add(type);
+                            Marshal.Release(i);
                         }
                     }
                 }
             }
 
+            Marshal.Release(un);
             return typesFound;
         }
     }
