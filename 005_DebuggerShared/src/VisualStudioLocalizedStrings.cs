@@ -114,7 +114,7 @@ namespace DebuggerShared
             FunctionEvaluationTimedOut = GetDebuggerStringResource(21023);
             FunctionEvaluationAborted = GetDebuggerStringResource(21024);
             ThrewAnExceptionOfType = GetDebuggerStringResource(21009);
-            EvaluationTimedOutVS2015AndUp = GetVilLocalizedString("FuncEvalError_Timeout");
+            EvaluationTimedOutVS2015AndUp = null;
             DynamicView = GetDebuggerStringResource(21086);
             NonPublicMembers = GetDebuggerStringResource(21038);
             StaticMembers = GetDebuggerStringResource(21012);
