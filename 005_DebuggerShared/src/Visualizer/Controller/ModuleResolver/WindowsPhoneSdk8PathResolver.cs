@@ -62,7 +62,10 @@ namespace DebuggerShared.Visualizer.Controller.ModuleResolver
                 moduleName = Path.ChangeExtension(moduleName, ".dll");
             }
 
-            var resolvedModule = _sdkDirectories[sdk].EnumerateFiles().FirstOrDefault(info => info.Name.Equals(moduleName, StringComparison.OrdinalIgnoreCase));
+            DirectoryInfo sdkDirectory;
+            var resolvedModule = _sdkDirectories.TryGetValue(sdk, out sdkDirectory)
+                ? sdkDirectory.EnumerateFiles().FirstOrDefault(info => info.Name.Equals(moduleName, StringComparison.OrdinalIgnoreCase))
+                : null;
             if (resolvedModule == null)
             {
                 if (sdk == WindowsPhoneSdk.Sdk81)
