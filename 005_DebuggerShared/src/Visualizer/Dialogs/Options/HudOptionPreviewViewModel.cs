@@ -107,6 +107,7 @@ namespace DebuggerShared.Visualizer.Dialogs.Options
             ErrorHandler.ThrowOnFailure(invisibleEditor.GetDocData(1, ref iidDocData, out ppDocData));
 
             var srpDocData = (IVsTextLines)Marshal.GetObjectForIUnknown(ppDocData);
+            Marshal.Release(ppDocData);
 
             var languageServiceGuid = new Guid(CSharpLanguageServiceId);
 
