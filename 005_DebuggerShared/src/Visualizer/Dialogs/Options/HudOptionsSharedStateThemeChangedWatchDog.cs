@@ -14,7 +14,7 @@ using SolvaVex.Infrastructure.Common.Services;
 
 namespace DebuggerShared.Visualizer.Dialogs.Options
 {
-    [System.Composition.Export]
+    [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]
     public class HudOptionsSharedStateThemeChangedWatchDog : IStartable
     {
