@@ -427,6 +427,7 @@ namespace DebuggerShared.Visualizer.Dialogs.Options
 					SelectedCornerStyle = (AnnotationCornerStyleType)_tempSettings.AnnotationCornerIndex;
 					MaxExpressionWidth = _tempSettings.MaxExpressionWidth;						
 					IsAnnotationAboveLine = _tempSettings.SimplifyBoxesShouldBeAboveLine;
+					UsePrimaryColorForKeyOnOnStarredValues = _tempSettings.UsePrimaryColorForKeyOnStarredValues;
 					SetSelectedTrueBackgroundBySettings();					
 					SetSelectedFalseBackgroundBySettings();
 				}
