@@ -80,6 +80,7 @@ namespace DebuggerShared.Visualizer.Dialogs
         {
             _realSettings = settings;
             _tempSettings = new ElviRioSettings();
+            CopySettings(_realSettings, _tempSettings);
             _tempGlanceModeSettings = new StatementsVisualization.GlanceModeSettings(_tempSettings);
 
             InitialTab = initialTab;
