@@ -54,12 +54,12 @@ namespace DebuggerShared.Visualizer
 
         public void Dispose()
         {
-            ClearImplementation();
-
-            if (_drawData != null && _drawData.CurrentViewEvents != null)
+            if (_drawData != null && _drawData.CurrentViewEvents != null && _drawData.DrawView == null)
             {
                 _drawData.CurrentViewEvents.Dispose();
             }
+
+            ClearImplementation();
         }
 
 
@@ -93,7 +93,7 @@ namespace DebuggerShared.Visualizer
             IVsTextView view = GetViewToDrawOn(documentFullPath);
             _drawData = new DrawData(_layerName, element, columnLine, view, documentFullPath);
 
-            if (view != null)
+            if (_drawData.DrawView != null)
             {
                 _drawData.DrawView.LayoutChanged += DrawView_LayoutChanged;
                 _drawData.CurrentViewEvents.OnScrolled += CurrentViewEvents_Scrolled;
