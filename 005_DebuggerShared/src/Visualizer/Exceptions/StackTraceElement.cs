@@ -37,10 +37,10 @@ namespace DebuggerShared.Visualizer.Exceptions
             sb.Append(MethodSignature);
             if (!String.IsNullOrEmpty(SourceFile))
             {
-                sb.Append(SourceFile);
+                sb.Append(" in ").Append(SourceFile);
                 if (LineNumber.HasValue)
                 {
-                    sb.Append(LineNumber);
+                    sb.Append(":line ").Append(LineNumber);
                 }
             }
 
