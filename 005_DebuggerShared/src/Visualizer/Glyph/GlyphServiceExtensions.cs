@@ -48,7 +48,7 @@ namespace DebuggerShared.Visualizer.Glyph
                 .Case<IFieldSymbol>(Symbol.Is<IFieldSymbol>()).Then(StandardGlyphGroup.GlyphGroupField)
                 .Case<IPropertySymbol>(Symbol.Is<IPropertySymbol>()).Then(StandardGlyphGroup.GlyphGroupProperty)
                 .Case<IMethodSymbol>(Symbol.Is<IMethodSymbol>(ms => ms.IsExtensionMethod && (ms.DeclaredAccessibility == Accessibility.ProtectedAndInternal || ms.DeclaredAccessibility == Accessibility.ProtectedOrInternal || ms.DeclaredAccessibility == Accessibility.Internal))).Then(StandardGlyphGroup.GlyphExtensionMethodInternal)
-                .Case<IMethodSymbol>(Symbol.Is<IMethodSymbol>(ms => ms.IsExtensionMethod)).Then(StandardGlyphGroup.GlyphExtensionMethodInternal)
+                .Case<IMethodSymbol>(Symbol.Is<IMethodSymbol>(ms => ms.IsExtensionMethod)).Then(StandardGlyphGroup.GlyphExtensionMethod)
                 .Case<IMethodSymbol>(Symbol.Is<IMethodSymbol>()).Then(StandardGlyphGroup.GlyphGroupMethod)
                 .Case<ITypeSymbol>(Symbol.Is<ITypeSymbol>(ts => ts.TypeKind == TypeKind.Class)).Then(StandardGlyphGroup.GlyphGroupClass)
                 .Case<ITypeSymbol>(Symbol.Is<ITypeSymbol>(ts => ts.TypeKind == TypeKind.Interface)).Then(StandardGlyphGroup.GlyphGroupInterface)
