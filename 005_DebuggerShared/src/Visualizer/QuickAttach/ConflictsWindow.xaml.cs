@@ -67,6 +67,15 @@ namespace DebuggerShared.Visualizer.QuickAttach
             }
 
             RecentAttachedProcesses = recentAttachedProcessesIter.Cast<Process3>();
+            foreach (var debuggedProcess in RecentAttachedProcesses)
+            {
+                int debuggedProcessId = debuggedProcess.ProcessID;
+                int debuggedProcessIndex = ProcessesToDataContext.FirstIndexWhere((proc, i) => proc.ProcessId == debuggedProcessId);
+                if (debuggedProcessIndex >= 0)
+                {
+                    ProcessesToDataContext[debuggedProcessIndex].IsInDebug = true;
+                }
+            }
             int currentProcessId = Process.GetCurrentProcess().Id;
             int currentProcessIndex = ProcessesToDataContext.FirstIndexWhere((proc, i) => proc.ProcessId == currentProcessId);
             if (currentProcessIndex >= 0)
