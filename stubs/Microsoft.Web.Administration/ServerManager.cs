@@ -1,6 +1,7 @@
 // Stand-in for IIS's Microsoft.Web.Administration, which NuGet does not serve (IIS is a host, not
 // rebuilt). Holds the members the project calls: ServerManager (WorkerProcesses, Sites), WorkerProcess
-// (ProcessId, AppPoolName), Site (Bindings), Binding (EndPoint). Sites and their bindings are read from
+// (ProcessId, AppPoolName), Site (Bindings, Applications), Binding (EndPoint), Application
+// (ApplicationPoolName). Sites, their bindings and their applications' pools are read from
 // IIS's applicationHost.config when this machine has one; worker processes are only known to IIS's
 // runtime, so none are listed.
 using System;
@@ -33,8 +34,17 @@ namespace Microsoft.Web.Administration
                 return Enumerable.Empty<Site>();
             return XDocument.Load(ApplicationHostConfig).Descendants("sites").Elements("site")
                 .Select(site => new Site((string)site.Attribute("name"),
-                    site.Descendants("binding").Select(b => Binding.Parse((string)b.Attribute("bindingInformation"))).Where(b => b != null)))
+                    site.Descendants("binding").Select(b => Binding.Parse((string)b.Attribute("bindingInformation"))).Where(b => b != null),
+                    site.Elements("application").Select(a => new Application((string)a.Attribute("applicationPool") ?? DefaultPool(site)))))
                 .ToList();
+        }
+
+        // An application without its own pool runs in the site's default pool, else the sites' one, else IIS's.
+        private static string DefaultPool(XElement site)
+        {
+            return (string)site.Element("applicationDefaults")?.Attribute("applicationPool")
+                   ?? (string)site.Parent.Element("applicationDefaults")?.Attribute("applicationPool")
+                   ?? "DefaultAppPool";
         }
 
         public void Dispose()
@@ -55,16 +65,34 @@ namespace Microsoft.Web.Administration
 
     public sealed class Site
     {
-        internal Site(string name, IEnumerable<Binding> bindings)
+        internal Site(string name, IEnumerable<Binding> bindings, IEnumerable<Application> applications)
         {
             Name = name;
             Bindings = new BindingCollection();
             Bindings.AddRange(bindings);
+            Applications = new ApplicationCollection();
+            Applications.AddRange(applications);
         }
 
         public string Name { get; private set; }
 
         public BindingCollection Bindings { get; private set; }
+
+        public ApplicationCollection Applications { get; private set; }
+    }
+
+    public sealed class Application
+    {
+        internal Application(string applicationPoolName)
+        {
+            ApplicationPoolName = applicationPoolName;
+        }
+
+        public string ApplicationPoolName { get; private set; }
+    }
+
+    public sealed class ApplicationCollection : List<Application>
+    {
     }
 
     public sealed class SiteCollection : List<Site>

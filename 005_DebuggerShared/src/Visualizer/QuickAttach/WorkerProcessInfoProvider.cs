@@ -43,13 +43,15 @@ namespace DebuggerShared.Visualizer.QuickAttach
 
                 using (var serverManager = new ServerManager())
                 {
-                    // The site is looked up by the name passed in, so the result stays empty
-                    // unless a site has exactly that name.
-                    var site = serverManager.Sites[appPoolName];
+                    // The site is looked up by an application that runs in the pool passed in,
+                    // falling back to a site that has exactly that name.
+                    var site = serverManager.Sites.FirstOrDefault(s => s.Applications.Any(a => string.Equals(a.ApplicationPoolName, appPoolName, System.StringComparison.OrdinalIgnoreCase)))
+                               ?? serverManager.Sites[appPoolName];
 
                     if (site == null) return siteInfo;
                     foreach (var binding in site.Bindings)
                     {
+                        if (binding.EndPoint == null) continue;
                         siteInfo += string.Format("Binding type: {0}, Port: {1} |", binding.EndPoint.AddressFamily, binding.EndPoint.Port);
                     }
                     // Cuts off from the last separator onward: with bindings on ports 80 and 443,
