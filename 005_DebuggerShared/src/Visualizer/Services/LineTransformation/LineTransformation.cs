@@ -61,6 +61,11 @@ namespace DebuggerShared.Visualizer.Services.LineTransformation
 				_textView.Properties.RemoveProperty(_thisType);
 			}
 
+			if (_transformationSource != null)
+			{
+				_transformationSource.OnTransformationValueChanged -= TransformationSourceOnTransformationValueChanged;
+			}
+
 			_totalTransformationRelatedScrolling = 0;
 		}
 
