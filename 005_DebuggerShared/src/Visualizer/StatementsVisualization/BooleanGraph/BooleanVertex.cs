@@ -96,7 +96,7 @@ namespace DebuggerShared.Visualizer.StatementsVisualization.BooleanGraph
         public bool IsUnevaluated { get; set; }
         public bool IsLogicalBinaryExpression
         {
-            get { return NodeText == "&&"; }
+            get { return NodeText == "&&" || NodeText == "||"; }
         }
 
         public bool HasInterlineValue { get; set; }
