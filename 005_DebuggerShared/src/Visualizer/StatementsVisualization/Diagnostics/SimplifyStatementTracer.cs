@@ -107,7 +107,7 @@ namespace DebuggerShared.Visualizer.StatementsVisualization.Diagnostics
             Directory.CreateDirectory(directory);
 
             var process = VisualStudioServices.DteDebugger.CurrentProcess;
-            return Path.Combine(directory, string.Format("Simplify-{0}.txt", Path.GetFileNameWithoutExtension(_debugController.BreakStateData.StackFrame.Module), process.ProcessID));
+            return Path.Combine(directory, string.Format("Simplify-{0}-{1}.txt", Path.GetFileNameWithoutExtension(_debugController.BreakStateData.StackFrame.Module), process.ProcessID));
         }
     }
 }
