@@ -135,6 +135,8 @@ namespace DebuggerShared.Visualizer.StatementsVisualization.Model
             var result = ShowDisableConflictsDialog(showDontShowAgainOption);
             if (result == MessageBoxResult.OK)
                 TurnOffConflictingOptions();
+            else
+                _restartRequired = false;
         }
 
         private MessageBoxResult ShowDisableConflictsDialog(bool dontShowAgain = false)
@@ -148,9 +150,9 @@ namespace DebuggerShared.Visualizer.StatementsVisualization.Model
         private string GetFixConflictsMessage()
         {
             var conflictingOptions = _conflictingOptions.Where(IsConflictDetected).ToList();
-            // Sets _restartRequired while building the text, before the user answers; once it is
-            // true FixConflicts returns before reaching here, so it stays true for the shared
-            // instance's lifetime.
+            // Sets _restartRequired while building the text, before the user answers; FixConflicts
+            // clears it unless the user confirms, after which FixConflicts returns before reaching
+            // here, so it stays true for the shared instance's lifetime.
             _restartRequired = conflictingOptions.Any(c => c.RequiresVSRestart);
             // Two detected options give the word "options" and both names joined by " and "; one
             // gives "option" and a single name.
