@@ -114,8 +114,9 @@ namespace DebuggerShared.Visualizer.StatementsVisualization.Model
 
                     }
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Mouse", exception);
             }
         }
         
@@ -234,7 +235,10 @@ namespace DebuggerShared.Visualizer.StatementsVisualization.Model
                         simplifyVm.GoUpCommand.Execute(null);
                     }
                 }
-                e.Handled = true;
+                if (simplifyVm != null)
+                {
+                    e.Handled = true;
+                }
             }
             catch (Exception exception)
             {
