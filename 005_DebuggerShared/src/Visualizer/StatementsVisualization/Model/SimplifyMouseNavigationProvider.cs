@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Reactive.Linq;
 using System.Windows;
@@ -32,6 +33,7 @@ namespace DebuggerShared.Visualizer.StatementsVisualization.Model
         private readonly IRoslynServices _roslyn;
         private readonly IDataTipReplacer _replacementEngine;
         private SimplifyMouseNavigation _simplifyMouseNavigation;
+        private readonly List<SimplifyMouseNavigation> _simplifyMouseNavigations = new List<SimplifyMouseNavigation>();
 
         [System.ComponentModel.Composition.ImportingConstructor]
         public SimplifyMouseNavigationProvider([Import] CompleteExpressionViewModelRepository simplifyTracker, IRoslynServices roslyn, DataTipReplacerFactory dataTipReplacerFactory)
@@ -56,6 +58,9 @@ namespace DebuggerShared.Visualizer.StatementsVisualization.Model
             try
             {
                 _simplifyMouseNavigation = new SimplifyMouseNavigation(wpfTextView, _simplifyTracker, _roslyn, _replacementEngine, _active);
+                var navigation = _simplifyMouseNavigation;
+                _simplifyMouseNavigations.Add(navigation);
+                wpfTextView.Closed += (sender, args) => _simplifyMouseNavigations.Remove(navigation);
                 return _simplifyMouseNavigation;
             }
             catch (Exception exception)
@@ -68,7 +73,10 @@ namespace DebuggerShared.Visualizer.StatementsVisualization.Model
         public void Start()
         {
             _active = true;
-            _simplifyMouseNavigation?.Activate();
+            foreach (var navigation in _simplifyMouseNavigations)
+            {
+                navigation.Activate();
+            }
         }
     }
 }
