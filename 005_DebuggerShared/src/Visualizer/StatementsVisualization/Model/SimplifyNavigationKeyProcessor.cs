@@ -41,6 +41,7 @@ namespace DebuggerShared.Visualizer.StatementsVisualization.Model
                 _wpfTextView.Closed -= OnTextViewClosed;
                 _wpfTextView.LostAggregateFocus -= OnLostAggregateFocus;
                 _keyUpdateTimer.Tick -= OnCheckKeyState;
+                _keyUpdateTimer.Stop();
                 _observation.Dispose();
             }
             catch (Exception exception)
@@ -118,6 +119,10 @@ namespace DebuggerShared.Visualizer.StatementsVisualization.Model
         {
 
 
+            if (args.IsUp)
+            {
+                return;
+            }
             var simplifyVM = _repository.ActiveVisualizationViewModel;
             if (simplifyVM != null)
             {
