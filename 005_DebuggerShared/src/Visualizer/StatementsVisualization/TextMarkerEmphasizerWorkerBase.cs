@@ -234,6 +234,8 @@ namespace DebuggerShared.Visualizer.StatementsVisualization
                 caret.IsHidden = true;
                 var point = expressionViewModel.ExpressionBeingVisualized.GetStartLocation();
                 var snapshotLine = _wpfTextView.TextSnapshot.GetLineFromLineNumber(point.Line - 1);
+                if (caret.Position.BufferPosition != _tempPosition)
+                    _lastAttemptedCaretPosition = caret.Position.BufferPosition;
                 _tempPosition = snapshotLine.Start;
                 caret.MoveTo(_tempPosition);
             }
