@@ -46,7 +46,7 @@ namespace DebuggerShared.Visualizer.StatementsVisualization.Utils
                                                                                          {"op_UnaryNegation", "-"},
                                                                                          {"op_UnaryPlus", "+"},
                                                                                          {"op_LogicalNot", "!"},
-                                                                                         {">>=", "op_RightShiftAssignment"},
+                                                                                         {"op_RightShiftAssignment", ">>="},
                                                                                          {"op_MultiplicationAssignment", "*="},
                                                                                          {"op_SubtractionAssignment", "-="},
                                                                                          {"op_ExclusiveOrAssignment", "^="},
