@@ -115,7 +115,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
             var prev = -1;
             foreach (var index in indicesOfHighlightString)
             {
-                if (index > prev)
+                if (index >= prev)
                 {
                     res.Add(index);
                     prev = index + decoratedLen;
