@@ -92,7 +92,7 @@ namespace MS.Debuggers.DbgEng
             get 
             {
                 EnsureParams();
-                return (new DateTime((long)(m_params.m_timeDateStamp)));
+                return (new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(m_params.m_timeDateStamp));
             } 
         }
 
