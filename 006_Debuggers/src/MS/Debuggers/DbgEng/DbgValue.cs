@@ -99,6 +99,7 @@ namespace MS.Debuggers.DbgEng
 
         unsafe private void DisposeManaged()
         {
+            if (this.disposed) return;
             global::Module1.delete(_innerVal);
             this.disposed = true;
         }
@@ -254,7 +255,7 @@ namespace MS.Debuggers.DbgEng
         }
 
         /// <summary>
-        /// True runs DisposeManaged, which deletes _innerVal and sets disposed; false deletes it
+        /// True runs DisposeManaged, which deletes _innerVal once and sets disposed; false deletes it
         /// without touching the flag. Both paths pass the same pointer to Module1.delete.
         /// </summary>
         [HandleProcessCorruptedStateExceptions]
