@@ -163,9 +163,17 @@ namespace MS.Debuggers.DbgEng
         public static DebugEngine OpenDumpFile(string dumpFilePath, string symbolPath)
         {
             DebugEngine debuggee = new DebugEngine();
-            debuggee.m_info.DebugSymbols.SetSymbolPath(symbolPath);
-            debuggee.m_info.DebugClient.OpenDumpFile(dumpFilePath, 0);
-            debuggee.m_info.DebugControl.WaitForEvent(0);
+            try
+            {
+                debuggee.m_info.DebugSymbols.SetSymbolPath(symbolPath);
+                debuggee.m_info.DebugClient.OpenDumpFile(dumpFilePath, 0);
+                debuggee.m_info.DebugControl.WaitForEvent(0);
+            }
+            catch
+            {
+                debuggee.Dispose();
+                throw;
+            }
             return debuggee;
         }
 
