@@ -135,12 +135,14 @@ namespace Ilrun
                 // a 32-bit number has a minimum alignment of 4-bytes/32-bits.
 
                 int offsetCurrent = 0;
+                int alignmentMax = 1;
                 foreach (FieldInfo field in Utility.GetAllInstanceFields(type))
                 {
                     Microsoft.VisualStudio.Debugger.Metadata.Type fieldType = field.FieldType;
                     int sizeOfField = fieldType.IsValueType ? new DefaultObjectLayout(fieldType).m_size : Utility.GetPrimitiveTypeSize(CorElementType.I);
 
-                    int alignmentRequire = GetAlignmentFromFieldSize(sizeOfField);
+                    int alignmentRequire = Math.Min(GetAlignmentFromFieldSize(sizeOfField), pack);
+                    alignmentMax = Math.Max(alignmentMax, alignmentRequire);
 
                     offsetCurrent = RoundUpToNearestMultiple(offsetCurrent, alignmentRequire);
                     m_offsetDict.Add(field, offsetCurrent);
@@ -152,7 +154,7 @@ namespace Ilrun
                 }
                 else
                 {
-                    m_size = offsetCurrent;
+                    m_size = RoundUpToNearestMultiple(offsetCurrent, alignmentMax);
                 }
             }
         }

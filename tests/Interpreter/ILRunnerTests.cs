@@ -546,5 +546,26 @@ class P { static int Main() {
                 Assert.Throws<MaxInstructionCountExceededException>(() => vm.ExecuteMethod(main, new CallArgs()));
             }
         }
+
+        /// <summary>
+        /// A struct's size (sizeof) is padded to its largest field's alignment, and its
+        /// StructLayout's Pack packs its fields, as the runtime lays them out.
+        /// </summary>
+        [Fact]
+        public void StructSizesArePaddedAndPackedAsTheRuntimeLaysThemOut()
+        {
+            string exe = Compile(@"
+using System.Runtime.InteropServices;
+struct A { public long L; public byte B; }
+[StructLayout(LayoutKind.Sequential, Pack = 1)] struct B { public byte X; public int Y; }
+class P { static void Main() { } }");
+            using (var host = new VirtualHost(ClrVersion.V40, Processor.X86))
+            {
+                var assembly = host.LoadAssemblyFromFile(exe);
+
+                Assert.Equal(16, host.GetSizeOfComplexType(assembly.GetType("A")));
+                Assert.Equal(5, host.GetSizeOfComplexType(assembly.GetType("B")));
+            }
+        }
     }
 }
