@@ -315,6 +315,7 @@ namespace Ilrun
                                                                                             BindingFlags.Public);
                     Slot sPointer = m_value.GetElementAddress(0).ConvertToPointer(m_value.GetTypeX().GetElementType().MakePointerType());
                     returnSlot.SetField(sPointer, valueHolderField);
+                    useInterpreter = false;
                     return returnSlot;
             }
             return base.TryExecute(virtualMachine, method, callArguments, out useInterpreter);
