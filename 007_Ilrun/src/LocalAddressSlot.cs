@@ -136,7 +136,17 @@ namespace Ilrun
             if (method.Name.StartsWith(sClass, StringComparison.OrdinalIgnoreCase))
             {
                 String newName = method.Name.Substring(sClass.Length + 1); // add 1 for the period
-                method = method.DeclaringType.GetMethod(newName);
+                ParameterInfo[] interfaceParameters = method.GetParameters();
+                Type[] interfaceParameterTypes = new Type[interfaceParameters.Length];
+                for (int i = 0; i < interfaceParameters.Length; i++)
+                {
+                    interfaceParameterTypes[i] = interfaceParameters[i].ParameterType;
+                }
+                MethodInfo mappedMethod = method.DeclaringType.GetMethod(newName, interfaceParameterTypes);
+                if (mappedMethod != null)
+                {
+                    method = mappedMethod;
+                }
             }
 
             if (method.IsPublic)
