@@ -511,7 +511,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
 
                 persistentValue = PersistentValue.Create(valueSlot);
 
-                if (hostObject != null && !(hostObject is string))
+                if (hostObject != null && !(hostObject is string) && valueSlot.GetTypeX().IsPointer)
                 {
                     switch (Debugger.Metadata.TypeExtensions.GetTypeCode(hostObject.GetType()))
                     {
