@@ -176,6 +176,11 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
 					methodInfo = type.GetMethod(methodName, BindingFlags.DeclaredOnly | BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, parameterTypes, null);
 				}
 
+				if (methodInfo == null)
+				{
+					throw new ArgumentException("Method name not found");
+				}
+
 				CorFunction corMethod = CorDebugUtility.GetCorFunctionForMethodX(methodInfo);
 				return new DkmClrMethodId(methodInfo.MetadataToken, (uint)corMethod.CurrentVersion);
 			}
@@ -616,7 +621,10 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
 
 			if (TestOptions.CrossCheckAppDomainIdsWithNativeEE && CorValueUtility.IsClrV4(appDomainObject))
 			{
-				GetIdFromAppDomainCorValueUsingNativeEE(appDomainObject);
+				if (GetIdFromAppDomainCorValueUsingNativeEE(appDomainObject) != managedAppDomainId)
+				{
+					throw new InvalidOperationException("App domain id from native evaluation does not match managed app domain id");
+				}
 			}
 
 			return managedAppDomainId;
