@@ -670,7 +670,9 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
                     if (parentType == null)
                     {
                         // Couldn't find the type requested by the var.  Give up.
-                        parentType = evalSlot.GetTypeX();
+                        parentType = (evalSlot == null || evalSlot.IsNull())
+                            ? this.m_typeSystem.GetLmrTypeInternal(evalResult.DeclaredType)
+                            : evalSlot.GetTypeX();
                     }
                 }
 
@@ -2671,8 +2673,8 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
                 }
             }
 
-            bool fLoaded = false;
-            if (probePath != null)
+            bool fLoaded = LoadAssemblyOnDebuggee(evalResult, assemblyFullName);
+            if (!fLoaded && probePath != null)
             {
                 foreach (string extension in new string[] { "dll", "exe" })
                 {
