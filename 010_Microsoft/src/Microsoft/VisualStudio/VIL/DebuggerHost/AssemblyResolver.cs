@@ -467,7 +467,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
                 // Also match a native image of the module in the same directory.
                 if ((directory != null) && (fileName != null))
                 {
-                    if ((potentialName.IndexOfAny(Path.GetInvalidPathChars()) == -1) && string.Equals(Path.GetDirectoryName(potentialName), directory) && string.Equals(Path.GetExtension(potentialName), extension))
+                    if ((potentialName.IndexOfAny(Path.GetInvalidPathChars()) == -1) && string.Equals(Path.GetDirectoryName(potentialName), directory, StringComparison.OrdinalIgnoreCase) && string.Equals(Path.GetExtension(potentialName), extension, StringComparison.OrdinalIgnoreCase))
                     {
                         string potentialFileName = Path.GetFileNameWithoutExtension(potentialName);
 
