@@ -161,6 +161,9 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
             if (IsFirstElement(indices))
                 m_state.FirstArrayElement = result;
 
+            if (result == null)
+                return;
+
             // Post-getElement for exacttype
             if (m_state.ArrayElementType == null)
             {
@@ -221,7 +224,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
                 ? null 
                 : new CorValue(resultValue, AppDomain);
 
-            PostGetElement(new int[] { position }, result);
+            PostGetElement(new int[] { HasBaseIndicies ? position + GetBaseIndicies()[0] : position }, result);
 
             return result;
         }
