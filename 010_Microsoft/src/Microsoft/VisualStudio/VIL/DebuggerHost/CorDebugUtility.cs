@@ -149,7 +149,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
         internal static bool IsPointer(CorValue value)
         {
             CorElementType type = value.Type;
-            if (((int)type & 15) == 0)
+            if (type != CorElementType.ELEMENT_TYPE_PTR)
             {
                 return false;
             }
