@@ -132,6 +132,11 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
             AssemblyResolver loader = (AssemblyResolver)LmrPlumbing.GetTypeUniverseForField(field);
             CorAppDomain appDomain = loader.AppDomain;
             CorModule corModule = loader.TryGetCorModule(field.Module);
+            if (corModule == null)
+            {
+                result = null;
+                return unchecked((HResult)0x80004005);
+            }
             CorClass corClass = corModule.GetClassFromToken(field.DeclaringType.MetadataToken);
 
             return TryGetFieldValue(corClass, field.MetadataToken, out result);
