@@ -256,9 +256,15 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
             else
             {
                 ITypeUniverse currentUniverse = LmrPlumbing.GetTypeUniverseForType(rawType);
-                // Leaf types are looked up by metadata token only in the target's system-assembly
-                // manifest module, so a leaf must be defined there for this to resolve.
-                return targetUniverse.GetSystemAssembly().ManifestModule.ResolveType(((MemberInfo)rawType).MetadataToken); // primitive type
+                if (currentUniverse == targetUniverse)
+                {
+                    return rawType;
+                }
+                // Leaf types are looked up by metadata token in the same-named module of the
+                // target's universe, so that module must be loaded there for this to resolve.
+                AssemblyResolver targetResolver = (AssemblyResolver)targetUniverse;
+                CorModule sourceModule = ((AssemblyResolver)currentUniverse).TryGetCorModule(rawType.Module);
+                return targetResolver.ResolveModule(ConvertModule(sourceModule, targetResolver.AppDomain)).ResolveType(((MemberInfo)rawType).MetadataToken);
             }
         }
 
@@ -691,12 +697,15 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
         }
 
         /// <summary>
-        /// Fills the caller's buffer through CorValueUtility.GetBaseIndicies using the raw array
-        /// value.
+        /// Fills the caller's buffer with the dimensions of the raw array value.
         /// </summary>
         public void GetDimensions(UInt32 cdim, UInt32[] dims)
         {
-            CorValueUtility.GetBaseIndicies(m_value.CastToArrayValue(), cdim, dims);
+            Int32[] dimensions = m_value.CastToArrayValue().GetDimensions();
+            for (int i = 0; i < cdim && i < dimensions.Length; i++)
+            {
+                dims[i] = (UInt32)dimensions[i];
+            }
         }
 
         /// <summary>
