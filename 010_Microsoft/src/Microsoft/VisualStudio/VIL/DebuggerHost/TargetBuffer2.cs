@@ -222,7 +222,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
                 }
 
                 if (value == null || (value.Address != 0 && value.CastToHandleValue() == null))
-                    m_memoryData.Add(bufferOffset, result);
+                    m_memoryData[bufferOffset] = result;
             }
 
             return result;
@@ -374,7 +374,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
                             totalWriteBufferLen += bytes.Length;
                             data.SetIsDirty(false);
                             nextAddress += (ulong)IntPtr.Size;
-                        } while (m_memoryData.ContainsKey(nextAddress) && m_memoryData[nextAddress].IsDirty());
+                        } while (m_memoryData.ContainsKey(nextAddress) && m_memoryData[nextAddress].IsDirty() && !(m_memoryData[nextAddress] is RefMemoryData));
                         Array.Resize(ref writeBuffer, totalWriteBufferLen);
                         m_context.CorProcess.WriteMemory(firstWrittenAddress, writeBuffer);
                     }
