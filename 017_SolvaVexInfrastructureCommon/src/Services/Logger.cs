@@ -29,12 +29,16 @@ namespace SolvaVex.Infrastructure.Common.Services
         /// </summary>
         private static Task<ILog> _solvaVex;
         private static string _log4netAlternateConfigFile;
+        private static readonly object _initLock = new object();
 
         public static void InitializeLoggerInBackground()
         {
-            if (_solvaVex == null)
+            lock (_initLock)
             {
-                _solvaVex = Task.Run(() => InstantiateLogger(), CancellationToken.None);
+                if (_solvaVex == null)
+                {
+                    _solvaVex = Task.Run(() => InstantiateLogger(), CancellationToken.None);
+                }
             }
         }
 
