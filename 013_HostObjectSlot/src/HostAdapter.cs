@@ -145,7 +145,7 @@ namespace HostObjectSlot
 				System.Type declaringType = GetHostTypeFromLmrType(((Microsoft.VisualStudio.Debugger.Metadata.MemberInfo)type).DeclaringType);
 				System.Type nestedHostType = declaringType.GetNestedType(((Microsoft.VisualStudio.Debugger.Metadata.MemberInfo)type).Name, (System.Reflection.BindingFlags)AllBindingFlags);
 
-				if (nestedHostType.IsGenericType)
+				if (nestedHostType.IsGenericType && !type.IsGenericTypeDefinition)
 				{
 					Microsoft.VisualStudio.Debugger.Metadata.Type[] lmrTypeArguments = type.GetGenericArguments();
 					System.Type[] hostTypeArguments = new System.Type[lmrTypeArguments.Length];

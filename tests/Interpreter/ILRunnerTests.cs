@@ -567,5 +567,21 @@ class P { static void Main() { } }");
                 Assert.Equal(5, host.GetSizeOfComplexType(assembly.GetType("B")));
             }
         }
+
+        /// <summary>
+        /// An open nested generic type (List&lt;&gt;.Enumerator) handed to framework code reaches it
+        /// as that open type.
+        /// </summary>
+        [Fact]
+        public void AnOpenNestedGenericTypeHandedToTheFrameworkGivesTheDirectOutput()
+        {
+            string exe = Compile(@"
+using System; using System.Collections.Generic;
+class P { static void Main() { Console.WriteLine(string.Join("","", new List<Type> { typeof(List<>.Enumerator) })); } }");
+            var interpreted = new StringWriter();
+            RunInterpreted(exe, new string[0], interpreted);
+
+            Assert.Equal("System.Collections.Generic.List`1+Enumerator[T]" + Environment.NewLine, interpreted.ToString());
+        }
     }
 }
