@@ -140,7 +140,7 @@ namespace HostObjectSlot
 		{
 			if (m_type.IsArray)
 			{
-				base.GetField(field);
+				base.SetField(value, field);
 			}
 			else
 			{
@@ -254,7 +254,7 @@ namespace HostObjectSlot
 			}
 			else
 			{
-				base.GetElement(index);
+				base.StoreElement(index, value);
 			}
 		}
 
