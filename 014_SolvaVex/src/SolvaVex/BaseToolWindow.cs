@@ -45,9 +45,9 @@ namespace SolvaVex
         public event EventHandler OnHide;
 
         /// <summary>
-        /// Reads through the base Content property, which returns the lazily built view.
+        /// Reads through the overridden Content property, which returns the lazily built view.
         /// </summary>
-        public TContentType ContentControl => (TContentType) base.Content;
+        public TContentType ContentControl => (TContentType) Content;
 
         public IVsWindowFrame WindowFrame => (IVsWindowFrame) base.Frame;
 
