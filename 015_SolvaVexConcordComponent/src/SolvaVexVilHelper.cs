@@ -249,14 +249,17 @@ namespace SolvaVex.ConcordComponent
                 DkmClrValue dkmClrValue = SolvaVexClrValue.CreateDkmClrValue(this, inspectionContext, evalResult);
                 dkmClrValue.GetResult(workList, dkmClrValue.GetDataItem<SolvaVexClrValue>().EvalResult.DeclaredType, customTypeInfo, inspectionContext, additionalFormatSpecifiers, resultName, resultFullName, new DkmCompletionRoutine<DkmEvaluationAsyncResult>((DkmEvaluationAsyncResult asyncResult) =>
                 {
+                    DkmEvaluationResult evaluationResult;
                     try
                     {
-                        continuation.Invoke(asyncResult.Result, (Exception)null);
+                        evaluationResult = asyncResult.Result;
                     }
                     catch (Exception ex)
                     {
                         continuation.Invoke((DkmEvaluationResult)null, ex);
+                        return;
                     }
+                    continuation.Invoke(evaluationResult, (Exception)null);
                 }));
             }
             else
