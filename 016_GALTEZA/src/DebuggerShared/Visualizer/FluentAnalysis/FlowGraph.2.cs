@@ -34,7 +34,7 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
 
         internal FlowGraph(Guid guid)
         {
-            _id = Guid.NewGuid();
+            _id = guid;
             LinqResults = new List<IWrapper>();
         }
 
