@@ -403,5 +403,11 @@ static class QueryHolder
 
             return pe;
         }
+
+        [Fact]
+        public void TheEmptyGraphKnowsNoOperation()
+        {
+            Assert.Null(FlowGraphAnalyzer.EmptyGraph.GetOperatorRepresentation(1));
+        }
     }
 }

@@ -125,6 +125,7 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
         }
         private void InitializeEmpty()
         {
+            _operatorIndexToRepresentation = new Dictionary<int, OperationBehavior>();
             _sourceNodeToEdges = new Dictionary<FlowNode, List<FlowEdge>>();
             _targetNodeToEdges = new Dictionary<FlowNode, List<FlowEdge>>();
             _nodes = new List<FlowNode>();
@@ -475,7 +476,7 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
         public static FlowGraphProxy DeserializeFromFile(string path)
         {
             FlowGraph flowGraph = null;
-            using (var fileStream = new System.IO.FileStream(path, System.IO.FileMode.Open))
+            using (var fileStream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite))
             {
                 flowGraph = Serializer.Deserialize<FlowGraph>(fileStream);
             }
