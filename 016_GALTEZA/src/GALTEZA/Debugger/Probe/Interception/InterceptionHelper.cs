@@ -91,15 +91,15 @@ namespace GALTEZA.Debugger.Probe.Interception
         {
             // Only names starting with SolvaVex.Debugger.Probe are loaded, by the full requested
             // name. The handler removes itself first so the nested Assembly.Load cannot re-enter
-            // it. Any other name throws InvalidOperationException naming the assembly and its
-            // requester.
+            // it. Any other name returns null so that other resolvers or the default failure
+            // apply.
             if (args.Name.StartsWith("SolvaVex.Debugger.Probe"))
             {
                 AppDomain.CurrentDomain.AssemblyResolve -= CurrentDomainAssemblyResolve;
                 return Assembly.Load(args.Name);
             }
 
-            throw new InvalidOperationException($"Failed to load {args.Name} Requsted by {args.RequestingAssembly}");
+            return null;
         }
 
         /// <summary>
