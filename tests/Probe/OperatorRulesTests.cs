@@ -89,5 +89,12 @@ namespace Tests.Probe {
             var recorded = Assert.IsType<ExceptionWrapper>(ExceptionNode(graph, 0).Payload);
             Assert.Equal(typeof(InvalidCastException).FullName, recorded.DisplayFullName);
         }
+
+        [Fact]
+        public void SingleWithMoreThanOneMatchDrawsFakeEdgesToTheItemsThemselves() {
+            FlowGraph graph = EnumerableWrapperExtensions.BuildGraph(() => Source(new[] { 2, 3, 4 }).WrapSingle(x => x % 2 == 0, Op(1, "Single")));
+
+            Assert.Equal(new object[] { 3, 2 }, graph.Edges.Where(e => !e.RealEdge).OrderBy(e => e.Index).Select(e => e.Target.Payload));
+        }
     }
 }

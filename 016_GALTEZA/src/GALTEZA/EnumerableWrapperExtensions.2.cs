@@ -362,7 +362,7 @@ namespace GALTEZA
                     if (w != lastMatch)
                     {
                         var prevFlowNode = GetWrapperNode(w);
-                        var wrappedW = Wrap(prevFlowNode);
+                        var wrappedW = Wrap(w);
                         AddFakeTarget(prevFlowNode, wrappedW, operatorLambdaMetaData, false);
                     }
                 }
@@ -470,7 +470,7 @@ namespace GALTEZA
                 if (w != lastMatch)
                 {
                     var prevFlowNode = GetWrapperNode(w);
-                    var wrappedW = Wrap(prevFlowNode);
+                    var wrappedW = Wrap(w);
                     AddFakeTarget(prevFlowNode, wrappedW, operatorLambdaMetaData, false);
                 }
             }
