@@ -220,7 +220,7 @@ namespace GALTEZA
         #endregion
 
         #region Average
-        public static IEnumerable<IWrapperWithPart<Double>> WrapAverage(IEnumerable<IWrapperWithPart<Int32>> source, OperatorLambdaMetaData lambdaMetaData)
+        public static IEnumerable<IWrapperWithPart<Double>> WrapAverage(this IEnumerable<IWrapperWithPart<Int32>> source, OperatorLambdaMetaData lambdaMetaData)
         {
             return WrapConsumedWithOneResult(source, Enumerable.Average, lambdaMetaData, ExtensionRepresentationType.ConsumedProduced);
         }
