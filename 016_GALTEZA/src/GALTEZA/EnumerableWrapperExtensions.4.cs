@@ -6,7 +6,7 @@ using DebuggerShared.Visualizer.FluentAnalysis;
 namespace GALTEZA {	
 	public static partial class EnumerableWrapperExtensions {
 		private static IEnumerable<IWrapperWithPart<TItem>> ConnectFirstMatchItemFromSourceToDestination<TItem>(this IEnumerable<IWrapperWithPart<TItem>> source, Func<IEnumerable<TItem>, TItem> findItemFromCollection, ExtensionRepresentationType extensionRepresentationType, OperatorLambdaMetaData lambdaMetaData) {
-			AuditOperationRepresentation(lambdaMetaData, ExtensionRepresentationType.ConsumedProduced, operationConnectionType : OperationConnectionType.ManyToOne).PreferDisplayConsumedItems = true;
+			AuditOperationRepresentation(lambdaMetaData, extensionRepresentationType, operationConnectionType : OperationConnectionType.ManyToOne).PreferDisplayConsumedItems = true;
 
 			var sourceArray = source.ToArray();
 			var foundItem = findItemFromCollection(sourceArray.Select(s => s.Part));
