@@ -184,7 +184,7 @@ namespace GALTEZA {
                     return realDestinationNode => {
                         FlowNode exceptionNode = AddExceptionNode(CreateNewExceptionWrapper(exp), _lambdaMetaData);
                         FlowEdge newEdge = AddEdge(GetWrapperNode(source), exceptionNode, key, true);
-                        if (_tranceElementSelector) {
+                        if (_tranceElementSelector && newEdge != null) {
                             newEdge.AddAnnotation(exp);
                         }
                         if (secondExceptionLambdaMetaData != null && newEdge != null) {
