@@ -96,5 +96,17 @@ namespace Tests.Probe {
 
             Assert.Equal(new object[] { 3, 2 }, graph.Edges.Where(e => !e.RealEdge).OrderBy(e => e.Index).Select(e => e.Target.Payload));
         }
+
+        [Fact]
+        public void DefaultIfEmptyPartPassesItsOwnNodesOnAndGivesTheDefaultOne() {
+            FlowGraph items = EnumerableWrapperExtensions.BuildGraph(() =>
+                Source(new[] { 1, 2 }).DefaultIfEmptyPart(0, Op(1, "DefaultIfEmpty")).WrapWhere(x => x > 1, Op(2, "Where")));
+            FlowGraph empty = EnumerableWrapperExtensions.BuildGraph(() =>
+                Source(new int[0]).DefaultIfEmptyPart(7, Op(1, "DefaultIfEmpty")).WrapWhere(x => x > 1, Op(2, "Where")));
+
+            Assert.Equal(new[] { 1, 1 }, items.Edges.Where(e => e.Target.OperatorIndex == 2).Select(e => e.Source.OperatorIndex));
+            FlowEdge fromDefault = empty.Edges.Single(e => e.Target.OperatorIndex == 2);
+            Assert.Equal(7, fromDefault.Source.Payload);
+        }
     }
 }

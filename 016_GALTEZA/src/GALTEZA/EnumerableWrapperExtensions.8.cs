@@ -35,11 +35,13 @@ namespace GALTEZA
                 AddRealTarget(wrapperNode, fakeTarget, operatorLambdaMetaData, null);
 
                 // Yield it to the enumeration
-                yield return wrapper;
+                yield return fakeTarget;
             }
             if (isEmpty)
             {
-                yield return new ConcreteWrapper<TSource>(defaultValue);
+                var defaultWrapper = new ConcreteWrapper<TSource>(defaultValue);
+                AddNode(defaultWrapper, operatorLambdaMetaData, true);
+                yield return defaultWrapper;
             }
         }
 
