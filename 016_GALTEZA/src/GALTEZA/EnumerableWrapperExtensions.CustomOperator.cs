@@ -129,7 +129,7 @@ namespace GALTEZA {
 				return AddExceptionNode(exceptionWrapper, _currentOperatorLambdaMetaData.Value);
 			}
 
-			if (sourceWrapperNode != null && operatorBehavior.OperationIndex < sourceWrapperNode.OperatorIndex) {
+			if (sourceWrapperNode == null || operatorBehavior.OperationIndex < sourceWrapperNode.OperatorIndex) {
 				//The operator that throwed the exception does not belong to the hierarchy of the new node
 				return AddExceptionNode(exceptionWrapper, _currentOperatorLambdaMetaData.Value);
 			}
