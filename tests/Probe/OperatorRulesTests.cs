@@ -98,6 +98,14 @@ namespace Tests.Probe {
         }
 
         [Fact]
+        public void AFailingSortKeyLeavesTheItemsBeforeItAsTheFakeTargets() {
+            FlowGraph graph = EnumerableWrapperExtensions.BuildGraph(() =>
+                Source(new[] { 3, 1, 0, 2 }).WrapOrderBy(x => 6 / x, Op(1, "OrderBy")));
+
+            Assert.Equal(new object[] { 3, 1 }, graph.Edges.Where(e => !e.RealEdge).OrderBy(e => e.Index).Select(e => e.Target.Payload));
+        }
+
+        [Fact]
         public void DefaultIfEmptyPartPassesItsOwnNodesOnAndGivesTheDefaultOne() {
             FlowGraph items = EnumerableWrapperExtensions.BuildGraph(() =>
                 Source(new[] { 1, 2 }).DefaultIfEmptyPart(0, Op(1, "DefaultIfEmpty")).WrapWhere(x => x > 1, Op(2, "Where")));

@@ -70,7 +70,7 @@ namespace GALTEZA
 							if (wrapperNode != null)
 							{
 								TKey tag = this.keys[j];
-								IWrapperWithPart<TElement> target = EnumerableWrapperExtensions.Wrap<TElement>(wrapperWithPart);
+								IWrapperWithPart<TElement> target = EnumerableWrapperExtensions.Wrap<TElement>(elements[j]);
 								wrapperNode.AddFakeTarget(target, this._lambdaMetaData, tag);
 							}
 						}
