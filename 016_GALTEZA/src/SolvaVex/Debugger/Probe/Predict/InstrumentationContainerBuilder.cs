@@ -373,9 +373,10 @@ namespace SolvaVex.Debugger.Probe.Predict
                     FinalizeOperation(PredictProbeConsts.ActionNames.InsideLoop);
                     break;
                 case PredictProbeConsts.JumpsKind.Break:
-                    // Inside a switch case, break closes the case; otherwise it closes the loop
-                    // iteration, as continue does.
-                    FinalizeOperation(_isInsideCase ? PredictProbeConsts.ActionNames.Case : PredictProbeConsts.ActionNames.InsideLoop);
+                    // Break closes the nearest open case or loop iteration, whichever was entered
+                    // last.
+                    var breakTarget = _actionsOnUnpredictJumps.Select(a => a.Name).FirstOrDefault(n => n == PredictProbeConsts.ActionNames.Case || n == PredictProbeConsts.ActionNames.InsideLoop);
+                    FinalizeOperation(breakTarget ?? (_isInsideCase ? PredictProbeConsts.ActionNames.Case : PredictProbeConsts.ActionNames.InsideLoop));
                     break;
                 default:
                     throw new ArgumentException("unidentified jump type");
