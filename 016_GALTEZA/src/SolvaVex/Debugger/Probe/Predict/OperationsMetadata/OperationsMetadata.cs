@@ -24,7 +24,7 @@ namespace SolvaVex.Debugger.Probe.Predict.OperationsMetadata
         }
 
         [ProtoMember(1)]
-        public Dictionary<int, IteratableExpression> NodeValuesForEachIteration { get; }
+        public Dictionary<int, IteratableExpression> NodeValuesForEachIteration { get; private set; }
 
         [ProtoMember(2)]
         // key = branch id
@@ -198,7 +198,7 @@ namespace SolvaVex.Debugger.Probe.Predict.OperationsMetadata
                     operationContainer = (LoopIteration)loop.Operations[idAndIteration.Value - 1];
                 }
             }
-            var loopId = pathFromRoot.Last().Key;
+            var loopId = idAndIterations.Last().Key;
             return (Loop)(operationContainer?.Operations ?? Operations).First(op => op.NodeId == loopId);
         }
 
