@@ -95,7 +95,8 @@ namespace SolvaVex.Infrastructure.Common.Events
             where TArgs : EventArgs
         {
             var handler = eventHandler as Delegate;
-            return EventHanldersCache<TOwner, EventHandler<TArgs>, TArgs>.Values.GetOrAdd(handler.Method.Name,
+            return EventHanldersCache<TOwner, EventHandler<TArgs>, TArgs>.Values.GetOrAdd(
+                handler.Method.Module + "|" + handler.Method.DeclaringType + "|" + handler.Method,
                 _ => CreateEventHandlerCompiledLambda<TOwner, TArgs>(handler));
         }
         
