@@ -67,7 +67,7 @@ namespace SolvaVex.Infrastructure.Common.Services
 
         #region Properties
 
-        public Version Version { get { return Version.Parse("N\\A"); } }
+        public Version Version { get { return null; } }
 
         #endregion
 
