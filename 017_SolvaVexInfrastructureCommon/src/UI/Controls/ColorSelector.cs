@@ -3,7 +3,7 @@
  * keeps the list box selection and the SelectedColor property in step in both directions.
  * OnApplyTemplate finds the named template parts and wires their events. Choosing an item writes
  * that item's DataContext into SelectedColor, and setting SelectedColor selects the item whose
- * DataContext is that same object. The shared _listenToChanges flag stops each direction from
+ * DataContext equals that value. The shared _listenToChanges flag stops each direction from
  * echoing back into the other. Changing the colour picker or releasing the left button on the
  * custom item selects the custom item.
  */
@@ -77,7 +77,7 @@ namespace SolvaVex.Infrastructure.Common.UI.Controls
 
         /// <summary>
         /// Every colour property is registered as object with a null default, so values of any type
-        /// can be used, as long as the same object sits in an item's DataContext. Only
+        /// can be used, as long as an equal value sits in an item's DataContext. Only
         /// SelectedColor has a change callback. The style key override makes the control take its
         /// template from a style keyed on ColorSelector.
         /// </summary>
@@ -111,54 +111,30 @@ namespace SolvaVex.Infrastructure.Common.UI.Controls
                 _colorListBox.SelectionChanged -= OnColorListBox_SelectionChanged;
             }
 
-            // Each part is looked up only while its field is null, so once an element is found it
-            // is kept across later template applications.
-            if (_colorListBox == null)
-            {
-                _colorListBox = GetTemplateChild(ColorListBoxName) as ListBox;
-            }
+            // Each part is looked up again on every template application, so elements of a
+            // replaced template are not kept.
+            _colorListBox = GetTemplateChild(ColorListBoxName) as ListBox;
 
-            if (_colorListBoxItem1 == null)
-            {
-                _colorListBoxItem1 = GetTemplateChild(ListBoxItemName1) as ListBoxItem;
-            }
+            _colorListBoxItem1 = GetTemplateChild(ListBoxItemName1) as ListBoxItem;
 
+            _colorListBoxItem2 = GetTemplateChild(ListBoxItemName2) as ListBoxItem;
 
-            if (_colorListBoxItem2 == null)
-            {
-                _colorListBoxItem2 = GetTemplateChild(ListBoxItemName2) as ListBoxItem;
-            }
+            _colorListBoxItem3 = GetTemplateChild(ListBoxItemName3) as ListBoxItem;
 
-            if (_colorListBoxItem3 == null)
-            {
-                _colorListBoxItem3 = GetTemplateChild(ListBoxItemName3) as ListBoxItem;
-            }
+            _colorListBoxItem4 = GetTemplateChild(ListBoxItemName4) as ListBoxItem;
 
-            if (_colorListBoxItem4 == null)
-            {
-                _colorListBoxItem4 = GetTemplateChild(ListBoxItemName4) as ListBoxItem;
-            }
+            _colorListBoxItem5 = GetTemplateChild(ListBoxItemName5) as ListBoxItem;
 
-            if (_colorListBoxItem5 == null)
-            {
-                _colorListBoxItem5 = GetTemplateChild(ListBoxItemName5) as ListBoxItem;
-            }
-
-            if (_colorListBoxItem6 == null)
-            {
-                _colorListBoxItem6 = GetTemplateChild(ListBoxItemName6) as ListBoxItem;
-            }
+            _colorListBoxItem6 = GetTemplateChild(ListBoxItemName6) as ListBoxItem;
 
             if (_customColorListBoxItem != null)
             {
                 _customColorListBoxItem.PreviewMouseLeftButtonUp -= OnCustomColorListBoxItemMouseRightButtonUp;
             }
 
-            if (_customColorListBoxItem == null)
-            {
-                _customColorListBoxItem = GetTemplateChild(ListBoxItemCustomName) as ListBoxItem;
-            }
+            _customColorListBoxItem = GetTemplateChild(ListBoxItemCustomName) as ListBoxItem;
 
+            _allListBoxItems.Clear();
             _allListBoxItems.AddRange(new[]
             {
                 _colorListBoxItem1,
@@ -175,10 +151,7 @@ namespace SolvaVex.Infrastructure.Common.UI.Controls
                 _colorPicker.SelectedColorChanged -= OnColorPicker_SelectedColorChanged;
             }
 
-            if (_colorPicker == null)
-            {
-                _colorPicker = GetTemplateChild(ColorPicketerName) as ColorPicker;
-            }
+            _colorPicker = GetTemplateChild(ColorPicketerName) as ColorPicker;
 
             if (_colorPicker != null)
             {
@@ -297,10 +270,9 @@ namespace SolvaVex.Infrastructure.Common.UI.Controls
 
         private void UpdateSelectedListBoxItem(object newValue)
         {
-            // The object == operator compares references here. A value matches only if it is the
-            // very same object as an item's DataContext, so a separately boxed but equal struct
-            // finds no item.
-            var selected = _allListBoxItems.FirstOrDefault(p => p.DataContext == newValue);
+            // Values are compared with Equals, so a separately boxed but equal struct still
+            // finds its item. Missing template parts are skipped.
+            var selected = _allListBoxItems.FirstOrDefault(p => p != null && Equals(p.DataContext, newValue));
             // A null result clears the selection, which raises SelectionChanged. The flag set by
             // the caller makes that handler return, so null is not written back into
             // SelectedColor.
