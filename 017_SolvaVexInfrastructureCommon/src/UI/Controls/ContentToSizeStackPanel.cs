@@ -169,9 +169,8 @@ namespace SolvaVex.Infrastructure.Common.UI.Controls
                 child.Arrange(availableSize);
             }
 
-            // When there are children, the panel reports its own DesiredSize from measure rather
-            // than arrangeSize.
-            return DesiredSize;
+            // When there are children, the panel reports the arrangeSize it was given.
+            return arrangeSize;
         }
     }
 }
