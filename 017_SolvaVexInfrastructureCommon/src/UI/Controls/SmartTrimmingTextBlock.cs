@@ -57,6 +57,7 @@ namespace SolvaVex.Infrastructure.Common.UI.Controls
             // LastIndexOf gives -1 when there is no dot, so the prefix becomes Substring(0, 0),
             // which is empty, and the whole text goes to child 1. For "foo.bar.baz" the index is
             // 7, giving "foo.bar." and "baz".
+            text = text ?? string.Empty;
             var nameStartIndex = text.LastIndexOf('.');
 
             staticTextblock.Text = text.Substring(0, nameStartIndex + 1);
