@@ -93,7 +93,7 @@ namespace SolvaVex.VisualStudio15
             if(!syntax.Any())
             {
                 var localFunction = syntaxNode as LocalFunctionStatementSyntax;
-                if (localFunction != null)
+                if (localFunction?.Body != null)
                 {
                     return localFunction.Body.Statements;
                 }
