@@ -151,7 +151,7 @@ namespace SolvaVex.VisualStudio15
             public override string ToString()
             {
                 return $"ExceptionShortName: {ExceptionShortName}, ExceptionMessage: {ExceptionMessage}," + Environment.NewLine +
-                       $" StackTrace: {GetStackTrace()}, " + Environment.NewLine +
+                       $" StackTrace: {string.Join(Environment.NewLine, CallStack)}, " + Environment.NewLine +
                        $"InnerException: {InnerException}";
             }
         }
