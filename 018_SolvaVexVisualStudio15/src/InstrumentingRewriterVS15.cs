@@ -45,7 +45,9 @@ namespace SolvaVex.VisualStudio15
             // Expects a node built by CreateDelegateOrLocalFunction. Parameters and body are taken
             // from the original method.
             return ((LocalFunctionStatementSyntax) node).WithParameterList(method.ParameterList)
-                .WithBody(method.Body);
+                .WithBody(method.Body)
+                .WithExpressionBody(method.ExpressionBody)
+                .WithSemicolonToken(method.SemicolonToken);
         }
 
         protected override bool IsNeedToLogMethodKind(MethodKind methodKind)
@@ -57,12 +59,13 @@ namespace SolvaVex.VisualStudio15
 
         protected override void AddOutsExpressions(IfStatementSyntax node, List<StatementSyntax> statements)
         {
-            // Every out argument in the condition is logged, including those in nested calls, in
-            // source order.
+            // Every out argument in the condition, except discarded declarations, is logged,
+            // including those in nested calls, in source order.
             var outExpressionArguments = node.Condition
                 .DescendantNodes()
                 .OfType<ArgumentSyntax>()
                 .Where(arg => arg.RefOrOutKeyword.Kind() == SyntaxKind.OutKeyword)
+                .Where(arg => !((arg.Expression as DeclarationExpressionSyntax)?.Designation is DiscardDesignationSyntax))
                 .ToList();
             
             statements.AddRange(
