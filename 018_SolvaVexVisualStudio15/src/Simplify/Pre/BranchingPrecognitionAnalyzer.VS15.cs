@@ -95,7 +95,7 @@ namespace SolvaVex.VisualStudio15.Simplify.Pre
         private BranchingPrecognitionAnalysis CreateSwitchAnalysis(SwitchStatementSyntax switchStatement, IList<ExpressionWithValue> values)
         {
 
-            if (values.Any(ev => ev.Value.RepresentsThrownException))
+            if (values.Any(ev => ev.Value != null && ev.Value.RepresentsThrownException))
             {
                 return null;
             }
