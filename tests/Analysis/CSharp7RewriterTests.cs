@@ -64,5 +64,18 @@ class C
             Assert.True(rewriter.RewriteIsNeeded(ifs[1].Condition));
             Assert.False(rewriter.RewriteIsNeeded(ifs[2].Condition));
         }
+
+        [Fact]
+        public void A_type_pattern_with_a_discard_becomes_an_is_check()
+        {
+            var tree = CSharpSyntaxTree.ParseText("class Shape { } class Circle : Shape { } class C { void M(Shape shape) { if (shape is Circle _ && shape != null) { } } }");
+            var compilation = CSharpCompilation.Create("T", new[] { tree },
+                new[] { MetadataReference.CreateFromFile(typeof(object).Assembly.Location) });
+            var rewriter = Language.CreatePreFindExpressionValuesVisitorRewriter(compilation.GetSemanticModel(tree));
+
+            var rewritten = rewriter.Visit(tree.GetRoot().DescendantNodes().OfType<IfStatementSyntax>().Single().Condition);
+
+            Assert.Equal("shape is Circle && shape != null", rewritten.NormalizeWhitespace().ToString());
+        }
     }
 }

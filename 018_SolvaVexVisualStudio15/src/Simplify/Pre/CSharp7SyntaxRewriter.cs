@@ -41,8 +41,9 @@ namespace SolvaVex.VisualStudio15.Simplify.Pre
             if (node.Pattern is DeclarationPatternSyntax pattern)
             {
                 _patternType = pattern.Type;
-                _patternIdentifier =
-                    SyntaxFactory.IdentifierName(((SingleVariableDesignationSyntax) pattern.Designation).Identifier);
+                _patternIdentifier = pattern.Designation is SingleVariableDesignationSyntax designation
+                    ? SyntaxFactory.IdentifierName(designation.Identifier)
+                    : null;
             }
 
             var returnedNode = Annotate(node);
@@ -54,7 +55,9 @@ namespace SolvaVex.VisualStudio15.Simplify.Pre
         public override SyntaxNode VisitDeclarationPattern(DeclarationPatternSyntax node)
         {
             _patternType = node.Type;
-            _patternIdentifier = SyntaxFactory.IdentifierName(((SingleVariableDesignationSyntax) node.Designation).Identifier);
+            _patternIdentifier = node.Designation is SingleVariableDesignationSyntax designation
+                ? SyntaxFactory.IdentifierName(designation.Identifier)
+                : null;
             var returnedNode = Annotate(base.VisitDeclarationPattern(node));
             MapNode(node, returnedNode);
             UpdateSemanticModel(node, returnedNode);
