@@ -41,6 +41,7 @@ namespace SolvaVex.VisualStudio15.Simplify.Pre
             foreach (var section in node.Sections)
                 foreach (var label in section.Labels)
                 {
+                    _currentCaseLabelConditionResult = null;
                     Evaluate(label);
                     if (_currentCaseLabelConditionResult != null && _currentCaseLabelConditionResult.Value)
                         return;
@@ -141,9 +142,11 @@ namespace SolvaVex.VisualStudio15.Simplify.Pre
         {
             var matches = false;
             var expressionValue = Evaluate(node.Expression);
+            if (expressionValue == null) return;
             if (node.Pattern is ConstantPatternSyntax constantPattern)
             {
                 var constantValue = Evaluate(constantPattern.Expression);
+                if (constantValue == null) return;
                 if (expressionValue.IsNull && constantValue.IsNull) matches = true;
                 else if (expressionValue.IsStringOrPrimitiveOrDecimalOrEnum() &&
                          constantValue.IsStringOrPrimitiveOrDecimalOrEnum())
@@ -164,6 +167,7 @@ namespace SolvaVex.VisualStudio15.Simplify.Pre
             if (node.Kind() == SyntaxKind.IsExpression && node.Right is QualifiedNameSyntax typeSyntax)
             {
                 var value = Evaluate(node.Left);
+                if (value == null) return;
                 var typeString = IDataValueExtensions.TrimEnumNames(typeSyntax.Right.Identifier.ValueText);
                 _binder.Bind(node, DebugValue.CreateValue(value.RenderValueForDisplay() == typeString));
             }
