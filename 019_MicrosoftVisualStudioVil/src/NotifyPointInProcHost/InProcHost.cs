@@ -158,12 +158,18 @@ namespace Microsoft.VisualStudio.Vil.NotifyPointInProcHost
             {
                 
                 UInt64 ptr = args.Args[0].GetAsUInt64();
-                if ( _MethodPtrMap.ContainsKey(ptr))
+                MethodDef methodDef;
+                bool found;
+                lock (m_lock)
+                {
+                    found = _MethodPtrMap.TryGetValue(ptr, out methodDef);
+                }
+                if (found)
                 {
                     Type type = args.Args[2].GetTypeX().GetElementType();
 
-                    Slot token = m_factory.GetSlotForInteger(_MethodPtrMap[ptr].methodToken);
-                    Slot mvid = m_factory.GetSlotForObject(_MethodPtrMap[ptr].mvid, type);
+                    Slot token = m_factory.GetSlotForInteger(methodDef.methodToken);
+                    Slot mvid = m_factory.GetSlotForObject(methodDef.mvid, type);
                     args.Args[1].StoreIndirect(token);
                     args.Args[2].StoreIndirect(mvid);
                     return Utility.GetSlotForBool(
@@ -245,9 +251,12 @@ namespace Microsoft.VisualStudio.Vil.NotifyPointInProcHost
                         MethodDef methodDef = new MethodDef();
                         methodDef.methodToken = token;
                         methodDef.mvid = mvid;
-                        if (!_MethodPtrMap.ContainsKey(ptr))
+                        lock (m_lock)
                         {
-                            _MethodPtrMap.Add(ptr, methodDef);
+                            if (!_MethodPtrMap.ContainsKey(ptr))
+                            {
+                                _MethodPtrMap.Add(ptr, methodDef);
+                            }
                         }
                     }
                 }
