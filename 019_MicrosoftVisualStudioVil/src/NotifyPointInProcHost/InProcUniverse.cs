@@ -616,7 +616,7 @@ namespace Microsoft.VisualStudio.Vil.NotifyPointInProcHost {
             var currentLocation = System.Reflection.Assembly.GetExecutingAssembly().Location;
             if (!string.IsNullOrEmpty(currentLocation))
             {
-                location = CheckPath(currentLocation, assemblyName);
+                location = CheckPath(Path.GetDirectoryName(currentLocation), assemblyName);
                 if (location != null)
                 {
                     return location;
