@@ -144,8 +144,11 @@ namespace Microsoft.VisualStudio.Vil.NotifyPointInProcHost
             object thisArg, object[] args, object retVal,
             string hintPath, string assemblyLocation)
         {
-            NPRunner runner = new NPRunner(hintPath, assemblyLocation, containingType, isEntryQuery);
-            return runner.Run(isEntryQuery, thisArg, args, retVal);
+            lock (s_lock)
+            {
+                NPRunner runner = new NPRunner(hintPath, assemblyLocation, containingType, isEntryQuery);
+                return runner.Run(isEntryQuery, thisArg, args, retVal);
+            }
         }
 
         // The profiler's export is looked up at runtime instead of being bound statically.
