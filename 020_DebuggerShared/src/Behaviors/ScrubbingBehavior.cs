@@ -510,7 +510,7 @@ namespace DebuggerShared.Behaviors
             else
             {
                 var range = absDeltaIxPixels - 25 - 40;
-                absoluteDelta = (2 ^ range) + 3;
+                absoluteDelta = (int)Math.Min(Math.Pow(2, range), short.MaxValue) + 3;
             }
 
             if (signOfInput < 0)
@@ -560,6 +560,15 @@ namespace DebuggerShared.Behaviors
 
         protected virtual void DisposeInternal()
         {
+            _mouseHook.Unhook();
+            _calculateNewIndexToken?.Dispose();
+            _calculateNewIndexToken = null;
+            _isMousePressed = false;
+            if (_behaviorThatResponsibleForScrubbing == this)
+            {
+                _behaviorThatResponsibleForScrubbing = null;
+            }
+
             AssociatedObject.MouseLeftButtonDown -= MouseLeftButtonDownHandler;
             AssociatedObject.MouseEnter -= AssociatedObjectMouseEnter;
             AssociatedObject.MouseLeave -= AssociatedObjectMouseLeave;
