@@ -13,10 +13,12 @@ namespace DebuggerShared.Commands.Compare
     public partial class ComparisonCandidateSelectorView : SolvaVexModelessWindow
     {
         public static readonly DependencyProperty TopWrapProperty = DependencyProperty.Register(
-            nameof(TopWrap), typeof(double), typeof(ComparisonCandidateSelectorView), new FrameworkPropertyMetadata(0d));
+            nameof(TopWrap), typeof(double), typeof(ComparisonCandidateSelectorView), new FrameworkPropertyMetadata(0d,
+                (d, e) => ((ComparisonCandidateSelectorView)d).Top = (double)e.NewValue));
 
         public static readonly DependencyProperty LeftWrapProperty = DependencyProperty.Register(
-            nameof(LeftWrap), typeof(double), typeof(ComparisonCandidateSelectorView), new FrameworkPropertyMetadata(0d));
+            nameof(LeftWrap), typeof(double), typeof(ComparisonCandidateSelectorView), new FrameworkPropertyMetadata(0d,
+                (d, e) => ((ComparisonCandidateSelectorView)d).Left = (double)e.NewValue));
 
         public ComparisonCandidateSelectorView()
         {
@@ -55,17 +57,17 @@ namespace DebuggerShared.Commands.Compare
         }
 
         public double TopWrap {
-            get { return (double) GetValue(TopProperty); }
-            set { SetValue(TopProperty, value); }
+            get { return (double) GetValue(TopWrapProperty); }
+            set { SetValue(TopWrapProperty, value); }
         }
 
         public double LeftWrap
         {
-            get { return (double)GetValue(LeftProperty); }
+            get { return (double)GetValue(LeftWrapProperty); }
             set
             {
                 Left = value;
-                SetValue(LeftProperty, value);
+                SetValue(LeftWrapProperty, value);
             }
         }
 
