@@ -193,7 +193,7 @@ namespace DebuggerShared.Commands.Compare
                 }
                 catch (System.IO.FileNotFoundException)
                 {
-                    _selectedCandidate = new ComparisonCandidate(ComparisonCandidateType.SavedValue, candidate.Name, null, new Lazy<IDataValue>(() => new InvalidDataValue(SelectedCandidate.Name, "This saved value has been deleted and no longer exist", "SelectedCandidate.Name", false, false, false)));
+                    _selectedCandidate = new ComparisonCandidate(ComparisonCandidateType.SavedValue, candidate.Name, null, new Lazy<IDataValue>(() => new InvalidDataValue(SelectedCandidate.Name, "This saved value has been deleted and no longer exist", candidate.Name, false, false, false)));
                     UpdateError();
                 }
             }
