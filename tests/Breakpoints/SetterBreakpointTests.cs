@@ -1,9 +1,17 @@
 using System.Linq;
 using System.Runtime.Serialization;
+using DebuggerShared;
+using DebuggerShared.Commands.Context;
+using DebuggerShared.Helpers.JsonSerializedDebugValues;
+using DebuggerShared.Package;
 using DebuggerShared.Services;
+using DebuggerShared.Visualizer;
+using DebuggerShared.Visualizer.ContextMenuProvider.Factory;
+using DebuggerShared.Visualizer.Factory;
 using DebuggerShared.Visualizer.Tracepoints;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
+using Tests.WatchTree;
 using Xunit;
 
 namespace Tests.Breakpoints
@@ -59,6 +67,35 @@ namespace Tests.Breakpoints
 
             Assert.Null(SetterExperessionCalculator.CalculateSimulatedSetterExpression("value > 3", anyInstance));
             Assert.Equal("Limit > 3", SetterExperessionCalculator.CalculateSimulatedSetterExpression("Limit > 3", anyInstance));
+        }
+
+        /// <summary>
+        /// On a value with no C# literal the condition compares the text of the value set with the value's text
+        /// (GetToString gives it as a C# string literal): the breakpoint stops when the value changes.
+        /// </summary>
+        [Fact]
+        public void OnAnObjectTheConditionBreaksWhenTheTextOfTheValueSetDiffers()
+        {
+            const string code = "class Owner { } class C { void M(Owner owner) { } }";
+            var tree = CSharpSyntaxTree.ParseText(code);
+            var model = CSharpCompilation.Create("T", new[] { tree }, new[] { MetadataReference.CreateFromFile(typeof(object).Assembly.Location) }).GetSemanticModel(tree);
+            VisualizerShared.TypeFinder = new StubTypeFinder(model, code.IndexOf("{ }") + 1);
+            var owner = new DebugValue(new JsonDebugProperty("owner", "{Owner}", "Owner", "owner", "0"), true);
+
+            Assert.Equal("value.ToString() != \"Owner\"",
+                AddSetterBreakpointContextCommand.CreatePredicateForValue(new ExpressionTextAndValue(SolvaVexContext.DataTip, "owner", "owner", owner)));
+        }
+
+        // DebugValue loads under mono only with WPF's type names at hand (WpfTypeNames), and classifies its row
+        // by the debugger's names of the special rows, which the package sets at start.
+        static SetterBreakpointTests()
+        {
+            WpfTypeNames.Register();
+            VisualStudioLocalizedStrings.DynamicView = "Dynamic View";
+            VisualStudioLocalizedStrings.NonPublicMembers = "Non-Public members";
+            VisualStudioLocalizedStrings.StaticMembers = "Static members";
+            VisualStudioLocalizedStrings.RawView = "Raw View";
+            VisualStudioLocalizedStrings.ResultsView = "Results View";
         }
     }
 }

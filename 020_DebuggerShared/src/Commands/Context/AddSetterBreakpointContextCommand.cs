@@ -64,7 +64,7 @@ namespace DebuggerShared.Commands.Context
             }
             else
             {
-                var predicate = $"value.ToString() == {context.Value.GetToString()}";
+                var predicate = $"value.ToString() != {context.Value.GetToString()}";
                 return predicate;
             }
         }
