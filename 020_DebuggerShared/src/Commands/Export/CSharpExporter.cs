@@ -139,6 +139,11 @@ namespace DebuggerShared.Commands.Export
                 .Case<uint>(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal(m)))
                 .Case<long>(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal(m)))
                 .Case<decimal>(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal(m)))
+                .Case<byte>(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal((int)m)))
+                .Case<sbyte>(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal((int)m)))
+                .Case<short>(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal((int)m)))
+                .Case<ushort>(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal((int)m)))
+                .Case<ulong>(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal(m)))
                 .Default(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal(m.ToString())));
         }
 
@@ -352,6 +357,10 @@ namespace DebuggerShared.Commands.Export
                 var objectCreation = CreateObjectCreationSyntaxFromValue(value, value.IsCollection() || IsMethodIterator(value));
                 return FormatNode(objectCreation).ToFullString();
             }
+            catch (OperationCanceledException)
+            {
+                throw;
+            }
             catch (Exception e)
             {
                 return "An error occured while exporting to C#:" + Environment.NewLine + e;
@@ -432,7 +441,8 @@ namespace DebuggerShared.Commands.Export
                     expressionSyntaxes = expressionSyntaxes.Add(SyntaxFactory.ParseExpression("0"));
                 }
 
-                var parseTypeName = SyntaxFactory.ParseTypeName(_shouldShowFullyQualifiedTypeNames ? value.ConcreteTypeReference : concreteType.ToDisplayString(SymbolDisplayFormat.MinimallyQualifiedFormat));
+                var elementType = ((IArrayTypeSymbol)concreteType).ElementType;
+                var parseTypeName = SyntaxFactory.ParseTypeName(elementType.ToDisplayString(_shouldShowFullyQualifiedTypeNames ? SymbolDisplayFormat.FullyQualifiedFormat : SymbolDisplayFormat.MinimallyQualifiedFormat));
                 var syntaxList = new SyntaxList<ArrayRankSpecifierSyntax>();
                 syntaxList = syntaxList.Add(SyntaxFactory.ArrayRankSpecifier(expressionSyntaxes));
                 creation = SyntaxFactory.ArrayCreationExpression(SyntaxFactory.ArrayType(elementType: parseTypeName, rankSpecifiers: syntaxList));
@@ -470,6 +480,10 @@ namespace DebuggerShared.Commands.Export
                         var assignmentExpression = SyntaxFactory.AssignmentExpression(SyntaxKind.SimpleAssignmentExpression, SyntaxFactory.IdentifierName(member.DisplayName), memberCreation);
                         membersWithExpressions = membersWithExpressions.Add(assignmentExpression.WithLeadingTrivia(new List<SyntaxTrivia>(trailingTrivia)));
                     }
+                }
+                catch (OperationCanceledException)
+                {
+                    throw;
                 }
                 catch (Exception e)
                 {
