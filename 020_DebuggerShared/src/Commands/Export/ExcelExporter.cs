@@ -28,7 +28,8 @@ namespace DebuggerShared.Commands.Export
             var listName = enumerableItemType != null ? value.DisplayName : type.Name;
 
             var excelFilePath = Path.ChangeExtension(path, "xlsx");
-            var package = new ExcelPackage(new FileInfo(excelFilePath));
+            using (var package = new ExcelPackage(new FileInfo(excelFilePath)))
+            {
             if (package.Workbook.Worksheets[listName] != null)
             {
                 package.Workbook.Worksheets.Delete(listName);
@@ -37,7 +38,7 @@ namespace DebuggerShared.Commands.Export
 
             var valuesToWork = GetValuesToWrite(value, semanticPosition);
             int countOfRowsInExcel = valuesToWork.Count;
-            var countOfWrittenFields = valuesToWork.First().DataMembers.Count;
+            var countOfWrittenFields = valuesToWork.FirstOrDefault()?.DataMembers.Count ?? 0;
             worksheet.InsertRow(1, countOfRowsInExcel + 1);
             worksheet.InsertColumn(1, countOfWrittenFields);
             if (countOfWrittenFields > 0)
@@ -60,6 +61,7 @@ namespace DebuggerShared.Commands.Export
             SetFirstRowToBeHeader(worksheet, countOfRowsInExcel, countOfWrittenFields);
             
             package.Save();
+            }
 
             var app = new Application();
             app.Visible = true;
