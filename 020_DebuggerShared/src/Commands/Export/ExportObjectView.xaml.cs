@@ -24,6 +24,7 @@ namespace DebuggerShared.Commands.Export
         {
             SystemEvents.DisplaySettingsChanged -= SystemEventsOnDisplaySettingsChanged;
             TextEditor.TextChanged -= TextEditorOnTextChanged;
+            base.OnClosed(e);
         }
 
         private void TextEditorOnTextChanged(object sender, EventArgs eventArgs)
