@@ -134,6 +134,13 @@ namespace DebuggerShared.Commands.Export
                 TryDeleteFile(TempXmlFilePath);
                 TempXmlFilePath = oldTempXmlFilePath;
             }
+            catch (Exception)
+            {
+                fileStream.Dispose();
+                TryDeleteFile(TempXmlFilePath);
+                TempXmlFilePath = oldTempXmlFilePath;
+                throw;
+            }
         }
 
         public void ExportToExcel(string path, IDataValue value)
