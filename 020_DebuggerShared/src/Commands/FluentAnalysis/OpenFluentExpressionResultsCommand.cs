@@ -21,6 +21,7 @@ namespace DebuggerShared.Commands.FluentAnalysis
         private readonly FluentExpressionResultsViewModel _fluentExpressionResultsViewModel;
         private VSCmdUiContextObserver _cmdUiContextObserver;
         private bool _toolWindowCanBeVisibleFlag;
+        private FluentExpressionResultsToolWindow _hideSubscribedToolWindow;
         public event EventHandler OnHide;
 
         [ImportingConstructor]
@@ -95,7 +96,11 @@ namespace DebuggerShared.Commands.FluentAnalysis
         {
             var toolWindow = ToolWindowFactory.GetToolWindow<FluentExpressionResultsView>() as FluentExpressionResultsToolWindow;
 
-            toolWindow.OnHide += this.CreateWeakHandler(new EventHandler(this.ToolWindow_Hide), h => toolWindow.OnHide -= h);
+            if (toolWindow != null && !ReferenceEquals(toolWindow, _hideSubscribedToolWindow))
+            {
+                toolWindow.OnHide += this.CreateWeakHandler(new EventHandler(this.ToolWindow_Hide), h => toolWindow.OnHide -= h);
+                _hideSubscribedToolWindow = toolWindow;
+            }
 
             if (toolWindow.ContentControl.DataContext != _fluentExpressionResultsViewModel)
             {
