@@ -34,7 +34,7 @@ namespace DebuggerShared.Commands.Watch
     {
         protected override string BuildString(WatchTreeNode node)
         {
-            return ((DebugValue)node.Values[0].ObjectValue).InternalName;
+            return (node.Values[0].ObjectValue as DebugValue)?.InternalName;
         }
 
         public override TelemetryAction GetTelemetryAction(WatchContextData context)

@@ -41,8 +41,8 @@ namespace DebuggerShared.Commands.Watch
         protected override string BuildString(WatchTreeNode node)
         {
             return node.Tree.IsCompareMode
-                ? string.Join("\t", new[] { ((DebugValue)node.Values[0].ObjectValue).InternalName }.Concat(node.Values.Select(v => v.ObjectValue.PrettyPrint())))
-                : string.Join("\t", new[] { ((DebugValue)node.Values[0].ObjectValue).InternalName, ((DebugValue)node.Values[0].ObjectValue).PrettyPrint(), node.TypeColumnText });
+                ? string.Join("\t", new[] { (node.Values[0].ObjectValue as DebugValue)?.InternalName }.Concat(node.Values.Select(v => v.ObjectValue.PrettyPrint())))
+                : string.Join("\t", new[] { (node.Values[0].ObjectValue as DebugValue)?.InternalName, node.Values[0].ObjectValue.PrettyPrint(), node.TypeColumnText });
         }
 
         public override TelemetryAction GetTelemetryAction(WatchContextData context)
