@@ -23,7 +23,7 @@ namespace DebuggerShared.Commands.Watch
         {
             IDataValue dataValue = node.GetContextData().GetSingleValueOrNull();
 
-            return !dataValue.IsNull && !dataValue.RepresentsType && !dataValue.GetDeclaredType().Is(typeof(string)) &&
+            return dataValue != null && !dataValue.IsNull && !dataValue.RepresentsType && !dataValue.GetDeclaredType().Is(typeof(string)) &&
                    dataValue.GetDeclaredType().GetTypesOfItemsInIEnumerable() != null &&
                    node.Children.Any(n => n.RepresentsCollectionMember);
         }
