@@ -58,7 +58,10 @@ namespace DebuggerShared.Commands.Watch
 
         protected override void ExecuteImpl(ExpressionTextAndValue etav)
         {
-            ExceptionModel.TryCreateExceptionModel(etav.Value, out var exceptionModel, out _);
+            if (!ExceptionModel.TryCreateExceptionModel(etav.Value, out var exceptionModel, out _))
+            {
+                return;
+            }
             _engine.Show(exceptionModel);
         }
     }
