@@ -29,7 +29,7 @@ namespace DebuggerShared.Discoverability
             _darkAnimationPath = darkAnimationPath;
             _lightAnimationPath = lightAnimationPath;
             AnimationPath = GetAnimationPath(themingManager.CurrentTheme);
-            _closeAction = closeAction;
+            _closeAction = () => { themingManager.ThemeChanged -= ThemingManagerOnThemeChanged; closeAction(); };
             Title = title;
             GotItCommand = new RelayCommand(GotIt);
             themingManager.ThemeChanged += ThemingManagerOnThemeChanged;
