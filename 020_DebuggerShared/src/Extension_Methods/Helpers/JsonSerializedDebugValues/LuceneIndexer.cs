@@ -160,6 +160,8 @@ namespace DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues
         internal void Reset()
         {
             _writer.DeleteAll();
+            DisposeOfCheckProgressTimer();
+            _cancellationTokenSource?.Dispose();
             Initialize();
         }
     }
