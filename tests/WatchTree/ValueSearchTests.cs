@@ -191,5 +191,18 @@ namespace Tests.WatchTree
             Assert.Equal(new[] { "shop", "Owner", "Name" }, kept);
             orchestrator.Searcher.Close();
         }
+
+        [Fact]
+        public void AWordInQuotesIsFoundWholeAndASlashOrAPlusIsSearchedAsText()
+        {
+            var searcher = IndexCustomer();
+            searcher.Indexer.GetWriter().AddDocument(Value("Path" + JsonDebugPropertyDocumentProvider.Separator + "C:/1 +1", "0,3"));
+
+            Assert.Equal("0,0", Assert.Single(searcher.Search("\"Ada\"")).GetField("Location").GetStringValue());
+            Assert.Empty(searcher.Search("\"Lovel\""));
+            Assert.Single(searcher.Search("c:/1"));
+            Assert.Single(searcher.Search("+ path"));
+            searcher.Close();
+        }
     }
 }

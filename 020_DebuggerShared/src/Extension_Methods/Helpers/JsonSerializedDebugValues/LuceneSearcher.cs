@@ -115,7 +115,7 @@ namespace DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues
 
             var queryParts = queryStr.Split(new[] {' ', '.'}, StringSplitOptions.RemoveEmptyEntries);
             queryParts = queryParts.Select(
-                term => term.StartsWith("\"") && term.EndsWith("\"")
+                term => term.StartsWith("\\\"") && term.EndsWith("\\\"")
                     ? term
                     : term + "*"
             ).ToArray();
@@ -148,6 +148,8 @@ namespace DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues
                 .Replace(@"-", @"\-")
                 .Replace(@"{", @"\{")
                 .Replace(@"}", @"\}")
+                .Replace(@"/", @"\/")
+                .Replace(@"+", @"\+")
             ;
         }
 
