@@ -95,31 +95,6 @@ namespace DebuggerShared.Extension_Methods
                     p => newType.Properties.Add(p));
 
             newType.DeclaringType = type.DeclaringType;
-            newType.IsAbstract = type.IsAbstract;
-            newType.IsAnsiClass = type.IsAbstract;
-            newType.IsAutoClass = type.IsAbstract;
-            newType.IsAutoLayout = type.IsAbstract;
-            newType.IsBeforeFieldInit = type.IsAbstract;
-            newType.IsClass = type.IsAbstract;
-            newType.IsExplicitLayout = type.IsAbstract;
-            newType.IsImport = type.IsAbstract;
-            newType.IsAnsiClass = type.IsAbstract;
-
-            newType.IsInterface = type.IsInterface;
-            newType.IsNestedAssembly = type.IsInterface;
-            newType.IsNestedFamilyAndAssembly = type.IsInterface;
-            newType.IsNestedPrivate = type.IsInterface;
-            newType.IsNestedPublic = type.IsInterface;
-            newType.IsNestedFamily = type.IsInterface;
-            newType.IsNestedFamilyOrAssembly = type.IsInterface;
-            newType.IsNotPublic = type.IsInterface;
-            newType.IsRuntimeSpecialName = type.IsInterface;
-            newType.IsPublic = type.IsInterface;
-            newType.IsSealed = type.IsInterface;
-            newType.IsSequentialLayout = type.IsInterface;
-            newType.IsUnicodeClass = type.IsInterface;
-            newType.IsWindowsRuntime = type.IsInterface;
-            newType.IsValueType = type.IsInterface;
             newType.PackingSize = type.PackingSize;
 
             return newType;
