@@ -14,13 +14,15 @@ namespace DebuggerShared.Helpers.JsonSerializedDebugValues
     {
         private FetchProgressWindow _window;
         private readonly AutoResetEvent _windowShouldBeClosedEvent = new AutoResetEvent(false);
+        private bool _windowThreadStarted;
 
         public void ShowOrUpdateProgressWindow(SerializeObjectGraphOperation operation)
         {
             if (_window != null)
                 _window.CurrentOperation = operation;
-            else
+            else if (!_windowThreadStarted)
             {
+                _windowThreadStarted = true;
                 var mainWindowHandle = (IntPtr)VisualStudioServices.Dte.Application.MainWindow.HWnd;
                 var ownerCenter = GetCenterOfWatchWindow();
                 StartAnotherUIThread(() => ShowOrUpdateProgressWindow(operation,ownerCenter, mainWindowHandle));
@@ -65,6 +67,7 @@ namespace DebuggerShared.Helpers.JsonSerializedDebugValues
         public void CloseWindow()
         {
             _windowShouldBeClosedEvent.Set();
+            _windowThreadStarted = false;
             if (_window != null)
             {
                 Logger.SolvaVex.Info("Closing Fetch Progress window.");
