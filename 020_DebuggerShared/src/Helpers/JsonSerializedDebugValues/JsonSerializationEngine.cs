@@ -263,9 +263,17 @@ namespace DebuggerShared.Helpers.JsonSerializedDebugValues
             using (var fileStream = new FileStream(jsonPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (var streamReader = new StreamReader(fileStream))
             {
-                var cancelRequested = _serializeObjectGraphOperation != null ? _serializeObjectGraphOperation.CancellationRequested : new ManualResetEvent(true);
-                var reader = new SolvaVexJsonTextReader(streamReader, cancelRequested);
-                return serializer.Deserialize<JsonDebugProperty>(reader);
+                ManualResetEvent ownedCancelRequested = null;
+                var cancelRequested = _serializeObjectGraphOperation != null ? _serializeObjectGraphOperation.CancellationRequested : (ownedCancelRequested = new ManualResetEvent(true));
+                try
+                {
+                    var reader = new SolvaVexJsonTextReader(streamReader, cancelRequested);
+                    return serializer.Deserialize<JsonDebugProperty>(reader);
+                }
+                finally
+                {
+                    ownedCancelRequested?.Dispose();
+                }
             }
         }
 
