@@ -374,8 +374,8 @@ namespace DebuggerShared.Helpers.JsonSerializedDebugValues
                     ShowMessageBox("SolvaVex", $"Failed to fetch object data.\nAn exception occured while evaluating the expression:\n{expression}");
                     break;
                 case SerializationResult.AllowAllThreadToRunRequired:
-                    _serializeObjectGraphOperation.Dispose();
                     context.Reset();
+                    _serializeObjectGraphOperation.Dispose();
                     return SerializeInDebugeeInternal(expression, objectGraphDepth, context, timeout, true, isForLameSearch);
             }
 

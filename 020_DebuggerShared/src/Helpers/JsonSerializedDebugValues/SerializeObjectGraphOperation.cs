@@ -258,6 +258,7 @@ namespace DebuggerShared.Helpers.JsonSerializedDebugValues
         public void Dispose()
         {
             CompleteAddingMessages();
+            CancellationRequested?.Dispose();
         }
     }
 
