@@ -19,7 +19,7 @@ namespace DebuggerShared.Helpers.JsonSerializedDebugValues
             {
                 while (!token.IsCancellationRequested)
                 {
-                    foreach (var item in operation.MessagesToSend.GetConsumingEnumerable())
+                    foreach (var item in operation.MessagesToSend.GetConsumingEnumerable(token))
                     {
                         var currentString = item;
                         _sender.SendMessage(stream => stream.WriteString(currentString));
