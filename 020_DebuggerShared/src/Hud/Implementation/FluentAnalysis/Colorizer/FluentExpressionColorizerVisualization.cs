@@ -86,7 +86,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis.Colorizer
 
                         var before = TextSpan.FromBounds(start: 0, end: fluentPart.OriginalLinqQuery.Span.Start);
                         var after = TextSpan.FromBounds(start: fluentPart.OriginalLinqQuery.Span.End,
-                            end: fluentPart.OriginalLinqQuery.SyntaxTree.Length - 1);
+                            end: fluentPart.OriginalLinqQuery.SyntaxTree.Length);
 
                         semiTransparentTargets.Add(new VisualizationTarget(fluentPart.OriginalLinqQuery, before));
                         semiTransparentTargets.Add(new VisualizationTarget(fluentPart.OriginalLinqQuery, after));
