@@ -409,5 +409,21 @@ static class QueryHolder
         {
             Assert.Null(FlowGraphAnalyzer.EmptyGraph.GetOperatorRepresentation(1));
         }
+
+        /// <summary>
+        /// FluentAnalysisGraphInjector's MakeStaticSyntaxRewriter makes the extracted method static: an object made with
+        /// an initializer reaches the frame's members through the added parameter, in its arguments and its values.
+        /// </summary>
+        [Fact]
+        public void AnObjectMadeWithAnInitializerReachesTheMembersThroughTheStaticMethodsParameter()
+        {
+            var tree = CSharpSyntaxTree.ParseText("class C { int size; object M() { return new System.Collections.Generic.List<int>(size) { Capacity = size }; } }");
+            var model = CSharpCompilation.Create("User", new[] { tree }, FrameworkReferences).GetSemanticModel(tree);
+            var rewriter = (CSharpSyntaxRewriter)Activator.CreateInstance(typeof(FlowGraphAnalyzer).Assembly.GetType("DebuggerShared.Hud.Implementation.FluentAnalysis.FluentAnalysisGraphInjector+MakeStaticSyntaxRewriter"), model);
+
+            var made = rewriter.Visit(tree.GetRoot().DescendantNodes().OfType<MethodDeclarationSyntax>().Single()).ToFullString();
+
+            Assert.Contains("List<int>(this_SolvaVex.size) { Capacity = this_SolvaVex.size }", made);
+        }
     }
 }

@@ -70,6 +70,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis {
       SyntaxNode nonGenericMethod = NoramlizeValueTupleNames(ddd, genericMethod);
       _methodParameters = ((MethodDeclarationSyntax)nonGenericMethod).ParameterList.Parameters.ToList();
       _invocationArguments = ddd.ExtractResults.Invocation.ArgumentList.Arguments.ToList();
+      _sourceIsCoditionalAccess = ddd.SourceIsCoditionalAccess;
       _hasThis = HasThis(nonGenericMethod);
       var invocationWithTrailingParameterUnscores = GetInvocationWithTrailingUnderscoreParameters(ddd.Compilation, nonGenericMethod);
       var methodAsFunc = ConvertMethodToFuncAsString(invocationWithTrailingParameterUnscores, ddd.SemanticModel);
@@ -91,18 +92,18 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis {
     }
 
     private void ExtractGenericTypesFromGeneratedAssembly() {
-      var asmDef = AssemblyDefinition.ReadAssembly(PEPath);
-      var asmWriterClass = asmDef.MainModule.Types.Single(t => t.Name == "<>x");
-      var method = asmWriterClass.Methods.Single(m => m.Name == "<>m0");
-      _typeGenericTypes = new List<string>(asmWriterClass.GenericParameters?.Select(param => $"typeof({param.Name})"));
-      _methodGenericTypes = new List<string>(method.GenericParameters?.Select(param => $"typeof({param.Name})"));
+      using (var asmDef = AssemblyDefinition.ReadAssembly(PEPath)) {
+        var asmWriterClass = asmDef.MainModule.Types.Single(t => t.Name == "<>x");
+        var method = asmWriterClass.Methods.Single(m => m.Name == "<>m0");
+        _typeGenericTypes = new List<string>(asmWriterClass.GenericParameters?.Select(param => $"typeof({param.Name})"));
+        _methodGenericTypes = new List<string>(method.GenericParameters?.Select(param => $"typeof({param.Name})"));
+      }
     }
 
 
     Task<DkOrOzHolder> GetInvocationQueryToEvaluate(SyntaxNode originalLinqQuery, SyntaxNode buildGraphNode, InvocationExpressionSyntax originalInvocation) {
       return Task.Run(() => {
-        _methodParameters = new List<ParameterSyntax>();
-        _invocationArguments = new List<ArgumentSyntax>();
+        var sourceIsCoditionalAccess = false;
         var tree = originalLinqQuery.SyntaxTree;
         var assemblyPath = System.IO.Path.Combine(Consts.GetAssemblyPathByType(GetType()), ProbeInjector.DebuggerProbeDllName);
         var compilation = _roslynServices.GetSemanticModel(tree).Compilation.AddReferences(MetadataReference.CreateFromFile(assemblyPath));
@@ -123,10 +124,10 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis {
           }
           ExpressionSyntax replacingText = SyntaxFactory.ParseExpression(conditionalAccess.Expression + replacedText);
           currectNode = buildGraphNode.ReplaceNode(queryArgument, SyntaxFactory.Argument(replacingText));
-          _sourceIsCoditionalAccess = true;
+          sourceIsCoditionalAccess = true;
         }
         else {
-          _sourceIsCoditionalAccess = false;
+          sourceIsCoditionalAccess = false;
         }
         var queryTree = tree.ReplaceNode(originalLinqQuery, ref currectNode).UpdateCompilation(tree, ref compilation, false);
         var executingAssemblyRemoved = new GetExecutingAssemblyRewriter().Visit(currectNode);
@@ -141,7 +142,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis {
         var usingConverted = new StaticUsingRewriter(compilation.GetSemanticModel(staticTree)).Visit(staticModifier);
         var owenHasUsings = staticTree.ReplaceNode(staticModifier, ref usingConverted).UpdateCompilation(staticTree, ref compilation, false);
 
-        return new DkOrOzHolder(compilation, owenHasUsings, usingConverted, methodExtraction);
+        return new DkOrOzHolder(compilation, owenHasUsings, usingConverted, methodExtraction) { SourceIsCoditionalAccess = sourceIsCoditionalAccess };
       });
     }
 
@@ -254,6 +255,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis {
       internal SyntaxTree Tree;
       internal readonly  SyntaxNode Node;
       internal readonly ExtractMethodResult ExtractResults;
+      internal bool SourceIsCoditionalAccess;
       public SemanticModel SemanticModel => Compilation.GetSemanticModel(Tree);
     }
 
@@ -284,7 +286,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis {
                 typeToReturn = typeToReturn.Add(GetAnonymousTypeName(type));
                 return;
               }
-              if (((IEnumerable<ITypeSymbol>)s.GetType().GetProperty("TypeArguments").GetValue(s)).Any()) {
+              if (((IEnumerable<ITypeSymbol>)s.GetType().GetProperty("TypeArguments")?.GetValue(s))?.Any() == true) {
                 typeToReturn = typeToReturn.Add(GetGenericTypeName(type));
                 return;
               }
@@ -376,7 +378,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis {
               SyntaxFactory.ArgumentList(
                 SyntaxFactory.SeparatedList<ArgumentSyntax>(
                   new SyntaxNodeOrToken[] {
-                    SyntaxFactory.Argument(SyntaxFactory.IdentifierName(node.Expression.ToString())),
+                    SyntaxFactory.Argument(SyntaxFactory.IdentifierName(memberExpression.Expression.ToString())),
                     SyntaxFactory.Token(SyntaxKind.CommaToken),
                     SyntaxFactory.Argument(SyntaxFactory.LiteralExpression(SyntaxKind.NullLiteralExpression))
                   }
@@ -474,16 +476,15 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis {
           return base.VisitObjectCreationExpression(node);
         }
 
+        var newNode = node;
         if (node.ArgumentList != null) {
-          VisitArgumentList(node.ArgumentList);
+          newNode = newNode.WithArgumentList((ArgumentListSyntax)VisitArgumentList(node.ArgumentList));
         }
 
         var assignmentNodes = node.Initializer.Expressions.OfType<AssignmentExpressionSyntax>();
-        foreach (AssignmentExpressionSyntax assignmentNode  in assignmentNodes) {
-          Visit(assignmentNode.Right);
-        }
+        newNode = newNode.WithInitializer(node.Initializer.ReplaceNodes(assignmentNodes.Select(assignmentNode => assignmentNode.Right), (original, rewritten) => Visit(original)));
 
-        return node;
+        return newNode;
       }
 
       public override SyntaxNode VisitAnonymousObjectCreationExpression(AnonymousObjectCreationExpressionSyntax node) {
@@ -562,7 +563,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis {
 
         var memberField = _model.GetSymbolInfo(node.Name).Symbol;
         var tupleField = (IFieldSymbol) memberField.GetType().GetProperty("CorrespondingTupleField").GetValue(memberField);
-        var tupleUnderLyingFieldName = namedInstanceType.GetMembers().Select(member => (IFieldSymbol)member.GetType().GetProperty("CorrespondingTupleField").GetValue(member)).FirstOrDefault(field => SymbolEqualityComparer.Comparer.Equals(tupleField, field))?.Name;
+        var tupleUnderLyingFieldName = namedInstanceType.GetMembers().Select(member => (IFieldSymbol)member.GetType().GetProperty("CorrespondingTupleField")?.GetValue(member)).FirstOrDefault(field => SymbolEqualityComparer.Comparer.Equals(tupleField, field))?.Name;
         if (string.IsNullOrEmpty(tupleUnderLyingFieldName)) {
           SolvaVex.Infrastructure.Common.Services.Logger.SolvaVex.Warn("Can't get ValueTuple field name");
           return base.VisitMemberAccessExpression(node);

@@ -43,6 +43,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
 
             var writerParameters = new WriterParameters { WriteSymbols = false };
             assemblyDefinition.Write(resultPath, writerParameters);
+            assemblyDefinition.Dispose();
             // Verification is skipped by default.
             if (!skipVerify)
             {
