@@ -74,7 +74,8 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
         {
             var fluentPartChanges = Observable.FromEventPattern<System.ComponentModel.PropertyChangedEventHandler,
                     System.ComponentModel.PropertyChangedEventArgs>(h => _fluentPart.PropertyChanged += h,
-                    h => _fluentPart.PropertyChanged -= h);
+                    h => _fluentPart.PropertyChanged -= h)
+                .TakeUntil(Observable.FromEventPattern(h => Disposing += h, h => Disposing -= h));
 
             fluentPartChanges
                 .Where(patern => patern.EventArgs.PropertyName == string.Empty)
