@@ -630,6 +630,8 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
             _usedNodesForParts.Clear();
 
             SelectedPart = null;                        
+            PinnedPart = null;
+            HighlightedPart = null;
             FluentToOriginalQueryMap = null;
             FluentLambdaToOriginalNodeMap = null;
             PartialResultsWindowShownOnce = false;
@@ -652,7 +654,10 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
 
             for (var fromIndex = startIndex; fromIndex <= endIndex; fromIndex++)
             {
-                Parts.ElementAt(fromIndex).IsHighlightedFromHoveredToPinned = true;
+                Parts.Where(p => p.EntireLinqQuery == PinnedPart.EntireLinqQuery &&
+                                 p.EntireLinqQuery == HighlightedPart.EntireLinqQuery &&
+                                 p.OperationIndex == fromIndex)
+                     .ForEach(p => p.IsHighlightedFromHoveredToPinned = true);
             }
         }
 
@@ -673,7 +678,10 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
 
             for (var fromIndex = startIndex; fromIndex <= endIndex; fromIndex++)
             {
-                Parts.ElementAt(fromIndex).IsPartFromSelectedToPinned = true;
+                Parts.Where(p => p.EntireLinqQuery == PinnedPart.EntireLinqQuery &&
+                                 p.EntireLinqQuery == SelectedPart.EntireLinqQuery &&
+                                 p.OperationIndex == fromIndex)
+                     .ForEach(p => p.IsPartFromSelectedToPinned = true);
             }
         }
 
