@@ -7,6 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using System.IO;
 using System.Linq;
 using DebuggerShared.Extension_Methods;
 using Mono.Cecil;
@@ -21,7 +22,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
     {
         public string Weave(string assemblyPath, bool skipVerify = true)
         {
-            string resultPath = assemblyPath.Replace(".dll", $"_Transformed_{DateTime.Now.ToFileTime()}.dll");
+            string resultPath = Path.ChangeExtension(assemblyPath, null) + $"_Transformed_{DateTime.Now.ToFileTime()}" + Path.GetExtension(assemblyPath);
             // The resolver gets the input path and the path of the assembly that contains this
             // class.
             SolvaVexAssemblyResolver assemblyResolver = new SolvaVexAssemblyResolver(assemblyPath, new List<string>() { Consts.GetAssemblyPathByType(GetType()) });
@@ -113,6 +114,8 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
                     clonedTypes.Add(type.CloneType());
                 }
                 CloneTypes(type.NestedTypes, clonedTypes);
+                if (type.Name == "<>x")
+                    type.NestedTypes.Clear();
             }
         }
 
