@@ -35,6 +35,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis.Hover
         private readonly IFluentPartState _fluentPartState;
         private readonly IDataTipReplacer _replacementEngine;
         private FluentPartsMouseHoverProcessor _mouseProcessor;
+        private event Action Started;
 
         [ImportingConstructor]
         public FluentPartsMouseHoverProcessorProvider(IRoslynServices roslyn, IFluentExpressionOrchestrator fluentOrchestrator, IFluentPartState fluentPartState, DataTipReplacerFactory dataTipReplacerFactory)
@@ -60,6 +61,8 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis.Hover
             {
                 _mouseProcessor = new FluentPartsMouseHoverProcessor(wpfTextView, _roslyn, _fluentOrchestrator,
                     _fluentPartState, _replacementEngine, _active);
+                if (!_active)
+                    Started += _mouseProcessor.Activate;
                 return _mouseProcessor;
             }
             catch (Exception e)
@@ -73,6 +76,8 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis.Hover
         {
             _active = true;
             _mouseProcessor?.Activate();
+            Started?.Invoke();
+            Started = null;
         }
     }
 
@@ -94,6 +99,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis.Hover
         private readonly IFluentExpressionOrchestrator _fluentOrchestrator;
         private readonly IFluentPartState _fluentPartState;
         private readonly Subject<MousePosData> _mouseMovmentSubject = new Subject<MousePosData>();
+        private readonly IDisposable _mouseMoveSubscription;
 
         public FluentPartsMouseHoverProcessor(IWpfTextView wpfTextView, IRoslynServices roslyn, IFluentExpressionOrchestrator fluentOrchestrator, IFluentPartState fluentPartState, IDataTipReplacer replacementEngine, bool active)
         {
@@ -106,10 +112,11 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis.Hover
 
             _viewAdapter = VisualStudioServices.VsEditorAdaptersFactoryService.GetViewAdapter(wpfTextView);
 
-            _mouseMovmentSubject
+            _mouseMoveSubscription = _mouseMovmentSubject
                 .Sample(TimeSpan.FromMilliseconds(50))
                 .ObserveOnDispatcher()
                 .Subscribe(OnMouseMove);
+            _view.Closed += (s, a) => _mouseMoveSubscription.Dispose();
         }
 
         public void Activate()
