@@ -16,34 +16,36 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
 
         public static void PEVerify(string assemblyLocation)
         {
-            var process = new Process();
-            var peVerifyLocation = string.Empty;
-            peVerifyLocation = GetPEVerifyLocation(peVerifyLocation);
-            if (!File.Exists(peVerifyLocation))
+            using (var process = new Process())
             {
-                Console.WriteLine("Warning: PEVerify.exe could not be found. Skipping test.");
-                return;
+                var peVerifyLocation = string.Empty;
+                peVerifyLocation = GetPEVerifyLocation(peVerifyLocation);
+                if (!File.Exists(peVerifyLocation))
+                {
+                    Console.WriteLine("Warning: PEVerify.exe could not be found. Skipping test.");
+                    return;
+                }
+
+                process.StartInfo.FileName = peVerifyLocation;
+                process.StartInfo.RedirectStandardOutput = true;
+                process.StartInfo.UseShellExecute = false;
+                process.StartInfo.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                process.StartInfo.Arguments = "\"" + assemblyLocation + "\" /VERBOSE /NOLOGO";
+                process.StartInfo.CreateNoWindow = true;
+
+                process.Start();
+
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                var exceptionMessage = string.Format("PEVerify Exit Code: {0}", process.ExitCode);
+                if (process.ExitCode == 0)
+                {
+                    return;
+                }
+
+                Console.WriteLine(output);
+                throw new Exception(exceptionMessage + Environment.NewLine + "PEVerify output: " + Environment.NewLine + output);
             }
-
-            process.StartInfo.FileName = peVerifyLocation;
-            process.StartInfo.RedirectStandardOutput = true;
-            process.StartInfo.UseShellExecute = false;
-            process.StartInfo.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            process.StartInfo.Arguments = "\"" + assemblyLocation + "\" /VERBOSE /NOLOGO";
-            process.StartInfo.CreateNoWindow = true;
-
-            process.Start();
-
-            var output = process.StandardOutput.ReadToEnd();
-            process.WaitForExit();
-            var exceptionMessage = string.Format("PEVerify Exit Code: {0}", process.ExitCode);
-            if (process.ExitCode == 0)
-            {
-                return;
-            }
-
-            Console.WriteLine(output);
-            throw new Exception(exceptionMessage + Environment.NewLine + "PEVerify output: " + Environment.NewLine + output);
         }
 
         private static string GetPEVerifyLocation(string peVerifyLocation)
