@@ -128,18 +128,14 @@ namespace DebuggerShared.Commands.Export
                 fileStream.Dispose();
                 TryDeleteFile(oldTempXmlFilePath);
             }
-            catch (OperationCanceledException)
+            catch (Exception e)
             {
                 fileStream.Dispose();
                 TryDeleteFile(TempXmlFilePath);
                 TempXmlFilePath = oldTempXmlFilePath;
-            }
-            catch (Exception)
-            {
-                fileStream.Dispose();
-                TryDeleteFile(TempXmlFilePath);
-                TempXmlFilePath = oldTempXmlFilePath;
-                throw;
+                // A cancelled conversion ends quietly; any other failure reaches the caller.
+                if (!(e is OperationCanceledException))
+                    throw;
             }
         }
 

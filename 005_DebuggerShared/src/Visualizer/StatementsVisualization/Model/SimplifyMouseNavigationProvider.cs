@@ -33,7 +33,7 @@ namespace DebuggerShared.Visualizer.StatementsVisualization.Model
         private readonly IRoslynServices _roslyn;
         private readonly IDataTipReplacer _replacementEngine;
         private SimplifyMouseNavigation _simplifyMouseNavigation;
-        private readonly List<SimplifyMouseNavigation> _simplifyMouseNavigations = new List<SimplifyMouseNavigation>();
+        private readonly List<SimplifyMouseNavigation> _inactiveNavigations = new List<SimplifyMouseNavigation>();
 
         [System.ComponentModel.Composition.ImportingConstructor]
         public SimplifyMouseNavigationProvider([Import] CompleteExpressionViewModelRepository simplifyTracker, IRoslynServices roslyn, DataTipReplacerFactory dataTipReplacerFactory)
@@ -58,9 +58,8 @@ namespace DebuggerShared.Visualizer.StatementsVisualization.Model
             try
             {
                 _simplifyMouseNavigation = new SimplifyMouseNavigation(wpfTextView, _simplifyTracker, _roslyn, _replacementEngine, _active);
-                var navigation = _simplifyMouseNavigation;
-                _simplifyMouseNavigations.Add(navigation);
-                wpfTextView.Closed += (sender, args) => _simplifyMouseNavigations.Remove(navigation);
+                if (!_active)
+                    _inactiveNavigations.Add(_simplifyMouseNavigation);
                 return _simplifyMouseNavigation;
             }
             catch (Exception exception)
@@ -73,10 +72,9 @@ namespace DebuggerShared.Visualizer.StatementsVisualization.Model
         public void Start()
         {
             _active = true;
-            foreach (var navigation in _simplifyMouseNavigations)
-            {
+            foreach (var navigation in _inactiveNavigations)
                 navigation.Activate();
-            }
+            _inactiveNavigations.Clear();
         }
     }
 }

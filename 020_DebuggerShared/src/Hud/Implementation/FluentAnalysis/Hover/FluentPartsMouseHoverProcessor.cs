@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
 using System.Windows;
@@ -35,7 +36,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis.Hover
         private readonly IFluentPartState _fluentPartState;
         private readonly IDataTipReplacer _replacementEngine;
         private FluentPartsMouseHoverProcessor _mouseProcessor;
-        private event Action Started;
+        private readonly List<FluentPartsMouseHoverProcessor> _inactiveProcessors = new List<FluentPartsMouseHoverProcessor>();
 
         [ImportingConstructor]
         public FluentPartsMouseHoverProcessorProvider(IRoslynServices roslyn, IFluentExpressionOrchestrator fluentOrchestrator, IFluentPartState fluentPartState, DataTipReplacerFactory dataTipReplacerFactory)
@@ -62,7 +63,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis.Hover
                 _mouseProcessor = new FluentPartsMouseHoverProcessor(wpfTextView, _roslyn, _fluentOrchestrator,
                     _fluentPartState, _replacementEngine, _active);
                 if (!_active)
-                    Started += _mouseProcessor.Activate;
+                    _inactiveProcessors.Add(_mouseProcessor);
                 return _mouseProcessor;
             }
             catch (Exception e)
@@ -75,9 +76,9 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis.Hover
         public void Start()
         {
             _active = true;
-            _mouseProcessor?.Activate();
-            Started?.Invoke();
-            Started = null;
+            foreach (var processor in _inactiveProcessors)
+                processor.Activate();
+            _inactiveProcessors.Clear();
         }
     }
 
