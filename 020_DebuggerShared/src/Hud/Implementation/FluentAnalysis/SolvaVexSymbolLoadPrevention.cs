@@ -12,7 +12,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
             const Services.Debugger.DEBUGGER_STRING_OPTIONS Id = Services.Debugger.DEBUGGER_STRING_OPTIONS.DBG_OPT_SYMBOL_EXCLUDE_LIST;
             debuggerInternal.GetDebuggerStringOption(Id, out string exclusionList);
             if (!exclusionList.Contains(solvavexExclusion))
-                debuggerInternal.SetDebuggerStringOption(Id, solvavexExclusion + exclusionList);
+                debuggerInternal.SetDebuggerStringOption(Id, string.IsNullOrEmpty(exclusionList) ? solvavexExclusion : solvavexExclusion + ";" + exclusionList);
         }
 
         public bool CanWaitForIdle { get; }
