@@ -19,7 +19,10 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
 
         public int GetHashCode(SyntaxNode obj)
         {
-            return obj.ToString().GetHashCode();
+            int hash = obj.RawKind;
+            foreach (var token in obj.DescendantTokens())
+                hash = unchecked(hash * 31 + token.RawKind);
+            return hash;
         }
     }
 }
