@@ -320,7 +320,7 @@ namespace DebuggerShared.Hud.PartDataTip
             // Delay createing discoverability window, when user will see it, it will be from the correct position.
             await Task.Delay(500);
 
-            if (!ShouldLinqDiscoverabilityWindowBeShown())
+            if (Window == null || !Window.IsLoaded || !ShouldLinqDiscoverabilityWindowBeShown())
             {
                 return;
             }
