@@ -679,7 +679,7 @@ namespace DebuggerShared.Hud.PartDataTip
             _originalMaxWidth =  Double.IsNaN(_originalMaxWidth) ? MaxWidth : _originalMaxWidth;
 
             _optimalHeight =  Double.IsNaN(_optimalHeight) ? MaxHeight/2 : _optimalHeight;
-            _optimalWidth =  Double.IsNaN(_optimalWidth) ? MaxHeight/3 : _optimalWidth;
+            _optimalWidth =  Double.IsNaN(_optimalWidth) ? MaxWidth/3 : _optimalWidth;
         }
 
          protected void OnItemSelectedOnWatchControl(object sender, RoutedEventArgs e) {
