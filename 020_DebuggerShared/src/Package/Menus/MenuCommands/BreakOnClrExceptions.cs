@@ -184,7 +184,7 @@ namespace DebuggerShared.Package.Menus.MenuCommands
                 foreach (var item in solvavexCommandBar.Controls)
                 {
                     var button = item as CommandBarButton; //Opt2: There are some CommandBars that are not CommandBarButton (E.g. popups are CommandBarPopup)
-                    if (button == null) return;
+                    if (button == null) continue;
                     if (button.Index == 7)
                     {
                         //Exceptions Must Stop Enable
