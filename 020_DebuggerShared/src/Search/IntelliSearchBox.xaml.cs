@@ -431,10 +431,13 @@ namespace DebuggerShared.Search
         {
             var editorTextView = SearchInputControl.TextView;
 
-            editorTextView.GetIntellisenseSessionEvents()
+            _enterKeySubscription?.Dispose();
+            _enterKeySubscription = editorTextView.GetIntellisenseSessionEvents()
                 .Where(eventData => eventData.EventKind == IntellisenseSessionEventData.Kind.PreviewKeyDown && eventData.Key == Key.Return)
                 .Subscribe(OnEnterKeyDown);
         }
+
+        private IDisposable? _enterKeySubscription;
 
         /// <summary>
         /// Set when an Enter arrives while a completion session is open. The next Enter event is
@@ -892,6 +895,7 @@ namespace DebuggerShared.Search
                 if (invalidSearch)
                 {
 
+                    intelliSearchBox.CancelContinualSearch();
                     intelliSearchBox.UpdateSearchIndexes(0, false);
                     if(suggestionPopup != null)
                     {
