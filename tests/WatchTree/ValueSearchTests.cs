@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
+using System.Threading.Tasks;
 using DebuggerShared;
 using DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues;
 using DebuggerShared.Helpers.JsonSerializedDebugValues;
@@ -203,6 +204,73 @@ namespace Tests.WatchTree
             Assert.Single(searcher.Search("c:/1"));
             Assert.Single(searcher.Search("+ path"));
             searcher.Close();
+        }
+
+        /// <summary>
+        /// The search's tree over the serialised shop, made as in FilterAfterASearchKeepsOnlyTheMatchesAndTheRowsThatLeadToThem.
+        /// </summary>
+        private static WatchTreeModel ShopTree(SearchOrchestrator orchestrator, JsonDebugProperty shop, StubTypeFinder types)
+        {
+            VisualStudioLocalizedStrings.DynamicView = "Dynamic View";
+            VisualStudioLocalizedStrings.NonPublicMembers = "Non-Public members";
+            VisualStudioLocalizedStrings.StaticMembers = "Static members";
+            VisualStudioLocalizedStrings.RawView = "Raw View";
+            VisualStudioLocalizedStrings.ResultsView = "Results View";
+            VisualizerShared.TypeFinder = types;
+            typeof(VisualizerShared).GetProperty(nameof(VisualizerShared.DebugController)).SetValue(null, FormatterServices.GetUninitializedObject(typeof(DebugController)));
+            var tree = (WatchTreeModel)FormatterServices.GetUninitializedObject(typeof(WatchTreeModel));
+            var values = new ObservableRangeCollection<IDataValue>();
+            foreach (var field in new (string name, object value)[] { ("_itemsBeingCompared", values), ("_itemsBeingComparedReadOnly", new ReadOnlyObservableCollection<IDataValue>(values)),
+                                                                      ("_root", new RootTreeNode(tree, null)), ("_expandedNodes", new List<NodeUniqueIdentifier>()) })
+                typeof(WatchTreeModel).GetField(field.name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(tree, field.value);
+            orchestrator.SetWatchTree(tree);
+            tree.SetVariablesBeingPresented(new DebugValue(shop, true));
+            return tree;
+        }
+
+        /// <summary>
+        /// Filter chosen while a condition filters the rows (no batch timer is made then), the search quit (the
+        /// condition is left, the filter flag kept), then a new text search: it leaves the filter and searches.
+        /// </summary>
+        [Fact]
+        public void ANewSearchAfterQuittingAFilteredConditionalSearchFindsTheValue()
+        {
+            var orchestrator = SerialisedShop(2, out var shop, out var types);
+            var tree = ShopTree(orchestrator, shop, types);
+            // As WatchTree.DoConditionalSearch leaves it once the debugger has evaluated the condition.
+            tree.IsInConditionalSearchMode = true;
+            orchestrator.EnterFilterMode();
+            orchestrator.QuitSearch(false);
+
+            var hit = Assert.Single(orchestrator.Search("ada"));
+            Assert.Equal("Name" + JsonDebugPropertyDocumentProvider.Separator + "Ada", hit.GetField("Content").GetStringValue());
+            Assert.False(orchestrator.IsInFilterMode);
+            orchestrator.Searcher.Close();
+        }
+
+        /// <summary>
+        /// The search is quit with its indexer closed (as when the search box unloads) and a new search gets its
+        /// searcher before the background close has run: the close is the quit search's, the new one still finds.
+        /// </summary>
+        [Fact]
+        public void QuittingASearchClosesItsOwnSearcherNotTheOneOfTheSearchStartedRightAfter()
+        {
+            var orchestrator = SerialisedShop(1, out var shop, out var types);
+            ShopTree(orchestrator, shop, types);
+            var quitSearcher = orchestrator.Searcher;
+            // The close that QuitSearch starts runs on this scheduler, so only after the new searcher is set.
+            var scheduler = new ConcurrentExclusiveSchedulerPair().ExclusiveScheduler;
+            Task.Factory.StartNew(() =>
+            {
+                orchestrator.QuitSearch(true);
+                // As Initialize makes it for the next search.
+                orchestrator.Searcher = IndexCustomer();
+            }, CancellationToken.None, TaskCreationOptions.None, scheduler).Wait();
+            Task.Factory.StartNew(() => { }, CancellationToken.None, TaskCreationOptions.None, scheduler).Wait();
+
+            Assert.Empty(quitSearcher.Search("true"));
+            Assert.Single(orchestrator.Searcher.Search("ada lovel"));
+            orchestrator.Searcher.Close();
         }
     }
 }

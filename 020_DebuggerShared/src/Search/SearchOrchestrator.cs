@@ -230,7 +230,8 @@ namespace DebuggerShared.Search
             if (closeIndexer)
             {
                 IsSearchClosed = true;
-                Task.Factory.StartNew(() => { Searcher?.Close(); });
+                var searcher = Searcher;
+                Task.Factory.StartNew(() => { searcher?.Close(); });
             }
         }
 
@@ -508,7 +509,7 @@ private bool EnterSerializationMode(int deepLevel, bool serializeOnlyFieldsAndPr
 
         private void FinishFiltering()
         {
-            _filterTimer.Stop();
+            _filterTimer?.Stop();
             _filterEnumerator = null;
 
             if (IsInFilterMode)
