@@ -83,6 +83,9 @@ namespace DebuggerShared.Services
 
             var containingObjectDebugValue = GetContainingObject(debugValue);
 
+            if (containingObjectDebugValue == null)
+                throw new SolvaVexException("Could not determine containing object for " + debugValue.InternalName);
+
             var canHaveObjectId = containingObjectDebugValue.CanHaveObjectId();
             var objectId = string.Empty;
             if (canHaveObjectId)
@@ -137,6 +140,8 @@ namespace DebuggerShared.Services
         public string CreateConditionOnObjectId(DebugValue debugValue)
         {
             var objectContainingTheProperty = GetContainingObject(debugValue);
+            if (objectContainingTheProperty == null)
+                throw new SolvaVexException("Could not determine containing object for " + debugValue.InternalName);
             if (!objectContainingTheProperty.CanHaveObjectId())
                 throw new InvalidOperationException("The parent of the specified value cannot be assigned with an object ID!");
 
