@@ -127,7 +127,7 @@ namespace DebuggerShared.Services
 
 	        if (BreakpointTagHelper.TryParse(breakpoint.Tag, out var identifier, out var _))
 	        {
-		        return _solvaVexBreakpoints[identifier];
+		        return _solvaVexBreakpoints.TryGetValue(identifier, out var info) ? info : null;
 	        }
 	        return null;
         }
@@ -192,7 +192,7 @@ namespace DebuggerShared.Services
             if (location == null)
                 throw new ArgumentNullException(nameof(bp));
 
-            foreach (var breakpoint3 in _debugger.Breakpoints.Cast<Breakpoint3>())
+            foreach (var breakpoint3 in _debugger.Breakpoints.Cast<Breakpoint3>().ToArray())
             {
                 var breakpointLocation = BreakpointLocationHelper.FromBreakpoint3(breakpoint3);
                 BreakpointLocation lastHit = null;
@@ -338,8 +338,8 @@ namespace DebuggerShared.Services
 		            var syntaxTree = _roslyn.ParseCodeFromFile(filePath);
 		            FileLocation actualLocation = GetUpdatedActualLocation(newLocation, syntaxTree);
 
-		            if (!ReferenceEquals(lastBp.Location, newLocation)
-		                || lastBp.ActualLocation != actualLocation)
+		            if (!newLocation.Equals(lastBp.Location)
+		                || !Equals(lastBp.ActualLocation, actualLocation))
 		            {
 			            lastBp.Location = newLocation;
 			            if (actualLocation != null) lastBp.ActualLocation = actualLocation;
@@ -377,7 +377,7 @@ namespace DebuggerShared.Services
         private void OnEnterDesignMode(object sender, DebugModeChangedEventArgs e)
         {
             var ozcBreakpointsToDelete = new HashSet<BreakpointIdentifier>();
-            foreach (var bp in _debugger.Breakpoints.Cast<Breakpoint3>())
+            foreach (var bp in _debugger.Breakpoints.Cast<Breakpoint3>().ToArray())
             {
                 if (BreakpointTagHelper.TryParse(bp.Tag, out var tag, out var additionalData) && additionalData.RemoveOnEnterDesignMode)
                 {
