@@ -65,6 +65,7 @@ namespace DebuggerShared.Services
         {
             var breakStateData = _debugController.BreakStateData;
             var parseData = _debugController.GetUpdatedParseData();
+            _recursionDepthCalculation?.Abort();
             // With no break data or semantic model, no analysis is possible, so listeners are
             // reset to depth 0.
             if (breakStateData == null || parseData == null || parseData.SemanticModel == null)
