@@ -55,14 +55,15 @@ namespace DebuggerShared.Services
             if (!_processes.ContainsKey(pid))
                 return new ClrStackFrame[0];
 
+            // Cached runtime data is discarded once per break before the stack is read, so the
+            // frames come from the current stop.
+            FlushAll();
+
             // OS thread ids are compared after widening to long.
             var thread = _processes[pid].Threads.FirstOrDefault(t => (long)t.OSThreadId == tid);
             if (thread == null)
                 return new ClrStackFrame[0];
 
-            // Cached runtime data is discarded once per break before the stack is read, so the
-            // frames come from the current stop.
-            FlushAll();
             return thread.StackTrace;
         }
 
@@ -77,8 +78,14 @@ namespace DebuggerShared.Services
 
             // Passive attach reads the target without attaching as a debugger, which Visual Studio
             // already is. The first CLR found in the process is used.
-            using (var dataTarget = DataTarget.AttachToProcess(pid, timeout, AttachFlag.Passive))
             {
+                var dataTarget = DataTarget.AttachToProcess(pid, timeout, AttachFlag.Passive);
+                if (dataTarget.ClrVersions.Count == 0)
+                {
+                    dataTarget.Dispose();
+                    return;
+                }
+
                 var dacLocation = dataTarget.ClrVersions[0].TryGetDacLocation();
                 var runtime = dataTarget.CreateRuntime(dacLocation);
                 _processes[pid] = runtime;
@@ -89,7 +96,10 @@ namespace DebuggerShared.Services
         {
             // Dropping the entry means a later process that reuses the same id gets a fresh
             // runtime on its next break.
-            _processes.Remove((int)e.Process.GetProcessId());
+            var pid = (int)e.Process.GetProcessId();
+            if (_processes.TryGetValue(pid, out var runtime))
+                runtime.DataTarget.Dispose();
+            _processes.Remove(pid);
         }
 
         private void FlushAll()
