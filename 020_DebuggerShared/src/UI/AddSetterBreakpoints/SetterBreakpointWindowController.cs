@@ -51,7 +51,8 @@ namespace DebuggerShared.UI.AddSetterBreakpoints
             
             Services.BreakpointInfo info = BreakpointsManager.AddSetterBreakpoint(location,
                 additionalData);
-            info.AdditionalData.UserDefinedCondition = condition;
+            if (existingBreakPointInfo == null || isNewlyCreated || !string.IsNullOrEmpty(condition))
+                info.AdditionalData.UserDefinedCondition = condition;
 
             OpenEditor(info.Clone(), isNewlyCreated);
         }
