@@ -5,6 +5,7 @@ using DebuggerShared.Commands.Context;
 using DebuggerShared.Helpers.JsonSerializedDebugValues;
 using DebuggerShared.Package;
 using DebuggerShared.Services;
+using DebuggerShared.UI.CodeEditor;
 using DebuggerShared.Visualizer;
 using DebuggerShared.Visualizer.ContextMenuProvider.Factory;
 using DebuggerShared.Visualizer.Factory;
@@ -96,6 +97,25 @@ namespace Tests.Breakpoints
             VisualStudioLocalizedStrings.StaticMembers = "Static members";
             VisualStudioLocalizedStrings.RawView = "Raw View";
             VisualStudioLocalizedStrings.ResultsView = "Results View";
+        }
+
+        /// <summary>
+        /// Completion in the condition's editor after "order." on a parameter: the service lists the members of
+        /// the parameter's type (as for a local, a field or an event), not only after a property.
+        /// </summary>
+        [Fact]
+        public void CompletionAfterAParameterListsTheMembersOfItsType()
+        {
+            const string code = "class Order { public int Count; } class C { void M(Order order) { } }";
+            var tree = CSharpSyntaxTree.ParseText(code);
+            var model = CSharpCompilation.Create("T", new[] { tree }, new[] { MetadataReference.CreateFromFile(typeof(object).Assembly.Location) }).GetSemanticModel(tree);
+
+            var completion = new EditorIntellisenseHintsService().GetAvailableSymbols(new IntellisenseSymbolsLookupParams
+            {
+                SemanticModel = model, PositionInModel = code.IndexOf("{ }") + 1, IntellisenseTargetString = "order.", PositionInTargetString = 5
+            });
+
+            Assert.Contains("Count", completion.Symbols.Select(symbol => symbol.Name));
         }
     }
 }

@@ -93,7 +93,7 @@ namespace DebuggerShared.UI.CodeEditor
                 .Case<IMethodSymbol>(Roslyn.Symbol.Is<IMethodSymbol>(ms => ms.IsConstructor())).Then(ms => GetTypeSymbolInstanceSymbols(semanticModel, modelPosition, ms.ContainingType))
                 .Case<IMethodSymbol>(Roslyn.Symbol.Is<IMethodSymbol>()).Then(ms => GetTypeSymbolInstanceSymbols(semanticModel, modelPosition, ms.ReturnType))
                 .Case<ISymbol>(Roslyn.Symbol.Is<IPropertySymbol>().Or<IFieldSymbol>().Or<IEventSymbol>().Or<ILocalSymbol>().Or<IParameterSymbol>())
-                    .Then(symbol => GetTypeSymbolInstanceSymbols(semanticModel, modelPosition, symbol.InvokeAs<IPropertySymbol>().Through(ps=>ps.Type)))
+                    .Then(symbol => GetTypeSymbolInstanceSymbols(semanticModel, modelPosition, GetVariableType(symbol)))
                 .Case<INamedTypeSymbol>(Roslyn.Symbol.Is<INamedTypeSymbol>())
                     .Then(nts => GetTypeMembers(nts, true))
                 .Case<INamespaceSymbol>(Roslyn.Symbol.Is<INamespaceSymbol>()).Then(ns => ns.GetTypeMembers().Cast<ISymbol>().Concat(ns.GetNamespaceMembers())))
@@ -106,6 +106,15 @@ namespace DebuggerShared.UI.CodeEditor
             return kind == SyntaxKind.NumericLiteralExpression
                 || kind == SyntaxKind.StringLiteralExpression
                 || kind == SyntaxKind.CharacterLiteralExpression;
+        }
+
+        private static ITypeSymbol GetVariableType(ISymbol symbol)
+        {
+            return (symbol as IPropertySymbol)?.Type
+                ?? (symbol as IFieldSymbol)?.Type
+                ?? (symbol as IEventSymbol)?.Type
+                ?? (symbol as ILocalSymbol)?.Type
+                ?? (symbol as IParameterSymbol)?.Type;
         }
 
         private static IEnumerable<ISymbol> GetTypeSymbolInstanceSymbols(SemanticModel semanticModel, int modelPosition, ITypeSymbol type)
