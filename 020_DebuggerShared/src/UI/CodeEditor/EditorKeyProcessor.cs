@@ -75,7 +75,7 @@ namespace DebuggerShared.UI.CodeEditor
             uint scanCode = MapVirtualKey((uint)virtualKey, MapType.MAPVK_VK_TO_VSC);
             var stringBuilder = new StringBuilder(2);
 
-            var result = ToUnicode((uint)virtualKey, scanCode, keyboardState, stringBuilder, stringBuilder.Capacity, 0);
+            var result = ToUnicode((uint)virtualKey, scanCode, keyboardState, stringBuilder, stringBuilder.Capacity, 0x4);
             switch (result)
             {
                 case -1:
