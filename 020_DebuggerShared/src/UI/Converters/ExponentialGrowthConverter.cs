@@ -50,7 +50,7 @@ namespace DebuggerShared.UI.Converters
                     sizeIndex = i;
                 }
             }
-            var index = sizeIndex == _growthArr.Length ? size : _growthArr[Math.Min(_growthArr.Length - 1, sizeIndex + 1)];
+            var index = sizeIndex == _growthArr.Length - 1 ? size : _growthArr[Math.Min(_growthArr.Length - 1, sizeIndex + 1)];
             return Math.Max(index + Addition, MinValue ?? 0);
         }
 
