@@ -5,8 +5,11 @@ using System.Runtime.Serialization;
 using System.Xml.Linq;
 using DebuggerShared;
 using DebuggerShared.Commands.Watch;
+using DebuggerShared.Visualizer;
+using DebuggerShared.Visualizer.DumpHeapVisualizer;
 using DebuggerShared.Visualizer.Factory;
 using DebuggerShared.Visualizer.ForEach;
+using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using Tests.Views;
@@ -76,6 +79,22 @@ namespace Tests.WatchTree
             var treeControl = view.Descendants().Single(e => e.Name.LocalName == "GenericWatchControl" && (string)e.Parent.Attribute("DataType") == "{x:Type model:WatchTree}");
 
             Assert.Equal(SolvaVexContext.Foresee, (SolvaVexContext)Enum.Parse(typeof(SolvaVexContext), (string)treeControl.Attribute("ContextType") ?? "UnknownContext"));
+        }
+
+        /// <summary>
+        /// Show All Instances names the type the user typed as the heap reader reads it (ShowAllInstancesOrchestrator
+        /// asks the type finder at the break, then WinDbgHelper): an array type argument is its element type's name
+        /// with the array's brackets, in its element type's assembly.
+        /// </summary>
+        [Fact]
+        public void Show_all_instances_names_a_list_of_int_arrays_for_the_heap_reader()
+        {
+            const string code = "class C { void M() { } }";
+            var tree = CSharpSyntaxTree.ParseText(code);
+            var model = CSharpCompilation.Create("T", new[] { tree }, new[] { MetadataReference.CreateFromFile(typeof(object).Assembly.Location) }).GetSemanticModel(tree);
+            var type = new StubTypeFinder(model, code.IndexOf("{ }") + 1).GetTypeInfo("System.Collections.Generic.List<int[]>").Symbol;
+
+            Assert.Equal("System.Collections.Generic.List`1[[System.Int32[], mscorlib]]", WinDbgHelper.ToWinDbgTypeName(type));
         }
     }
 }

@@ -15,6 +15,12 @@ namespace DebuggerShared.Visualizer.DumpHeapVisualizer
     {
         public static string ToWinDbgTypeName(ITypeSymbol type)
         {
+            var arrayType = type as IArrayTypeSymbol;
+            if (arrayType != null)
+            {
+                return string.Format("{0}[{1}]", ToWinDbgTypeName(arrayType.ElementType), new string(',', arrayType.Rank - 1));
+            }
+
             var namedTypeSymbol = type as INamedTypeSymbol;
             // Unbound generics and non-generic types fall through to the plain metadata name.
             if (namedTypeSymbol != null && namedTypeSymbol.TypeArguments.Any() && !type.IsUnboundGenericType())
@@ -35,6 +41,12 @@ namespace DebuggerShared.Visualizer.DumpHeapVisualizer
 
         private static string GetModuleName(ITypeSymbol type)
         {
+            var arrayType = type as IArrayTypeSymbol;
+            if (arrayType != null)
+            {
+                return GetModuleName(arrayType.ElementType);
+            }
+
             return type.ContainingAssembly.Name;
         }
     }
