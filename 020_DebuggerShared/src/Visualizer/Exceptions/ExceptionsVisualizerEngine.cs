@@ -61,6 +61,7 @@ namespace DebuggerShared.Visualizer.Exceptions
 
         public void Show(ISolvaVexExceptionDetails exception)
         {
+            VisualStudioEvents.DebuggerEnterDesignMode -= OnEnterDesignMode;
             VisualStudioEvents.DebuggerEnterDesignMode += OnEnterDesignMode;
             var toolWindow = GetToolWindowPaneWithDataContext(exception);
 
