@@ -76,7 +76,15 @@ namespace DebuggerShared.Visualizer.Exceptions
 
             foreach (var frame in frames)
             {
+                var firstInlineIndex = paragraph.Inlines.Count;
                 WriteLine(paragraph, frame);
+                if (frameToEmphasize != null && Equals(frame, frameToEmphasize))
+                {
+                    foreach (var inline in paragraph.Inlines.Skip(firstInlineIndex).ToList())
+                    {
+                        inline.FontWeight = FontWeights.Bold;
+                    }
+                }
                 paragraph.Inlines.Add(new LineBreak());
             }
             flowDocument.PageWidth = 3000; //Prevent word wrap
