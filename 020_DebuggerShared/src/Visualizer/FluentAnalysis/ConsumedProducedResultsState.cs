@@ -233,6 +233,10 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
         protected override void SetProducedSelectionInternal(int producedIndex, NavigationVisualizationInfo navigationInfo = null)
         {
             var producedNodeIdentifier = ExpressionResultsViewModel.GraphAnalyzer.GetProducedNodeIdentifier(ExpressionResultsViewModel.SelectedPart.OperationIndex, producedIndex);
+            if (producedNodeIdentifier == null)
+            {
+                return;
+            }
 
             var allConnectedGroupsExceptSelectedGraphGroups = ExpressionResultsViewModel.GraphAnalyzer.GetAllGroups(ExpressionResultsViewModel.SelectedPart.OperationIndex);
             var groupWithSelectedItem = GetFlowGraphGroupWithSelectedNodeIdentifier(allConnectedGroupsExceptSelectedGraphGroups, producedNodeIdentifier);

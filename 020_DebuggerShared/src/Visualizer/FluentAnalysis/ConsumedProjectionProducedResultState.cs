@@ -146,6 +146,8 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
         protected override void SetConsumedSelectionInternal(int consumedIndex, NavigationVisualizationInfo navigationInfo = null)
         {
             var consumedNodeIdentifier = ExpressionResultsViewModel.GraphAnalyzer.GetConsumedNodeIdentifier(ExpressionResultsViewModel.SelectedPart.OperationIndex, consumedIndex);
+            if (consumedNodeIdentifier == null)
+                return;
             var allGroups = ExpressionResultsViewModel.GraphAnalyzer.GetAllGroups(ExpressionResultsViewModel.SelectedPart.OperationIndex);
             var groupWithSelectedItem = GetFlowGraphGroupWithSelectedNodeIdentifier(allGroups, consumedNodeIdentifier);
 
@@ -329,6 +331,8 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
         protected override void SetProducedSelectionInternal(int producedIndex, NavigationVisualizationInfo navigationInfo = null)
         {
             var producedNodeIdentifier = ExpressionResultsViewModel.GraphAnalyzer.GetProducedNodeIdentifier(ExpressionResultsViewModel.SelectedPart.OperationIndex, producedIndex);
+            if (producedNodeIdentifier == null)
+                return;
             var allGroups = ExpressionResultsViewModel.GraphAnalyzer.GetAllGroups(ExpressionResultsViewModel.SelectedPart.OperationIndex);
             var groupWithSelectedItem = GetFlowGraphGroupWithSelectedNodeIdentifier(allGroups, producedNodeIdentifier);
 
