@@ -74,8 +74,8 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
             }
 
             var windowLeft = bottomRightPosition.X + offsetFromVisualFluentPart;
-            double halfOfTextHeight = wpfTextView.TextViewLines.GetTextViewLinesIntersectingSpan(lineSnapshotSpan).FirstOrDefault()
-                .Height / 2;
+            double halfOfTextHeight = wpfTextView.TextViewLines.GetTextViewLinesIntersectingSpan(lineSnapshotSpan).Select(l => l.Height).FirstOrDefault()
+                / 2;
             windowTopLeftInWindowCoordinates = new Point(windowLeft, lineLeftPositionInWindowCoordinates.Y - halfOfTextHeight);
             return true;
         }
@@ -167,7 +167,7 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
                     windowRightButtomPositionInPhysicalCoordinates.Y - windowTopLeftPositionInPhysicalCoordinates.Y);
                 var screenHeight = System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point((int)codeRightButtomPosition.X, (int)codeRightButtomPosition.Y)); 
                 if (windowRectInPhysicalCoordinates.Height <
-                    screenHeight.Bounds.Height - codeRightButtomPosition.Y - offsetFromVisualFluentPart)
+                    screenHeight.Bounds.Bottom - codeRightButtomPosition.Y - offsetFromVisualFluentPart)
                 {
                     Point newTopLeftPositionInPhysicalCoordinates =
                         DebuggerShared.Helpers.WpfUtils.ConvertFromPhysicalToWpfCoordinate(new Point(codeRightButtomPosition.X, codeRightButtomPosition.Y + offsetFromVisualFluentPart));
@@ -237,7 +237,7 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
         {
             var screenHeight = System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point((int)codeRightButtomPosition.X, (int)codeRightButtomPosition.Y));
             if (windowRectInPhysicalCoordinates.Width <
-                screenHeight.Bounds.Width - codeRightButtomPosition.X - offsetFromVisualFluentPart)
+                screenHeight.Bounds.Right - codeRightButtomPosition.X - offsetFromVisualFluentPart)
             {
                 Point newTopLeftPositionInPhysicalCoordinates =
                     DebuggerShared.Helpers.WpfUtils.ConvertFromPhysicalToWpfCoordinate(new Point(codeRightButtomPosition.X + offsetFromVisualFluentPart, codeRightButtomPosition.Y));
@@ -259,8 +259,9 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
             double y = topPosition.Top - wpfTextView.ViewportTop;
             var codePoint = new Point(x, y);
             var topRightCodePosition = wpfTextView.VisualElement.PointToScreen(codePoint);
+            var screenHeight = System.Windows.Forms.Screen.FromPoint(new System.Drawing.Point((int)topRightCodePosition.X, (int)topRightCodePosition.Y));
             if (windowRectInPhysicalCoordinates.Height <
-                topRightCodePosition.Y - offsetFromVisualFluentPart)
+                topRightCodePosition.Y - screenHeight.Bounds.Top - offsetFromVisualFluentPart)
             {
                 Point newTopLeftPositionInPhysicalCoordinates =
                     DebuggerShared.Helpers.WpfUtils.ConvertFromPhysicalToWpfCoordinate(new Point(topRightCodePosition.X, topRightCodePosition.Y - windowRectInPhysicalCoordinates.Height - offsetFromVisualFluentPart));
