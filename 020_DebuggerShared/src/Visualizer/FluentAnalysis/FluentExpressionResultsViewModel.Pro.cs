@@ -586,12 +586,12 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
             
             var navigationType = FluentResultNavigationType.Selection;
             NavigationVisualizationInfo navigationVisualizationInfo = null;
-            if (IsNextStep(oldValue, part))
+            if (oldValue != null && IsNextStep(oldValue, part))
             {
                 navigationType = FluentResultNavigationType.MoveNext;
                 navigationVisualizationInfo = OperationResultsCurrentState.GetProducedNavigationInfo();
             }
-            else if (IsPreviousStep(oldValue, part))
+            else if (oldValue != null && IsPreviousStep(oldValue, part))
             {
                 navigationType = FluentResultNavigationType.MovePrevious;
             }
