@@ -24,7 +24,10 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
             this._fluentPartState = VisualStudioServices.ComponentModel.GetService<IFluentPartState>();
             this._fluentPartDataTipSharedState = VisualStudioServices.ComponentModel.GetService<FluentPartDataTipSharedState>();
             this._dataTipPositionCalculator = VisualStudioServices.ComponentModel.GetService<FluentPartDataTipWindowFactory>();
-            this.AssociatedViewModel.Disposing += AssociatedViewModelOnDisposing;
+            if (this.AssociatedViewModel != null)
+            {
+                this.AssociatedViewModel.Disposing += AssociatedViewModelOnDisposing;
+            }
         }
 
         private void AssociatedViewModelOnDisposing(object sender, EventArgs eventArgs)
@@ -195,7 +198,10 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
 
         protected override void DisposeInternal()
         {
-            this.AssociatedViewModel.Disposing -= AssociatedViewModelOnDisposing;
+            if (this.AssociatedViewModel != null)
+            {
+                this.AssociatedViewModel.Disposing -= AssociatedViewModelOnDisposing;
+            }
             base.DisposeInternal();
         }
         
