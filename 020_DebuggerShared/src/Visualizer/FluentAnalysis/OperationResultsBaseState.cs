@@ -68,7 +68,7 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
 
         public void UpdateAfterProjectionTreeSearchEnded()
         {
-            if (ExpressionResultsViewModel.SelectedPart.SelectedNodeIdentifier != null)
+            if (ExpressionResultsViewModel?.SelectedPart?.SelectedNodeIdentifier != null)
             {
                 var projectionIndex = ExpressionResultsViewModel.SelectedPart.SelectedNodeIdentifier.IndexInOperatorLambda;
                 UpdateProjectionNodeSelected(projectionIndex);
