@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Xml.Linq;
 using DebuggerShared;
@@ -95,6 +97,39 @@ namespace Tests.WatchTree
             var type = new StubTypeFinder(model, code.IndexOf("{ }") + 1).GetTypeInfo("System.Collections.Generic.List<int[]>").Symbol;
 
             Assert.Equal("System.Collections.Generic.List`1[[System.Int32[], mscorlib]]", WinDbgHelper.ToWinDbgTypeName(type));
+        }
+
+        /// <summary>
+        /// "Run to item" stops the run at each break that leaves the loop; a break out of a while loop in the body
+        /// leaves only that while loop, so the run goes on past it.
+        /// </summary>
+        [Fact]
+        public void Run_to_item_stops_at_a_break_out_of_the_loop_but_not_at_one_out_of_a_nested_while()
+        {
+            var loop = CSharpSyntaxTree.ParseText("class C { void M(int[] items) { foreach (var item in items) { while (item > 0) { break; } if (item > 2) break; } } }")
+                                       .GetRoot().DescendantNodes().OfType<ForEachStatementSyntax>().Single();
+            var isBreakOrReturn = typeof(SkipToIterationController).GetMethod("IsBreakOrReturn", BindingFlags.NonPublic | BindingFlags.Static);
+
+            var stops = loop.DescendantNodesAndSelf().Where(n => (bool)isBreakOrReturn.Invoke(null, new object[] { n, loop })).ToList();
+
+            Assert.Equal(new[] { "if (item > 2) break;" }, stops.Select(n => n.Parent.ToString()));
+        }
+
+        /// <summary>
+        /// A loop inside a try with a finally clause: leaving the loop through the finally path stops the run at
+        /// the finally block, not at the try block's start, which lies before the loop.
+        /// </summary>
+        [Fact]
+        public void Run_to_item_stops_at_the_finally_block_around_the_loop()
+        {
+            var tryStatement = CSharpSyntaxTree.ParseText("class C { void M(int[] items) { try { foreach (var item in items) { } } finally { M(null); } } }")
+                                               .GetRoot().DescendantNodes().OfType<TryStatementSyntax>().Single();
+            var loop = tryStatement.DescendantNodes().OfType<ForEachStatementSyntax>().Single();
+
+            var stops = (IEnumerable<SyntaxNode>)typeof(SkipToIterationController).GetMethod("GetSurroundingCatchFinallyBlocks", BindingFlags.NonPublic | BindingFlags.Static)
+                                                                                 .Invoke(null, new object[] { loop });
+
+            Assert.Equal(new SyntaxNode[] { tryStatement.Finally.Block }, stops);
         }
     }
 }

@@ -112,7 +112,7 @@ namespace DebuggerShared.Visualizer.ForEach
 
         /// <summary>
         /// Yields, for each enclosing try statement from the innermost outward, its catch clauses
-        /// followed by its try block, so their starts also get stop breakpoints.
+        /// followed by its finally block, if any, so their starts also get stop breakpoints.
         /// </summary>
         private static IEnumerable<SyntaxNode> GetSurroundingCatchFinallyBlocks(ForEachStatementSyntax foreachStatement)
         {
@@ -124,13 +124,16 @@ namespace DebuggerShared.Visualizer.ForEach
                     yield return catchClause;
                 }
 
-                yield return tryStatement.Block;
+                if (tryStatement.Finally != null)
+                {
+                    yield return tryStatement.Finally.Block;
+                }
             }
         }
 
 		/// <summary>
 		/// A return anywhere inside the loop counts. A break counts only when its nearest enclosing
-		/// foreach, switch, for or do statement is this loop, so a break out of a nested switch or
+		/// foreach, switch, for, while or do statement is this loop, so a break out of a nested switch or
 		/// loop does not.
 		/// </summary>
 		private static bool IsBreakOrReturn(SyntaxNode node, ForEachStatementSyntax foreachStatement)
@@ -149,6 +152,7 @@ namespace DebuggerShared.Visualizer.ForEach
 							p is ForEachStatementSyntax ||
 							p is SwitchStatementSyntax ||
 							p is ForStatementSyntax ||
+							p is WhileStatementSyntax ||
 							p is DoStatementSyntax) == foreachStatement)
 				{
 					return true;
@@ -200,7 +204,7 @@ namespace DebuggerShared.Visualizer.ForEach
 
 			_skipBreakpoints.Add(bp.Identifier);
 
-            // Returns, breaks leaving this loop and enclosing catch and try blocks get breakpoints
+            // Returns, breaks leaving this loop and enclosing catch and finally blocks get breakpoints
             // with no hit count, so the run stops there if the loop is left before the target
             // iteration.
             var returnAndBreakNodes =
