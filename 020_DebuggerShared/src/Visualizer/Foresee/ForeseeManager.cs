@@ -47,8 +47,10 @@ namespace DebuggerShared.Visualizer.Foresee {
 		void EnumerateLocals() {
 			var breakStateData = _debugController.BreakStateData;
 			var parseData = _debugController.GetUpdatedParseData();
-			if(breakStateData == null || parseData == null)
+			if(breakStateData == null || parseData == null) {
+				_statements = new List<ForEachInfo>();
 				return;
+			}
 			CodeFileName = breakStateData.CodeFileName;
 			var position = parseData.DebuggerPostion;
 			var foreaches = (parseData.DebuggedCodeContext.ChildNodes().First(node => node is Microsoft.CodeAnalysis.CSharp.Syntax.BlockSyntax).
