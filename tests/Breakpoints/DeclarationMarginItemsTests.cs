@@ -1,8 +1,14 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using DebuggerShared.Commands.Menus;
 using DebuggerShared.ContextActions;
 using DebuggerShared.ContextActions.DeclarationActions;
+using DebuggerShared.Commands.QuickActions.Tracepoint;
+using DebuggerShared.Services;
+using DebuggerShared.Visualizer.Tracepoints.ContextActions;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.VisualStudio.Text;
@@ -67,5 +73,59 @@ namespace Tests.Breakpoints
             Assert.Equal(new[] { 10, 11 }, Provider().GetMarginItems("Order.cs", new Span(10, 5)).Select(i => i.LineNumber));
             Assert.Empty(Provider().GetMarginItems("Unknown.cs", new Span(0, 100)));
         }
+
+        /// <summary>
+        /// A conditional breakpoint the IDE reports first unbound and then bound (the breakpoint manager raises
+        /// Updated for the second report) gets its margin item on the bound line.
+        /// </summary>
+        [Fact]
+        public void AConditionalBreakpointBoundAfterItWasAddedGetsItsItem()
+        {
+            var manager = ConditionalBreakpointsManager();
+            var provider = new ConditionalBreakpointMarginItemsProvider(manager, Enumerable.Empty<IMenuItemBuilder<BreakpointContext>>());
+            var guid = Guid.NewGuid();
+
+            manager.OnBreakpointAdded(ConditionalBreakpoint(guid, null));
+            manager.OnBreakpointAdded(ConditionalBreakpoint(guid, 10));
+
+            Assert.Equal(new[] { 10 }, provider.GetMarginItems("Order.cs", new Span(0, 100)).Select(i => i.LineNumber));
+        }
+
+        /// <summary>
+        /// A conditional breakpoint updated onto another line has its old line redrawn as well as its new one, so
+        /// its old icon goes away.
+        /// </summary>
+        [Fact]
+        public void AConditionalBreakpointUpdatedOntoAnotherLineRedrawsItsOldLine()
+        {
+            var manager = ConditionalBreakpointsManager();
+            var provider = new ConditionalBreakpointMarginItemsProvider(manager, Enumerable.Empty<IMenuItemBuilder<BreakpointContext>>());
+            var guid = Guid.NewGuid();
+            manager.OnBreakpointAdded(ConditionalBreakpoint(guid, 10));
+            var redrawn = new List<int>();
+            provider.MarginItemsChanged += (sender, e) => redrawn.AddRange(e.AffectedLines.Select(span => span.Start));
+
+            manager.OnBreakpointAdded(ConditionalBreakpoint(guid, 11));
+
+            Assert.Equal(new[] { 10, 11 }, redrawn);
+            Assert.Equal(new[] { 11 }, provider.GetMarginItems("Order.cs", new Span(0, 100)).Select(i => i.LineNumber));
+        }
+
+        private static BreakpointsManager ConditionalBreakpointsManager()
+        {
+            // The manager's constructor subscribes to the IDE's breakpoint service and debugger events.
+            var manager = (BreakpointsManager)FormatterServices.GetUninitializedObject(typeof(BreakpointsManager));
+            typeof(BreakpointsManagerBase<BreakpointInfo>).GetField("_breakpoints", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(manager, new Dictionary<BreakpointIdentifier, BreakpointInfo>());
+            return manager;
+        }
+
+        private static DebuggerBreakpointInfo ConditionalBreakpoint(Guid guid, int? boundLine) =>
+            new DebuggerBreakpointInfo(new BreakpointIdentifier("SolvaVexBreakpoint", guid))
+            {
+                Location = new FileBreakpointLocation("Order.cs", 10, 1),
+                ActualLocation = boundLine == null ? null : new FileLocation(new DebuggerPosition(boundLine.Value, 1), "Order.cs"),
+                AdditionalData = new ConditionalBreakpointAdditionalData()
+            };
     }
 }

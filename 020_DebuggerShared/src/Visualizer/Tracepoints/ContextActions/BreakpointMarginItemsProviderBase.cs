@@ -73,11 +73,13 @@ namespace DebuggerShared.Visualizer.TracePoints.ContextActions
             if (_contextActions.TryGetValue(e.OldBreakpointInfo.Identifier.Guid, out marginItem))
             {
                 _contextActions.Remove(e.OldBreakpointInfo.Identifier.Guid);
-                if (!FilterBreakpoint(e.NewBreakpointInfo))
-                    return;
-                if (CreateContextAction(e.NewBreakpointInfo))
-                    RaiseMarginItemsChanged(e.NewBreakpointInfo.Location, e.NewBreakpointInfo.ActualLocation);
+                MarginItemsChanged?.Invoke(this, new MarginItemsChangedEventArgs(marginItem.DocumentFullPath,
+                    new NormalizedLineSpanCollection(new Span(marginItem.LineNumber, 1))));
             }
+            if (!FilterBreakpoint(e.NewBreakpointInfo))
+                return;
+            if (CreateContextAction(e.NewBreakpointInfo))
+                RaiseMarginItemsChanged(e.NewBreakpointInfo.Location, e.NewBreakpointInfo.ActualLocation);
         }
 
         private void OnLocationChanged(object sender, BreakpointLocationChangedEventArgs e)
