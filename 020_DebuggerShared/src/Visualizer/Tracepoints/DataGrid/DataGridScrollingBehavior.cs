@@ -35,6 +35,11 @@ namespace DebuggerShared.Visualizer.Tracepoints.DataGrid
         protected override void OnDetaching()
         {
             _viewer.ScrollChanged -= ViewerScrollChanged;
+            if (_collection != null)
+            {
+                _collection.CollectionChanged -= CollectionCollectionChanged;
+                _collection = null;
+            }
             AssociatedObject.ItemsSourceChangeCompleted -= AssociatedObjectItemsSourceChangeCompleted;
             base.OnDetaching();
         }
@@ -50,6 +55,8 @@ namespace DebuggerShared.Visualizer.Tracepoints.DataGrid
                 INotifyCollectionChanged dataSource = collection.SourceCollection as INotifyCollectionChanged;
                 if (dataSource != null)
                 {
+                    if (_collection != null)
+                        _collection.CollectionChanged -= CollectionCollectionChanged;
                     dataSource.CollectionChanged += CollectionCollectionChanged;
                     _collection = dataSource;
                 }
