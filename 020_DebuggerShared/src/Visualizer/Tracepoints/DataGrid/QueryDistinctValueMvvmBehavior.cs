@@ -63,6 +63,12 @@ namespace DebuggerShared.Visualizer.Tracepoints.DataGrid
         private static void EventHandlerChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
         {
             var behavior = dependencyObject as QueryDistinctValueMvvmBehavior;
+            var oldHandler = e.OldValue as EventHandler<QueryDistinctValueEventArgs>;
+            if (behavior?.AssociatedObject != null && oldHandler != null)
+            {
+                DataGridItemPropertyBase oldItemProperty = behavior.AssociatedObject.ItemProperties.FirstOrDefault(p => p.Name == behavior.ItemPropertyName);
+                if (oldItemProperty != null) oldItemProperty.QueryDistinctValue -= oldHandler;
+            }
             behavior?.UpdateItemProperty(behavior.ItemPropertyName);
         }
 
