@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using DebuggerShared.Visualizer.Tracepoints;
+using DebuggerShared.Visualizer.TracePoints.Exporters;
 using Xunit;
 
 namespace Tests.Breakpoints
@@ -71,6 +73,16 @@ namespace Tests.Breakpoints
             Assert.Equal("Checkout", frame.MethodOrPropertyName);
             Assert.Equal("Shop", frame.MethodType);
             Assert.Equal(new[] { "System.DateTime", "int" }, frame.ParametersTypes);
+        }
+
+        [Fact]
+        public void ExportedTimesTellMorningFromAfternoon()
+        {
+            var settings = new SolvaVexFormatSettings();
+            var morning = new DateTime(2024, 3, 5, 9, 15, 30);
+
+            Assert.NotEqual(SolvaVexFormatHelper.FormatCsvData(null, morning, settings),
+                SolvaVexFormatHelper.FormatCsvData(null, morning.AddHours(12), settings));
         }
     }
 }

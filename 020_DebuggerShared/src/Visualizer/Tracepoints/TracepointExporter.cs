@@ -118,7 +118,7 @@ namespace DebuggerShared.Visualizer.Tracepoints
         private static void ExportToCommaOrTabSeparated(DataGridControl datagrid, SaveFileDialog saveFileDialog, int TSV_FILTER)
         {
             var csvExporter = new CsvExporter(datagrid);
-            csvExporter.FormatSettings.DateTimeFormat = "MM/dd/yyyy hh:mm:ss.ff";
+            csvExporter.FormatSettings.DateTimeFormat = "MM/dd/yyyy HH:mm:ss.ff";
             if (saveFileDialog.FilterIndex == TSV_FILTER)
             {
                 csvExporter.FormatSettings.Separator = '\t';

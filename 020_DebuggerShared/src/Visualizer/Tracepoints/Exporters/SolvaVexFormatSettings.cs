@@ -20,9 +20,9 @@ namespace DebuggerShared.Visualizer.TracePoints.Exporters
             this.Separator = "▲";
             this.TextQualifier = string.Empty;
             this.NewLine = Environment.NewLine;
-            // Standard .NET custom format with two-digit month and day, four-digit year, 12-hour
+            // Standard .NET custom format with two-digit month and day, four-digit year, 24-hour
             // clock hours, and hundredths of a second.
-            this.DateTimeFormat = "MM/dd/yyyy hh:mm:ss.ff";
+            this.DateTimeFormat = "MM/dd/yyyy HH:mm:ss.ff";
         }
     }
 }
