@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Runtime.Serialization;
 using DebuggerShared;
@@ -6,10 +7,12 @@ using DebuggerShared.Helpers.JsonSerializedDebugValues;
 using DebuggerShared.Package;
 using DebuggerShared.Services;
 using DebuggerShared.UI.CodeEditor;
+using DebuggerShared.UI.AddSetterBreakpoints;
 using DebuggerShared.Visualizer;
 using DebuggerShared.Visualizer.ContextMenuProvider.Factory;
 using DebuggerShared.Visualizer.Factory;
 using DebuggerShared.Visualizer.Tracepoints;
+using DebuggerShared.Visualizer.TracePoints;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Tests.WatchTree;
@@ -116,6 +119,31 @@ namespace Tests.Breakpoints
             });
 
             Assert.Contains("Count", completion.Symbols.Select(symbol => symbol.Name));
+        }
+
+        /// <summary>
+        /// The editor is shared: after a breakpoint on one object, a breakpoint on a property of a type whose value
+        /// can't carry an object id (a static property) loads its own class, property and target type, which OK
+        /// writes back into its data. (Made without its constructor, which asks Visual Studio for its debugger.)
+        /// </summary>
+        [Fact]
+        public void TheEditorLoadsASetterBreakpointWhoseValueCanHaveNoObjectId()
+        {
+            var editor = (SetterBreakpointEditorViewModel)FormatterServices.GetUninitializedObject(typeof(SetterBreakpointEditorViewModel));
+            editor.UpdateViewedBreakpoint(new BreakpointInfo(new BreakpointIdentifier("SolvaVexBreakpoint", Guid.NewGuid()))
+            {
+                AdditionalData = new SetterBreakpointAdditionalData { ClassName = "Order", PropertyName = "Count", CanHaveObjectId = true, ObjectId = "$1", BreakpointTargetType = BreakpointTargetType.SpecificInstance }
+            });
+
+            editor.UpdateViewedBreakpoint(new BreakpointInfo(new BreakpointIdentifier("SolvaVexBreakpoint", Guid.NewGuid()))
+            {
+                AdditionalData = new SetterBreakpointAdditionalData { ClassName = "Settings", PropertyName = "Limit", CanHaveObjectId = false, ObjectId = string.Empty, BreakpointTargetType = BreakpointTargetType.AnyInstance }
+            });
+
+            Assert.Equal("Settings", editor.ClassName);
+            Assert.Equal("Limit", editor.PropertyName);
+            Assert.Equal(BreakpointTargetType.AnyInstance, editor.SelectedTargetType);
+            Assert.False(editor.IsSpecificInstanceSelectionEnabled);
         }
     }
 }

@@ -101,9 +101,9 @@ namespace DebuggerShared.Visualizer.TracePoints
         public override void UpdateViewedBreakpoint([NotNull] BreakpointInfo info)
         {
             var setterBreakpointAdditionalData = info.AdditionalData as SetterBreakpointAdditionalData;
-            // Setter-specific fields are filled only for setter data that can carry an object id;
+            // Setter-specific fields are filled only for setter data;
             // for anything else only the condition below is copied.
-            IsASetterBreakpoint = setterBreakpointAdditionalData != null && setterBreakpointAdditionalData.CanHaveObjectId;
+            IsASetterBreakpoint = setterBreakpointAdditionalData != null;
             if (IsASetterBreakpoint)
             {
                 IsSpecificInstanceSelectionEnabled = setterBreakpointAdditionalData.CanHaveObjectId;
