@@ -45,6 +45,11 @@ namespace DebuggerShared.Visualizer.Tracepoints
                 {
                     progressReport.ProgressView.Close();
                 }
+                catch (Exception e)
+                {
+                    progressReport.ProgressView.Close();
+                    SolvaVexMessageBoxWindow.Show("Cannot Export Tracepoints", e.Message, MessageBoxButton.OK);
+                }
             }
             else
             {
@@ -106,7 +111,7 @@ namespace DebuggerShared.Visualizer.Tracepoints
             {
                 try
                 {
-                    ExportToCommaOrTabSeparated(datagrid, saveFileDialog, 3);
+                    ExportToCommaOrTabSeparated(datagrid, saveFileDialog, 2);
                 }
                 catch (IOException)
                 {
@@ -142,18 +147,20 @@ namespace DebuggerShared.Visualizer.Tracepoints
         {
             string worksheetName = "Tracepoints Output";
             var file = new FileInfo(fileName);
-            ExcelPackage excelFile = new ExcelPackage(file);
-            if (excelFile.Workbook.Worksheets[worksheetName] != null)
+            using (ExcelPackage excelFile = new ExcelPackage(file))
             {
-                excelFile.Workbook.Worksheets.Delete(worksheetName);
+                if (excelFile.Workbook.Worksheets[worksheetName] != null)
+                {
+                    excelFile.Workbook.Worksheets.Delete(worksheetName);
+                }
+                ExcelWorksheet worksheet = excelFile.Workbook.Worksheets.Add(worksheetName);
+                worksheet.Column(1).Style.Numberformat.Format = "mm/dd/yyyy hh:mm:ss.00";
+                WriteExcelHeader(worksheet);
+                WriteMessagesToExcel(worksheet, messages, progressReport);
+                ExcelExporter.SetFirstRowToBeHeader(worksheet, messages.Count, 5);
+                worksheet.Cells[worksheet.Dimension.Address].AutoFitColumns();
+                excelFile.Save();
             }
-            ExcelWorksheet worksheet = excelFile.Workbook.Worksheets.Add(worksheetName);
-            worksheet.Column(1).Style.Numberformat.Format = "mm/dd/yyyy hh:mm:ss.00";
-            WriteExcelHeader(worksheet);
-            WriteMessagesToExcel(worksheet, messages, progressReport);
-            ExcelExporter.SetFirstRowToBeHeader(worksheet, messages.Count, 5);
-            worksheet.Cells[worksheet.Dimension.Address].AutoFitColumns();
-            excelFile.Save();
         }
 
         private static void WriteMessagesToExcel(ExcelWorksheet worksheet, IEnumerable<TracepointDisplayMessage> messages, ExportProgressReport progressReport)
@@ -171,9 +178,9 @@ namespace DebuggerShared.Visualizer.Tracepoints
                 {
                     worksheet.Cells[row, 4].RichText.Add(messageSegment.Text).Bold = messageSegment.IsValue;
                 }
-                worksheet.Cells[row, 5].Value = message.StackTrace.Lines.IsEmpty() ? string.Empty : message.StackTrace.Lines.First().ToString();
+                worksheet.Cells[row, 5].Value = message.StackTrace == null || message.StackTrace.Lines.IsEmpty() ? string.Empty : message.StackTrace.Lines.First().ToString();
                 row++;
-                progressReport.ReportNewPercentageIfNecessary(row / (double) totalMessages);
+                progressReport.ReportNewPercentageIfNecessary((row - 2) / (double) totalMessages);
             }
         }
 
