@@ -117,13 +117,13 @@ namespace DebuggerShared.Visualizer.Tracepoints
 
         private RichText CreatePreviewText(string expression)
         {
-            var items = SplitTraceMessage(expression).Select(s => CreateFragment(Unescape(s)));
+            var items = SplitTraceMessage(expression).Select(s => CreateFragment(s));
             return  new RichText(items);
         }
 
         private RichTextFragment CreateFragment(string str)
         {
-            string text = str;
+            string text = Unescape(str);
             FontWeight weight = FontWeights.Regular;
             bool hasError = false;
 
@@ -131,7 +131,7 @@ namespace DebuggerShared.Visualizer.Tracepoints
             {
                 weight = FontWeights.Bold;
 
-                string expression = str.Trim('{', '}').Trim();
+                string expression = text.Trim('{', '}').Trim();
 
                 if (IsAVariableBeingDeclared(expression))
                 {
