@@ -97,13 +97,13 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
         public void InvalidateValuesToShow()
         {
             _valuesToPresent = null;
-            // If the bindable collection was never built, only the raw array is dropped and no
-            // change events are raised.
+            _objectText = null;
+            PropertyChanged.Fire(this, nameof(ObjectText));
+            // If the bindable collection was never built, only the raw array and the text are
+            // dropped and no change event is raised for the values.
             if (_bindableValuesToPresent == null) return;
 
             _bindableValuesToPresent = null;
-            _objectText = null;
-            PropertyChanged.Fire(this, nameof(ObjectText));
             PropertyChanged.Fire(this, nameof(ValuesToPresent));
         }
 
@@ -178,7 +178,7 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
             {
                 // Space is dropped only for first-level nodes whose value has no visualizers while
                 // the tree shows a collection at its root.
-                if (!VisualizationSource.HasVisualizers && ContainingNode.Tree.IsShowingCollectionAtRoot && ContainingNode.Depth == 1)
+                if (VisualizationSource?.HasVisualizers != true && ContainingNode.Tree.IsShowingCollectionAtRoot && ContainingNode.Depth == 1)
                     return false;
 
                 return true;
