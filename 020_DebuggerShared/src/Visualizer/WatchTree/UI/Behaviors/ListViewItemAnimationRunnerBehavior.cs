@@ -297,6 +297,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI.Behaviors
             // The z-order is restored and the busy flag cleared before the star is toggled, so the
             // reordered row is not left on top.
             Panel.SetZIndex(clickedItem, _originalZIndex);
+            clickedItem.ClearValue(Control.BackgroundProperty);
             IsAnimationRunning = false;
             StarListViewItemAfterAnimationDone(clickedItem);
         }
@@ -451,6 +452,11 @@ namespace DebuggerShared.Visualizer.WatchTree.UI.Behaviors
             do
             {
                 currentClickedItemIndex += +addendNum;
+                if (currentClickedItemIndex < 0 || currentClickedItemIndex >= clickedItemParentTree.Count)
+                {
+                    break;
+                }
+
                 TreeListItem tmpListItem = _treeList.ItemContainerGenerator.ContainerFromItem(clickedItemParentTree[currentClickedItemIndex]) as TreeListItem;
                 if (tmpListItem == null)
                 {
