@@ -51,6 +51,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
 
         private IDataValue _leftSide;
         private ComparisonCandidateSelectorViewModel _comparisonWindowViewModel;
+        private Action _detachTextViewClosed;
 
         /// <summary>
         /// Starts with an empty handler, so the event always has at least one subscriber.
@@ -130,10 +131,15 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
                 _comparisonWindowViewModel.CloseAction();
             }
 
-            var textView = VisualStudioServices.VsTextManager.GetActiveCodeView();
-            if (textView != null)
+            DetachTextViewClosed();
+        }
+
+        private void DetachTextViewClosed()
+        {
+            if (_detachTextViewClosed != null)
             {
-                textView.GetTextViewHost().TextView.Closed -= TextViewOnClosed;
+                _detachTextViewClosed();
+                _detachTextViewClosed = null;
             }
         }
 
@@ -320,7 +326,14 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
             UpdateOperandsChanged();
             // Ties the window's lifetime to the active code view; CloseComparisonWindow removes
             // this handler.
-            VisualStudioServices.VsTextManager.GetActiveCodeView().GetTextViewHost().TextView.Closed += TextViewOnClosed;
+            DetachTextViewClosed();
+            var codeView = VisualStudioServices.VsTextManager.GetActiveCodeView();
+            if (codeView != null)
+            {
+                var textView = codeView.GetTextViewHost().TextView;
+                textView.Closed += TextViewOnClosed;
+                _detachTextViewClosed = () => { textView.Closed -= TextViewOnClosed; };
+            }
         }
 
         public ComparisonCandidateSelectorView ComparisonWindowView { get; set; }
