@@ -66,10 +66,13 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
                 {
                     if (debugValue.HasLazyLoadMembers)
                     {
-                        // Serializes this value alone and returns immediately, so later inputs and
-                        // already queued requests are not processed; because fields-only is false,
-                        // the result is cached.
-                        return Serialize(new List<SerializeValueRequest> { serRequest }, results, indexer, false);
+                        // Serializes this value alone and then goes on with the remaining inputs;
+                        // because fields-only is false, the result is cached.
+                        if (!Serialize(new List<SerializeValueRequest> { serRequest }, results, indexer, false))
+                        {
+                            return false;
+                        }
+                        continue;
                     }
                     results.Add(debugValue);
                     continue;
