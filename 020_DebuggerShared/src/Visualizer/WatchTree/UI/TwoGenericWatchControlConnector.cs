@@ -259,6 +259,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
                 return;
             }
 
+            twoGenericWatchControlConnector._registeredToLeftTreeChanges = false;
             twoGenericWatchControlConnector.FireStateUpdating();
         }
 
@@ -271,7 +272,14 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
         private static void OnRightTreeChanged(DependencyObject dependencyObject,
             DependencyPropertyChangedEventArgs e)
         {
-            (dependencyObject as TwoGenericWatchControlConnector)?.FireStateUpdating();
+            var twoGenericWatchControlConnector = dependencyObject as TwoGenericWatchControlConnector;
+            if (twoGenericWatchControlConnector == null)
+            {
+                return;
+            }
+
+            twoGenericWatchControlConnector._registeredToRightTreeChanges = false;
+            twoGenericWatchControlConnector.FireStateUpdating();
         }
 
         public bool Active
