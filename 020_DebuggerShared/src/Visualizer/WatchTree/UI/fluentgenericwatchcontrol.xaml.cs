@@ -260,6 +260,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
                     ((INotifyCollectionChanged)model.ItemsBeingCompared).CollectionChanged -= view.GenericWatchControl_ComparedObjectsCollectionChanged;
                     model.CollectionFilteringChanged -= view.TreeModel_CollectionFilteringChanged;
                     model.NodeExpanded -= view.TreeModel_NodeExpanded;
+                    model.NodeCollapsed -= view.TreeModel_NodeCollapsed;
                     model.NodeSelected -= view.TreeModel_NodeSelected;
                     model.FilterChanged -= view.TreeModel_FilterChanged;
                     model.NodeHasChildrenChanged -= view.TreeModel_NodeHasChildrenChanged;
@@ -896,7 +897,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
         {
             // search content was changed, and search was complete
             // we check if enter is pressed to go to the next result.
-            if (this.Model.SearchOrchestrator.IsSearchCompleted)
+            if (this.Model != null && this.Model.SearchOrchestrator.IsSearchCompleted)
             {
                 if (this.Model.TotalSearchResults > 0 && e.Key == Key.Return)
                 {
