@@ -17,6 +17,7 @@ namespace Visualizer2010.Margin
     public class ActiveMarginTracker : IDisposable
     {
         private MarginController _activeMarginController;
+        private ITextView _activeTextView;
 
         public ActiveMarginTracker()
         {
@@ -32,10 +33,8 @@ namespace Visualizer2010.Margin
             if (textView == null)
                 return;
 
-            textView.Closed += (o, args) =>
-            {
-                DeactivateMargin();
-            };
+            textView.Closed -= OnTextViewClosed;
+            textView.Closed += OnTextViewClosed;
 
             var controller = QuickActionMarginProvider.GetController(textView);
             if (controller == _activeMarginController) return;
@@ -43,7 +42,20 @@ namespace Visualizer2010.Margin
             DeactivateMargin();
 
             _activeMarginController = controller;
+            _activeTextView = textView;
             _activeMarginController?.Activate();
+        }
+
+        private void OnTextViewClosed(object sender, EventArgs e)
+        {
+            var textView = sender as ITextView;
+            if (textView != null)
+                textView.Closed -= OnTextViewClosed;
+            if (textView != null && textView == _activeTextView)
+            {
+                DeactivateMargin();
+                _activeTextView = null;
+            }
         }
 
         private void DeactivateMargin()
