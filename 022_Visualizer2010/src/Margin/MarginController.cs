@@ -248,7 +248,7 @@ namespace Visualizer2010.Margin
             {
                 var visibleStartLine = _textView.TextSnapshot.GetLineNumberFromPosition(s.Start.Position);
                 var visibleEndLine = _textView.TextSnapshot.GetLineNumberFromPosition(s.End.Position);
-                return new Span(visibleStartLine, visibleEndLine - visibleStartLine);
+                return new Span(visibleStartLine + 1, visibleEndLine - visibleStartLine + 1);
             }));
         }
 
