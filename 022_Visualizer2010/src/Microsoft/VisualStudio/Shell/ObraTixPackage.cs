@@ -127,7 +127,7 @@ namespace Visualizer2010.Microsoft.VisualStudio.Shell
                 VisualStudioLocalizedStrings.Initialize(VisualStudioServices.GetVisualStudioVersion().Major, localeFolderPath);
 
                 var varShell = VisualStudioServices.VsShell;
-                if (varShell != null)
+                if (varShell != null && !_menuAndBootstrapInitialized)
                     ErrorHandler.ThrowOnFailure(varShell.AdviseShellPropertyChanges(this, out _shellEventsCookie));
             }
             catch (Exception e)
@@ -167,6 +167,9 @@ namespace Visualizer2010.Microsoft.VisualStudio.Shell
         {
             if (!(GetService(typeof(IMenuCommandService)) is OleMenuCommandService mcs))
                 throw new NullReferenceException($"Unable to get OleMenuCommandService from VS2010"); 
+
+            if (_sharedPackage == null)
+                return;
 
             var menuCommands = _sharedPackage.GetCommands();
             AddMenuCommands(mcs, menuCommands);
