@@ -168,20 +168,7 @@ namespace Tests.WatchTree
         public void FilterAfterASearchKeepsOnlyTheMatchesAndTheRowsThatLeadToThem()
         {
             var orchestrator = SerialisedShop(2, out var shop, out var types);
-            VisualStudioLocalizedStrings.DynamicView = "Dynamic View";
-            VisualStudioLocalizedStrings.NonPublicMembers = "Non-Public members";
-            VisualStudioLocalizedStrings.StaticMembers = "Static members";
-            VisualStudioLocalizedStrings.RawView = "Raw View";
-            VisualStudioLocalizedStrings.ResultsView = "Results View";
-            VisualizerShared.TypeFinder = types;
-            typeof(VisualizerShared).GetProperty(nameof(VisualizerShared.DebugController)).SetValue(null, FormatterServices.GetUninitializedObject(typeof(DebugController)));
-            var tree = (WatchTreeModel)FormatterServices.GetUninitializedObject(typeof(WatchTreeModel));
-            var values = new ObservableRangeCollection<IDataValue>();
-            foreach (var field in new (string name, object value)[] { ("_itemsBeingCompared", values), ("_itemsBeingComparedReadOnly", new ReadOnlyObservableCollection<IDataValue>(values)),
-                                                                      ("_root", new RootTreeNode(tree, null)), ("_expandedNodes", new List<NodeUniqueIdentifier>()) })
-                typeof(WatchTreeModel).GetField(field.name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(tree, field.value);
-            orchestrator.SetWatchTree(tree);
-            tree.SetVariablesBeingPresented(new DebugValue(shop, true));
+            var tree = ShopTree(orchestrator, shop, types);
 
             orchestrator.Search("ada");
             orchestrator.EnterFilterMode();
@@ -207,7 +194,7 @@ namespace Tests.WatchTree
         }
 
         /// <summary>
-        /// The search's tree over the serialised shop, made as in FilterAfterASearchKeepsOnlyTheMatchesAndTheRowsThatLeadToThem.
+        /// The search's tree over the serialised shop, made as FilterAfterASearchKeepsOnlyTheMatchesAndTheRowsThatLeadToThem tells.
         /// </summary>
         private static WatchTreeModel ShopTree(SearchOrchestrator orchestrator, JsonDebugProperty shop, StubTypeFinder types)
         {

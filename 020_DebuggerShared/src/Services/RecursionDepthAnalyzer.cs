@@ -65,6 +65,8 @@ namespace DebuggerShared.Services
         {
             var breakStateData = _debugController.BreakStateData;
             var parseData = _debugController.GetUpdatedParseData();
+            // A walk queued for an earlier break that has not run yet is cancelled, so it cannot
+            // report a stale depth after this newer break.
             _recursionDepthCalculation?.Abort();
             // With no break data or semantic model, no analysis is possible, so listeners are
             // reset to depth 0.
@@ -80,10 +82,6 @@ namespace DebuggerShared.Services
                 RaiseRecursionDepthChanged(0);
                 return;
             }
-
-            // A walk queued for an earlier break that has not run yet is cancelled, so it cannot
-            // report a stale depth after this newer break.
-            _recursionDepthCalculation?.Abort();
 
             // The ids are copied now, so the queued work uses this break's process and thread even
             // if BreakStateData changes before it runs.

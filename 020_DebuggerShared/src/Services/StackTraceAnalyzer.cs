@@ -78,18 +78,16 @@ namespace DebuggerShared.Services
 
             // Passive attach reads the target without attaching as a debugger, which Visual Studio
             // already is. The first CLR found in the process is used.
+            var dataTarget = DataTarget.AttachToProcess(pid, timeout, AttachFlag.Passive);
+            if (dataTarget.ClrVersions.Count == 0)
             {
-                var dataTarget = DataTarget.AttachToProcess(pid, timeout, AttachFlag.Passive);
-                if (dataTarget.ClrVersions.Count == 0)
-                {
-                    dataTarget.Dispose();
-                    return;
-                }
-
-                var dacLocation = dataTarget.ClrVersions[0].TryGetDacLocation();
-                var runtime = dataTarget.CreateRuntime(dacLocation);
-                _processes[pid] = runtime;
+                dataTarget.Dispose();
+                return;
             }
+
+            var dacLocation = dataTarget.ClrVersions[0].TryGetDacLocation();
+            var runtime = dataTarget.CreateRuntime(dacLocation);
+            _processes[pid] = runtime;
         }
 
         private void OnDebuggerProcessUnloaded(object sender, DebuggerProcessLoadEventArgs e)

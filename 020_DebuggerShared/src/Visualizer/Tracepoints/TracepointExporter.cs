@@ -41,14 +41,12 @@ namespace DebuggerShared.Visualizer.Tracepoints
                     await exportTask;
                     progressReport.ProgressView.Close();
                 }
-                catch (OperationCanceledException)
-                {
-                    progressReport.ProgressView.Close();
-                }
                 catch (Exception e)
                 {
                     progressReport.ProgressView.Close();
-                    SolvaVexMessageBoxWindow.Show("Cannot Export Tracepoints", e.Message, MessageBoxButton.OK);
+                    // A cancelled export ends quietly; any other failure is shown.
+                    if (!(e is OperationCanceledException))
+                        SolvaVexMessageBoxWindow.Show("Cannot Export Tracepoints", e.Message, MessageBoxButton.OK);
                 }
             }
             else
