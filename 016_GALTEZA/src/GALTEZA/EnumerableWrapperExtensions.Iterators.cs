@@ -33,19 +33,19 @@ namespace GALTEZA
 				this.keys = new TKey[count];
 				// Holds the element whose key is being computed. It is reset to null after each
 				// successful key, so in the catch block it names the element that failed.
-				IWrapperWithPart<TElement> wrapperWithPart = null;
-				// Counts the keys computed so far. In the catch block, entries 0 to num-1 of keys
+				IWrapperWithPart<TElement> currentElement = null;
+				// Counts the keys computed so far. In the catch block, entries 0 to keysComputed-1 of keys
 				// are the only valid ones.
-				int num = 0;
+				int keysComputed = 0;
 				throwException = false;
 				try
 				{
 					for (int i = 0; i < count; i++)
 					{
-						wrapperWithPart = elements[i];
+						currentElement = elements[i];
 						this.keys[i] = this.keySelector(elements[i]);
-						num++;
-						wrapperWithPart = null;
+						keysComputed++;
+						currentElement = null;
 					}
 					if (this.next != null)
 					{
@@ -59,12 +59,12 @@ namespace GALTEZA
 					throwException = true;
 					// For the primary sort operators, each element that already has a key gets a
 					// fake edge carrying that key. The failing element then gets the exception
-					// edge. Example: count 5 and the selector throws on index 2; num is 2, so
+					// edge. Example: count 5 and the selector throws on index 2; keysComputed is 2, so
 					// elements 0 and 1 get fake edges tagged with keys[0] and keys[1], and element
 					// 2 gets the exception edge.
 					if (this._lambdaMetaData.OperatorName == "OrderBy" || this._lambdaMetaData.OperatorName == "OrderByDescending")
 					{
-						for (int j = 0; j < num; j++)
+						for (int j = 0; j < keysComputed; j++)
 						{
 							FlowNode wrapperNode = elements[j].GetWrapperNode();
 							if (wrapperNode != null)
@@ -74,7 +74,7 @@ namespace GALTEZA
 								wrapperNode.AddFakeTarget(target, this._lambdaMetaData, tag);
 							}
 						}
-						EnumerableWrapperExtensions.AddExceptionEdge(wrapperWithPart, this._lambdaMetaData, ex);
+						EnumerableWrapperExtensions.AddExceptionEdge(currentElement, this._lambdaMetaData, ex);
 					}
 					else
 					{
@@ -92,8 +92,8 @@ namespace GALTEZA
 			/// </summary>
 			internal override int CompareKeys(int index1, int index2, int numberOfSubSorters)
 			{
-				int num = this.comparer.Compare(this.keys[index1], this.keys[index2]);
-				if (num == 0)
+				int comparison = this.comparer.Compare(this.keys[index1], this.keys[index2]);
+				if (comparison == 0)
 				{
 					if (this.next == null || numberOfSubSorters == 0)
 					{
@@ -108,9 +108,9 @@ namespace GALTEZA
 				// that came from the next sorter already carries that sorter's own direction.
 				if (!this.descending)
 				{
-					return num;
+					return comparison;
 				}
-				return -num;
+				return -comparison;
 			}
 
 			/// <summary>
@@ -150,16 +150,16 @@ namespace GALTEZA
 			internal Buffer(IEnumerable<IWrapperWithPart<TElement>> source)
 			{
 				IWrapperWithPart<TElement>[] array = null;
-				int num = 0;
+				int itemCount = 0;
 				// An ICollection is copied in one call at its reported size. Any other source is
 				// read one item at a time into a growing array.
 				ICollection<IWrapperWithPart<TElement>> collection = source as ICollection<IWrapperWithPart<TElement>>;
 				if (collection != null)
 				{
-					num = collection.Count;
-					if (num > 0)
+					itemCount = collection.Count;
+					if (itemCount > 0)
 					{
-						array = new IWrapperWithPart<TElement>[num];
+						array = new IWrapperWithPart<TElement>[itemCount];
 						collection.CopyTo(array, 0);
 					}
 				}
@@ -175,18 +175,18 @@ namespace GALTEZA
 							// wrapping.
 							array = new IWrapperWithPart<TElement>[4];
 						}
-						else if (array.Length == num)
+						else if (array.Length == itemCount)
 						{
-							IWrapperWithPart<TElement>[] array2 = new IWrapperWithPart<TElement>[checked(num * 2)];
-							Array.Copy(array, 0, array2, 0, num);
-							array = array2;
+							IWrapperWithPart<TElement>[] largerArray = new IWrapperWithPart<TElement>[checked(itemCount * 2)];
+							Array.Copy(array, 0, largerArray, 0, itemCount);
+							array = largerArray;
 						}
-						array[num] = wrapperWithPart;
-						num++;
+						array[itemCount] = wrapperWithPart;
+						itemCount++;
 					}
 				}
 				this.items = array;
-				this.count = num;
+				this.count = itemCount;
 			}
 
 			/// <summary>
@@ -407,16 +407,16 @@ namespace GALTEZA
 						{
 							if (this.groupingIndex < this.grouping.count)
 							{
-								TInner tInner = this.grouping.elements[this.groupingIndex];
-								IWrapperWithPart<TInner> wrapperWithPart = tInner.Wrap<TInner>();
+								TInner innerElement = this.grouping.elements[this.groupingIndex];
+								IWrapperWithPart<TInner> innerWrapper = innerElement.Wrap<TInner>();
 								// Each inner element gets a new wrapper per match. It is tagged
 								// with its key when the dictionary has one, and CreateResult puts
 								// that tag on the edge.
-								if (this.innerKeys != null && this.innerKeys.ContainsKey(tInner))
+								if (this.innerKeys != null && this.innerKeys.ContainsKey(innerElement))
 								{
-									wrapperWithPart.Tag = this.innerKeys[tInner];
+									innerWrapper.Tag = this.innerKeys[innerElement];
 								}
-								this.current = this.resultWrapperSelector(this.outerWrapper, wrapperWithPart);
+								this.current = this.resultWrapperSelector(this.outerWrapper, innerWrapper);
 								this.state = 1;
 								return true;
 							}
@@ -648,10 +648,10 @@ namespace GALTEZA
 								flowEdge.AddAnnotation(part);
 								return wrapperWithPart;
 							});
-							Dictionary<TInner, TKey> d = null;
+							Dictionary<TInner, TKey> innerKeys = null;
 							// The lookup is built from the whole inner sequence before the first
 							// outer item is read.
-							this.lookup = LookupWrapper<TKey, TInner>.CreateForJoin(source, this.innerKeySelector, this.comparer, lambdaMetaData, out d);
+							this.lookup = LookupWrapper<TKey, TInner>.CreateForJoin(source, this.innerKeySelector, this.comparer, lambdaMetaData, out innerKeys);
 							this.outerEnumerator = this.outer.GetEnumerator();
 							this.state = -3;
 							break;
@@ -671,14 +671,14 @@ namespace GALTEZA
 						return false;
 					}
 					IWrapperWithPart<TOuter> outerWrapper = this.outerEnumerator.Current;
-					TKey tKey = this.outerKeySelector(outerWrapper.Part);
+					TKey outerKey = this.outerKeySelector(outerWrapper.Part);
 					// The key is stored on the outer wrapper before the selector runs, because the
 					// lambda reads it back through Tag for the edge.
-					outerWrapper.Tag = tKey;
+					outerWrapper.Tag = outerKey;
 					// The inner elements matched by this key are passed as the group; the outer
 					// item gets a result whatever this group holds.
-					IEnumerable<TInner> source2 = this.lookup[tKey];
-					this.current = this.resultWrapperSelector(outerWrapper, source2);
+					IEnumerable<TInner> matchingInners = this.lookup[outerKey];
+					this.current = this.resultWrapperSelector(outerWrapper, matchingInners);
 					this.state = 1;
 					return true;
 				}

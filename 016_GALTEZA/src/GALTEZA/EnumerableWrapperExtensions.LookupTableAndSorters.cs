@@ -42,10 +42,10 @@ namespace GALTEZA
             /// </summary>
             internal Grouping GetGrouping(TKey key, bool create)
             {
-                int num = this.InternalGetHashCode(key);
-                for (Grouping grouping = _groupings[num % _groupings.Length]; grouping != null; grouping = grouping.hashNext)
+                int hashCode = this.InternalGetHashCode(key);
+                for (Grouping grouping = _groupings[hashCode % _groupings.Length]; grouping != null; grouping = grouping.hashNext)
                 {
-                    if (grouping.hashCode == num && _comparer.Equals(grouping.key, key))
+                    if (grouping.hashCode == hashCode && _comparer.Equals(grouping.key, key))
                     {
                         return grouping;
                     }
@@ -60,33 +60,33 @@ namespace GALTEZA
                     }
                     // The bucket index is taken after any resize, because it depends on the
                     // current array length.
-                    int index = num % _groupings.Length;
-                    Grouping grouping2 = new Grouping();
-                    grouping2.key = key;
-                    grouping2.hashCode = num;
+                    int index = hashCode % _groupings.Length;
+                    Grouping newGrouping = new Grouping();
+                    newGrouping.key = key;
+                    newGrouping.hashCode = hashCode;
                     // A new grouping starts with room for one element, and Grouping.Add doubles
                     // the array as it fills.
-                    grouping2.elements = new TElement[1];
-                    grouping2.hashNext = _groupings[index];
+                    newGrouping.elements = new TElement[1];
+                    newGrouping.hashNext = _groupings[index];
 
 
-                    _groupings[index] = grouping2;
+                    _groupings[index] = newGrouping;
                     // _lastGrouping is the tail of a circular list, and its next is the first
                     // grouping; a lone grouping points to itself. Example: after adding A then B,
                     // A.next is B and B.next is A, with B as the tail, so walking from the tail's
                     // next yields A, B in insertion order.
                     if (_lastGrouping == null)
                     {
-                        grouping2.next = grouping2;
+                        newGrouping.next = newGrouping;
                     }
                     else
                     {
-                        grouping2.next = _lastGrouping.next;
-                        _lastGrouping.next = grouping2;
+                        newGrouping.next = _lastGrouping.next;
+                        _lastGrouping.next = newGrouping;
                     }
-                    _lastGrouping = grouping2;
+                    _lastGrouping = newGrouping;
                     _count++;
-                    return grouping2;
+                    return newGrouping;
                 }
                 return null;
             }
@@ -101,18 +101,18 @@ namespace GALTEZA
             /// </summary>
             private void Resize()
             {
-                int num = checked(this._count * 2 + 1);
-                Grouping[] array = new Grouping[num];
+                int newSize = checked(this._count * 2 + 1);
+                Grouping[] newGroupings = new Grouping[newSize];
                 Grouping next = this._lastGrouping;
                 do
                 {
                     next = next.next;
-                    int num2 = next.hashCode % num;
-                    next.hashNext = array[num2];
-                    array[num2] = next;
+                    int bucketIndex = next.hashCode % newSize;
+                    next.hashNext = newGroupings[bucketIndex];
+                    newGroupings[bucketIndex] = next;
                 }
                 while (next != this._lastGrouping);
-                this._groupings = array;
+                this._groupings = newGroupings;
             }
 
 
@@ -899,21 +899,21 @@ namespace GALTEZA
                 {
                     int a = left;
                     int b = right;
-                    int num1 = map[a + (b - a >> 1)];
+                    int pivot = map[a + (b - a >> 1)];
                     do
                     {
                         // The index bounds keep both scans inside the array.
-                        while (a < map.Length && CompareKeys(num1, map[a], numberOfSubSorters) > 0)
+                        while (a < map.Length && CompareKeys(pivot, map[a], numberOfSubSorters) > 0)
                             ++a;
-                        while (b >= 0 && CompareKeys(num1, map[b], numberOfSubSorters) < 0)
+                        while (b >= 0 && CompareKeys(pivot, map[b], numberOfSubSorters) < 0)
                             --b;
                         if (a <= b)
                         {
                             if (a < b)
                             {
-                                int num2 = map[a];
+                                int swapped = map[a];
                                 map[a] = map[b];
-                                map[b] = num2;
+                                map[b] = swapped;
                             }
                             ++a;
                             --b;

@@ -83,9 +83,9 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
             yield return _result;
             if (_annotations != null)
             {
-                foreach (object obj in _annotations)
+                foreach (object annotation in _annotations)
                 {
-                    yield return obj;
+                    yield return annotation;
                 }
             }
         }
@@ -165,22 +165,22 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
             int edgeCount = flowGraph.Edges.Count;
             // Capacity hint only, e.g. 10 edges gives 16 initial slots for each index and for
             // _realNodes; wrong estimates just cost a resize.
-            int @try = (int)(edgeCount * 1.6);
-            _sourceNodeToEdges = new Dictionary<FlowNode, List<FlowEdge>>(@try);
-            _targetNodeToEdges = new Dictionary<FlowNode, List<FlowEdge>>(@try);
+            int capacity = (int)(edgeCount * 1.6);
+            _sourceNodeToEdges = new Dictionary<FlowNode, List<FlowEdge>>(capacity);
+            _targetNodeToEdges = new Dictionary<FlowNode, List<FlowEdge>>(capacity);
             _nodes = flowGraph.Nodes;
             _edges = flowGraph.Edges;
             _realEdges = new List<FlowEdge>(edgeCount);
-            _realNodes = new List<FlowNode>(@try);
+            _realNodes = new List<FlowNode>(capacity);
             // AddEdge and AddVertex only index and filter; they do not append to _edges or _nodes,
             // which already hold these items through the shared lists.
-            foreach (FlowEdge item in flowGraph.Edges)
+            foreach (FlowEdge edge in flowGraph.Edges)
             {
-                AddEdge(item);
+                AddEdge(edge);
             }
-            foreach (FlowNode item2 in flowGraph.Nodes)
+            foreach (FlowNode node in flowGraph.Nodes)
             {
-                AddVertex(item2);
+                AddVertex(node);
             }
         }
 
@@ -192,20 +192,20 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
         /// </summary>
         public bool AddEdge(FlowEdge edge)
         {
-            List<FlowEdge> list;
-            if (!_sourceNodeToEdges.TryGetValue(edge.Source, out list))
+            List<FlowEdge> sourceEdges;
+            if (!_sourceNodeToEdges.TryGetValue(edge.Source, out sourceEdges))
             {
-                list = new List<FlowEdge>();
-                _sourceNodeToEdges.Add(edge.Source, list);
+                sourceEdges = new List<FlowEdge>();
+                _sourceNodeToEdges.Add(edge.Source, sourceEdges);
             }
-            list.Add(edge);
-            List<FlowEdge> list2;
-            if (!_targetNodeToEdges.TryGetValue(edge.Target, out list2))
+            sourceEdges.Add(edge);
+            List<FlowEdge> targetEdges;
+            if (!_targetNodeToEdges.TryGetValue(edge.Target, out targetEdges))
             {
-                list2 = new List<FlowEdge>();
-                _targetNodeToEdges.Add(edge.Target, list2);
+                targetEdges = new List<FlowEdge>();
+                _targetNodeToEdges.Add(edge.Target, targetEdges);
             }
-            list2.Add(edge);
+            targetEdges.Add(edge);
             if (edge.RealEdge)
             {
                 _realEdges.Add(edge);
@@ -422,35 +422,35 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
             ExtensionRepresentationType extensionRepresentationType = GetOperatorBehavior(operationIndex)?.Representation ?? ExtensionRepresentationType.NotSet;
             if (extensionRepresentationType == ExtensionRepresentationType.Consumed)
             {
-                int num = CountByOperationAndLambdaIndex(consumedIdentifier.OperationIndex, consumedIdentifier.LambdaIndex);
-                _operationResultCache.Add(operationIndex, num);
-                return num;
+                int resultsCount = CountByOperationAndLambdaIndex(consumedIdentifier.OperationIndex, consumedIdentifier.LambdaIndex);
+                _operationResultCache.Add(operationIndex, resultsCount);
+                return resultsCount;
             }
             LambdaIdentifier producedIdentifier = GetProducedIdentifier(operationIndex);
             if (extensionRepresentationType == ExtensionRepresentationType.ConsumedProduced)
             {
-                int num2 = CountByOperationAndLambdaIndex(producedIdentifier.OperationIndex, producedIdentifier.LambdaIndex);
-                _operationResultCache.Add(operationIndex, num2);
-                return num2;
+                int resultsCount = CountByOperationAndLambdaIndex(producedIdentifier.OperationIndex, producedIdentifier.LambdaIndex);
+                _operationResultCache.Add(operationIndex, resultsCount);
+                return resultsCount;
             }
             if (extensionRepresentationType == ExtensionRepresentationType.ConsumedWithResultsProduced)
             {
-                int num3 = CountByOperationAndLambdaIndex(producedIdentifier.OperationIndex, producedIdentifier.LambdaIndex);
-                _operationResultCache.Add(operationIndex, num3);
-                return num3;
+                int resultsCount = CountByOperationAndLambdaIndex(producedIdentifier.OperationIndex, producedIdentifier.LambdaIndex);
+                _operationResultCache.Add(operationIndex, resultsCount);
+                return resultsCount;
             }
             if (extensionRepresentationType == ExtensionRepresentationType.ConsumedProducedWithOrder)
             {
-                int num4 = CountByOperationAndLambdaIndex(producedIdentifier.OperationIndex, producedIdentifier.LambdaIndex);
-                _operationResultCache.Add(operationIndex, num4);
-                return num4;
+                int resultsCount = CountByOperationAndLambdaIndex(producedIdentifier.OperationIndex, producedIdentifier.LambdaIndex);
+                _operationResultCache.Add(operationIndex, resultsCount);
+                return resultsCount;
             }
             GetLambdaIdentifier(operationIndex, 0);
             if (extensionRepresentationType == ExtensionRepresentationType.ConsumedProjectionProduced)
             {
-                int num5 = CountByOperationAndLambdaIndex(producedIdentifier.OperationIndex, producedIdentifier.LambdaIndex);
-                _operationResultCache.Add(operationIndex, num5);
-                return num5;
+                int resultsCount = CountByOperationAndLambdaIndex(producedIdentifier.OperationIndex, producedIdentifier.LambdaIndex);
+                _operationResultCache.Add(operationIndex, resultsCount);
+                return resultsCount;
             }
             return null;
         }
