@@ -144,8 +144,7 @@ namespace GALTEZA {
 
 		private static ExceptionWrapper CreateNewExceptionWrapper(this Exception exp) {
 			var stackTrace = string.Join(Environment.NewLine, exp.StackTrace.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).Where(line => !line.Contains(" GALTEZA.")));
-			var stackTraceWrapper = new ExceptionWrapper(exp, stackTrace);
-			return stackTraceWrapper;
+			return new ExceptionWrapper(exp, stackTrace);
 		}
 
 		private static FlowNode AddExceptionEdge<TSource>(IWrapperWithPart<TSource> sourceWrapper, OperatorLambdaMetaData lambdaMetaData, Exception exception) {

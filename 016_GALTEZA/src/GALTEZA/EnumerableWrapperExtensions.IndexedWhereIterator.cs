@@ -19,8 +19,7 @@ namespace GALTEZA
 			[DebuggerHidden]
 			void IDisposable.Dispose()
 			{
-				int num = this.state;
-				if (num == -3 || num == 1)
+				if (this.state == -3 || this.state == 1)
 				{
 					this.DisposeSourceEnumerator();
 				}

@@ -334,8 +334,7 @@ namespace GALTEZA
 			[DebuggerHidden]
 			void IDisposable.Dispose()
 			{
-				int num = this.state;
-				if (num == -3 || num == 1)
+				if (this.state == -3 || this.state == 1)
 				{
 					try
 					{
@@ -588,8 +587,7 @@ namespace GALTEZA
 			[DebuggerHidden]
 			void IDisposable.Dispose()
 			{
-				int num = this.state;
-				if (num == -3 || num == 1)
+				if (this.state == -3 || this.state == 1)
 				{
 					try
 					{
@@ -784,8 +782,7 @@ namespace GALTEZA
 			[DebuggerHidden]
 			void IDisposable.Dispose()
 			{
-				int num = this.state;
-				if (num == -3 || num == 1)
+				if (this.state == -3 || this.state == 1)
 				{
 					try
 					{
@@ -977,8 +974,7 @@ namespace GALTEZA
 			[DebuggerHidden]
 			void IDisposable.Dispose()
 			{
-				int num = this.state;
-				if (num == -3 || num == 1)
+				if (this.state == -3 || this.state == 1)
 				{
 					try
 					{

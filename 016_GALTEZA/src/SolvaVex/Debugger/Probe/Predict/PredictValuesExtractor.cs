@@ -196,8 +196,7 @@ namespace SolvaVex.Debugger.Probe.Predict
         public static List<ValueAndIteration> GetAllValuesOfNodeInLoop(Method root, int nodeId, List<KeyValuePair<int, int>> pathFromRoot)
         {
             var loop = root.GetLoop(pathFromRoot);
-            var values = loop.NodeValuesForEachIteration[nodeId].Values;
-            return values;
+            return loop.NodeValuesForEachIteration[nodeId].Values;
         }
 
         /// <summary>
