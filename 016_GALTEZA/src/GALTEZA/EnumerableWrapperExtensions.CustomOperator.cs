@@ -65,30 +65,30 @@ namespace GALTEZA {
 					//Just iterating over the ienumerable to run the graph algo
 				}
 
-				var g = _flowGraphBeingBuilt;
+				var graph = _flowGraphBeingBuilt;
 				Clear();
 				
-				_existingFlowGraphs.Add(g.Id, g);
-				return g;
+				_existingFlowGraphs.Add(graph.Id, graph);
+				return graph;
 			} catch (HandledOperatorWrapperException) {
-				var g = _flowGraphBeingBuilt;
+				var graph = _flowGraphBeingBuilt;
 				Clear();
-				if (g == null) {
+				if (graph == null) {
 					return null;
 				}
 
-				_existingFlowGraphs.Add(g.Id, g);
-				return g;
+				_existingFlowGraphs.Add(graph.Id, graph);
+				return graph;
 			} catch (Exception ex) {
 				TryAddExceptionAsNode(ex);
-				var g = _flowGraphBeingBuilt;
+				var graph = _flowGraphBeingBuilt;
 				Clear();
-				if (g == null) {
+				if (graph == null) {
 					return null;
 				}
 
-				_existingFlowGraphs.Add(g.Id, g);
-				return g;
+				_existingFlowGraphs.Add(graph.Id, graph);
+				return graph;
 			}
 		}
 

@@ -29,8 +29,8 @@ namespace GALTEZA {
 			AuditOperationRepresentation(lambdaMetaData, extensionRepresentationType, 1, operationConnectionType : OperationConnectionType.ManyToOne).PreferDisplayConsumedItems = true;
 
 			var sourceQueue = source.ToArray();
-			var s = sourceQueue.Select(w => w.Part);
-			var calculatedItem = findItemFromCollection(s, selector);
+			var parts = sourceQueue.Select(w => w.Part);
+			var calculatedItem = findItemFromCollection(parts, selector);
 			var matchWrapper = sourceQueue.FirstOrDefault(sourceItem => object.Equals(selector(sourceItem.Part), calculatedItem));
 			if (matchWrapper == null) {
 				//an empty source: LINQ gives null (of a nullable or reference item), drawn from no item
