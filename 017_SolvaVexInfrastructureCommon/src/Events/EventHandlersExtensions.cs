@@ -109,8 +109,7 @@ namespace SolvaVex.Infrastructure.Common.Events
 
             var call = Expression.Call(@this, eventHandler.Method, sender, args);
             var lambda = Expression.Lambda<Action<TOwner, object, TArgs>>(call, @this, sender, args);
-            var handlerInvocation = lambda.Compile();
-            return handlerInvocation;
+            return lambda.Compile();
         }
     }
 }
