@@ -24,7 +24,7 @@ namespace SolvaVex.Infrastructure.Common.UI.Controls
     [TemplatePart(Name = ListBoxItemName5, Type = typeof(ListBoxItem))]
     [TemplatePart(Name = ListBoxItemName6, Type = typeof(ListBoxItem))]
     [TemplatePart(Name = ListBoxItemCustomName, Type = typeof(ListBoxItem))]
-    [TemplatePart(Name = ColorPicketerName, Type = typeof(ColorPicker))]
+    [TemplatePart(Name = ColorPickerName, Type = typeof(ColorPicker))]
     public class ColorSelector : Control
     {
         #region Constants
@@ -43,7 +43,7 @@ namespace SolvaVex.Infrastructure.Common.UI.Controls
         public const string ListBoxItemName6 = "PART_ListBoxItemColor6";
         public const string ListBoxItemCustomName = "PART_ListBoxItemColorPicker";
 
-        public const string ColorPicketerName = "PART_ColorPicker";
+        public const string ColorPickerName = "PART_ColorPicker";
 
         #endregion Constants
 
@@ -129,7 +129,7 @@ namespace SolvaVex.Infrastructure.Common.UI.Controls
 
             if (_customColorListBoxItem != null)
             {
-                _customColorListBoxItem.PreviewMouseLeftButtonUp -= OnCustomColorListBoxItemMouseRightButtonUp;
+                _customColorListBoxItem.PreviewMouseLeftButtonUp -= OnCustomColorListBoxItemMouseLeftButtonUp;
             }
 
             _customColorListBoxItem = GetTemplateChild(ListBoxItemCustomName) as ListBoxItem;
@@ -151,7 +151,7 @@ namespace SolvaVex.Infrastructure.Common.UI.Controls
                 _colorPicker.SelectedColorChanged -= OnColorPicker_SelectedColorChanged;
             }
 
-            _colorPicker = GetTemplateChild(ColorPicketerName) as ColorPicker;
+            _colorPicker = GetTemplateChild(ColorPickerName) as ColorPicker;
 
             if (_colorPicker != null)
             {
@@ -160,7 +160,7 @@ namespace SolvaVex.Infrastructure.Common.UI.Controls
 
             if (_customColorListBoxItem != null)
             {
-                _customColorListBoxItem.PreviewMouseLeftButtonUp += OnCustomColorListBoxItemMouseRightButtonUp;
+                _customColorListBoxItem.PreviewMouseLeftButtonUp += OnCustomColorListBoxItemMouseLeftButtonUp;
             }
 
             if (_colorListBox != null)
@@ -306,7 +306,7 @@ namespace SolvaVex.Infrastructure.Common.UI.Controls
         /// before the item's child elements handle the release, and selects the custom item
         /// wherever inside it the button is released.
         /// </summary>
-        private void OnCustomColorListBoxItemMouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        private void OnCustomColorListBoxItemMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             if (_colorListBox == null)
             {
