@@ -40,9 +40,9 @@ namespace SolvaVex.Infrastructure.Common.UI.Controls
         {
             var measureSize = new Size();
             var children = InternalChildren;
-            // layoutTransformer starts as the full constraint, so in the first pass each child may
+            // childConstraint starts as the full constraint, so in the first pass each child may
             // claim all the available space on both axes.
-            var layoutTransformer = constraint;
+            var childConstraint = constraint;
 
             bool horizontal = Orientation == Orientation.Horizontal;
 
@@ -55,7 +55,7 @@ namespace SolvaVex.Infrastructure.Common.UI.Controls
                     continue;
                 }
 
-                child.Measure(layoutTransformer);
+                child.Measure(childConstraint);
                 var desiredSize = child.DesiredSize;
                 // Lengths add up along the stack axis, while the cross axis takes the largest
                 // child.
@@ -83,7 +83,7 @@ namespace SolvaVex.Infrastructure.Common.UI.Controls
                     // width of 100 and children wanting 80 and 70, the total is 150 and the
                     // overflow 50, so the fraction is 1/3. The children are re-measured at about
                     // 53.3 and 46.7, which adds up to 100.
-                    var transform = overflow / measureSize.Width;
+                    var shrinkFraction = overflow / measureSize.Width;
 
                     for (int i = 0; i < count; ++i)
                     {
@@ -94,14 +94,14 @@ namespace SolvaVex.Infrastructure.Common.UI.Controls
                         }
 
                         // Only the stack-axis length is cut. The cross axis keeps the constraint's
-                        // size carried in layoutTransformer.
-                        layoutTransformer = new Size(child.DesiredSize.Width * (1 - transform), layoutTransformer.Height);
-                        child.Measure(layoutTransformer);
+                        // size carried in childConstraint.
+                        childConstraint = new Size(child.DesiredSize.Width * (1 - shrinkFraction), childConstraint.Height);
+                        child.Measure(childConstraint);
                     }
                 }
                 else
                 {
-                    var transform = overflow / measureSize.Height;
+                    var shrinkFraction = overflow / measureSize.Height;
 
                     for (int i = 0; i < count; ++i)
                     {
@@ -111,8 +111,8 @@ namespace SolvaVex.Infrastructure.Common.UI.Controls
                             continue;
                         }
 
-                        layoutTransformer = new Size(layoutTransformer.Width, child.DesiredSize.Height * (1 - transform));
-                        child.Measure(layoutTransformer);
+                        childConstraint = new Size(childConstraint.Width, child.DesiredSize.Height * (1 - shrinkFraction));
+                        child.Measure(childConstraint);
                     }
                 }
             }
@@ -135,7 +135,7 @@ namespace SolvaVex.Infrastructure.Common.UI.Controls
             var isHorizontal = Orientation == Orientation.Horizontal;
             // The rectangle starts at the panel's origin and is moved along the stack axis for
             // each child.
-            var availableSize = new Rect(arrangeSize);
+            var childRect = new Rect(arrangeSize);
             var offset = 0.0;
             // Arrange and Position Children.
             for (int i = 0; i < childrenCount; ++i)
@@ -151,22 +151,22 @@ namespace SolvaVex.Infrastructure.Common.UI.Controls
                     // X moves by the previous child's width before this child's width is stored in
                     // offset. For example, widths of 53.3 and 46.7 place the children at x 0 and x
                     // 53.3.
-                    availableSize.X += offset;
+                    childRect.X += offset;
                     offset = child.DesiredSize.Width;
-                    availableSize.Width = offset;
+                    childRect.Width = offset;
                     // On the cross axis each child gets at least the panel's full height, or more
                     // if its desired height is larger.
-                    availableSize.Height = Math.Max(arrangeSize.Height, child.DesiredSize.Height);
+                    childRect.Height = Math.Max(arrangeSize.Height, child.DesiredSize.Height);
                 }
                 else
                 {
-                    availableSize.Y += offset;
+                    childRect.Y += offset;
                     offset = child.DesiredSize.Height;
-                    availableSize.Height = offset;
-                    availableSize.Width = Math.Max(arrangeSize.Width, child.DesiredSize.Width);
+                    childRect.Height = offset;
+                    childRect.Width = Math.Max(arrangeSize.Width, child.DesiredSize.Width);
                 }
 
-                child.Arrange(availableSize);
+                child.Arrange(childRect);
             }
 
             // When there are children, the panel reports the arrangeSize it was given.

@@ -55,8 +55,8 @@ namespace SolvaVex.Infrastructure.Common.UI.Controls.Toast
                 return;
             }
 
-            var refToTrialTranslateShowToasBehavior = new WeakReference(showToastBehavior);
-            _refToToastBehaviors.Add(refToTrialTranslateShowToasBehavior);
+            var refToToastBehavior = new WeakReference(showToastBehavior);
+            _refToToastBehaviors.Add(refToToastBehavior);
         }
 
         internal static void RemoveBehavior(ShowToastBehavior showToastBehavior)
