@@ -25,10 +25,10 @@ namespace AutoSizingGridView
                 return base.MeasureOverride(constraint);
             }
 
-            var valueOrg = listView.GetUseCache();
+            var originalUseCache = listView.GetUseCache();
             listView.SetUseCache(true);
             var result = base.MeasureOverride(constraint);
-            listView.SetUseCache(valueOrg);
+            listView.SetUseCache(originalUseCache);
 
             return result;
         }

@@ -154,7 +154,7 @@ namespace AutoSizingGridView
 
         private bool CheckVisibleOnCurrentPage()
         {
-            var res = true;
+            var isVisible = true;
                 var element = ViewItem;
                 var container = ViewPort;
 
@@ -163,9 +163,9 @@ namespace AutoSizingGridView
                 var containerArea = new Rect(new Point(), container.RenderSize);
                 var elementArea = new Rect(new Point(), element.RenderSize);
                 elementArea = element.TransformToAncestor(container).TransformBounds(elementArea);
-                res = CheckContains(containerArea, elementArea);
+                isVisible = CheckContains(containerArea, elementArea);
             }
-            return res;
+            return isVisible;
         }
 
         private bool CheckContains(Rect container, Rect element)
