@@ -561,7 +561,7 @@ namespace Ilrun
                                 {
                                     // Can't be ambiguous as long as both parameter and return types are the same,
                                     // since "op_Explicit(Given)Given" and "op_Explicit(Given)T where T is not Given" can't both appeared
-                                    // in a same declared type. bug 15739
+                                    // in a same declared type.
                                     throw new System.Reflection.AmbiguousMatchException();
                                 }
                                 methodInfo = candidate;
@@ -651,7 +651,7 @@ namespace Ilrun
                         if (slotReturned.GetTypeX().Equals(slotParameter.GetTypeX()) == false
                             || Slot.IsEqual(slotReturned, slotParameter) == false)
                         {
-                            if (slotReturned.IsNull() == false || slotParameter.IsNull() == false) // bug 7984
+                            if (slotReturned.IsNull() == false || slotParameter.IsNull() == false)
                             {
                                 // Strings with equal contents are treated as unchanged.
                                 Microsoft.VisualStudio.Debugger.Metadata.Type systemString = vm.TypeUniverse.GetBuiltInType(CorElementType.String);
