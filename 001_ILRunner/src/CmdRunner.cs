@@ -41,7 +41,7 @@ namespace ILRunner
 
 
     // capture output
-    internal class MyTextWriter : TextWriter
+    internal class CapturingTextWriter : TextWriter
     {
         private StringBuilder m_sb = new StringBuilder();
         public TextWriter OtherWriter { get; set; }
@@ -248,7 +248,7 @@ will run X.exe as above, but also send Console output to file a.txt
                 AssemblyPath = sAssemblyPath
             };
 
-            var writer = new MyTextWriter();
+            var writer = new CapturingTextWriter();
 
             opts.OutputConsole = writer;
             if (sOutputFile != null)

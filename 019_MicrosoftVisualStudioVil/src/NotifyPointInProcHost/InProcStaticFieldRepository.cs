@@ -20,10 +20,10 @@ namespace Microsoft.VisualStudio.Vil.NotifyPointInProcHost
             var assembly = field.DeclaringType.Module;
 
             // If not exist, try external types
-            System.Type type1 = System.Type.GetType(field.DeclaringType.AssemblyQualifiedName, true);
+            System.Type declaringType = System.Type.GetType(field.DeclaringType.AssemblyQualifiedName, true);
             const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Static |
                 System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
-            var fi = type1.GetField(field.Name, flags);
+            var fi = declaringType.GetField(field.Name, flags);
 
             var objVal = fi.GetValue(null);
 

@@ -129,9 +129,9 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
             {
                 buffer[index] = publicKeyToken[publicKeyToken.Length - 1 - index];
             }
-            foreach (ulong num in s_msftPublicKeyTokens)
+            foreach (ulong msftToken in s_msftPublicKeyTokens)
             {
-                if (num == BitConverter.ToUInt64(buffer, 0))
+                if (msftToken == BitConverter.ToUInt64(buffer, 0))
                     return true;
             }
             return false;

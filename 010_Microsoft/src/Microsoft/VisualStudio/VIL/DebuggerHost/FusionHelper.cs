@@ -299,11 +299,11 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
             result = null;
 
             FusionHelper.IAssemblyCache cache;
-            HResult result0 = CreateAssemblyCache(comPlusInstallRoot, comPlusVersion, out cache);
+            HResult hr = CreateAssemblyCache(comPlusInstallRoot, comPlusVersion, out cache);
 
-            if ((int)result0 < 0)
+            if ((int)hr < 0)
             {
-                return result0;
+                return hr;
             }
 
             ASSEMBLY_INFO asmInfo = new ASSEMBLY_INFO();
@@ -326,9 +326,9 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
                 }
 
                 string toQuery = name.ToString() + ", ProcessorArchitecture=" + name.ProcessorArchitecture;
-                result0 = cache.QueryAssemblyInfo(flags, toQuery, ref asmInfo);
+                hr = cache.QueryAssemblyInfo(flags, toQuery, ref asmInfo);
 
-                if ((int)result0 < 0)
+                if ((int)hr < 0)
                 {
                     if (!renameTheArchOnFailure)
                     {
@@ -336,12 +336,12 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
                         name.ProcessorArchitecture = (Microsoft.VisualStudio.Debugger.Metadata.ProcessorArchitecture)typeof(object).Assembly.GetName().ProcessorArchitecture;
                         
                         toQuery = name.ToString() + ", ProcessorArchitecture=" + name.ProcessorArchitecture;
-                        result0 = cache.QueryAssemblyInfo(flags, toQuery, ref asmInfo);
+                        hr = cache.QueryAssemblyInfo(flags, toQuery, ref asmInfo);
                     }
 
-                    if ((int)result0 < 0)
+                    if ((int)hr < 0)
                     {
-                        return result0;
+                        return hr;
                     }
                 }
 
