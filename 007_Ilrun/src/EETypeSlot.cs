@@ -245,16 +245,14 @@ namespace Ilrun
                             {
                                 var me1 = DefaultHostUtility.
                                     GetMscorlibResourceValue(virtualMachine, "RFLCT.Targ_StatFldReqTarg");
-                                var e1 = virtualMachine.GetBuiltInSystemException(System.Reflection.Adds.KnownType.Null, me1, null);
-                                throw e1;
+                                throw virtualMachine.GetBuiltInSystemException(System.Reflection.Adds.KnownType.Null, me1, null);
                             }
                             else
                             {
                                 var me1 = DefaultHostUtility.GetMscorlibResourceValue(virtualMachine, "Arg_FieldDeclTarget");
                                 var sMes1 = string.Format(DefaultHostUtility.GetCurrentUICultureAsHostObject(virtualMachine), me1,
                                     m_field.Name, m_field.DeclaringType, envTest.GetTypeX().ToString());
-                                var e1 = virtualMachine.GetBuiltInSystemException(System.Reflection.Adds.KnownType.ArgumentException, sMes1, null);
-                                throw e1;
+                                throw virtualMachine.GetBuiltInSystemException(System.Reflection.Adds.KnownType.ArgumentException, sMes1, null);
                             }
                         }
 
@@ -291,8 +289,7 @@ namespace Ilrun
         }
         internal static Slot __ctor(VirtualMachine vm, MethodBase method, CallArgs args)
         {
-            var handle = new GCHandleSlot(args.Args[0], vm.Host, method.DeclaringType);
-            return handle;
+            return new GCHandleSlot(args.Args[0], vm.Host, method.DeclaringType);
         }
 
         public override Slot MakeValueTypeCopy()

@@ -345,8 +345,7 @@ namespace Ilrun
 
         public override string ToString()
         {
-            string asString = "Mutable string: \"" + new string(m_chars) + "\"";
-            return asString;
+            return "Mutable string: \"" + new string(m_chars) + "\"";
         }
 
         protected internal override string GetStringWorker()
@@ -448,8 +447,7 @@ namespace Ilrun
             protected override int GetArrayLength(Slot sArray)
             {
                 var mss = sArray as MutableStringSlot;
-                var len = mss.ArrayLength + (m_offsetToStringData / sizeof(char));
-                return len;
+                return mss.ArrayLength + (m_offsetToStringData / sizeof(char));
             }
             protected override Slot ConvertToPointer(Type pointerType, Slot sArray, int elementOffset, int byteOffset)
             {

@@ -187,8 +187,7 @@ namespace Ilrun
 
 		internal static Slot DelegateConstructorHook(VirtualMachine vm, MethodBase method, CallArgs args)
 		{
-			var delegateSlot = new DelegateSlot(vm.Host, args.Args[0], args.Args[1], method.DeclaringType);
-			return delegateSlot;
+			return new DelegateSlot(vm.Host, args.Args[0], args.Args[1], method.DeclaringType);
 		}
 
 		/// <summary>
@@ -290,8 +289,7 @@ namespace Ilrun
 				return Utility.GetSlotForString(vm.SlotFactory, parameterUsage);
 			}
 
-			var retSlot = ReflectionSubsystem.InvokeReflection(vm, obj, method, args);
-			return retSlot;
+			return ReflectionSubsystem.InvokeReflection(vm, obj, method, args);
 		}
 
 		internal static void AddDefaultHooks(Dictionary<HookKey, MethodHookDelegate> hookDict)

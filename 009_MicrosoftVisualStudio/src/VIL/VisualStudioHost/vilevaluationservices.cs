@@ -2359,8 +2359,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
                 return null;
             }
 
-            CorObjectValue builderObjectValue = builderInstanceCorValue.CastToObjectValue() as CorObjectValue;
-            return builderObjectValue;
+            return builderInstanceCorValue.CastToObjectValue() as CorObjectValue;
         }
 
         public VilEvaluationResult InstantiateDebuggeeSideVisualizerType(

@@ -142,8 +142,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
                 return null;
             }
             var token = new Token(method.MetadataToken);
-            CorFunction func = module.GetFunctionFromToken(token.Value);
-            return func;
+            return module.GetFunctionFromToken(token.Value);
         }
 
         internal static bool IsPointer(CorValue value)

@@ -192,8 +192,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
                 return null;
             }
 
-            CorValue retVal = (CorValue)CorValueUtility.GetFieldValue(contextRef.Dereference().CastToObjectValue(), contextAppDomain);
-            return retVal;
+            return (CorValue)CorValueUtility.GetFieldValue(contextRef.Dereference().CastToObjectValue(), contextAppDomain);
         }
     }
 }

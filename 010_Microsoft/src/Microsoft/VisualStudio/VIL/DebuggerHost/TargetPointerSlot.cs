@@ -141,8 +141,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
             // follows the reference stored there.
             IVirtualAddress address = GlobalContext.MemoryManager.GetVirtualAddressForCorValue(CorValue);
 
-            Slot value = address.ReadReference(); 
-            return value;
+            return address.ReadReference();
         }
 
         /// <summary>
