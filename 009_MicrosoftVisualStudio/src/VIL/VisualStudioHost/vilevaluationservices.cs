@@ -3202,7 +3202,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
             {
                 // Report why a real func-eval would not have been possible on this thread (ignoring E_FAIL).
                 int hrCanDoFuncEval = m_context.RuntimeInstance.CanDoFuncEval(thread);
-                if (hrCanDoFuncEval != 0 && hrCanDoFuncEval != -2147467259)
+                if (hrCanDoFuncEval != 0 && hrCanDoFuncEval != (int)HResult.E_FAIL)
                 {
                     return GetFuncEvalErrorMessage(hrCanDoFuncEval);
                 }

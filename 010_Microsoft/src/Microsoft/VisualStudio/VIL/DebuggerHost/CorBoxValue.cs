@@ -47,7 +47,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
                     ? null 
                     : new CorObjectValue(objectVal, AppDomain);
             }
-            catch (COMException e) when ( e.GetErrorCode() == unchecked((int)0x80131303) )
+            catch (COMException e) when ( e.GetErrorCode() == (int)HResult.CORDBG_E_CLASS_NOT_LOADED )
             {
                 throw new CorDebugFailureException((HResult)e.GetErrorCode());
             }

@@ -135,7 +135,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
             if (corModule == null)
             {
                 result = null;
-                return unchecked((HResult)0x80004005);
+                return HResult.E_FAIL;
             }
             CorClass corClass = corModule.GetClassFromToken(field.DeclaringType.MetadataToken);
 
