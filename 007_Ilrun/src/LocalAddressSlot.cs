@@ -263,7 +263,7 @@ namespace Ilrun
             ParameterInfo[] parameters = m_method.GetParameters();
             for (int i = 0; i < args.Length; ++i)
             {
-                args[i] = sArr.GetElement((int)i);
+                args[i] = sArr.GetElement(i);
                 Type parameterType = parameters[i].ParameterType;
                 if (!Stuff.IsInst(args[i], parameterType, true))
                 {

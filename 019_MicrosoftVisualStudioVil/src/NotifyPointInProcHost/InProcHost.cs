@@ -367,7 +367,7 @@ namespace Microsoft.VisualStudio.Vil.NotifyPointInProcHost
             }
             catch (NotImplementedException x)
             {
-                throw new PDQInterpreterException(string.Format("Unable to execute method {0} on type {1}", method.Name, (string)typeName), x);
+                throw new PDQInterpreterException(string.Format("Unable to execute method {0} on type {1}", method.Name, typeName), x);
             }
         }
 

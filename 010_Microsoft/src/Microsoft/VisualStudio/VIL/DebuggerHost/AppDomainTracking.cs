@@ -57,7 +57,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
             private Microsoft.VisualStudio.VIL.DebuggerHost.CorAppDomain m_appDomain;
 
             internal FakedDebuggerAppDomainSlot(Microsoft.VisualStudio.VIL.DebuggerHost.CorAppDomain appDomain)
-                : base((Ilrun.IHost)Plumbing.GetIHost(appDomain), appDomain.Id)
+                : base(Plumbing.GetIHost(appDomain), appDomain.Id)
             {
                 m_appDomain = appDomain;
             }

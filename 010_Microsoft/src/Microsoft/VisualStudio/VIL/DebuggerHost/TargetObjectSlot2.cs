@@ -444,7 +444,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost {
           {
             // When the function can't be resolved from the token, the frame is still recorded as a
             // placeholder with no method, zero offsets and only the module's file name.
-            function = module.GetFunctionFromToken((int)methodToken);
+            function = module.GetFunctionFromToken(methodToken);
           }
           catch (COMException e)
           {
