@@ -243,16 +243,16 @@ namespace Ilrun
                         {
                             if (envTest.IsNull())
                             {
-                                var me1 = DefaultHostUtility.
+                                var message = DefaultHostUtility.
                                     GetMscorlibResourceValue(virtualMachine, "RFLCT.Targ_StatFldReqTarg");
-                                throw virtualMachine.GetBuiltInSystemException(System.Reflection.Adds.KnownType.Null, me1, null);
+                                throw virtualMachine.GetBuiltInSystemException(System.Reflection.Adds.KnownType.Null, message, null);
                             }
                             else
                             {
-                                var me1 = DefaultHostUtility.GetMscorlibResourceValue(virtualMachine, "Arg_FieldDeclTarget");
-                                var sMes1 = string.Format(DefaultHostUtility.GetCurrentUICultureAsHostObject(virtualMachine), me1,
+                                var message = DefaultHostUtility.GetMscorlibResourceValue(virtualMachine, "Arg_FieldDeclTarget");
+                                var formattedMessage = string.Format(DefaultHostUtility.GetCurrentUICultureAsHostObject(virtualMachine), message,
                                     m_field.Name, m_field.DeclaringType, envTest.GetTypeX().ToString());
-                                throw virtualMachine.GetBuiltInSystemException(System.Reflection.Adds.KnownType.ArgumentException, sMes1, null);
+                                throw virtualMachine.GetBuiltInSystemException(System.Reflection.Adds.KnownType.ArgumentException, formattedMessage, null);
                             }
                         }
 

@@ -1479,8 +1479,8 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
 
                         TraceEvents.Instance.OnBeginRealFuncEval(lcw.SequenceNumber, 0, ctor);
 
-                        CorValue result2 = RealFuncEval.DoRealFuncEval(ctor, funcEvalArgs);
-                        Slot funcEvalResultSlot = this.m_context.GetSlotForCorValue(result2);
+                        CorValue funcEvalResult = RealFuncEval.DoRealFuncEval(ctor, funcEvalArgs);
+                        Slot funcEvalResultSlot = this.m_context.GetSlotForCorValue(funcEvalResult);
 
                         fSucceeded = true;
                         return VilEvaluationResult.Create(
@@ -1520,8 +1520,8 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
                 catch (RealFuncEvalException rfee)
                 {
                     resultFlags |= DkmEvaluationResultFlags.ExceptionThrown;
-                    CorHandleValue result2 = rfee.ExceptionObject;
-                    Slot resultSlot = this.m_context.GetSlotForCorValue(result2);
+                    CorHandleValue exceptionObject = rfee.ExceptionObject;
+                    Slot resultSlot = this.m_context.GetSlotForCorValue(exceptionObject);
                     return VilEvaluationResult.Create(
                         this.m_typeSystem, this.m_typeSystem.GetDkmType(proxyType), resultSlot, result.Frame, resultFlags,
                         DkmEvaluationResultCategory.Data,

@@ -1137,13 +1137,13 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
             {
                 Slot typeSlot = GetSlotForCorValue(typeX);
                 Type arrayType = Plumbing.GetAssemblyResolver(type).GetBuiltInType(CorElementType.Array);
-                Type corDebugValueType = Plumbing.GetAssemblyResolver(type).GetBuiltInType(CorElementType.I4);
-                MethodBase createInstanceMethod = arrayType.GetMethod("CreateInstance", new Type[] { typeType, corDebugValueType });
+                Type typeInt32 = Plumbing.GetAssemblyResolver(type).GetBuiltInType(CorElementType.I4);
+                MethodBase createInstanceMethod = arrayType.GetMethod("CreateInstance", new Type[] { typeType, typeInt32 });
 
-                CallArgs args2 = new CallArgs(null, new Slot[] { typeSlot, Ilrun.Utility.GetSlotForInteger(vm.SlotFactory, 1) });
+                CallArgs createInstanceArgs = new CallArgs(null, new Slot[] { typeSlot, Ilrun.Utility.GetSlotForInteger(vm.SlotFactory, 1) });
                 // Perform a real func eval of System.Array.CreateInstance(Type, Int32)
                 // to create a one-element array
-                CorValue arrayX = RealFuncEval.DoRealFuncEval(createInstanceMethod, args2);
+                CorValue arrayX = RealFuncEval.DoRealFuncEval(createInstanceMethod, createInstanceArgs);
 
                 try
                 {
