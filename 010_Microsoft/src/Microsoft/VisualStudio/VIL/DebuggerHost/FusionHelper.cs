@@ -316,8 +316,8 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
 
                 uint flags = 0; // NOTE: we do not want QUERYASMINF_FLAG_VALIDATE here because its semantic depends on whether its invoked from native or manged code.
 
-                bool renameTheArchOnFailure = name.ProcessorArchitecture != Microsoft.VisualStudio.Debugger.Metadata.ProcessorArchitecture.None;
-                if (!renameTheArchOnFailure)
+                bool archSpecified = name.ProcessorArchitecture != Microsoft.VisualStudio.Debugger.Metadata.ProcessorArchitecture.None;
+                if (!archSpecified)
                 {
                     // If we didn't have a fusion name, rascal may not know whether to use Amd64 or MSIL,
                     // if it's running under wow64.  MSIL is preferable, as it will prevent mixed-format
@@ -330,7 +330,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
 
                 if ((int)hr < 0)
                 {
-                    if (!renameTheArchOnFailure)
+                    if (!archSpecified)
                     {
                         name = name.Clone();
                         name.ProcessorArchitecture = (Microsoft.VisualStudio.Debugger.Metadata.ProcessorArchitecture)typeof(object).Assembly.GetName().ProcessorArchitecture;
