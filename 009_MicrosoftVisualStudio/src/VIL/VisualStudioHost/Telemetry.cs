@@ -11,7 +11,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
     internal class Telemetry
     {
         private const int MaxPropertyValueLength = 1024;
-        private const string PropertyTruncationIndator = "<TRUNCATED>";
+        private const string PropertyTruncationIndicator = "<TRUNCATED>";
 
         #region Public API
         internal static void OnGetInterpreterExecutionErrorMessage(VSGlobalContext context, LocalContextWrapper lcw, DkmThread thread, int hrRealFuncEvalError, Ilrun.InterpreterExecutionException exception)
@@ -29,7 +29,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
                 }
                 properties.Add(MakeProperty(s_CallStack, SanitizePropertyString(Telemetry.GetCallStack(exception))));
 
-                DkmTelemetryEvent dkmTelemetryEvent = DkmTelemetryEvent.Create(s_OnGetInterperterExcecutionErrorMessageEvent, new System.Collections.ObjectModel.ReadOnlyCollection<DkmNameValuePair>(properties), thread.Process);
+                DkmTelemetryEvent dkmTelemetryEvent = DkmTelemetryEvent.Create(s_OnGetInterpreterExecutionErrorMessageEvent, new System.Collections.ObjectModel.ReadOnlyCollection<DkmNameValuePair>(properties), thread.Process);
 
                 // In some cases we need to check whether we're allowed to collect PII.
                 if (Telemetry.GetCanCollectPrivateInformation(dkmTelemetryEvent))
@@ -201,7 +201,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
         {
             if (value.Length > MaxPropertyValueLength)
             {
-                return PropertyTruncationIndator + value.Substring(0, MaxPropertyValueLength - PropertyTruncationIndator.Length);
+                return PropertyTruncationIndicator + value.Substring(0, MaxPropertyValueLength - PropertyTruncationIndicator.Length);
             }
             return value;
         }
@@ -226,7 +226,7 @@ namespace Microsoft.VisualStudio.VIL.VisualStudioHost
         #region Private Fields
 
         // Default VilServices Events
-        private static readonly string s_OnGetInterperterExcecutionErrorMessageEvent = "VS/Diagnostics/Debugger/ExpressionEvaluator/GetInterpreterExecutionErrorMessage";
+        private static readonly string s_OnGetInterpreterExecutionErrorMessageEvent = "VS/Diagnostics/Debugger/ExpressionEvaluator/GetInterpreterExecutionErrorMessage";
         private static readonly string s_BreakpointConditionVilLimitationErrorEvent = "VS/Diagnostics/Debugger/ExpressionEvaluator/BreakpointConditionVilLimitationError";
 
         // Custom properties for exceptions

@@ -119,7 +119,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
 
         private ObjectLayoutManager m_olm;
 
-        private IMemoryAllocator m_alloator;
+        private IMemoryAllocator m_allocator;
 
         private ISyntheticLayoutManager m_syntheticLayoutManager;
 
@@ -455,7 +455,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
 
             m_options = options;
 
-            m_alloator = new ForwardMemoryAllocator();
+            m_allocator = new ForwardMemoryAllocator();
             m_syntheticLayoutManager = new SyntheticLayoutManager();
 
             m_olm = new ObjectLayoutManager(this);
@@ -1032,7 +1032,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost
 
         internal IMemoryAllocator SyntheticMemoryAllocator
         {
-            get { return m_alloator; }
+            get { return m_allocator; }
         }
 
         internal ISyntheticLayoutManager SyntheticLayoutManager
