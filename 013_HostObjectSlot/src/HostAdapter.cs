@@ -93,9 +93,7 @@ namespace HostObjectSlot
 			{
 				System.Reflection.Assembly asm = hostType.Assembly;
 				Microsoft.VisualStudio.Debugger.Metadata.Assembly lmrAsm = GetLmrAssemblyFromHostAssembly(universe, asm);
-				Type answer = lmrAsm.GetType(hostType.FullName);
-				
-				return answer;
+				return lmrAsm.GetType(hostType.FullName);
 			}
 		}
 		
@@ -194,9 +192,7 @@ namespace HostObjectSlot
 			
 			System.Reflection.Assembly assembly = GetHostAssemblyFromLmrAssembly(type.Assembly);
 			string fullName = type.FullName;
-			System.Type style = assembly.GetType(fullName);
-			
-			return style;
+			return assembly.GetType(fullName);
 		}
 		
 		
