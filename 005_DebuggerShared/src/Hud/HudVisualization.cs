@@ -47,7 +47,7 @@ namespace DebuggerShared.Hud
 
         public void Clear(System.Collections.Generic.IEnumerable<VisualizationTarget> targets)
         {
-            // Issue 64590: added ".Where(g=>g.Key!=null)".
+            // A file open in no text view has no key: skip its targets.
             var hudVisualizationByTextView = targets.ToLookup(t => _openTextViewCollection[t.FilePath], t => t).Where(g=>g.Key!=null);
             foreach (var g in hudVisualizationByTextView)
             {
