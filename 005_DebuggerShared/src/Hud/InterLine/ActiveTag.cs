@@ -77,9 +77,9 @@ namespace DebuggerShared.Hud.InterLine
                         }
 
                         var end = Min(start, span.End);
-                        var end2 = span.End;
+                        var spanEnd = span.End;
 
-                        return GetTextWidthWithoutExpansions(l, new SnapshotSpan(end, end2));
+                        return GetTextWidthWithoutExpansions(l, new SnapshotSpan(end, spanEnd));
                     });
             }
             catch (ObjectDisposedException)

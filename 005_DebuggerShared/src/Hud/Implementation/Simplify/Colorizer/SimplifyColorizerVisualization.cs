@@ -77,7 +77,7 @@ namespace DebuggerShared.Hud.Implementation.Simplify.Colorizer
             var falses = new List<VisualizationTarget>();
             var bolds = new List<VisualizationTarget>();
             var semiTransparents = new List<VisualizationTarget>();
-            var stringHep = _repository.ActiveVisualizationViewModel;
+            var activeViewModel = _repository.ActiveVisualizationViewModel;
             foreach (var target in visualizationTargets)
             {
                 var node = target.SyntaxNodeOrToken.AsNode();
@@ -104,7 +104,7 @@ namespace DebuggerShared.Hud.Implementation.Simplify.Colorizer
 
                 if (vm.IsShown)
                 {
-                    EmphasizeActiveNode(vm, node, bolds, target, stringHep, semiTransparents);
+                    EmphasizeActiveNode(vm, node, bolds, target, activeViewModel, semiTransparents);
                 }
             }
             Visualize(_blackForeground, trues);
