@@ -99,8 +99,7 @@ namespace DebuggerShared
 			private static bool TryFindMember(DebugValue parent, string nameToFind, DataMembersCollection members, out int idx)
 			{
 				var mappingCache = GetNameToIndexMapping(members, parent);
-				var found = mappingCache.TryGetValue(nameToFind, out idx);
-				return found;
+				return mappingCache.TryGetValue(nameToFind, out idx);
 			}
 			
 			private static Dictionary<string, int> GetNameToIndexMapping(DataMembersCollection members,
@@ -239,8 +238,7 @@ namespace DebuggerShared
 		{
 			var nonNullableType = this.GetDeclaredType().GetUnderlyingTypeIfNullable();
 			var concreteType = System.Type.GetType((nonNullableType ?? this.GetConcreteType()).GetFullyQualifiedMetadataName());
-			var convert = DebuggerNameAndValueStringParser.ConvertTo(concreteType, UnescapeDebuggerString(expressionValue));
-			return convert;
+			return DebuggerNameAndValueStringParser.ConvertTo(concreteType, UnescapeDebuggerString(expressionValue));
 		}
 
 		public string GetRawString() =>
@@ -465,7 +463,7 @@ namespace DebuggerShared
 		public string DebuggerTypeString => _expressionType;
 		public string ExpressionName => _expressionName;
 
-		public IDataValue MakeSnapshotCopy(string snapshotName) => new DebugValue(this, snapshotName, (DataMembersCollection)_dataMembersCollection.MakeSnapshotCopy(), true);
+		public IDataValue MakeSnapshotCopy(string snapshotName) => new DebugValue(this, snapshotName, _dataMembersCollection.MakeSnapshotCopy(), true);
 
 		public bool HasDataMembers => _vsDebugProperty.HasDataMembers;
 

@@ -61,12 +61,11 @@ namespace DebuggerShared.Hud.Implementation.Precognition.BooleanPrecognition
 
             // An analysis may be null, and then it adds no nodes. The same node reported by
             // several view models collapses into one target because the result is a hash set.
-            var nonTakenBranchingPoints = _repository.GetVisibleViewModels(true)
+            return _repository.GetVisibleViewModels(true)
                 .Select(v => _branchingAnalyzer.GetOrCreatreAnalysisForExpression(v.ExpressionBeingVisualized, v.ValuesPresented.ToList()))
                 .SelectMany(analysis => analysis?.NonBranchingSyntaxNodes ?? Enumerable.Empty<SyntaxNode>())
                 .Select(n => new VisualizationTarget(n))
                 .ToImmutableHashSet();
-            return nonTakenBranchingPoints;
         }
     }
 }

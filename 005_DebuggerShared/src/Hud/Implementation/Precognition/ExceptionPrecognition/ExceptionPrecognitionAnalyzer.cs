@@ -60,9 +60,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.ExceptionPrecognition
         private static bool IsNullable( SemanticModel semanticModel, SyntaxNode node )
         {
             var typeInfo = semanticModel.GetTypeInfo( node );
-            var isNullable = typeInfo.Type.IsNullableType();
-
-            return isNullable;
+            return typeInfo.Type.IsNullableType();
         }
 
         private static bool IsNullReferenceOnInvocation( SemanticModel semanticModel, ExpressionWithValue ev )
@@ -246,7 +244,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.ExceptionPrecognition
 
         public static SyntaxNode GetOffendingExpression( SyntaxNode expression )
         {
-            SyntaxNode offendingExpression = new SwitchOnType<SyntaxNode, SyntaxNode>( expression )
+            return new SwitchOnType<SyntaxNode, SyntaxNode>( expression )
                 .Case<MemberAccessExpressionSyntax>( memberAccess => memberAccess.Name )
                 .Case<InvocationExpressionSyntax>( i =>
                 {
@@ -263,8 +261,6 @@ namespace DebuggerShared.Hud.Implementation.Precognition.ExceptionPrecognition
                 .Case<ElementAccessExpressionSyntax>( elementAccess => elementAccess.ArgumentList )
                 .Case<ConditionalAccessExpressionSyntax>( conditionalAccess => conditionalAccess.WhenNotNull )
                 .Default( n => expression );
-
-            return offendingExpression;
         }
 
         private static ExceptionCausingExpression DetectImplicitlyThrownException( ExpressionWithValue ev )

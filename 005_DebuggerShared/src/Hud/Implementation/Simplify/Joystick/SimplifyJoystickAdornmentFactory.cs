@@ -43,8 +43,7 @@ namespace DebuggerShared.Hud.Implementation.Simplify.Joystick
 
         protected override ObservableObject CreateViewModel(VisualizationTarget visualizationTarget)
         {
-            var viewModel = new SimplifyJoystickViewModel(_repository.GetCorrespondingViewModel(visualizationTarget.SyntaxNodeOrToken.AsNode()), _glanceMenuFactory);
-            return viewModel;
+            return new SimplifyJoystickViewModel(_repository.GetCorrespondingViewModel(visualizationTarget.SyntaxNodeOrToken.AsNode()), _glanceMenuFactory);
         }
     }
 }

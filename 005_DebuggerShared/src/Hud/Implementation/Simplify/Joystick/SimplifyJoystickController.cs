@@ -63,12 +63,10 @@ namespace DebuggerShared.Hud.Implementation.Simplify.Joystick
 
         protected override ImmutableHashSet<VisualizationTarget> GetNewTargets()
         {
-            var res =
+            return
                 _repository.GetVisibleViewModels().Where(
                     vm => !vm.IsShowingPredictiveData || vm.ValuesPresented.Any()).Select(
                         vm => new VisualizationTarget(vm.ExpressionBeingVisualized)).ToImmutableHashSet();
-
-            return res;
         }
     }
 }
