@@ -444,10 +444,10 @@ namespace DebuggerShared.Hud.InterLine
         
         private IEnumerable<IList<ActiveTag>> GetTagsByLevel()
         {
-            return GetTagsByLevel2().Reverse().ToList();
+            return GetTagsByLevelFromTopDown().Reverse().ToList();
         }
 
-        private IEnumerable<IList<ActiveTag>> GetTagsByLevel2()
+        private IEnumerable<IList<ActiveTag>> GetTagsByLevelFromTopDown()
         {
             var used = new List<ActiveTag>();
             var level = GetTopMostTags(_tags).OrderBy(t => t.GetSpan(_currentSnapshot).Start).ToList();
