@@ -39,7 +39,7 @@ namespace DebuggerShared
                 var loadFromExpression = string.Format(loadFromFormat, rootDirectory, debuggerShimFormat);
                 stringBuilder.Append(loadFromExpression);
 
-                var result = VisualStudioServices.DteDebugger.EvaluateWithSideEffects(stringBuilder.ToString(), 10 * 1000);
+                var result = VisualStudioServices.DteDebugger.EvaluateWithSideEffects(stringBuilder.ToString(), Consts.DEBUGGER_TIMEOUT_MILISEC);
 
                 ThrowExceptionIfLoadFailed(result);
             }

@@ -2,6 +2,7 @@ using DebuggerShared.Helpers.Simplify;
 using DebuggerShared.Roslyn;
 using Microsoft.CodeAnalysis;
 using ProfilingServerShared;
+using SolvaVex.Infrastructure.Common;
 
 namespace DebuggerShared.Hud.Implementation.Precognition
 {
@@ -20,7 +21,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition
             if (methodSymbol != null && methodSymbol.ReturnsVoid) return null;
 
             var expression = n.AugmentToString().Replace("\n", string.Empty);
-            return Extension_Methods.DebuggerExtensions.EvaluateWithSideEffects(_debugger, expression, 200);
+            return Extension_Methods.DebuggerExtensions.EvaluateWithSideEffects(_debugger, expression, Consts.SimplifyTimeoutMs);
         }
     }
 }

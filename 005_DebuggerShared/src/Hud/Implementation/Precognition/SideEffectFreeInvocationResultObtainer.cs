@@ -11,6 +11,7 @@ using Microsoft.CodeAnalysis;
 using ProfilingServerShared;
 using DebuggerShared.Services.ErrorNotification;
 using Microsoft.CodeAnalysis.Shared.Extensions;
+using SolvaVex.Infrastructure.Common;
 
 namespace DebuggerShared.Hud.Implementation.Precognition
 {
@@ -68,9 +69,9 @@ namespace DebuggerShared.Hud.Implementation.Precognition
             var expression = _languageService.GetOrCreateRoslynSyntaxUtils().GetPredictExpressionToEvaluate(_evaluatedInvocations);
             if (expression == null)
                 return null;
-            var value = _debugger.EvaluateWithSideEffects(expression, 200);
+            var value = _debugger.EvaluateWithSideEffects(expression, Consts.SimplifyTimeoutMs);
             if (value is InvalidDataValue) {
-                _debugger.EvaluateWithSideEffects("1,nse", 10000);
+                _debugger.EvaluateWithSideEffects("1,nse", Consts.DEBUGGER_TIMEOUT_MILISEC);
             }
             return value as DebugValue;
         }

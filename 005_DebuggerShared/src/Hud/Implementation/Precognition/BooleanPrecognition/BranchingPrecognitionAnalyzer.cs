@@ -104,7 +104,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.BooleanPrecognition
         protected virtual bool IsMatch(CaseSwitchLabelSyntax caseLabel, IDataValue value, OperatorsHandler operatorsHandler)
         {
             var constantValue = _switchLabelConstantValues.GetOrCreateValue(caseLabel,
-                s => _debugger.EvaluateWithoutSideEffects($"{caseLabel.Value}{(VisualStudioServices.PreVS14 ? "" : ",nse")}", 10000));
+                s => _debugger.EvaluateWithoutSideEffects($"{caseLabel.Value}{(VisualStudioServices.PreVS14 ? "" : ",nse")}", Consts.DEBUGGER_TIMEOUT_MILISEC));
             var evaluationResult = operatorsHandler.PerformBinaryOperation(SyntaxKind.EqualsExpression,
                 new List<IDataValue> {value, constantValue}).GetBooleanValue();
             return evaluationResult == true;
