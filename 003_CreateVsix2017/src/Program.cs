@@ -23,8 +23,8 @@ namespace CreateVsix2017 {
                 // modify manifest
                 FixInstallationTarget(tempPath);
                 // repack
-                string r = name.Replace(".vsix", "_FOR_VS2017.vsix");
-                var destFilePath = Path.Combine(folder, r);
+                string destFileName = name.Replace(".vsix", "_FOR_VS2017.vsix");
+                var destFilePath = Path.Combine(folder, destFileName);
                 ZipTo(tempPath, destFilePath);
 
             } catch (Exception ex) {
@@ -33,26 +33,26 @@ namespace CreateVsix2017 {
         }
 
         private static void UnzipTo(string vsixPath, string path) {
-            ZipFileDecompressor zfd = new ZipFileDecompressor(vsixPath);
-            zfd.UncompressToFolder(path);
-            zfd.Close();
+            ZipFileDecompressor decompressor = new ZipFileDecompressor(vsixPath);
+            decompressor.UncompressToFolder(path);
+            decompressor.Close();
         }
 
         private static void FixInstallationTarget(string folderPath) {
-            string texfile = Path.Combine(folderPath, "extension.vsixmanifest");
-            if (!File.Exists(texfile)) {
-                throw new ApplicationException(string.Format("Create vsix failed, cant find file {0}", texfile));
+            string manifestPath = Path.Combine(folderPath, "extension.vsixmanifest");
+            if (!File.Exists(manifestPath)) {
+                throw new ApplicationException(string.Format("Create vsix failed, cant find file {0}", manifestPath));
             }
 
-            string txt = File.ReadAllText(texfile);
+            string txt = File.ReadAllText(manifestPath);
             const string old1 = @"<InstallationTarget Id=""Microsoft.VisualStudio.Community"" Version=""[14.0, 15.0)"" />";
             const string old2 = @"<InstallationTarget Id=""Microsoft.VisualStudio.Community"" Version=""[14.0, 16.0)"" />";
-            const string newt = @"<InstallationTarget Id=""Microsoft.VisualStudio.Community"" Version=""[15.0, 16.0)"" />";
-            string replacedTXT = txt.Replace(old1, newt).Replace(old2, newt);
-            File.Delete(texfile);
-            using (File.Create(texfile)) {
+            const string newTarget = @"<InstallationTarget Id=""Microsoft.VisualStudio.Community"" Version=""[15.0, 16.0)"" />";
+            string replacedTXT = txt.Replace(old1, newTarget).Replace(old2, newTarget);
+            File.Delete(manifestPath);
+            using (File.Create(manifestPath)) {
             }
-            File.WriteAllText(texfile, replacedTXT);
+            File.WriteAllText(manifestPath, replacedTXT);
         }
 
         private static void ZipTo(string sourcePath, string destFilePath) {
