@@ -56,11 +56,10 @@ namespace Visualizer2010
         private void RegisterSolvaVexProUIContext()
         {
             // Copied into a local because GetCmdUIContextCookie takes the GUID by ref.
-            var guidUIContextSolvaVexProInstalled = GuidList.GuidUIContextSolvaVexProInstalled;
+            var guid = GuidList.GuidUIContextSolvaVexProInstalled;
             var selectionMonitor = VisualStudioServices.MonitorSelection;
             uint uiCookie;
 
-            var guid = guidUIContextSolvaVexProInstalled;
             // The shell turns the context GUID into a cookie, and SetCmdUIContext needs that
             // cookie rather than the GUID.
             selectionMonitor.GetCmdUIContextCookie(ref guid, out uiCookie);
@@ -74,13 +73,13 @@ namespace Visualizer2010
         /// </summary>
         private static void ForceObraTixPackageToLoad(IVsShell shell)
         {
-            IVsPackage solvaVexPackage;
+            IVsPackage obraTixPackage;
 
             //solvavex lite package id {973119f1-f2be-424e-96a8-52afd4a0effd}
             var packageGuid = new System.Guid("973119f1-f2be-424e-96a8-52afd4a0effd");
 
             // force the ObraTixPackage to load
-            shell.LoadPackage(ref packageGuid, out solvaVexPackage);
+            shell.LoadPackage(ref packageGuid, out obraTixPackage);
         }
     }
 }
