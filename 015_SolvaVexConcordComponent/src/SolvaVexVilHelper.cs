@@ -83,22 +83,22 @@ namespace SolvaVex.ConcordComponent
             if (type == null)
                 return null;
             var elementType = type.GetElementType();
-            DkmClrType declaringType = null;
+            DkmClrType dkmElementType = null;
             DkmClrModuleInstance moduleInstance;
-            var empty = Guid.Empty;
+            var syntheticMvid = Guid.Empty;
             if (elementType == null)
             {
                 moduleInstance = appDomain.FindClrModuleInstance(type.Module.ModuleVersionId);
                 if (moduleInstance == null)
                 {
                     moduleInstance = appDomain.GetClrModuleInstances()[0];
-                    empty = type.Module.ModuleVersionId;
+                    syntheticMvid = type.Module.ModuleVersionId;
                 }
             }
             else
             {
-                declaringType = GetDkmType(appDomain, elementType);
-                moduleInstance = declaringType.ModuleInstance;
+                dkmElementType = GetDkmType(appDomain, elementType);
+                moduleInstance = dkmElementType.ModuleInstance;
             }
 
             var corElementType = (CorElementType)type.GetCorElementType();
@@ -108,37 +108,37 @@ namespace SolvaVex.ConcordComponent
                 arrayRank = type.GetArrayRank();
             }
 
-            ReadOnlyCollection<DkmClrType> dkmClrTypes = null;
+            ReadOnlyCollection<DkmClrType> dkmGenericArguments = null;
             var genericArguments = type.GetGenericArguments();
             if (genericArguments != null)
             {
-                dkmClrTypes = new ReadOnlyCollection<DkmClrType>(GetDkmTypeArray(appDomain, genericArguments));
+                dkmGenericArguments = new ReadOnlyCollection<DkmClrType>(GetDkmTypeArray(appDomain, genericArguments));
             }
 
-            DkmClrType dkmClrType = null;
-            ReadOnlyCollection<DkmClrType> dkmClrTypes1 = null;
+            DkmClrType functionPointerReturnType = null;
+            ReadOnlyCollection<DkmClrType> functionPointerArgumentTypes = null;
             if (corElementType == CorElementType.FnPtr)
             {
-                dkmClrType = GetDkmType(appDomain, type.GetFunctionReturnType());
-                dkmClrTypes1 = new ReadOnlyCollection<DkmClrType>(
+                functionPointerReturnType = GetDkmType(appDomain, type.GetFunctionReturnType());
+                functionPointerArgumentTypes = new ReadOnlyCollection<DkmClrType>(
                     GetDkmTypeArray(appDomain, type.GetFunctionArgumentTypes()));
             }
 
 
             if (!DkmComponentManager.IsApiVersionSupported(DkmApiVersion.VS15Update3))
             {
-                return CreateDkmClrTypeVS2015Update1(type, moduleInstance, dkmClrTypes, declaringType, corElementType, arrayRank, empty);
+                return CreateDkmClrTypeVS2015Update1(type, moduleInstance, dkmGenericArguments, dkmElementType, corElementType, arrayRank, syntheticMvid);
             }
-            return CreateDkmClrTypeVS2015Update0(type, moduleInstance, dkmClrTypes, declaringType, corElementType, arrayRank, empty, dkmClrType, dkmClrTypes1);
+            return CreateDkmClrTypeVS2015Update0(type, moduleInstance, dkmGenericArguments, dkmElementType, corElementType, arrayRank, syntheticMvid, functionPointerReturnType, functionPointerArgumentTypes);
         }
-        static DkmClrType CreateDkmClrTypeVS2015Update1(Microsoft.VisualStudio.Debugger.Metadata.Type type, DkmClrModuleInstance clrModuleInstances, ReadOnlyCollection<DkmClrType> dkmClrTypes, DkmClrType dkmType, CorElementType corElementType, int arrayRank, Guid empty)
+        static DkmClrType CreateDkmClrTypeVS2015Update1(Microsoft.VisualStudio.Debugger.Metadata.Type type, DkmClrModuleInstance moduleInstance, ReadOnlyCollection<DkmClrType> genericArguments, DkmClrType elementType, CorElementType corElementType, int arrayRank, Guid syntheticMvid)
         {
-            return DkmClrType.Create(clrModuleInstances, type.MetadataToken, dkmClrTypes, dkmType, (uint)corElementType, arrayRank, empty);
+            return DkmClrType.Create(moduleInstance, type.MetadataToken, genericArguments, elementType, (uint)corElementType, arrayRank, syntheticMvid);
         }
 
-        static DkmClrType CreateDkmClrTypeVS2015Update0(Microsoft.VisualStudio.Debugger.Metadata.Type type, DkmClrModuleInstance clrModuleInstances, ReadOnlyCollection<DkmClrType> dkmClrTypes, DkmClrType dkmType, CorElementType corElementType, int arrayRank, Guid empty, DkmClrType dkmClrType, ReadOnlyCollection<DkmClrType> dkmClrTypes1)
+        static DkmClrType CreateDkmClrTypeVS2015Update0(Microsoft.VisualStudio.Debugger.Metadata.Type type, DkmClrModuleInstance moduleInstance, ReadOnlyCollection<DkmClrType> genericArguments, DkmClrType elementType, CorElementType corElementType, int arrayRank, Guid syntheticMvid, DkmClrType functionPointerReturnType, ReadOnlyCollection<DkmClrType> functionPointerArgumentTypes)
         {
-            return DkmClrType.Create(clrModuleInstances, type.MetadataToken, dkmClrTypes, dkmType, (uint)corElementType, arrayRank, empty, dkmClrType, dkmClrTypes1);
+            return DkmClrType.Create(moduleInstance, type.MetadataToken, genericArguments, elementType, (uint)corElementType, arrayRank, syntheticMvid, functionPointerReturnType, functionPointerArgumentTypes);
         }
 
         private static DkmClrType[] GetDkmTypeArray(DkmClrAppDomain appDomain,
@@ -161,19 +161,9 @@ namespace SolvaVex.ConcordComponent
             inspectionSession.GetQueryAssembly(frame, query);
 
             var queryAssembly = SolvaVexInspectionSession.GetInstance(m_runtimeInstance, CurrentInspectionSession).GetQueryAssembly(frame, query);
-            
-            var typeName = query.TypeName;
-            var queryMethodName = query.MethodName;
 
-            int compilationFlags = (int)query.CompilationFlags;
-            int resultCategory = (int)query.ResultCategory;
-            int accessType = (int)query.Access;
-            int storageType = (int)query.StorageType;
-            int typeModifierFlags = (int)query.TypeModifierFlags;
-            DkmClrCustomTypeInfo customTypeInfo = query.CustomTypeInfo;
-
-            this.ExecuteQueryInternal(queryAssembly, typeName, queryMethodName, (DkmClrCompilationResultFlags)compilationFlags, (DkmEvaluationResultCategory)resultCategory, (DkmEvaluationResultAccessType)accessType,
-                (DkmEvaluationResultStorageType)storageType, (DkmEvaluationResultTypeModifierFlags)typeModifierFlags, customTypeInfo, inspectionContext, frame, expressionName, expressionName, formatSpecifierOut,
+            this.ExecuteQueryInternal(queryAssembly, query.TypeName, query.MethodName, query.CompilationFlags, query.ResultCategory, query.Access,
+                query.StorageType, query.TypeModifierFlags, query.CustomTypeInfo, inspectionContext, frame, expressionName, expressionName, formatSpecifierOut,
                 workList, continuation);
         }
 
@@ -244,7 +234,7 @@ namespace SolvaVex.ConcordComponent
             string resultName, string resultFullName, ReadOnlyCollection<string> additionalFormatSpecifiers, VilEvaluationResult evalResult, 
             DkmClrCustomTypeInfo customTypeInfo, DkmWorkList workList, VSDebugEngine.ClrInspector.EvaluationResultContinuation continuation)
         {
-            if (((int)inspectionContext.EvaluationFlags & 2048) == 0 && ((int)evalResult.ValueFlags & 4) == 0)
+            if ((inspectionContext.EvaluationFlags & DkmEvaluationFlags.NoFormatting) == 0 && (evalResult.ValueFlags & DkmClrValueFlags.Void) == 0)
             {
                 DkmClrValue dkmClrValue = SolvaVexClrValue.CreateDkmClrValue(this, inspectionContext, evalResult);
                 dkmClrValue.GetResult(workList, dkmClrValue.GetDataItem<SolvaVexClrValue>().EvalResult.DeclaredType, customTypeInfo, inspectionContext, additionalFormatSpecifiers, resultName, resultFullName, new DkmCompletionRoutine<DkmEvaluationAsyncResult>((DkmEvaluationAsyncResult asyncResult) =>
@@ -256,22 +246,22 @@ namespace SolvaVex.ConcordComponent
                     }
                     catch (Exception ex)
                     {
-                        continuation.Invoke((DkmEvaluationResult)null, ex);
+                        continuation.Invoke(null, ex);
                         return;
                     }
-                    continuation.Invoke(evaluationResult, (Exception)null);
+                    continuation.Invoke(evaluationResult, null);
                 }));
             }
             else
             {
-                DkmDataAddress dkmDataAddress = (DkmDataAddress)null;
+                DkmDataAddress dkmDataAddress = null;
                 if (evalResult.HasAddress)
                 {
-                    dkmDataAddress = DkmDataAddress.Create((DkmRuntimeInstance)this.m_runtimeInstance, evalResult.Address, (DkmInstructionAddress)null);
+                    dkmDataAddress = DkmDataAddress.Create(this.m_runtimeInstance, evalResult.Address, null);
                 }
                 string valueString;
                 string typeName;
-                if (((int)evalResult.ValueFlags & 4) == 0)
+                if ((evalResult.ValueFlags & DkmClrValueFlags.Void) == 0)
                 {
                     valueString = string.Empty;
                     typeName = string.Empty;
@@ -279,75 +269,75 @@ namespace SolvaVex.ConcordComponent
                 else
                 {
                     valueString = "void";
-                    typeName = (object)evalResult.RuntimeType != null ? inspectionContext.GetTypeName(evalResult.RuntimeType, customTypeInfo, additionalFormatSpecifiers) : string.Empty;
+                    typeName = evalResult.RuntimeType != null ? inspectionContext.GetTypeName(evalResult.RuntimeType, customTypeInfo, additionalFormatSpecifiers) : string.Empty;
                 }
                 DkmEvaluationResult result = DkmSuccessEvaluationResult.Create(inspectionContext, frame, resultName, resultFullName, 
                     evalResult.EvalFlags, valueString, typeName, typeName, evalResult.Category, evalResult.AccessType, 
-                    evalResult.StorageType, evalResult.TypeModifierFlags, dkmDataAddress, (ReadOnlyCollection<DkmCustomUIVisualizerInfo>)null, 
-                    (ReadOnlyCollection<DkmModuleInstance>)null, (DkmDataItem)new SolvaVexClrValue(evalResult, this));
-                continuation.Invoke(result, (Exception)null);
+                    evalResult.StorageType, evalResult.TypeModifierFlags, dkmDataAddress, null, 
+                    null, new SolvaVexClrValue(evalResult, this));
+                continuation.Invoke(result, null);
             }
         }
 
         public static void HandleFormatSpecifiers(ref DkmInspectionContext inspectionContext,
             ReadOnlyCollection<string> formatSpecifiers, out ReadOnlyCollection<string> formatSpecifiersOut)
         {
-            var increasedOutSpecifiers = new System.Collections.Generic.List<string>(formatSpecifiers == null ? 0 : formatSpecifiers.Count);
+            var unhandledSpecifiers = new System.Collections.Generic.List<string>(formatSpecifiers == null ? 0 : formatSpecifiers.Count);
             var evaluationFlags = inspectionContext.EvaluationFlags;
             var radix = inspectionContext.Radix;
             formatSpecifiersOut = formatSpecifiers;
             if (formatSpecifiers == null) return;
-            foreach (var str in formatSpecifiers)
+            foreach (var specifier in formatSpecifiers)
             {
-                if (string.Equals(str, "ac", StringComparison.Ordinal))
+                if (string.Equals(specifier, "ac", StringComparison.Ordinal))
                 {
                     evaluationFlags &= ~DkmEvaluationFlags.NoFuncEval;
                 }
-                else if (string.Equals(str, "d", StringComparison.Ordinal))
+                else if (string.Equals(specifier, "d", StringComparison.Ordinal))
                 {
                     radix = 10U;
                 }
-                else if (string.Equals(str, "dynamic", StringComparison.Ordinal))
+                else if (string.Equals(specifier, "dynamic", StringComparison.Ordinal))
                 {
                     evaluationFlags |= DkmEvaluationFlags.DynamicView;
                 }
-                else if (string.Equals(str, "h", StringComparison.Ordinal))
+                else if (string.Equals(specifier, "h", StringComparison.Ordinal))
                 {
                     radix = 16U;
                 }
-                else if (string.Equals(str, "nq", StringComparison.Ordinal))
+                else if (string.Equals(specifier, "nq", StringComparison.Ordinal))
                 {
                     evaluationFlags |= DkmEvaluationFlags.NoQuotes;
                 }
-                else if (string.Equals(str, "hidden", StringComparison.Ordinal))
+                else if (string.Equals(specifier, "hidden", StringComparison.Ordinal))
                 {
                     evaluationFlags &= ~DkmEvaluationFlags.HideNonPublicMembers;
                 }
-                else if (string.Equals(str, "raw", StringComparison.Ordinal))
+                else if (string.Equals(specifier, "raw", StringComparison.Ordinal))
                 {
                     evaluationFlags |= DkmEvaluationFlags.ShowValueRaw;
                 }
-                else if (string.Equals(str, "results", StringComparison.Ordinal))
+                else if (string.Equals(specifier, "results", StringComparison.Ordinal))
                 {
                     evaluationFlags |= DkmEvaluationFlags.ResultsOnly;
                 }
-                else if (string.Equals(str, "emulator", StringComparison.Ordinal))
+                else if (string.Equals(specifier, "emulator", StringComparison.Ordinal))
                 {
                     evaluationFlags &= ~DkmEvaluationFlags.ForceRealFuncEval;
                 }
-                else if (string.Equals(str, "nse", StringComparison.Ordinal))
+                else if (string.Equals(specifier, "nse", StringComparison.Ordinal))
                 {
                     evaluationFlags &= ~DkmEvaluationFlags.ForceRealFuncEval;
                     evaluationFlags |= DkmEvaluationFlags.NoSideEffects;
                 }
                 else
                 {
-                    increasedOutSpecifiers.Add(str);
+                    unhandledSpecifiers.Add(specifier);
                 }
             }
-            if (increasedOutSpecifiers.Count == formatSpecifiers.Count) return;
+            if (unhandledSpecifiers.Count == formatSpecifiers.Count) return;
             inspectionContext = DkmInspectionContext.Create(inspectionContext.InspectionSession, inspectionContext.RuntimeInstance, inspectionContext.Thread, inspectionContext.Timeout, evaluationFlags, inspectionContext.FuncEvalFlags, radix, inspectionContext.Language, inspectionContext.ReturnValue);
-            formatSpecifiersOut = new ReadOnlyCollection<string>(increasedOutSpecifiers);
+            formatSpecifiersOut = new ReadOnlyCollection<string>(unhandledSpecifiers);
         }
 
         protected override void OnClose()
