@@ -22,9 +22,9 @@ namespace SolvaVex.ConcordComponent
     public class PredictionEpochInfo : DkmDataItem
     {
         public int Epoch { get; }
-        public PredictionEpochInfo(int i)
+        public PredictionEpochInfo(int epoch)
         {
-            Epoch = i;
+            Epoch = epoch;
         }
     }
 

@@ -39,9 +39,9 @@ namespace SolvaVex.ConcordComponent
             VSGlobalContext context = m_helper.TypeSystem.GlobalContext;
             var address = (DkmClrInstructionAddress)frame.InstructionAddress;
             MethodBase method = m_helper.TypeSystem.ResolveMethod(address.ModuleInstance, address.MethodId.Token);
-            using (LocalContextWrapper lcw = context.CreateLocalContext(frame))
+            using (LocalContextWrapper localContext = context.CreateLocalContext(frame))
             {
-                CorType[] typeParameters = (frame.GetClrGenericParameters() ?? new string[0]).Select(name => CorDebugUtility.GetCorTypeForTypeX(ResolveTypeName(lcw.Resolver, name))).ToArray();
+                CorType[] typeParameters = (frame.GetClrGenericParameters() ?? new string[0]).Select(name => CorDebugUtility.GetCorTypeForTypeX(ResolveTypeName(localContext.Resolver, name))).ToArray();
                 Type declaringType = method.DeclaringType;
                 if (declaringType.IsGenericTypeDefinition)
                 {
@@ -50,7 +50,7 @@ namespace SolvaVex.ConcordComponent
                         .First(m => m.MetadataToken == method.MetadataToken);
                 }
                 DkmDataAddress thisAddress = frame.AsyncContext?.FrameObject?.Address;
-                Slot thisSlot = thisAddress == null ? null : context.CorProcess.GetSlotForHeapObject(thisAddress.Value, lcw.Resolver.AppDomain);
+                Slot thisSlot = thisAddress == null ? null : context.CorProcess.GetSlotForHeapObject(thisAddress.Value, localContext.Resolver.AppDomain);
                 return new AsyncReturnStackFrame(typeParameters, method, thisSlot);
             }
         }
