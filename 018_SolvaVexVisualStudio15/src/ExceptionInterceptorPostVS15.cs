@@ -13,6 +13,7 @@ using DebuggerShared.Visualizer.Exceptions;
 using EnvDTE;
 using Microsoft.VisualStudio.Debugger.Interop;
 using ProfilingServerShared;
+using SolvaVex.Infrastructure.Common;
 
 namespace SolvaVex.VisualStudio15
 {
@@ -70,9 +71,9 @@ namespace SolvaVex.VisualStudio15
 
                 if (pEvent is IDebugExceptionEvent2)
                 {
-                    var debugExceptionDetails = pEvent as IDebugExceptionEvent2;
+                    var exceptionEvent = pEvent as IDebugExceptionEvent2;
                     var exceptions = new EXCEPTION_INFO[1];
-                    debugExceptionDetails.GetException(exceptions);
+                    exceptionEvent.GetException(exceptions);
                     CurrentExceptionInfo = exceptions[0];
                 }
             }
@@ -146,7 +147,7 @@ namespace SolvaVex.VisualStudio15
 
             public IDataValue ExceptionValue => _exceptionValue ??
                                                 (_exceptionValue =
-                                                    VisualStudioServices.DteDebugger.EvaluateWithSideEffects("$exception", 10000));
+                                                    VisualStudioServices.DteDebugger.EvaluateWithSideEffects("$exception", Consts.DEBUGGER_TIMEOUT_MILISEC));
 
             public override string ToString()
             {

@@ -28,8 +28,8 @@ namespace SolvaVex.VisualStudio15.Roslyn
             var getExpressions = GetExpressionsString(evaluatedInvocations);
 
             var lastExpr = getExpressions.Item1.Last();
-            var lasEvaluated = evaluatedInvocations.Last();
-            var returnItem = GetReturnItem(lasEvaluated, lastExpr, getExpressions.Item2);
+            var lastEvaluated = evaluatedInvocations.Last();
+            var returnItem = GetReturnItem(lastEvaluated, lastExpr, getExpressions.Item2);
 
             if (returnItem.Item2 == "void")
             {
@@ -62,35 +62,35 @@ namespace SolvaVex.VisualStudio15.Roslyn
             });
         }
 
-        Tuple<string, string> GetReturnItem(Tuple<SyntaxNode, SemanticModel> lasEvaluated, Tuple<string, string> lastExpression, List<Tuple<string, string>> outVariables)
+        Tuple<string, string> GetReturnItem(Tuple<SyntaxNode, SemanticModel> lastEvaluated, Tuple<string, string> lastExpression, List<Tuple<string, string>> outVariables)
         {
             string returnExprStr;
-            string rt;
-            if (lasEvaluated.Item1 is InvocationExpressionSyntax)
+            string returnType;
+            if (lastEvaluated.Item1 is InvocationExpressionSyntax)
             {
                 returnExprStr = lastExpression.Item1;
 
-                rt = lasEvaluated.Item2.GetTypeInfo(lasEvaluated.Item1).Type.ToString();
+                returnType = lastEvaluated.Item2.GetTypeInfo(lastEvaluated.Item1).Type.ToString();
             }
-            else if (lasEvaluated.Item1 is DeclarationExpressionSyntax)
+            else if (lastEvaluated.Item1 is DeclarationExpressionSyntax)
             {
-                var decExpr = (DeclarationExpressionSyntax)lasEvaluated.Item1;
+                var decExpr = (DeclarationExpressionSyntax)lastEvaluated.Item1;
 
                 var declarationName = ((SingleVariableDesignationSyntax)decExpr.Designation).Identifier.ValueText;
                 var outExpr = outVariables.First(outVar => outVar.Item2.StartsWith(declarationName + solvaVexGenerated));
 
                 returnExprStr = outExpr.Item2;
 
-                rt = outExpr.Item1;
+                returnType = outExpr.Item1;
             }
             else
             {
-                returnExprStr = lasEvaluated.Item1.AugmentToString();
+                returnExprStr = lastEvaluated.Item1.AugmentToString();
 
-                rt = lasEvaluated.Item2.GetTypeInfo(lasEvaluated.Item1).Type.ToString();
+                returnType = lastEvaluated.Item2.GetTypeInfo(lastEvaluated.Item1).Type.ToString();
             }
 
-            return Tuple.Create(returnExprStr, rt);
+            return Tuple.Create(returnExprStr, returnType);
         }
 
         Tuple<List<Tuple<string, string>>,List<Tuple<string, string>>> GetExpressionsString(List<Tuple<SyntaxNode, SemanticModel>> evaluatedInvocations)
@@ -149,9 +149,7 @@ namespace SolvaVex.VisualStudio15.Roslyn
                 }
             }
 
-            var result = Tuple.Create(getExpressions, outVariables);
-            
-            return result;
+            return Tuple.Create(getExpressions, outVariables);
         }
 
         public override bool IsLocalFunctionSymbol(IMethodSymbol symbol)

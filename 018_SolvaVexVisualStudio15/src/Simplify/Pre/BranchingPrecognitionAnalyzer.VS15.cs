@@ -140,12 +140,11 @@ namespace SolvaVex.VisualStudio15.Simplify.Pre
             }
 
 
-            var analysis = new BranchingPrecognitionAnalysis
+            return new BranchingPrecognitionAnalysis
             {
                 PrecognitiveNextStatementToExecute = matchedSection.Statements.FirstOrDefault(),
                 NonBranchingSyntaxNodes = nonBranchingSyntaxNodes.ToImmutableArray()
             };
-            return analysis;
         }
 
         private SwitchSectionSyntax GetMatchedSwitchSection(ImmutableArray<SwitchLabelSyntax> labels, IList<ExpressionWithValue> values, OperatorsHandler operatorsHandler)
@@ -193,7 +192,7 @@ namespace SolvaVex.VisualStudio15.Simplify.Pre
             }
 
             var caseValue = _switchLabelConstantValues
-                .GetOrCreateValue(caseLabel, s => _debugger.EvaluateWithoutSideEffects(caseLabel.Value + (VisualStudioServices.PreVS14 ? "" : ",nse"), 10000));
+                .GetOrCreateValue(caseLabel, s => _debugger.EvaluateWithoutSideEffects(caseLabel.Value + (VisualStudioServices.PreVS14 ? "" : ",nse"), Consts.DEBUGGER_TIMEOUT_MILISEC));
             if (caseValue.IsNull)
             {
                 return matchedVariableEvaluation.Value.IsNull;

@@ -175,13 +175,13 @@ namespace SolvaVex.VisualStudio15.Simplify.Pre
 
         public SyntaxNode GetOriginalNode(SyntaxNode node)
         {
-            var annotaionData = node.GetAnnotations(annotationKind).FirstOrDefault()?.Data;
-            if (annotaionData == null)
+            var annotationData = node.GetAnnotations(annotationKind).FirstOrDefault()?.Data;
+            if (annotationData == null)
             {
                 return node;
             }
 
-            var originalNode = _nodesMapping.Select(tuple => new { Annotation = tuple.Item2.GetAnnotations(annotationKind).FirstOrDefault(), OriginalNode = tuple.Item1 }).Where(item => item.Annotation.Data == annotaionData).FirstOrDefault()?.OriginalNode;
+            var originalNode = _nodesMapping.Select(tuple => new { Annotation = tuple.Item2.GetAnnotations(annotationKind).FirstOrDefault(), OriginalNode = tuple.Item1 }).Where(item => item.Annotation.Data == annotationData).FirstOrDefault()?.OriginalNode;
             return originalNode ?? node;
         }
 

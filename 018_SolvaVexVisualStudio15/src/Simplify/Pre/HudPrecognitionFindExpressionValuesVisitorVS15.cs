@@ -75,13 +75,13 @@ namespace SolvaVex.VisualStudio15.Simplify.Pre
         private bool IsPatternFromSameType(PatternSyntax pattern)
         {
             if (_switchOnExpressionConcreteType == null) return false;
-            ExpressionSyntax patternTypaExpression;
+            ExpressionSyntax patternTypeExpression;
             if (pattern is DeclarationPatternSyntax declarationPattern)
-                patternTypaExpression = declarationPattern.Type;
+                patternTypeExpression = declarationPattern.Type;
             else if (pattern is ConstantPatternSyntax constantPattern)
-                patternTypaExpression = constantPattern.Expression;
+                patternTypeExpression = constantPattern.Expression;
             else throw new NotImplementedException();
-            return IsFromSameType(GetRuntimeType(patternTypaExpression));
+            return IsFromSameType(GetRuntimeType(patternTypeExpression));
         }
 
         private bool IsFromSameType(ITypeSymbol patternType)
@@ -96,8 +96,8 @@ namespace SolvaVex.VisualStudio15.Simplify.Pre
                 var symbol = _semanticModel.GetDeclaredSymbol(declarationEx.Designation);
                 if (symbol == null)
                     throw new InvalidOperationException("Failed to get symbol of DeclarationExpressionSyntax - FEVV BindOutOrRefArgument");
-                var sideEfectValueAreAlevaluated = _binder.GetBoundValues().OfType<SideEffectCausingValue>().All(ev => ev.IsEvaluated);
-                if (sideEfectValueAreAlevaluated)
+                var sideEffectValuesAreAllEvaluated = _binder.GetBoundValues().OfType<SideEffectCausingValue>().All(ev => ev.IsEvaluated);
+                if (sideEffectValuesAreAllEvaluated)
                 {
                     if (node.RefOrOutKeyword.Kind() == SyntaxKind.OutKeyword)
                         _binder.BindOutArgument(node, GetInvocationReturnValue(symbol, declarationEx),
@@ -129,8 +129,8 @@ namespace SolvaVex.VisualStudio15.Simplify.Pre
                 _binder.RemoveBoundNode(node.Right);
                 if (declarationEx.Designation is SingleVariableDesignationSyntax variableSyntax)
                     _binder.Bind(variableSyntax, res.GetMemberForComparison("Item1"));
-                else if (declarationEx.Designation is ParenthesizedVariableDesignationSyntax pareExp)
-                    pareExp.Variables.ForEach((variable, counter) =>
+                else if (declarationEx.Designation is ParenthesizedVariableDesignationSyntax parenthesizedDesignation)
+                    parenthesizedDesignation.Variables.ForEach((variable, counter) =>
                         _binder.Bind(variable, res.GetMemberForComparison($"Item{++counter}")));
                 else throw new NotImplementedException();
             }
