@@ -36,18 +36,17 @@ namespace SolvaVex.VisualStudio14.Roslyn
 
 			MethodDeclarationSyntax methodDeclarationSyntax = (MethodDeclarationSyntax) extractionResult.MethodDeclarationNode;
 
-			SemanticModel semanticModelAsync = ((Document) extractionResult.Document).GetSemanticModelAsync().Result;
-			return new ExtractMethodResult(invocationExpressionSyntax, methodDeclarationSyntax, semanticModelAsync);
+			SemanticModel semanticModel = ((Document) extractionResult.Document).GetSemanticModelAsync().Result;
+			return new ExtractMethodResult(invocationExpressionSyntax, methodDeclarationSyntax, semanticModel);
 		}
 
 		private static dynamic GetExtractMethodService()
 		{
-			var def = AppDomain.CurrentDomain.GetAssemblies()
+			var serviceType = AppDomain.CurrentDomain.GetAssemblies()
 				.First(a => a.FullName.Contains("Microsoft.CodeAnalysis.CSharp.Features"))
 				.GetType("Microsoft.CodeAnalysis.CSharp.ExtractMethod.CSharpExtractMethodService");
 
-			var createInstance = Activator.CreateInstance(def);
-			return createInstance.AsDynamic();
+			return Activator.CreateInstance(serviceType).AsDynamic();
 		}
     }
 }
