@@ -126,9 +126,9 @@ namespace Visualizer2010.Microsoft.VisualStudio.Shell
                 var localeFolderPath =  System.IO.Path.Combine(VisualStudioServices.VisualStudioCommon7Path, @"Packages\Debugger\", VisualStudioServices.Dte.LocaleID.ToString());
                 VisualStudioLocalizedStrings.Initialize(VisualStudioServices.GetVisualStudioVersion().Major, localeFolderPath);
 
-                var varShell = VisualStudioServices.VsShell;
-                if (varShell != null && !_menuAndBootstrapInitialized)
-                    ErrorHandler.ThrowOnFailure(varShell.AdviseShellPropertyChanges(this, out _shellEventsCookie));
+                var vsShell = VisualStudioServices.VsShell;
+                if (vsShell != null && !_menuAndBootstrapInitialized)
+                    ErrorHandler.ThrowOnFailure(vsShell.AdviseShellPropertyChanges(this, out _shellEventsCookie));
             }
             catch (Exception e)
             {
@@ -151,11 +151,11 @@ namespace Visualizer2010.Microsoft.VisualStudio.Shell
             {
                 SolvaVexMessageBoxWindow.SettingsProvider = new SolvaVexSettingsProvider();
 
-                var svrc = ((IComponentModel)GetService(typeof(SComponentModel))).GetService<VisualizerShared>();
-                if (svrc == null)
+                var visualizerShared = ((IComponentModel)GetService(typeof(SComponentModel))).GetService<VisualizerShared>();
+                if (visualizerShared == null)
                     throw new ApplicationException("Failed to resolve VisualizerShared");
 
-                return svrc;
+                return visualizerShared;
             }
             catch (Exception e)
             {
