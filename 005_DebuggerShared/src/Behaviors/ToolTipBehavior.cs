@@ -120,8 +120,8 @@ namespace DebuggerShared.Behaviors
         {
             // Example: a BetweenShowDelay of 100 makes the first show attempt come 100 ms after
             // entering.
-            int tmp = ToolTipService.GetBetweenShowDelay(AssociatedObject);
-            _toolTipTimer.Interval = TimeSpan.FromMilliseconds(tmp);
+            int betweenShowDelay = ToolTipService.GetBetweenShowDelay(AssociatedObject);
+            _toolTipTimer.Interval = TimeSpan.FromMilliseconds(betweenShowDelay);
             _toolTipTimer.Start();
         }
 

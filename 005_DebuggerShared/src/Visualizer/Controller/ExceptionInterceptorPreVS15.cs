@@ -56,7 +56,7 @@ namespace DebuggerShared.Visualizer.Controller
 
         public bool IsThereExceptionInScope()
         {
-            return HACK_FLAG || this.GetCurrentException() != null;
+            return IsExecutingShowAllInstancesStatement || this.GetCurrentException() != null;
         }
 
         public void Start()
@@ -153,6 +153,6 @@ namespace DebuggerShared.Visualizer.Controller
             }
         }
 
-        public static bool HACK_FLAG = false;
+        public static bool IsExecutingShowAllInstancesStatement = false;
     }
 }

@@ -74,12 +74,12 @@ namespace DebuggerShared.Visualizer.WatchTree.UI.ViewModels
         {
             try
             {
-                Controller.ExceptionInterceptorPreVS15.HACK_FLAG = true;
+                Controller.ExceptionInterceptorPreVS15.IsExecutingShowAllInstancesStatement = true;
                 VisualStudioServices.DteDebugger.ExecuteStatement("object showAllInstancesResult = null;");
             }
             finally
             {
-                Controller.ExceptionInterceptorPreVS15.HACK_FLAG = false;
+                Controller.ExceptionInterceptorPreVS15.IsExecutingShowAllInstancesStatement = false;
             }
 
             IDataValue evaluationResult =
