@@ -85,8 +85,7 @@ namespace DebuggerShared.ContextActions
                 return false;
             if (!ExpressionUnderCaret.Parent.Parent.IsKind(SyntaxKind.ObjectInitializerExpression)) return true;
             var assignmentExpressionSyntax = ExpressionUnderCaret.Parent as AssignmentExpressionSyntax;
-            var isValidMemberAccess = assignmentExpressionSyntax == null || assignmentExpressionSyntax.Left != ExpressionUnderCaret;
-            return isValidMemberAccess;
+            return assignmentExpressionSyntax == null || assignmentExpressionSyntax.Left != ExpressionUnderCaret;
         }
 
         public bool IsCaretAndNextStatementAVariableDeclaration()

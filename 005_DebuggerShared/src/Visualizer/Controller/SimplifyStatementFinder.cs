@@ -38,8 +38,7 @@ namespace DebuggerShared.Visualizer.Controller
         public static SyntaxNode GetNodeToVisualize(SemanticModel semanticModel, int debuggerPostion)
         {
             var lastStatement = GetStatement(semanticModel, debuggerPostion);
-            var nodeToVisualize = GetRoslynUtils().GetNodeToVisualize(lastStatement, debuggerPostion);
-            return nodeToVisualize;
+            return GetRoslynUtils().GetNodeToVisualize(lastStatement, debuggerPostion);
         }
 
         private static RoslynSyntaxUtilsBase _roslynUtils;

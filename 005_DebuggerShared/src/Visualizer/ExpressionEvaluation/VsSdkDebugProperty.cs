@@ -535,8 +535,7 @@ namespace DebuggerShared.Visualizer.ExpressionEvaluation
                 IEnumDebugPropertyInfo2 pEnum;
                 Marshal.ThrowExceptionForHR(_property.EnumChildren(requestedProperties, GetDisplayRadix(), ref guid, enum_DBG_ATTRIB_FLAGS.DBG_ATTRIB_CHILD_ALL, null, 10000, out pEnum));
                 // ReSharper disable once SuspiciousTypeConversion.Global
-                var childEnumerator = new IEnumDebugPropertyInfo2Wrapper(pEnum);
-                return childEnumerator;
+                return new IEnumDebugPropertyInfo2Wrapper(pEnum);
             }
 
             public int Count

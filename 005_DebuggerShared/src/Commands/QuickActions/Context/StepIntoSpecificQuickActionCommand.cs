@@ -19,7 +19,7 @@ namespace DebuggerShared.Commands.QuickActions.Context
         }
 
         private readonly Command _stepIntoSpecificCommand =
-           VisualStudioServices.Dte.Commands.Item(Consts.CmdStepIntoSpecific.GUID, (int)Consts.CmdStepIntoSpecific.Index);
+           VisualStudioServices.Dte.Commands.Item(Consts.CmdStepIntoSpecific.GUID, Consts.CmdStepIntoSpecific.Index);
 
         protected override bool CanExecuteImpl(CaretContextData context)
         {

@@ -115,8 +115,7 @@ namespace DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionMode
 
         private IDataValue EvaluateImpl(string expression, bool evalFromInnerMostFrame, uint? timeoutMilliseconds = null)
         {
-            var evaluateExpression = _expressionEvaluator.EvaluateExpression(expression, true, timeoutMilliseconds ?? TimeoutMilliseconds, false, evalFromInnerMostFrame);
-            return evaluateExpression;
+            return _expressionEvaluator.EvaluateExpression(expression, true, timeoutMilliseconds ?? TimeoutMilliseconds, false, evalFromInnerMostFrame);
         }
 
         /// <summary>
