@@ -4,11 +4,12 @@
  * are off by default.
  */
 using ProfilingServerShared;
+using SolvaVex.Infrastructure.Common;
 
 namespace DebuggerShared.Visualizer.ExpressionEvaluation
 {
     public interface IExpressionEvaluator
     {
-        IDataValue EvaluateExpression(string expressionText, bool allowAutoFuncEval = true, uint timeoutMillisec = 10000, bool allowThreadSlipping = false, bool evalFromInnerMostFrame = false);
+        IDataValue EvaluateExpression(string expressionText, bool allowAutoFuncEval = true, uint timeoutMillisec = Consts.DEBUGGER_TIMEOUT_MILISEC, bool allowThreadSlipping = false, bool evalFromInnerMostFrame = false);
     }
 }

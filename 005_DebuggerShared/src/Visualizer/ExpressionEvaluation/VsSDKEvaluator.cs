@@ -12,6 +12,7 @@ using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
 using DebuggerShared.Visualizer.WatchTree.Model;
 using JetBrains.Annotations;
+using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Extensions;
 using SolvaVex.Infrastructure.Common.Interop;
 using SolvaVex.Infrastructure.Common.Services;
@@ -45,7 +46,7 @@ namespace DebuggerShared.Visualizer.ExpressionEvaluation
         }
 
         Action<IDataValue> _onCompleted;
-        public IDataValue EvaluateExpression(string expressionText, bool allowAutoFuncEval = true, uint timeoutMillisec = 10000, bool allowThreadSlipping = false, bool evalFromInnerMostFrame = false)
+        public IDataValue EvaluateExpression(string expressionText, bool allowAutoFuncEval = true, uint timeoutMillisec = Consts.DEBUGGER_TIMEOUT_MILISEC, bool allowThreadSlipping = false, bool evalFromInnerMostFrame = false)
         {
             using (new TraceStopWatch("Evaluating " + expressionText.RemoveNewLines()))
             {
@@ -142,7 +143,7 @@ namespace DebuggerShared.Visualizer.ExpressionEvaluation
         private void OnAsyncEvalCompleted(object sender, ExpressionEvaluationEventArgs args)
         {
             VisualStudioEvents.DebuggerAsyncEvalCompleted -= OnAsyncEvalCompleted;
-            var value = CreateValue(args.Result, 10000);
+            var value = CreateValue(args.Result, Consts.DEBUGGER_TIMEOUT_MILISEC);
             _onCompleted(value);
         }
 

@@ -9,6 +9,7 @@ using DebuggerShared.Extension_Methods;
 using DebuggerShared.Helpers;
 using DebuggerShared.Services;
 using Microsoft.VisualStudio.Debugger.Interop;
+using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Interop;
 using SolvaVex.Infrastructure.Common.Services;
 using DebuggerShared.Services.DebugVisualizers;
@@ -162,7 +163,7 @@ namespace DebuggerShared.Visualizer.ExpressionEvaluation
             get { return _propertyInfo.bstrValue; }
             set
             {
-                _property.SetValueAsString(value, GetInputRadix(), 10000);
+                _property.SetValueAsString(value, GetInputRadix(), Consts.DEBUGGER_TIMEOUT_MILISEC);
                 _propertyInfo.IndicateEvalRequired();
             }
         }
@@ -533,7 +534,7 @@ namespace DebuggerShared.Visualizer.ExpressionEvaluation
             private IEnumDebugPropertyInfo2Wrapper GetChildEnumerator(enum_DEBUGPROP_INFO_FLAGS requestedProperties, Guid guid)
             {
                 IEnumDebugPropertyInfo2 pEnum;
-                Marshal.ThrowExceptionForHR(_property.EnumChildren(requestedProperties, GetDisplayRadix(), ref guid, enum_DBG_ATTRIB_FLAGS.DBG_ATTRIB_CHILD_ALL, null, 10000, out pEnum));
+                Marshal.ThrowExceptionForHR(_property.EnumChildren(requestedProperties, GetDisplayRadix(), ref guid, enum_DBG_ATTRIB_FLAGS.DBG_ATTRIB_CHILD_ALL, null, Consts.DEBUGGER_TIMEOUT_MILISEC, out pEnum));
                 // ReSharper disable once SuspiciousTypeConversion.Global
                 return new IEnumDebugPropertyInfo2Wrapper(pEnum);
             }

@@ -29,8 +29,7 @@ namespace DebuggerShared.Commands.QuickActions.Context
         {
             try
             {
-                var attachToProcessVsCommand = 1024;
-                VisualStudioServices.Dte.ExecuteCommand(SolvaVexCommands.GetSolvaVexCommandById(attachToProcessVsCommand).Name, "");
+                VisualStudioServices.Dte.ExecuteCommand(SolvaVexCommands.GetSolvaVexCommandById(1024).Name, "");
             }
             catch (Exception exc)
             {

@@ -324,7 +324,7 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
             {
                 customExpressionText = customExpressionText.Substring(0, FindIndexOfComment(customExpressionText));
             }
-            var result = VisualStudioServices.DteDebugger.EvaluateWithSideEffects(customExpressionText, 10000);
+            var result = VisualStudioServices.DteDebugger.EvaluateWithSideEffects(customExpressionText, Consts.DEBUGGER_TIMEOUT_MILISEC);
 
             // The cache key is the raw text, so later EvaluateFor calls and refresh placeholders
             // return this result without evaluating again.
