@@ -94,7 +94,7 @@ namespace DebuggerShared.Visualizer.StatementsVisualization
 
             // Each wrapper records the marker's current span before it is collapsed, and Show
             // later restores that span.
-            _hiddenTextMarkers = _textMarkerHelper.GetTextMarkersOverlappingExpression(_syntaxNodeUnderMarker).Select(m => new TextMarkerWrapper((IVsTextLineMarker)m)).ToList();
+            _hiddenTextMarkers = _textMarkerHelper.GetTextMarkersOverlappingExpression(_syntaxNodeUnderMarker).Select(m => new TextMarkerWrapper(m)).ToList();
 
             foreach (var marker in _hiddenTextMarkers)
             {
