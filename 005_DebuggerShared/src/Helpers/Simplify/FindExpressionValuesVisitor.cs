@@ -320,7 +320,7 @@ namespace DebuggerShared.Helpers.Simplify
             }
             var typeKind = typeSymbol.TypeKind;
             IDataValue castedResult;
-            var symbol = _semanticModel.GetSymbolInfo(node).Symbol; //bug 73826 - explicit conversion operator is not being invoked when appropriate
+            var symbol = _semanticModel.GetSymbolInfo(node).Symbol; //so that an explicit conversion operator is invoked when appropriate
             // Cases are tried in order: a dynamic target keeps the value; a resolved conversion
             // symbol goes to the invocation result obtainer; an enum target wraps the primitive
             // value; any nullable type on either side leaves the cast unbound; an object target
@@ -454,7 +454,7 @@ namespace DebuggerShared.Helpers.Simplify
             var concreteValueType = value.GetConcreteType();
             if((concreteValueType != null) && SymbolEqualityComparer.Comparer.Equals(concreteValueType, targetType) && concreteValueType.IsStringOrPrimitiveOrEnumOrDecimal())
             {
-                //Bug #75281: Some code paths for some reason, bypass PerformImplicitConversion which checks if the value being cast is primitive and the target type is nullable (so we get another chance here
+                //Some code paths for some reason, bypass PerformImplicitConversion which checks if the value being cast is primitive and the target type is nullable (so we get another chance here
                 return DebugValue.CreateValue(concreteValueType);
             }
             // A value whose concrete type already implements the target interface, or whose
