@@ -50,11 +50,9 @@ namespace DebuggerShared.Extension_Methods
 
         public static IList<ISymbol> MatchSymbolsToFrame(this AbstractStackFrame frame, IEnumerable<ISymbol> symbols)
 		{
-			var mesOptions = symbols.Where(symbol
+			return symbols.Where(symbol
 													=> frame.StackFrameMatchesSymbol(symbol) &&
 													   IsMatchingOverload(frame, symbol)).ToList();
-
-			return mesOptions;
 		}
 
 		static bool IsMatchingOverload(AbstractStackFrame frame, ISymbol symbol)

@@ -28,8 +28,7 @@ namespace DebuggerShared.Roslyn
         public virtual string GetPredictExpressionToEvaluate(List<Tuple<SyntaxNode, SemanticModel>> evaluatedInvocations)
         {
             var args = evaluatedInvocations.Select((tuple, idx) => string.Format("E{0} = {1}", idx, GetEvaluationString(tuple.Item2, tuple.Item1))).ToDelimitedString(",");
-            var invocationExpression = string.Format("new {{{0}}}.E{1}, nse", args, evaluatedInvocations.Count - 1);
-            return invocationExpression;
+            return string.Format("new {{{0}}}.E{1}, nse", args, evaluatedInvocations.Count - 1);
         }
 
         protected string GetEvaluationString(SemanticModel model, SyntaxNode n)

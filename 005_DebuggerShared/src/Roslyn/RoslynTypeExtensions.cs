@@ -308,8 +308,7 @@ namespace DebuggerShared.Roslyn
             typeNode = generator.AddMembers(typeNode, members.Select(memberSymbol => GenerateSyntaxNodeFromSymbol(memberSymbol, generator)).WhereNotNull());
 
             namespaceNode = generator.AddMembers(namespaceNode, typeNode);
-            var result = SyntaxFactory.ParseSyntaxTree(namespaceNode.NormalizeWhitespace(indentation: "    ").ToString());
-            return result;
+            return SyntaxFactory.ParseSyntaxTree(namespaceNode.NormalizeWhitespace(indentation: "    ").ToString());
         }
 
         public static bool AppearsInList(this ISymbol symbol, IEnumerable<ISymbol> allExistingSymbols)

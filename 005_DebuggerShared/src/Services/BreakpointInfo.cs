@@ -20,14 +20,13 @@ namespace DebuggerShared.Services
         /// </summary>
         public BreakpointInfo Clone()
         {
-            var clone = new BreakpointInfo(Identifier)
+            return new BreakpointInfo(Identifier)
             {
                 Location = Location,
                 ActualLocation = ActualLocation,
                 AdditionalData = AdditionalData,
                 Enabled = Enabled
             };
-            return clone;
         }
 
         public string RawCondition
