@@ -88,7 +88,7 @@ namespace DebuggerShared.Helpers.Simplify
 
         public IDataValue GetPostExecutionValue(SyntaxNode node)
         {
-            var value = _postExecutionVariableValues.FirstOrDefault(v => ((object) v.Expression) == node);
+            var value = _postExecutionVariableValues.FirstOrDefault(v => v.Expression == node);
             if (value != null)
             {
                 return value.Value;
@@ -98,7 +98,7 @@ namespace DebuggerShared.Helpers.Simplify
 
         private IDataValue GetVariableValue(string expression, ICollection<ExpressionWithValue> preExecutionVariableValues)
         {
-            var value = preExecutionVariableValues.FirstOrDefault(v => ((object) v.Expression).ToString() == expression);
+            var value = preExecutionVariableValues.FirstOrDefault(v => v.Expression.ToString() == expression);
             if (value != null)
             {
                 return value.Value;
