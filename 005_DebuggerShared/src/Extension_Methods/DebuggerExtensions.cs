@@ -1,3 +1,4 @@
+using static SolvaVex.Infrastructure.Common.Consts;
 using SolvaVex.Infrastructure.Common.Services;
 using System;
 using System.Linq;
@@ -42,7 +43,7 @@ namespace DebuggerShared.Extension_Methods
             // Make sure the expression is evaluated in Decimal format.
             expressionText += ",d";
 
-            Expression expression = debugger.GetExpression(expressionText, false, 10000);
+            Expression expression = debugger.GetExpression(expressionText, false, DEBUGGER_TIMEOUT_MILISEC);
             if (expression.IsValidValue)
             {
                 T result;
@@ -58,12 +59,12 @@ namespace DebuggerShared.Extension_Methods
         /// Evaluates a given expression and returns its value.
         /// Useful when you know what you're doing (e.g. when evaluating a literal expression).
         /// </summary>
-        public static IDataValue EvaluateWithoutSideEffects(this Debugger4 debugger, string expressionText, int timeoutMillisec = 10000)
+        public static IDataValue EvaluateWithoutSideEffects(this Debugger4 debugger, string expressionText, int timeoutMillisec = DEBUGGER_TIMEOUT_MILISEC)
         {
             return Evaluate(expressionText, false, timeoutMillisec);
         }
 
-        public static IDataValue EvaluateWithSideEffects(this Debugger4 debugger, string expressionText, int timeoutMillisec = 10000)
+        public static IDataValue EvaluateWithSideEffects(this Debugger4 debugger, string expressionText, int timeoutMillisec = DEBUGGER_TIMEOUT_MILISEC)
         {
             return Evaluate(expressionText, true, timeoutMillisec);
         }

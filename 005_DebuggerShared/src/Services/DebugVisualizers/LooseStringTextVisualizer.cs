@@ -1,5 +1,6 @@
 using System.Linq;
 using DebuggerShared.Extension_Methods;
+using static SolvaVex.Infrastructure.Common.Consts;
 using SolvaVex.Infrastructure.Common.Services;
 
 namespace DebuggerShared.Services.DebugVisualizers {
@@ -19,7 +20,7 @@ namespace DebuggerShared.Services.DebugVisualizers {
         public override void ShowVisualization()
         {
             var expressionWithPotentiallyExpensiveSideEffects = "@" + StringValue;
-            var lazyEvaluatedValue = VisualStudioServices.DteDebugger.EvaluateWithoutSideEffects(expressionWithPotentiallyExpensiveSideEffects, 10000);
+            var lazyEvaluatedValue = VisualStudioServices.DteDebugger.EvaluateWithoutSideEffects(expressionWithPotentiallyExpensiveSideEffects, DEBUGGER_TIMEOUT_MILISEC);
 
             var debugValue = lazyEvaluatedValue as DebugValue;
             if (debugValue != null)

@@ -1,3 +1,4 @@
+using static SolvaVex.Infrastructure.Common.Consts;
 using SolvaVex.Infrastructure.Common.Services;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.Text;
@@ -16,7 +17,7 @@ namespace SafeDebuggerShared.Visualizer.DataTip_replacement {
 		readonly SyntaxTree _tree;
 
 		public DataTipInfo(SolvaVexContext context, SyntaxTree tree, TextSpan span, string text)
-			: this(context, tree, span, VisualStudioServices.DteDebugger.EvaluateWithSideEffects(text, 10000), text) {
+			: this(context, tree, span, VisualStudioServices.DteDebugger.EvaluateWithSideEffects(text, DEBUGGER_TIMEOUT_MILISEC), text) {
 		}
 
 		public DataTipInfo(SolvaVexContext context, SyntaxTree tree, TextSpan span, IDataValue value, string text = null) {
