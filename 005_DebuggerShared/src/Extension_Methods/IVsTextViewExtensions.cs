@@ -146,9 +146,9 @@ namespace DebuggerShared.Extension_Methods
         public static int GetLogicalBottomLine1Based(this IVsTextView view)
         {
             var topLayer = view.GetTopLayer();
-            int num, second, visibleLines, firstVisibleUnit;
+            int minUnit, maxUnit, visibleLines, firstVisibleUnit;
             GetScrollInfo(view, ScrollBarConstants.SB_VERT,
-                out num, out second, out visibleLines, out firstVisibleUnit);
+                out minUnit, out maxUnit, out visibleLines, out firstVisibleUnit);
             int bottomLocalPhysicalIndex = firstVisibleUnit + Math.Max(visibleLines - 1, 0);
             return topLayer.LocalLineIndexToBase(bottomLocalPhysicalIndex, 0).Line + 1;
         }
@@ -166,9 +166,9 @@ namespace DebuggerShared.Extension_Methods
         public static void SetLogicalBottonLine1Based(this IVsTextView view, int lineNumber)
         {
             Guard.Assert(lineNumber > 0, "Line number must be bigger than 0");
-            int num, second, visibleLines, firstVisibleUnit;
+            int minUnit, maxUnit, visibleLines, firstVisibleUnit;
             GetScrollInfo(view, ScrollBarConstants.SB_VERT,
-                out num, out second, out visibleLines, out firstVisibleUnit);
+                out minUnit, out maxUnit, out visibleLines, out firstVisibleUnit);
             view.SetScrollPosition((int)ScrollBarConstants.SB_VERT, Math.Max(lineNumber - visibleLines, 0));
         }
 
@@ -177,10 +177,10 @@ namespace DebuggerShared.Extension_Methods
         /// </summary>
         public static int GetPhysicalLeftColumn(this IVsTextView view)
         {
-            int num, second, lineCount;
+            int minUnit, maxUnit, lineCount;
             int firstVisibleUnit;
             GetScrollInfo(view, ScrollBarConstants.SB_HORZ,
-                out num, out second, out lineCount, out firstVisibleUnit);
+                out minUnit, out maxUnit, out lineCount, out firstVisibleUnit);
             return firstVisibleUnit;
         }
 
@@ -189,10 +189,10 @@ namespace DebuggerShared.Extension_Methods
         /// </summary>
         public static int GetPhysicalTopLine(this IVsTextView view)
         {
-            int num, second, lineCount;
+            int minUnit, maxUnit, lineCount;
             int firstVisibleUnit;
             GetScrollInfo(view, ScrollBarConstants.SB_VERT,
-                out num, out second, out lineCount, out firstVisibleUnit);
+                out minUnit, out maxUnit, out lineCount, out firstVisibleUnit);
             return firstVisibleUnit;
         }
 

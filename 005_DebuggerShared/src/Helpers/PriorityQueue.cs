@@ -9,15 +9,15 @@ namespace DebuggerShared.Helpers
 {
 	public class PriorityQueue<P, V>
 	{
-		private readonly SortedDictionary<P, Queue<V>> _list = new SortedDictionary<P, Queue<V>>();
+		private readonly SortedDictionary<P, Queue<V>> _queuesByPriority = new SortedDictionary<P, Queue<V>>();
 
 		public void EnqueueWorkItem( P priority, V value )
 		{
 			Queue<V> q;
-			if(!_list.TryGetValue( priority, out q ))
+			if(!_queuesByPriority.TryGetValue( priority, out q ))
 			{
 				q = new Queue<V>();
-				_list.Add( priority, q );
+				_queuesByPriority.Add( priority, q );
 			}
 			q.Enqueue( value );
 		}
@@ -25,25 +25,25 @@ namespace DebuggerShared.Helpers
 		public V Dequeue()
 		{
 			// First throws on an empty queue, so callers must check IsEmpty before calling.
-			var pair = _list.First();
+			var pair = _queuesByPriority.First();
 			var v = pair.Value.Dequeue();
 			if(pair.Value.Count == 0)
 			{
-				_list.Remove( pair.Key );
+				_queuesByPriority.Remove( pair.Key );
 			}
 			return v;
 		}
 
-		public bool IsEmpty => !_list.Any();
+		public bool IsEmpty => !_queuesByPriority.Any();
 
 		public List<V> GetAllItems()
 		{
-			return _list.Values.SelectMany( queue => queue ).ToList();
+			return _queuesByPriority.Values.SelectMany( queue => queue ).ToList();
 		}
 
 		public void Clear()
 		{
-			_list.Clear();
+			_queuesByPriority.Clear();
 		}
 
 	}

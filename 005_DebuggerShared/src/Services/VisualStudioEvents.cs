@@ -341,9 +341,9 @@ namespace DebuggerShared.Services
                 }
                 catch (Exception ex)
                 {
-                    var ozEx = new SolvaVexCriticalLoadFailureException(ex);
-                    ErrorNotificationLogger.LogException(ozEx);
-                    throw ozEx;
+                    var loadFailure = new SolvaVexCriticalLoadFailureException(ex);
+                    ErrorNotificationLogger.LogException(loadFailure);
+                    throw loadFailure;
                 }
             }
 
