@@ -1,5 +1,5 @@
 /*
- * Opens the Options window on a tab: the lite version's view model, or in the full version 020's
+ * Opens the Options window on a tab: the lite version's view model, or in the full version
  * OptionsViewModel; OptionWindowProviderFactory picks the export FeatureToggle asks for.
  */
 using System.ComponentModel.Composition;
