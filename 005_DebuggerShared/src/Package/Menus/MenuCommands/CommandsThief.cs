@@ -3,6 +3,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Hud.Implementation.Simplify;
+using DebuggerShared.Package.Commands;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Services.Events;
@@ -41,8 +42,8 @@ namespace DebuggerShared.Package.Menus.MenuCommands
             {
                 _bindingsToOverride = new List<BindingToOverride>()
                 {
-                    new BindingToOverride("Alt+Up Arrow", 2064),
-                    new BindingToOverride("Alt+Down Arrow", 2065)
+                    new BindingToOverride("Alt+Up Arrow", (int)SimplifyArrowsCommandsEnum.cmdidSimplifyAltUp),
+                    new BindingToOverride("Alt+Down Arrow", (int)SimplifyArrowsCommandsEnum.cmdidSimplifyAltDown)
                 };
             }
             catch (System.Exception exception)

@@ -43,11 +43,11 @@ namespace DebuggerShared.Package.Menus.MenuCommands
                     UpdateNumericShortcutAvailability);
             }
 
-            var cmdidSimplifyAltUp = new CommandID(GuidList.guidVisualizerCmdSet, 2064);
+            var cmdidSimplifyAltUp = new CommandID(GuidList.guidVisualizerCmdSet, (int)SimplifyArrowsCommandsEnum.cmdidSimplifyAltUp);
             yield return GetTrialProtectedMenuItem(cmdidSimplifyAltUp,
                 () => NavigateBetweenStatements(SimplifyArrowsCommandsEnum.cmdidSimplifyAltUp), UpdateArrowsAvailability);
 
-            var cmdidSimplifyAltDown = new CommandID(GuidList.guidVisualizerCmdSet, 2065);
+            var cmdidSimplifyAltDown = new CommandID(GuidList.guidVisualizerCmdSet, (int)SimplifyArrowsCommandsEnum.cmdidSimplifyAltDown);
             yield return GetTrialProtectedMenuItem(cmdidSimplifyAltDown,
                 () => NavigateBetweenStatements(SimplifyArrowsCommandsEnum.cmdidSimplifyAltDown), UpdateArrowsAvailability);
         }
