@@ -45,12 +45,12 @@ namespace DebuggerShared.Helpers.Simplify {
         }
     
         private IDataValue ConvertEnumToPrimitiveRepresentation(IDataValue dataValue) {
-            var t = dataValue.GetConcreteType() as INamedTypeSymbol;
-            if (t != null && t.IsEnum()) {
-                dynamic a = ((IDataValue)dataValue).ToString().Split('|')
-                                                .Select(o => GetEnumConstantValue(o, t.EnumUnderlyingType.SpecialType))
+            var enumType = dataValue.GetConcreteType() as INamedTypeSymbol;
+            if (enumType != null && enumType.IsEnum()) {
+                dynamic primitiveValue = dataValue.ToString().Split('|')
+                                                .Select(o => GetEnumConstantValue(o, enumType.EnumUnderlyingType.SpecialType))
                                                 .Aggregate(_binaryOps[SyntaxKind.BitwiseOrExpression]);
-                return DebugValue.CreateValue(a);
+                return DebugValue.CreateValue(primitiveValue);
             }
 
             return dataValue;
