@@ -11,10 +11,10 @@ namespace DebuggerShared.Package
 
         public static IVsSimpleLibrary2 GetCSharpLibrary()
         {
-            var om = DebuggerShared.Services.VisualStudioServices.GetService<SVsObjectManager, IVsObjectManager2>();
+            var objectManager = DebuggerShared.Services.VisualStudioServices.GetService<SVsObjectManager, IVsObjectManager2>();
             IVsLibrary2 library;
             var libraryGuid = CSharpLibrary;
-            om.FindLibrary(ref libraryGuid, out library);
+            objectManager.FindLibrary(ref libraryGuid, out library);
             return (IVsSimpleLibrary2)library;
         }
     }

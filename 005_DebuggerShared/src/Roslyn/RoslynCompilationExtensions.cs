@@ -13,11 +13,11 @@ namespace DebuggerShared.Roslyn
 
         public static Compilation WithImportPrivateMembers(this Compilation compilation)
         {
-            var o = compilation.Options;
+            var options = compilation.Options;
             // The method isn't public, so it is found through reflection and invoked on the
             // current options.
             var methodInfo = typeof(CSharpCompilationOptions).GetMethod("WithMetadataImportOptions", BindingFlags.Instance | BindingFlags.NonPublic);
-            return compilation.WithOptions((CSharpCompilationOptions)methodInfo.Invoke(o, new object[] { (byte)2 /*MetadataImportOptions.All*/ }));
+            return compilation.WithOptions((CSharpCompilationOptions)methodInfo.Invoke(options, new object[] { (byte)2 /*MetadataImportOptions.All*/ }));
         }
     }
 }

@@ -66,9 +66,9 @@ namespace DebuggerShared.Roslyn
         [CanBeNull]
         public static ITypeSymbol GetUnderlyingTypeIfGeneric([CanBeNull] this ITypeSymbol type)
         {
-            var ns = type as INamedTypeSymbol;
+            var namedType = type as INamedTypeSymbol;
 
-            return ns != null && ns.IsGenericType ? ns.OriginalDefinition : null;
+            return namedType != null && namedType.IsGenericType ? namedType.OriginalDefinition : null;
         }
 
         public static bool IsOrDerivesFrom(this ITypeSymbol type, ITypeSymbol targetType)

@@ -119,8 +119,8 @@ namespace DebuggerShared.Roslyn
 
                 if (symbol.Kind == SymbolKind.Method || symbol.Kind == SymbolKind.Property)
                 {
-                    var r = symbol.DeclaringSyntaxReferences.First();
-                    var methodSyntax = r.SyntaxTree.GetRoot().FindNode(r.Span);
+                    var syntaxReference = symbol.DeclaringSyntaxReferences.First();
+                    var methodSyntax = syntaxReference.SyntaxTree.GetRoot().FindNode(syntaxReference.Span);
 
                     var isVirtual = symbol.IsOverride || symbol.IsVirtual || symbol.IsAbstract;
                     var body = methodSyntax.DescendantNodes().OfType<BlockSyntax>();

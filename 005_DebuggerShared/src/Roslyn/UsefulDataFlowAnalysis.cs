@@ -108,8 +108,8 @@ namespace DebuggerShared.Roslyn
 
         private static DataFlowAnalysis GetDataFlowInBlockUntilPoint(SemanticModel model, SyntaxNode node, int position)
         {
-            var b = node as BlockSyntax;
-            if (b == null || !b.ChildNodes().Any())
+            var block = node as BlockSyntax;
+            if (block == null || !block.ChildNodes().Any())
                 return model.AnalyzeDataFlow(node);
 
             var first = node.ChildNodes().FirstOrDefault();

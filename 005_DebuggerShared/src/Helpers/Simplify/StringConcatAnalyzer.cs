@@ -102,16 +102,16 @@ namespace DebuggerShared.Helpers.Simplify
 
             // Including assignment expressions lets a compound form such as s += x count as a
             // concatenation.
-            var se = (ExpressionSyntax)(e as BinaryExpressionSyntax) ?? e as AssignmentExpressionSyntax;
+            var binaryOrAssignment = (ExpressionSyntax)(e as BinaryExpressionSyntax) ?? e as AssignmentExpressionSyntax;
 
-            if (se == null || !IsAdd(se))
+            if (binaryOrAssignment == null || !IsAdd(binaryOrAssignment))
             {
                 return null;
             }
 
             // The type of the whole expression decides, so an int addition such as 1 + 2 is
             // rejected even though it is an add.
-            var typeInfo = _semanticModel.GetTypeInfo(se).Type;
+            var typeInfo = _semanticModel.GetTypeInfo(binaryOrAssignment).Type;
 
             if (typeInfo == null || // Something that we don't know what it is
                 typeInfo.SpecialType != SpecialType.System_String) // Not a string concatenation
@@ -119,7 +119,7 @@ namespace DebuggerShared.Helpers.Simplify
                 return null;
             }
 
-            return se;
+            return binaryOrAssignment;
         }
 
         /// <summary>

@@ -25,12 +25,12 @@ namespace DebuggerShared.Roslyn.SyntaxRewriters
             var iname = result.Expression as IdentifierNameSyntax;
             if (iname != null)
             {
-                var i = _semanticModel.GetSymbolInfo(node).Symbol as IMethodSymbol;
-                if (i != null && i.IsStatic)
+                var method = _semanticModel.GetSymbolInfo(node).Symbol as IMethodSymbol;
+                if (method != null && method.IsStatic)
                 {
                     var expr = SyntaxFactory.MemberAccessExpression(
                         Microsoft.CodeAnalysis.CSharp.SyntaxKind.SimpleMemberAccessExpression,
-                        SyntaxFactory.IdentifierName(SyntaxFactory.Identifier(i.ContainingType.Name)),
+                        SyntaxFactory.IdentifierName(SyntaxFactory.Identifier(method.ContainingType.Name)),
                         SyntaxFactory.IdentifierName(iname.Identifier));
                     return result.ReplaceNode(result, result.Update(expr, result.ArgumentList));
                 }
