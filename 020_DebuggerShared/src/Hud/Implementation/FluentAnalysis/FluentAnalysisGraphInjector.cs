@@ -31,7 +31,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis {
       _roslynServices = roslynServices;
   
       _invocationsToCreateLinqGraphCache = new Dictionary<InvocationExpressionSyntax, FluentInjectionResult>();
-      _invocationsToCreatePECache = new Dictionary<InvocationExpressionSyntax, Task<DkOrOzHolder>>();
+      _invocationsToCreatePECache = new Dictionary<InvocationExpressionSyntax, Task<ExtractedQueryMethod>>();
       }
       catch (Exception e) {
         ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Error in MEF ctor", e);
@@ -44,7 +44,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis {
     private readonly IRoslynServices _roslynServices;
     private readonly GraphBuilderModuleWeaver _weaver;
     private readonly Dictionary<InvocationExpressionSyntax, FluentInjectionResult> _invocationsToCreateLinqGraphCache;
-    private readonly Dictionary<InvocationExpressionSyntax, Task<DkOrOzHolder>> _invocationsToCreatePECache;
+    private readonly Dictionary<InvocationExpressionSyntax, Task<ExtractedQueryMethod>> _invocationsToCreatePECache;
     private bool _hasThis;
     private List<string> _methodGenericTypes;
     private List<string> _typeGenericTypes;
@@ -65,15 +65,15 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis {
     private FluentInjectionResult BuildGraphInternal(InvocationExpressionSyntax buildGraphNode) {
       if (_invocationsToCreateLinqGraphCache.TryGetValue(buildGraphNode, out var cachedGraph)) return cachedGraph;
 
-      var ddd = _invocationsToCreatePECache[buildGraphNode].Result;
-      SyntaxNode genericMethod = NormalizeGenericParameters(ddd);
-      SyntaxNode nonGenericMethod = NoramlizeValueTupleNames(ddd, genericMethod);
+      var extractedQuery = _invocationsToCreatePECache[buildGraphNode].Result;
+      SyntaxNode genericMethod = NormalizeGenericParameters(extractedQuery);
+      SyntaxNode nonGenericMethod = NoramlizeValueTupleNames(extractedQuery, genericMethod);
       _methodParameters = ((MethodDeclarationSyntax)nonGenericMethod).ParameterList.Parameters.ToList();
-      _invocationArguments = ddd.ExtractResults.Invocation.ArgumentList.Arguments.ToList();
-      _sourceIsCoditionalAccess = ddd.SourceIsCoditionalAccess;
+      _invocationArguments = extractedQuery.ExtractResults.Invocation.ArgumentList.Arguments.ToList();
+      _sourceIsCoditionalAccess = extractedQuery.SourceIsCoditionalAccess;
       _hasThis = HasThis(nonGenericMethod);
-      var invocationWithTrailingParameterUnscores = GetInvocationWithTrailingUnderscoreParameters(ddd.Compilation, nonGenericMethod);
-      var methodAsFunc = ConvertMethodToFuncAsString(invocationWithTrailingParameterUnscores, ddd.SemanticModel);
+      var invocationWithTrailingParameterUnscores = GetInvocationWithTrailingUnderscoreParameters(extractedQuery.Compilation, nonGenericMethod);
+      var methodAsFunc = ConvertMethodToFuncAsString(invocationWithTrailingParameterUnscores, extractedQuery.SemanticModel);
 
       var exception = EvaluateExpression(invocationWithTrailingParameterUnscores, methodAsFunc);
       if (exception != null) {
@@ -101,7 +101,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis {
     }
 
 
-    Task<DkOrOzHolder> GetInvocationQueryToEvaluate(SyntaxNode originalLinqQuery, SyntaxNode buildGraphNode, InvocationExpressionSyntax originalInvocation) {
+    Task<ExtractedQueryMethod> GetInvocationQueryToEvaluate(SyntaxNode originalLinqQuery, SyntaxNode buildGraphNode, InvocationExpressionSyntax originalInvocation) {
       return Task.Run(() => {
         var sourceIsCoditionalAccess = false;
         var tree = originalLinqQuery.SyntaxTree;
@@ -131,30 +131,30 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis {
         }
         var queryTree = tree.ReplaceNode(originalLinqQuery, ref currectNode).UpdateCompilation(tree, ref compilation, false);
         var executingAssemblyRemoved = new GetExecutingAssemblyRewriter().Visit(currectNode);
-        var tree1 = queryTree.ReplaceNode(currectNode, ref executingAssemblyRemoved).UpdateCompilation(queryTree, ref compilation, false);
-        var anonymousConvertedToGenerics = new AddReflectionAccessToAnonymousType(compilation.GetSemanticModel(tree1)).Visit(executingAssemblyRemoved);
-        var anonymousTree = tree1.ReplaceNode(executingAssemblyRemoved, ref anonymousConvertedToGenerics).UpdateCompilation(tree1, ref compilation, false);
+        var executingAssemblyRemovedTree = queryTree.ReplaceNode(currectNode, ref executingAssemblyRemoved).UpdateCompilation(queryTree, ref compilation, false);
+        var anonymousConvertedToGenerics = new AddReflectionAccessToAnonymousType(compilation.GetSemanticModel(executingAssemblyRemovedTree)).Visit(executingAssemblyRemoved);
+        var anonymousTree = executingAssemblyRemovedTree.ReplaceNode(executingAssemblyRemoved, ref anonymousConvertedToGenerics).UpdateCompilation(executingAssemblyRemovedTree, ref compilation, false);
         var methodExtraction = _roslynServices.ExtractMethod(anonymousConvertedToGenerics);
         SyntaxNode methodToInject = methodExtraction.MethodDeclarationNode;
         var injectedTree = anonymousConvertedToGenerics.InsertAtBeginningOfClass(ref methodToInject).UpdateCompilation(anonymousTree, ref compilation, false);
         var staticModifier = new MakeStaticSyntaxRewriter(compilation.GetSemanticModel(injectedTree)).Visit(methodToInject);
         var staticTree = injectedTree.ReplaceNode(methodToInject, ref staticModifier).UpdateCompilation(injectedTree, ref compilation, false);
         var usingConverted = new StaticUsingRewriter(compilation.GetSemanticModel(staticTree)).Visit(staticModifier);
-        var owenHasUsings = staticTree.ReplaceNode(staticModifier, ref usingConverted).UpdateCompilation(staticTree, ref compilation, false);
+        var usingConvertedTree = staticTree.ReplaceNode(staticModifier, ref usingConverted).UpdateCompilation(staticTree, ref compilation, false);
 
-        return new DkOrOzHolder(compilation, owenHasUsings, usingConverted, methodExtraction) { SourceIsCoditionalAccess = sourceIsCoditionalAccess };
+        return new ExtractedQueryMethod(compilation, usingConvertedTree, usingConverted, methodExtraction) { SourceIsCoditionalAccess = sourceIsCoditionalAccess };
       });
     }
 
-    static SyntaxNode NormalizeGenericParameters(DkOrOzHolder ddd) {
-      SyntaxNode newLinq = (MethodDeclarationSyntax)new GenericTypeToConcreteTypeRewriter(ddd.Compilation.GetSemanticModel(ddd.Tree)).Visit(ddd.Node);
-      ddd.Tree = ddd.Tree.ReplaceNode(ddd.Node, ref newLinq).UpdateCompilation(ddd.Tree, ref ddd.Compilation, false);
+    static SyntaxNode NormalizeGenericParameters(ExtractedQueryMethod extractedQuery) {
+      SyntaxNode newLinq = (MethodDeclarationSyntax)new GenericTypeToConcreteTypeRewriter(extractedQuery.Compilation.GetSemanticModel(extractedQuery.Tree)).Visit(extractedQuery.Node);
+      extractedQuery.Tree = extractedQuery.Tree.ReplaceNode(extractedQuery.Node, ref newLinq).UpdateCompilation(extractedQuery.Tree, ref extractedQuery.Compilation, false);
       return newLinq;
     }
 
-    static SyntaxNode NoramlizeValueTupleNames(DkOrOzHolder ddd, SyntaxNode nonGenericMethod) {
-      var newLinq = new ChangeValueTupleMemberNameRewriter(ddd.SemanticModel).Visit(nonGenericMethod);
-      ddd.Tree = ddd.Tree.ReplaceNode(nonGenericMethod, ref newLinq).UpdateCompilation(ddd.Tree, ref ddd.Compilation, false);
+    static SyntaxNode NoramlizeValueTupleNames(ExtractedQueryMethod extractedQuery, SyntaxNode nonGenericMethod) {
+      var newLinq = new ChangeValueTupleMemberNameRewriter(extractedQuery.SemanticModel).Visit(nonGenericMethod);
+      extractedQuery.Tree = extractedQuery.Tree.ReplaceNode(nonGenericMethod, ref newLinq).UpdateCompilation(extractedQuery.Tree, ref extractedQuery.Compilation, false);
       return newLinq;
     }
 
@@ -243,8 +243,8 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis {
       _invocationsToCreateLinqGraphCache.Clear();
     }
 
-    private class DkOrOzHolder {
-      public DkOrOzHolder(Compilation comp, SyntaxTree syntaxTree, SyntaxNode syntaxNode, ExtractMethodResult extractMethodResult) {
+    private class ExtractedQueryMethod {
+      public ExtractedQueryMethod(Compilation comp, SyntaxTree syntaxTree, SyntaxNode syntaxNode, ExtractMethodResult extractMethodResult) {
         Compilation = comp;
         Tree = syntaxTree;
         Node = syntaxNode;
@@ -280,17 +280,17 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis {
         var typeToReturn = new SeparatedSyntaxList<TypeSyntax>();
         var propertys = (IEnumerable<dynamic>)genricType.OriginalDefinition.AsDynamic().Properties.RealObject;
         propertys.ForEach( i => {
-              var s = i.GetType().GetProperty("Type").GetValue(i);
-              var type = s as INamedTypeSymbol;
+              var propertyType = i.GetType().GetProperty("Type").GetValue(i);
+              var type = propertyType as INamedTypeSymbol;
               if (type != null && type.IsAnonymousType) {
                 typeToReturn = typeToReturn.Add(GetAnonymousTypeName(type));
                 return;
               }
-              if (((IEnumerable<ITypeSymbol>)s.GetType().GetProperty("TypeArguments")?.GetValue(s))?.Any() == true) {
+              if (((IEnumerable<ITypeSymbol>)propertyType.GetType().GetProperty("TypeArguments")?.GetValue(propertyType))?.Any() == true) {
                 typeToReturn = typeToReturn.Add(GetGenericTypeName(type));
                 return;
               }
-              var fullName = "global::" + (string)s.GetType().GetProperty("FullName").GetValue(s);
+              var fullName = "global::" + (string)propertyType.GetType().GetProperty("FullName").GetValue(propertyType);
               typeToReturn = typeToReturn.Add(SyntaxFactory.ParseTypeName(fullName));
             }
           );
@@ -463,7 +463,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis {
               return
                 SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression,
                   SyntaxFactory.IdentifierName(SyntaxFactory.Identifier(ThisFieldName)),
-                  (SimpleNameSyntax)SyntaxFactory.IdentifierName(node.Identifier));
+                  SyntaxFactory.IdentifierName(node.Identifier));
             }
             break;
         }
@@ -511,7 +511,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis {
             if (symbol is IMethodSymbol method && method.MethodKind == MethodKind.Ordinary) {
               var memberAccess = SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression,
                 SyntaxFactory.IdentifierName(SyntaxFactory.Identifier(ThisFieldName)),
-                (SimpleNameSyntax)SyntaxFactory.IdentifierName(identifier.Identifier));
+                SyntaxFactory.IdentifierName(identifier.Identifier));
               return node.ReplaceNode(node, node.Update(memberAccess, node.ArgumentList));
             }
           }

@@ -555,9 +555,9 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
             {
                 graph = FlowGraphProxy.DeserializeFromFile(filePath);
             }
-            catch (Exception err2)
+            catch (Exception exception)
             {
-                ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI($"Failed desirializing fluent graph from file {filePath}", err2);
+                ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI($"Failed desirializing fluent graph from file {filePath}", exception);
                 ToastManager.ToastError(errorMessage, selectedPart);
                 return null;
             }

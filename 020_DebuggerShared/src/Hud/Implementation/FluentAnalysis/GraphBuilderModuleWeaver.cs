@@ -129,14 +129,14 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
 
         private void RemoveCompilerGeneratedTypeParameterFromMainMethod(ModuleDefinition mainModule)
         {
-            var m0 = mainModule.GetType("<>x").Methods.First(m => m.Name == "<>m0");
-            for (int i = 0; i < m0.Parameters.Count; i++)
+            var mainMethod = mainModule.GetType("<>x").Methods.First(m => m.Name == "<>m0");
+            for (int i = 0; i < mainMethod.Parameters.Count; i++)
             {
                 // The index steps back after each removal so the parameter that moves into slot i
                 // is still checked; for example, in [a, <b, <c], both <b and <c are removed.
-                if (m0.Parameters[i].ParameterType.Name.StartsWith("<"))
+                if (mainMethod.Parameters[i].ParameterType.Name.StartsWith("<"))
                 {
-                    m0.Parameters.RemoveAt(i--);
+                    mainMethod.Parameters.RemoveAt(i--);
                 }
             }
         }
