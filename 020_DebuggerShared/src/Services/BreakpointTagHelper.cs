@@ -16,11 +16,11 @@ namespace DebuggerShared.Services
 			{
 				if (!string.IsNullOrWhiteSpace(s) && s.StartsWith(SolvaVexPrefix) && HasOnlyAdditionalDataTypes(JToken.Parse(s.Substring(SolvaVexPrefix.Length))))
 				{
-					var obj = JsonConvert.DeserializeObject<TagPropertiesContainer>(s.Substring(SolvaVexPrefix.Length), new JsonSerializerSettings {TypeNameHandling = TypeNameHandling.Auto});
-					if (obj != null)
+					var container = JsonConvert.DeserializeObject<TagPropertiesContainer>(s.Substring(SolvaVexPrefix.Length), new JsonSerializerSettings {TypeNameHandling = TypeNameHandling.Auto});
+					if (container != null)
 					{
-						identifier = obj.Identifier;
-						additionalDataBase = obj.AdditionalData;
+						identifier = container.Identifier;
+						additionalDataBase = container.AdditionalData;
 						return true;
 					}
 				}

@@ -75,17 +75,17 @@ namespace DebuggerShared.Services
         /// </summary>
         public bool BreakpointExistsOnProperty<T>(IDataValue dataValue) where T : SetterBreakpointAdditionalData, new()
         {
-            var d = dataValue as DebugValue;
-            if (d == null)
+            var debugValue = dataValue as DebugValue;
+            if (debugValue == null)
             {
                 return false;
             }
-            if (!Helper.IsValidForASetterBreakpoint(d))
+            if (!Helper.IsValidForASetterBreakpoint(debugValue))
             {
                 return false;
             }
 
-            var setterLocation = new FunctionBreakpointLocation(Helper.GetPropertySetterMethodName(d), 1, 1);
+            var setterLocation = new FunctionBreakpointLocation(Helper.GetPropertySetterMethodName(debugValue), 1, 1);
 
             var breakpointInfo = GetBreakpointOnLocation(setterLocation)?.AdditionalData;
 
@@ -99,7 +99,7 @@ namespace DebuggerShared.Services
 
             if (addParameters.BreakpointTargetType == BreakpointTargetType.SpecificInstance)
             {
-                var newInfo = Helper.GetAdditionalInfoFromDebugValue<T>(d, false);
+                var newInfo = Helper.GetAdditionalInfoFromDebugValue<T>(debugValue, false);
                 // For an existing breakpoint targeting an object, we need to know whether it can have an object id and if it does - 
                 // whether the objectids match otherwise it might be for another object all-together.
                 return (addParameters.CanHaveObjectId && string.Equals(addParameters.ObjectId, newInfo.ObjectId));

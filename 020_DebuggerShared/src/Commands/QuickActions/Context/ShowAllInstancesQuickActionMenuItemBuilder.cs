@@ -38,8 +38,8 @@ namespace DebuggerShared.Commands.QuickActions.Context
         {
             var type = context.SymbolTypeUnderCaret.ToDisplayString(SymbolDisplayFormat.MinimallyQualifiedFormat);
 
-            var str = context.SymbolTypeUnderCaret.IsValueType ? "Show all boxed _instances of " : "Show all _instances of ";
-            return new RichText(new RichTextFragment(str),
+            var prefix = context.SymbolTypeUnderCaret.IsValueType ? "Show all boxed _instances of " : "Show all _instances of ";
+            return new RichText(new RichTextFragment(prefix),
                 new RichTextFragment(type,
                     (Brush)System.Windows.Application.Current.Resources[ThemeResourcesText.QuickActionEmphasisColorBrushKey]));
         }
