@@ -64,14 +64,12 @@ namespace DebuggerShared.Commands.Context
             var literalExpression = "";
             if (DataValueToCodeLiteralConverter.TryConvertToText(context.Value, out literalExpression))
             {
-                var predicate =
+                return
                     $"({DebugCollectionProxyNameConverter.ShortenStringByRemovingDebuggerTypeProxy(context.ExpressionText)}) == {literalExpression}";
-                return predicate;
             }
             else
             {
-                var predicate = $"({DebugCollectionProxyNameConverter.ShortenStringByRemovingDebuggerTypeProxy(context.ExpressionText)}).ToString() == {context.Value.GetToString()}";
-                return predicate;
+                return $"({DebugCollectionProxyNameConverter.ShortenStringByRemovingDebuggerTypeProxy(context.ExpressionText)}).ToString() == {context.Value.GetToString()}";
             }
         }
     }

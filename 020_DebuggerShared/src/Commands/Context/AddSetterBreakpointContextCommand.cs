@@ -59,13 +59,11 @@ namespace DebuggerShared.Commands.Context
             var literalExpression = "";
             if (DataValueToCodeLiteralConverter.TryConvertToText(context.Value, out literalExpression))
             {
-                var predicate = $"value != {literalExpression}";
-                return predicate;
+                return $"value != {literalExpression}";
             }
             else
             {
-                var predicate = $"value.ToString() != {context.Value.GetToString()}";
-                return predicate;
+                return $"value.ToString() != {context.Value.GetToString()}";
             }
         }
 

@@ -294,8 +294,7 @@ namespace DebuggerShared.Commands.Export
 
         private ObjectCreationExpressionSyntax AddArgumentListOfGuid(ObjectCreationExpressionSyntax objectCreationExpressionSyntax, IDataValue v)
         {
-            var guidParamList = objectCreationExpressionSyntax.AddArgumentListArguments(SyntaxFactory.Argument(SyntaxFactory.LiteralExpression(SyntaxKind.StringLiteralExpression, SyntaxFactory.Literal(v.ToString()))));
-            return guidParamList;
+            return objectCreationExpressionSyntax.AddArgumentListArguments(SyntaxFactory.Argument(SyntaxFactory.LiteralExpression(SyntaxKind.StringLiteralExpression, SyntaxFactory.Literal(v.ToString()))));
         }
 
         private ObjectCreationExpressionSyntax CreateArgumentListFromMembersNames(ObjectCreationExpressionSyntax creation, IDataValue value, IEnumerable<string> membersNames)

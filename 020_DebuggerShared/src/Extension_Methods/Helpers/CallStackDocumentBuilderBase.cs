@@ -93,8 +93,7 @@ namespace DebuggerShared.Extension_Methods.Helpers
         {
             var memberSymbols = type.GetMembers(element.MethodOrPropertyName)
                                         .Where(s => s.Locations.Any(l => l.IsInSource));
-            var matchingSymbols = element.MatchSymbolsToFrame(memberSymbols);
-            return matchingSymbols;
+            return element.MatchSymbolsToFrame(memberSymbols);
         }
 
         protected IEnumerable<Inline> CreateSignature(T element)

@@ -660,10 +660,7 @@ namespace DebuggerShared.Hud.PartDataTip
 
         protected void WatchControl_OnNodeWasExpanded(object sender, RoutedEventArgs e)
         {
-            var hh = Height;
-            var ww = Width;
-
-            if (hh < _optimalHeight || ww < _optimalWidth)
+            if (Height < _optimalHeight || Width < _optimalWidth)
             {
                 if (!_hasManuallyResized)
                 {

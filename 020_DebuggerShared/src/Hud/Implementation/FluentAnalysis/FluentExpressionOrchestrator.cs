@@ -231,8 +231,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
 				invocationExpressionCollection.AddRange(topMostLinqExpressionFinder.FindTopMostLinqExpressions(topmostExpression, _fluentPartState.SemanticModel));
 			}
 
-			var notUnevaluatedInvocationExpressions = GetReachableInvocationsUsingValuePrecognitionAnalysis(unevaluatedNodes, invocationExpressionCollection);
-			return notUnevaluatedInvocationExpressions;
+			return GetReachableInvocationsUsingValuePrecognitionAnalysis(unevaluatedNodes, invocationExpressionCollection);
 		}
 
 		List<SyntaxNode> GetNodesWithTopmostSpans(IList<ExpressionWithValue> expressionValues)

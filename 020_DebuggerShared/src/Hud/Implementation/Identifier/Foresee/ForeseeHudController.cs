@@ -42,8 +42,7 @@ namespace DebuggerShared.Hud.Implementation.Identifier.Foresee
         protected override TextSpan GetTextBounds(SyntaxNodeOrToken n)
         {
             var foreachStatement = n.AsNode<ForEachStatementSyntax>();
-            var textBounds = TextSpan.FromBounds(foreachStatement.ForEachKeyword.SpanStart, foreachStatement.CloseParenToken.Span.End);
-            return textBounds;
+            return TextSpan.FromBounds(foreachStatement.ForEachKeyword.SpanStart, foreachStatement.CloseParenToken.Span.End);
         }
 
 
