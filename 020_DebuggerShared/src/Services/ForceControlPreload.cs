@@ -33,16 +33,16 @@ namespace DebuggerShared.Services
         {
             // Each control gets a new Viewbox, since a WPF element may have only one visual
             // parent.
-            var v = new System.Windows.Controls.Viewbox();
-            v.Child = item;
-            v.Measure(new Size(200, 200));
-            v.Arrange(new Rect(0, 0, 200, 200));
-            v.UpdateLayout();
+            var viewbox = new System.Windows.Controls.Viewbox();
+            viewbox.Child = item;
+            viewbox.Measure(new Size(200, 200));
+            viewbox.Arrange(new Rect(0, 0, 200, 200));
+            viewbox.UpdateLayout();
 
             // Rendering into a 200x200-pixel, 150 DPI bitmap forces the full visual tree to be
             // built; the bitmap is then discarded.
             var rtb = new System.Windows.Media.Imaging.RenderTargetBitmap(200, 200, 150, 150, System.Windows.Media.PixelFormats.Pbgra32);
-            rtb.Render(v);
+            rtb.Render(viewbox);
         }
     }
 }

@@ -292,9 +292,9 @@ namespace DebuggerShared.Commands.Export
             return creation;
         }
 
-        private ObjectCreationExpressionSyntax AddArgumentListOfGuid(ObjectCreationExpressionSyntax objectCreationExpressionSyntax, IDataValue v)
+        private ObjectCreationExpressionSyntax AddArgumentListOfGuid(ObjectCreationExpressionSyntax objectCreationExpressionSyntax, IDataValue guidValue)
         {
-            return objectCreationExpressionSyntax.AddArgumentListArguments(SyntaxFactory.Argument(SyntaxFactory.LiteralExpression(SyntaxKind.StringLiteralExpression, SyntaxFactory.Literal(v.ToString()))));
+            return objectCreationExpressionSyntax.AddArgumentListArguments(SyntaxFactory.Argument(SyntaxFactory.LiteralExpression(SyntaxKind.StringLiteralExpression, SyntaxFactory.Literal(guidValue.ToString()))));
         }
 
         private ObjectCreationExpressionSyntax CreateArgumentListFromMembersNames(ObjectCreationExpressionSyntax creation, IDataValue value, IEnumerable<string> membersNames)

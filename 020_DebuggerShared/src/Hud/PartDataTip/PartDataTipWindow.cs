@@ -510,11 +510,11 @@ namespace DebuggerShared.Hud.PartDataTip
 
         protected void ResizeBegin(object sender, MouseButtonEventArgs e)
         {
-            var r = sender as Rectangle;
-            if (r != null)
+            var rectangle = sender as Rectangle;
+            if (rectangle != null)
             {
                 _isResizing = true;
-                r.CaptureMouse();
+                rectangle.CaptureMouse();
             }
         }
 

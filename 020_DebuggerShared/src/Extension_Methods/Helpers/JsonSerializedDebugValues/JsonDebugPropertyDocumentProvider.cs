@@ -45,9 +45,9 @@ namespace DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues
             return _document;
         }
 
-        private Field CreateField(string fieldName, string v)
+        private Field CreateField(string fieldName, string value)
         {
-            return new TextField(fieldName, v, Field.Store.YES);
+            return new TextField(fieldName, value, Field.Store.YES);
         }
     }
 }
