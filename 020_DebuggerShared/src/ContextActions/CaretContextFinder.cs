@@ -197,7 +197,7 @@ namespace DebuggerShared.ContextActions
                         if (node is ParameterSyntax param)
                         {
                             data.SymbolUnderCaret = data.SemanticModel.GetDeclaredSymbol(param);
-                            data.SymbolTypeUnderCaret = ((ISymbol) data.SymbolUnderCaret).GetTypeSymbol();
+                            data.SymbolTypeUnderCaret = data.SymbolUnderCaret.GetTypeSymbol();
                         }
 
                     }

@@ -166,7 +166,7 @@ namespace DebuggerShared.Services
             if (identifier == null)
                 throw new ArgumentNullException(nameof(identifier));
 
-            foreach (var bp in _debugger.Breakpoints.Cast<Breakpoint3>().ToArray() as Breakpoint3[])
+            foreach (var bp in _debugger.Breakpoints.Cast<Breakpoint3>().ToArray())
             {
                 if (BreakpointTagHelper.TryParse(bp.Tag, out var id, out var _) && id.Equals(identifier))
                     bp.Delete();
@@ -327,7 +327,7 @@ namespace DebuggerShared.Services
             if (GetBreakpointsInFile(filePath).Count == 0)
                 return;
 
-            foreach (var bp in _debugger.Breakpoints.Cast<Breakpoint3>().ToArray() as Breakpoint3[])
+            foreach (var bp in _debugger.Breakpoints.Cast<Breakpoint3>().ToArray())
             {
 	            if (BreakpointTagHelper.TryParse(bp.Tag, out var id, out var _)
 	                && _solvaVexBreakpoints.TryGetValue(id, out var lastBp)

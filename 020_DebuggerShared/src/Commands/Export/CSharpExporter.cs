@@ -139,10 +139,10 @@ namespace DebuggerShared.Commands.Export
                 .Case<uint>(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal(m)))
                 .Case<long>(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal(m)))
                 .Case<decimal>(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal(m)))
-                .Case<byte>(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal((int)m)))
-                .Case<sbyte>(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal((int)m)))
-                .Case<short>(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal((int)m)))
-                .Case<ushort>(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal((int)m)))
+                .Case<byte>(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal(m)))
+                .Case<sbyte>(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal(m)))
+                .Case<short>(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal(m)))
+                .Case<ushort>(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal(m)))
                 .Case<ulong>(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal(m)))
                 .Default(m => SyntaxFactory.LiteralExpression(kind, SyntaxFactory.Literal(m.ToString())));
         }
@@ -187,7 +187,7 @@ namespace DebuggerShared.Commands.Export
 
         private static MemberAccessExpressionSyntax CreateSimpleMemberAccess(string type, string member)
         {
-            return SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, SyntaxFactory.ParseTypeName(type), (SimpleNameSyntax)SyntaxFactory.IdentifierName(member));
+            return SyntaxFactory.MemberAccessExpression(SyntaxKind.SimpleMemberAccessExpression, SyntaxFactory.ParseTypeName(type), SyntaxFactory.IdentifierName(member));
         }
 
         private ExpressionSyntax CreateDictionaryInitializerFromKeyValuePair([NotNull] IDataValue member)

@@ -23,7 +23,7 @@ namespace DebuggerShared.Helpers.JsonSerializedDebugValues
             else if (!_windowThreadStarted)
             {
                 _windowThreadStarted = true;
-                var mainWindowHandle = (IntPtr)VisualStudioServices.Dte.Application.MainWindow.HWnd;
+                var mainWindowHandle = VisualStudioServices.Dte.Application.MainWindow.HWnd;
                 var ownerCenter = GetCenterOfWatchWindow();
                 StartAnotherUIThread(() => ShowOrUpdateProgressWindow(operation,ownerCenter, mainWindowHandle));
             }

@@ -89,7 +89,7 @@ namespace DebuggerShared.UI.CodeEditor
             }
 
             var speculativeSymbolInfo = semanticModel.GetSpeculativeSymbolInfo(modelPosition, expression, SpeculativeBindingOption.BindAsExpression);
-            return ((Option<IEnumerable<ISymbol>>)speculativeSymbolInfo.Symbol.Match().For<IEnumerable<ISymbol>>()
+            return (speculativeSymbolInfo.Symbol.Match().For<IEnumerable<ISymbol>>()
                 .Case<IMethodSymbol>(Roslyn.Symbol.Is<IMethodSymbol>(ms => ms.IsConstructor())).Then(ms => GetTypeSymbolInstanceSymbols(semanticModel, modelPosition, ms.ContainingType))
                 .Case<IMethodSymbol>(Roslyn.Symbol.Is<IMethodSymbol>()).Then(ms => GetTypeSymbolInstanceSymbols(semanticModel, modelPosition, ms.ReturnType))
                 .Case<ISymbol>(Roslyn.Symbol.Is<IPropertySymbol>().Or<IFieldSymbol>().Or<IEventSymbol>().Or<ILocalSymbol>().Or<IParameterSymbol>())
@@ -215,7 +215,7 @@ namespace DebuggerShared.UI.CodeEditor
 
         private bool FilterSymbols(ISymbol symbol, FilterParameters filterParameters)
         {
-            return ((Option<bool>)symbol.Match().For<bool>()
+            return (symbol.Match().For<bool>()
                 .Case<INamespaceSymbol>(Roslyn.Symbol.Is<INamespaceSymbol>()).Then(ns => IsNamespaceForIntellisense(ns, filterParameters.EnclosingNamespace))
                 .Case<ILocalSymbol>(Roslyn.Symbol.Is<ILocalSymbol>()).Then(ls => IsLocalAccessibleByExecutableCodeAtPosition(ls, filterParameters))
                 .Case<IParameterSymbol>(Roslyn.Symbol.Is<IParameterSymbol>()).Then(ps => IsParameterAccessibleByExecutableCodeAtPosition(ps, filterParameters))

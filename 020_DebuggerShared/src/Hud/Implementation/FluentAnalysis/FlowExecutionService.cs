@@ -115,7 +115,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
                 if (evaluateResult is InvalidDataValue || evaluateResult.RepresentsThrownException)
                 {
                     var stackTrace = evaluateResult.GetMemberForComparison("StackTrace");
-                    throw new ApplicationException(string.Format("Cannot get LINQ GetPayloadsByOperationAndLambdaIndex for query index {0} lambda index {1} because an error has occured in the debugger: \r\n{2} \r\n", operationIndex, lambdaIndex, (InvalidDataValue) errorResult) + string.Format("when evaluating: {0}. \r\n{1}", exp, stackTrace)); 
+                    throw new ApplicationException(string.Format("Cannot get LINQ GetPayloadsByOperationAndLambdaIndex for query index {0} lambda index {1} because an error has occured in the debugger: \r\n{2} \r\n", operationIndex, lambdaIndex, errorResult) + string.Format("when evaluating: {0}. \r\n{1}", exp, stackTrace)); 
                 }
                 var results = evaluateResult as DebugValue;
                 if (results != null)

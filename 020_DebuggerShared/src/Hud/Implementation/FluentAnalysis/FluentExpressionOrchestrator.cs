@@ -431,8 +431,8 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
 				var expressionResultsViewModel = VisualStudioServices.ComponentModel.GetService<FluentExpressionResultsViewModel>();
 				var lhsTreeViewModel = expressionResultsViewModel.SourceTreeViewModel;
 				var rhsTreeViewModel = expressionResultsViewModel.DestinationTreeViewModel;
-				var selectedLhsValueNode = lhsTreeViewModel.SelectedTreeNodes as IEnumerable<WatchTreeNode> ?? new WatchTreeNode[0];
-				var selectedRhsValueNode = rhsTreeViewModel.SelectedTreeNodes as IEnumerable<WatchTreeNode> ?? new WatchTreeNode[0];
+				var selectedLhsValueNode = lhsTreeViewModel.SelectedTreeNodes ?? new WatchTreeNode[0];
+				var selectedRhsValueNode = rhsTreeViewModel.SelectedTreeNodes ?? new WatchTreeNode[0];
 
 				var basePartSourceIndexForMultiPart = (selectedLhsValueNode.FirstOrDefault() as ExpressionTreeNode)?.IndexWithinRoot;
 				var basePartDestinationIndexForMultiPart = (selectedRhsValueNode.FirstOrDefault() as ExpressionTreeNode)?.IndexWithinRoot;

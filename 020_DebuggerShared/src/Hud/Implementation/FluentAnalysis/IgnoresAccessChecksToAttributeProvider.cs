@@ -51,7 +51,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
             var propertiesDictionary = new Dictionary<string, Tuple<TypeReference, object>>()
             {
                 {
-                    "AllowMultiple", Tuple.Create((TypeReference) targetModule.TypeSystem.Boolean, (object) true)
+                    "AllowMultiple", Tuple.Create(targetModule.TypeSystem.Boolean, (object) true)
                 }
             };
             // The constructor is chosen by its parameter type, AttributeTargets; named properties

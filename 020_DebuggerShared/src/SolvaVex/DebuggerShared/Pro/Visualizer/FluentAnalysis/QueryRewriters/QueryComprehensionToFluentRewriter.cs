@@ -34,7 +34,7 @@ namespace SolvaVex.DebuggerShared.Pro.Visualizer.FluentAnalysis.QueryRewriters
         public override SyntaxNode VisitQueryExpression(QueryExpressionSyntax node)
         {
             var from = node.FromClause;
-            ExpressionSyntax current = (ExpressionSyntax)from.Expression.WithoutTrivia();
+            ExpressionSyntax current = from.Expression.WithoutTrivia();
 
             if (from.Type != null)
             {
