@@ -41,8 +41,8 @@ namespace DebuggerShared.Services
 		public void AddTextToCurrentlyEditedTracepoint(string addedText)
 		{
 			var viewModel = EditorWindow.DataContext as TracepointEditorViewModel;
-			var array = new[] { viewModel.Expression, addedText };
-			viewModel.Expression = string.Join(" ", array.Where(op => !string.IsNullOrEmpty(op)));
+			var parts = new[] { viewModel.Expression, addedText };
+			viewModel.Expression = string.Join(" ", parts.Where(op => !string.IsNullOrEmpty(op)));
 		}
 
 		public void AddSetterOnProperty(IPropertySymbol propertySymbol)

@@ -29,19 +29,19 @@ namespace DebuggerShared.Commands.Compare
 		/// </summary>
 		private static void OnPropertyChanged( DependencyObject sender , DependencyPropertyChangedEventArgs e )
 		{
-			var textBox = sender as BindableTextBlock;
-			var theList = e.NewValue as ObservableCollection<Inline>;
+			var textBlock = sender as BindableTextBlock;
+			var inlines = e.NewValue as ObservableCollection<Inline>;
 
-			if ( textBox == null )
+			if ( textBlock == null )
 				return;
 
-			textBox.Inlines.Clear();
+			textBlock.Inlines.Clear();
 
-			if ( theList == null )
+			if ( inlines == null )
 				return;
 
-			foreach ( var aItem in theList )
-				textBox.Inlines.Add( aItem );
+			foreach ( var inline in inlines )
+				textBlock.Inlines.Add( inline );
 		}
 	}
 }

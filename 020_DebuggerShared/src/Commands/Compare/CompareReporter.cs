@@ -141,9 +141,9 @@ namespace DebuggerShared.Commands.Compare
             InvalidCharecters.ForEach(c => fileName = fileName.Replace(c.ToString(), ""));
             int remainingLength = 254 - Consts.TempFolder.Length;
             var fullPath = Path.Combine(Consts.TempFolder, fileName.Right(remainingLength));
-            using (var f = new FileStream(fullPath, FileMode.CreateNew))
+            using (var stream = new FileStream(fullPath, FileMode.CreateNew))
             {
-                f.WriteString(content);
+                stream.WriteString(content);
             }
             return fullPath;
         }
@@ -151,11 +151,11 @@ namespace DebuggerShared.Commands.Compare
         private static string MakeValidFileName(string origFileName)
         {
             char[] invalidFileNameChars = Path.GetInvalidFileNameChars();
-            var uniqueStrings =
+            var validParts =
                 origFileName.Split(invalidFileNameChars, StringSplitOptions.RemoveEmptyEntries);
 
-            var allUnique = string.Join("_", uniqueStrings);
-            return allUnique.TrimEnd('.');
+            var joinedName = string.Join("_", validParts);
+            return joinedName.TrimEnd('.');
         }
     }
 }

@@ -183,14 +183,14 @@ namespace DebuggerShared.Commands.Compare
         public void AddComparisonOperand(ComparisonCandidate o)
         {
             var isNotSubject = !ComparisonOperands.IsEmpty();
-            var cOVM = new ComparisonOperandViewModel(_expressionEvaluator, ComparisonOperands.Select(op => op.SelectedCandidate).WhereNotNull(), 
+            var operandViewModel = new ComparisonOperandViewModel(_expressionEvaluator, ComparisonOperands.Select(op => op.SelectedCandidate).WhereNotNull(), 
                 Candidates, _comparisonSubject.TypeSymbol, _comparisonOrchestrator, _savedSnapshotsManager, null, isNotSubject);
             if (o != null)
             {
-                cOVM.SelectedCandidate = o;
+                operandViewModel.SelectedCandidate = o;
             }
-            ComparisonOperands.Add(cOVM);
-            cOVM.OperandChanged += _comparisonOrchestrator.OnOperandChanged;
+            ComparisonOperands.Add(operandViewModel);
+            operandViewModel.OperandChanged += _comparisonOrchestrator.OnOperandChanged;
             RaisePropertyChanged(nameof(ComparisonOperands));
         }
 

@@ -53,9 +53,9 @@ namespace DebuggerShared.Commands.QuickActions.Context
             //Remove unsupported chars for file names
             var fileName = cleanInternalName + separator + formattedTime.ToString("yyyy-MM-dd_hh-mm-ss-tt");
             new List<char> { '\"', '/', '*', '<', '>', '|', '\\' }.ForEach(c => { fileName = fileName.Replace(c.ToString(), string.Empty); });
-            var mainVar = Path.Combine(Consts.TempFolder, fileName );
+            var excelFilePath = Path.Combine(Consts.TempFolder, fileName );
             var exporter = new ObjectExporter(DebugController.GetUpdatedParseData().SemanticPosition);
-            exporter.ExportToExcel(mainVar, context.Value);
+            exporter.ExportToExcel(excelFilePath, context.Value);
         }
     }
 }

@@ -77,9 +77,9 @@ namespace DebuggerShared.Hud.Implementation.SetterBreakpointHit
 
         private void DeleteBreakpoint(object o)
         {
-            var el = _setterBreakpointHitHandler.GetSetterBreakpointJustHitLocation();
-            var mData =_setterBreakpointHitHandler.GetSetterBreakpointJustHitAdditionalData();
-            var bp = _manager.GetBreakpointOnLocation(el);
+            var location = _setterBreakpointHitHandler.GetSetterBreakpointJustHitLocation();
+            var additionalData =_setterBreakpointHitHandler.GetSetterBreakpointJustHitAdditionalData();
+            var bp = _manager.GetBreakpointOnLocation(location);
             _manager.DeleteBreakpoint(bp);
             IsDeleted = true;
         }
