@@ -135,9 +135,9 @@ namespace DebuggerShared.Visualizer.ForEach
 
         private static bool IsNotShownAsCollectionDueToCsharpEELimitation(DebugValue debugValue)
         {
-            var s = debugValue.GetConcreteType();
+            var concreteType = debugValue.GetConcreteType();
 
-            return !debugValue.CheckIsUsingTypeProxy() && (s.ImplementsInterface(typeof(ICollection<>)) || s.ImplementsInterface(typeof(ICollection)));
+            return !debugValue.CheckIsUsingTypeProxy() && (concreteType.ImplementsInterface(typeof(ICollection<>)) || concreteType.ImplementsInterface(typeof(ICollection)));
         }
 
         public static bool LoopHasStarted(ForEachStatementSyntax foreachStatement, DebuggerPosition debuggerLocation)

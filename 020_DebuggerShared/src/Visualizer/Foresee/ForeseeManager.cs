@@ -66,45 +66,45 @@ namespace DebuggerShared.Visualizer.Foresee {
 
 			_statements = new List<ForEachInfo>(foreaches.Length);
 			for(int i = 0; i < foreaches.Length && currentLocalIndex < locals.Length; ++i) {
-				var v = foreaches[i];
+				var foreachStatement = foreaches[i];
 				var local = locals[currentLocalIndex];
-				if(v.Span.End < position) {
+				if(foreachStatement.Span.End < position) {
 					currentLocalIndex += local.bstrName.StartsWith("CS$6") ? 2 : 1;
 				} else if(local.bstrValue == "In-Memory Query") {
 					// foreach over memiory which we optimised away.
-					if(IsWithin(v, position))
-						_statements.Add(new ForEachInfo(v, -1, -1, null, false));
+					if(IsWithin(foreachStatement, position))
+						_statements.Add(new ForEachInfo(foreachStatement, -1, -1, null, false));
 					currentLocalIndex++;
 				} else if(local.bstrName.StartsWith("CS$6$")) {
 					// foreach over array
-					if(IsWithin(v, position)) {
+					if(IsWithin(foreachStatement, position)) {
 						var collectionObjID = MakeObjectID((IDebugProperty3)local.pProperty);
 						var total = EvalUsingObjectId("((System.Array){0}).Length", collectionObjID);
-						var i2 = Convert.ToInt32(locals[currentLocalIndex + 1].bstrValue);
-						var fi = new ForEachInfo(v, i2, Convert.ToInt32(total.PrimitiveValue), collectionObjID, true);
+						var index = Convert.ToInt32(locals[currentLocalIndex + 1].bstrValue);
+						var fi = new ForEachInfo(foreachStatement, index, Convert.ToInt32(total.PrimitiveValue), collectionObjID, true);
 						_statements.Add(fi);
 					}
 					currentLocalIndex += 2;
 				} else if(local.bstrName.StartsWith("CS$5$")) {
 					// foreach over enumerator
-					if(IsWithin(v, position)) {
-						IDebugProperty3 cp = (IDebugProperty3)local.pProperty;
+					if(IsWithin(foreachStatement, position)) {
+						IDebugProperty3 enumeratorProperty = (IDebugProperty3)local.pProperty;
 						IDebugProperty2 ignored; // see https://msdn.microsoft.com/en-us/library/bb145717.aspx
-						cp.GetDerivedMostProperty(out ignored);
-						VsSdkDebugProperty debugProp = new VsSdkDebugProperty(cp, 100);
+						enumeratorProperty.GetDerivedMostProperty(out ignored);
+						VsSdkDebugProperty debugProp = new VsSdkDebugProperty(enumeratorProperty, 100);
 
 						var collectionType = debugProp.Type; // will be set the collection type in case of generic enumerator
-						var fi = GetForeachInfoFromEnumerator(debugProp, v);
+						var fi = GetForeachInfoFromEnumerator(debugProp, foreachStatement);
 						if(fi == null) {
 							// foreach are primarily 2003, so, code might be debug and optimized, which means all these temp variables
 							// are collected into a class with all of these promoted to fields, and actual local variable named CS$5$0000
 							// is some generated class.
 							var props = debugProp.GetDataMembersCollection();
 							if(props.Count > 0) {
-								var p2 = props.GetExpressionByIndex(0);
-								fi = GetForeachInfoFromEnumerator((VsSdkDebugProperty)p2, v);
+								var firstMember = props.GetExpressionByIndex(0);
+								fi = GetForeachInfoFromEnumerator((VsSdkDebugProperty)firstMember, foreachStatement);
 								if(fi != null)
-									collectionType = p2.Type;
+									collectionType = firstMember.Type;
 							}
 						}
 						if(fi != null) {

@@ -30,13 +30,13 @@ namespace DebuggerShared.Visualizer.Tracepoints {
         private ObservableCollection<TracepointStackFrame> GenerateLines() {
             var lines = _stackTrace.Split('\n');
             for (var i = 0; i < lines.Length; i++) {
-                var l = lines[i];
-                var l2 = l.Replace(" at ", string.Empty).Split('!');
-                if (l2.Length == 1) {
+                var line = lines[i];
+                var moduleAndFrame = line.Replace(" at ", string.Empty).Split('!');
+                if (moduleAndFrame.Length == 1) {
                     lines[i] = null;
                 }
                 else {
-                    lines[i] = l2[1].Trim();
+                    lines[i] = moduleAndFrame[1].Trim();
                 }
             }
             return new ObservableCollection<TracepointStackFrame>(lines.WhereNotNull().Select(l => new TracepointStackFrame(l)));

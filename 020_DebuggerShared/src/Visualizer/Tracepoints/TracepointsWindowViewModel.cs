@@ -99,14 +99,14 @@ namespace DebuggerShared.Visualizer.Tracepoints
         [UsedImplicitly]
         public Predicate<object> SearchTermFilterPredicate => _searchTermFilter ?? (_searchTermFilter = obj =>
         {
-            var m = obj as TracepointDisplayMessage;
-            if (m != null)
+            var message = obj as TracepointDisplayMessage;
+            if (message != null)
             {
-                bool matches = m.Message.ToString().Contains(SearchTerm, false);
+                bool matches = message.Message.ToString().Contains(SearchTerm, false);
 
-                if (m.StackTrace != null)
+                if (message.StackTrace != null)
                 {
-                    matches = matches || m.StackTrace.ToString().Contains(SearchTerm, false);
+                    matches = matches || message.StackTrace.ToString().Contains(SearchTerm, false);
                 }
 
                 return matches;

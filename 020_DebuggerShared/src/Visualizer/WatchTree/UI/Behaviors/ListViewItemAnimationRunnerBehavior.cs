@@ -225,8 +225,8 @@ namespace DebuggerShared.Visualizer.WatchTree.UI.Behaviors
             TimeSpan duration = GedDuration(sourceIndex, targetIndex);
             // These are factories because each animated element needs its own DoubleAnimation
             // instance, which StartTranslateTransformAnimationStoryboard creates per target.
-            Func<DoubleAnimation> ci = CreateClickedItemAnimation(clickedItem, targetItem, duration);
-            Func<DoubleAnimation> ri = CreateRangeAnimation(clickedItem, _treeList, duration, sourceIndex, targetIndex);
+            Func<DoubleAnimation> clickedItemAnimation = CreateClickedItemAnimation(clickedItem, targetItem, duration);
+            Func<DoubleAnimation> rangeAnimation = CreateRangeAnimation(clickedItem, _treeList, duration, sourceIndex, targetIndex);
             ListViewItem[] rangeAnimationItems = GetRangeAnimationItems(_treeList, sourceIndex, targetIndex);
 
             // Set before the storyboards start, so a click that arrives during the slide returns
@@ -235,10 +235,10 @@ namespace DebuggerShared.Visualizer.WatchTree.UI.Behaviors
 
             // Only the clicked row's completion ends the run. The range storyboard gets an empty
             // handler and runs for the same duration.
-            StartTranslateTransformAnimationStoryboard(ci,
+            StartTranslateTransformAnimationStoryboard(clickedItemAnimation,
                 (_, __) => { AfterAllAnimationsComplited(clickedItem); }, clickedItem);
 
-            StartTranslateTransformAnimationStoryboard(ri, (a, b) => { }, rangeAnimationItems);
+            StartTranslateTransformAnimationStoryboard(rangeAnimation, (a, b) => { }, rangeAnimationItems);
         }
 
         private ListViewItem[] GetRangeAnimationItems(TreeList listView, int sourceIndex, int targetIndex)
@@ -474,8 +474,8 @@ namespace DebuggerShared.Visualizer.WatchTree.UI.Behaviors
                         break;
                     }
 
-                    ExpressionTreeNode etn2 = tmpListItem.Node.Tag as ExpressionTreeNode;
-                    if (etn2 != null && !etn2.NodeShouldBeInvisible)
+                    ExpressionTreeNode rowNode = tmpListItem.Node.Tag as ExpressionTreeNode;
+                    if (rowNode != null && !rowNode.NodeShouldBeInvisible)
                     {
                         targetTreeIndex = currentClickedItemIndex;
                     }
