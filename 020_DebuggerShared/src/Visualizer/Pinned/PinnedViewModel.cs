@@ -85,9 +85,7 @@ namespace DebuggerShared.Visualizer.Pinned
             if (debugValue == null)
                 return val;
 
-            IDataValue placeHolderValue = new PlaceHolderValue(debugValue);
-
-            return placeHolderValue;
+            return new PlaceHolderValue(debugValue);
         }
     }
 }

@@ -91,8 +91,7 @@ namespace DebuggerShared.Visualizer.ContextMenuProvider.Factory
             IEnumerable<string> except,
             ImmutableArray<ISymbol> availableSymbols)
         {
-            var comparisonCandidates=CreateCandidates(ComparisonCandidateType.LocalVariable,type,except,codeContext.GetExecutableContextParameters().Select(p=>semanticModel.GetDeclaredSymbol(p)),semanticModel.GetLocalVariablesInContext(position,availableSymbols)).ToList();
-            return comparisonCandidates;
+            return CreateCandidates(ComparisonCandidateType.LocalVariable,type,except,codeContext.GetExecutableContextParameters().Select(p=>semanticModel.GetDeclaredSymbol(p)),semanticModel.GetLocalVariablesInContext(position,availableSymbols)).ToList();
         }
         private static IEnumerable<ComparisonCandidate> CreateCandidates(ComparisonCandidateType candidateType,ITypeSymbol compareToType,IEnumerable<string> except,params IEnumerable<ISymbol>[] symbolEnumerables)
         {

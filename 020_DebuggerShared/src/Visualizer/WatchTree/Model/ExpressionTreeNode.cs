@@ -46,15 +46,14 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
         /// </summary>
         private int FindRootChildParentIndex()
         {
-            var parent = this as WatchTreeNode;
+            WatchTreeNode parent = this;
 
             while (!parent.Parent.Equals(Tree.Root))
             {
                 parent = parent.Parent;
             }
 
-            var indexWithinRoot = Tree.Root.Children.IndexOf(((ExpressionTreeNode)parent));
-            return indexWithinRoot;
+            return Tree.Root.Children.IndexOf((ExpressionTreeNode)parent);
         }
 
         protected override IDataValue CreateValueFor(IDataValue objectBeingCompared)
