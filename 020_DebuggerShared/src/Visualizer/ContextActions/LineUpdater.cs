@@ -46,9 +46,9 @@ namespace DebuggerShared.Visualizer.ContextActions
                 return;
             }
 
-            var wt = VisualStudioServices.VsEditorAdaptersFactoryService.GetWpfTextView(textView);
+            var wpfTextView = VisualStudioServices.VsEditorAdaptersFactoryService.GetWpfTextView(textView);
 
-            if (wt == null)
+            if (wpfTextView == null)
             {
                 return;
             }
@@ -57,7 +57,7 @@ namespace DebuggerShared.Visualizer.ContextActions
 
             if (marginItemViewModel != null && e.Info != null)
             {
-                UpdateTracepointLinePosition(marginItemViewModel, e.Left, e.Top, e.Height, wt.ZoomLevel);
+                UpdateTracepointLinePosition(marginItemViewModel, e.Left, e.Top, e.Height, wpfTextView.ZoomLevel);
             }
         }
 
@@ -132,9 +132,9 @@ namespace DebuggerShared.Visualizer.ContextActions
                     return;
                 }
 
-                var wt = VisualStudioServices.VsEditorAdaptersFactoryService.GetWpfTextView(textView);
+                var wpfTextView = VisualStudioServices.VsEditorAdaptersFactoryService.GetWpfTextView(textView);
 
-                if (wt == null)
+                if (wpfTextView == null)
                 {
                     return;
                 }
@@ -147,7 +147,7 @@ namespace DebuggerShared.Visualizer.ContextActions
                 }
                 var rect = _controller.GetWindowRect();
 
-                UpdateTracepointLinePosition(marginItemViewModel, rect.X, rect.Y, rect.Height, wt.ZoomLevel);
+                UpdateTracepointLinePosition(marginItemViewModel, rect.X, rect.Y, rect.Height, wpfTextView.ZoomLevel);
             }
         }
 

@@ -14,11 +14,11 @@ namespace DebuggerShared.Visualizer.Exceptions
                 return true;
 
             var stackTraceElementEqualityComparer = new StackTraceElementEqualityComparer();
-            var messageEqual = first.ExceptionModel.ExceptionFullName == second.ExceptionModel.ExceptionFullName;
-            var messageMessage = first.ExceptionModel.ExceptionMessage == second.ExceptionModel.ExceptionMessage;
+            var fullNameEqual = first.ExceptionModel.ExceptionFullName == second.ExceptionModel.ExceptionFullName;
+            var messageEqual = first.ExceptionModel.ExceptionMessage == second.ExceptionModel.ExceptionMessage;
             var callStackEqual = first.ExceptionModel.CallStack.SequenceEqual(second.ExceptionModel.CallStack, stackTraceElementEqualityComparer);
 
-            return messageEqual && messageMessage && callStackEqual;
+            return fullNameEqual && messageEqual && callStackEqual;
         }
 
         public int GetHashCode(ExceptionViewModel obj)

@@ -220,10 +220,10 @@ namespace DebuggerShared.Visualizer.ForEach
 				{
 					BreakpointKind = BreakpointInfoKind.AbortSkip
 				};
-				var retunrBp = _breakpointsManager.AddOrUpdateBreakpoint(Guid.NewGuid(), returnBreakpointLocation,
+				var returnBp = _breakpointsManager.AddOrUpdateBreakpoint(Guid.NewGuid(), returnBreakpointLocation,
 					returnBreakpointAdditionalData, null, conditionalExpression, 0, dbgHitCountType.dbgHitCountTypeNone);
 
-				_skipBreakpoints.Add(retunrBp.Identifier);
+				_skipBreakpoints.Add(returnBp.Identifier);
 			}
 		}
 

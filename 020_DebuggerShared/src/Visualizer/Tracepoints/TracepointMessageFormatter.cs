@@ -12,32 +12,32 @@ namespace DebuggerShared.Visualizer.TracePoints
 {
     public static class TracepointMessageFormatter
     {
-        public static string GetTracepointDisplayText(TracepointInfo tpi)
+        public static string GetTracepointDisplayText(TracepointInfo tracepoint)
         {
-            if (tpi == null || tpi.Location == null) return string.Empty;
+            if (tracepoint == null || tracepoint.Location == null) return string.Empty;
             // Function locations give the last two dotted name segments, and file locations give
             // file name, line and column. Any other type gives an empty string, so only the raw
             // message is returned; a null tracepoint or location gives an empty string.
-            var locationString = new SwitchOnType<BreakpointLocation, string>(tpi.Location)
+            var locationString = new SwitchOnType<BreakpointLocation, string>(tracepoint.Location)
                 .Case<FunctionBreakpointLocation>(GetFunctionBreakpointLocationString)
                 .Case<FileBreakpointLocation>(GetFileBreakpointLocationString)
                 .Default(arg => string.Empty);
             return string.IsNullOrWhiteSpace(locationString)
-                ? tpi.RawMessage
-                : $"{tpi.RawMessage}       {locationString}";
+                ? tracepoint.RawMessage
+                : $"{tracepoint.RawMessage}       {locationString}";
         }
 
-        private static string GetFunctionBreakpointLocationString(FunctionBreakpointLocation arg)
+        private static string GetFunctionBreakpointLocationString(FunctionBreakpointLocation location)
         {
             // Example: "A.B.C.Method" splits into four parts, and the last two are kept in order,
             // giving "C.Method"; a name without dots is returned unchanged.
             return string.Join(".",
-                arg.FunctionName.Split('.').Reverse().Take(2).Reverse());
+                location.FunctionName.Split('.').Reverse().Take(2).Reverse());
         }
 
-        private static string GetFileBreakpointLocationString(FileBreakpointLocation arg)
+        private static string GetFileBreakpointLocationString(FileBreakpointLocation location)
         {
-            return $"{Path.GetFileName(arg.File)} Ln: {arg.FileLine}, Col: {arg.FileColumn}";
+            return $"{Path.GetFileName(location.File)} Ln: {location.FileLine}, Col: {location.FileColumn}";
         }
     }
 }

@@ -922,13 +922,13 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
 
     public class GridCellTemplateSelector : DataTemplateSelector
     {
-        private readonly DataTemplate _oTemplate;
+        private readonly DataTemplate _valueTemplate;
         private readonly string _headerContent;
 
-        public GridCellTemplateSelector(DataTemplate template, string code)
+        public GridCellTemplateSelector(DataTemplate template, string headerContent)
         {
-            this._headerContent = code;
-            _oTemplate = template;
+            this._headerContent = headerContent;
+            _valueTemplate = template;
         }
 
 
@@ -945,7 +945,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
 
             var cell = new FrameworkElementFactory(typeof(ContentPresenter));
             cell.SetBinding(ContentPresenter.ContentProperty, new Binding($"Tag.Values[{Math.Max(0, Array.FindIndex(node.Values, v => v.ColumnName == _headerContent))}]"));
-            cell.SetValue(ContentPresenter.ContentTemplateProperty, _oTemplate);
+            cell.SetValue(ContentPresenter.ContentTemplateProperty, _valueTemplate);
             return new DataTemplate { VisualTree = cell };
         }
 
