@@ -367,7 +367,7 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
             if (parent == null)
                 return new[] { Root };
 
-            return (IEnumerable)((WatchTreeNode)parent).Children;
+            return ((WatchTreeNode)parent).Children;
         }
 
         public bool HasChildren(object parent)
@@ -575,7 +575,7 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
                 result = new ConditionSearchResult(false,
                                                                           new RichText(new[]
                                                                           {
-                                                                              new RichTextFragment(((BlankDataValue)res).ToString())
+                                                                              new RichTextFragment(res.ToString())
                                                                               {
                                                                                   TextWrapping = TextWrapping.Wrap
                                                                               }

@@ -642,7 +642,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
 
             foreach (TreeListItem treeListItem in visibleItemsAtRightTree)
             {
-                var rightVisibleTreeNode = ((FrameworkElement) treeListItem).DataContext as TreeNode;
+                var rightVisibleTreeNode = treeListItem.DataContext as TreeNode;
 
                 if (rightVisibleTreeNode != null)
                 {
@@ -663,7 +663,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
 
             foreach (TreeListItem treeListItem in visibleItemsAtLeftTree)
             {
-                var leftVisibleTreeNode = ((FrameworkElement) treeListItem).DataContext as TreeNode;
+                var leftVisibleTreeNode = treeListItem.DataContext as TreeNode;
 
                 if (leftVisibleTreeNode != null)
                 {
