@@ -294,7 +294,7 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
 
         private static NodeIdentifier GetFirstConnectedProjectionNodeIdentifierByConsumedIdentifier(NodeIdentifier consumedNodeIdentifier, List<IGrouping<LambdaIdentifier, FlowGraphItem>> selectedFlowGraphItemsGroups)
         {
-            return selectedFlowGraphItemsGroups[0].Where(i => i.SourceNodeIdentifier == consumedNodeIdentifier).OrderBy(i => i.TargetNodeIdentifier.IndexInOperatorLambda).First().TargetNodeIdentifier;
+            return selectedFlowGraphItemsGroups[LambdaIndex].Where(i => i.SourceNodeIdentifier == consumedNodeIdentifier).OrderBy(i => i.TargetNodeIdentifier.IndexInOperatorLambda).First().TargetNodeIdentifier;
         }
 
         private static NodeIdentifier GetFirstConnectedConsumedNodeIdentifierByProjectedIdentifier(NodeIdentifier projectionNodeIdentifier, List<IGrouping<LambdaIdentifier, FlowGraphItem>> selectedFlowGraphItemsGroups)
