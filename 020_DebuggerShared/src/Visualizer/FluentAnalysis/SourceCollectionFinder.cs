@@ -154,10 +154,10 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
 
             if (symbol != null)
             {
-                var iSymbol = symbol as IMethodSymbol;
-                if (iSymbol != null)
+                var invokedMethod = symbol as IMethodSymbol;
+                if (invokedMethod != null)
                 {
-                    var methodSymbol = iSymbol.OriginalDefinition;
+                    var methodSymbol = invokedMethod.OriginalDefinition;
 
                     if(methodSymbol.MethodKind == MethodKind.Constructor)
                         return methodSymbol.ContainingType.ImplementsInterface(typeof (IEnumerable<>));

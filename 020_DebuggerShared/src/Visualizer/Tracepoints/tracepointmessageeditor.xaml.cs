@@ -27,8 +27,8 @@ namespace DebuggerShared.Visualizer.Tracepoints
         private static void SegmentsChanged(DependencyObject dependencyObject,
                                      DependencyPropertyChangedEventArgs e)
         {
-            var textblock = dependencyObject as TracepointMessageFormattingBehavior;
-            textblock?.SetText();
+            var behavior = dependencyObject as TracepointMessageFormattingBehavior;
+            behavior?.SetText();
         }
 
         private void SetText()

@@ -685,9 +685,9 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
         public static IDataValue RevaluateVariable(IDataValue variable)
         {
             var evaluator = VisualStudioServices.DteDebugger;
-            var expression = variable as DebugValue;
-            if (expression != null)
-                return evaluator.EvaluateWithSideEffects(expression.InternalName);
+            var debugValue = variable as DebugValue;
+            if (debugValue != null)
+                return evaluator.EvaluateWithSideEffects(debugValue.InternalName);
 
             var invalidDataValue = variable as InvalidDataValue;
             if (invalidDataValue != null)
