@@ -22,7 +22,7 @@ namespace Tests.Commands
         public void Every_icon_a_menu_builder_names_is_a_brush_in_the_shared_resources()
         {
             XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
-            var resources = XDocument.Load(Path.Combine(XamlViewCheck.RepoRoot(), "020_DebuggerShared/src/Visualizer/WatchTree/UI/SharedResources.xaml"));
+            var resources = XDocument.Load(Path.Combine(XamlViewCheck.RepoRoot(), "DebuggerShared/Visualizer/WatchTree/UI/SharedResources.xaml"));
             var brushes = resources.Root.Elements().Where(e => e.Name.LocalName == "DrawingBrush").Select(e => (string)e.Attribute(x + "Key")).ToList();
 
             var names = IconNames();

@@ -7,8 +7,8 @@ using Xunit;
 
 namespace Tests.CreateVsix2017 {
     public class CreateVsix2017Tests {
-        /// <summary>The product's own manifest (022's), packed as a VSIX packs it.</summary>
-        private static readonly string Manifest = File.ReadAllText(Path.Combine(XamlViewCheck.RepoRoot(), "022_Visualizer2010", "source.extension.vsixmanifest"));
+        /// <summary>The product's own manifest (Visualizer2010's), packed as a VSIX packs it.</summary>
+        private static readonly string Manifest = File.ReadAllText(Path.Combine(XamlViewCheck.RepoRoot(), "Visualizer2010", "source.extension.vsixmanifest"));
 
         private static string RunTool(params string[] args) {
             var writer = new StringWriter();

@@ -16,7 +16,7 @@ namespace Tests.Shim
 {
     /// <summary>
     /// The debuggee's serializer (DebuggerShim) called as SerializeObjectGraphOperation's evaluation calls it, with
-    /// 020's own ends of the pipes (PropertyNameCollector, SkipPropertyRequestSender) and 020's reader
+    /// DebuggerShared's own ends of the pipes (PropertyNameCollector, SkipPropertyRequestSender) and DebuggerShared's reader
     /// (SolvaVexJsonTextReader). JsonDebugPropertyConverter builds JsonDebugProperty, whose WPF glyph mono can't
     /// load, so the file is read into JSON tokens and checked for the forms the converter reads.
     /// </summary>

@@ -21,8 +21,8 @@ namespace Tests.Start
         public void EveryCommandIdTheCodeLooksUpIsDeclaredWithAHandler()
         {
             var root = XamlViewCheck.RepoRoot();
-            var sources = new[] { "005_DebuggerShared", "020_DebuggerShared", "022_Visualizer2010" }
-                .SelectMany(part => Directory.GetFiles(Path.Combine(root, part, "src"), "*.cs", SearchOption.AllDirectories))
+            var sources = new[] { "DebuggerShared", "Visualizer2010" }
+                .SelectMany(project => Directory.GetFiles(Path.Combine(root, project), "*.cs", SearchOption.AllDirectories))
                 .Select(File.ReadAllText).ToList();
             var lookedUp = sources.SelectMany(text => Regex.Matches(text, @"GetSolvaVexCommandById\((\d+)\)").Cast<Match>())
                 .Select(match => int.Parse(match.Groups[1].Value)).Distinct().ToList();
@@ -32,7 +32,7 @@ namespace Tests.Start
             var declared = new[] { typeof(SolvaVexCommandsEnum), typeof(QuickAttachCommandsEnum), typeof(SimplifyNumbersCommandsEnum), typeof(SimplifyArrowsCommandsEnum) }
                 .SelectMany(type => Enum.GetValues(type).Cast<object>().Select(value => (Name: value.ToString(), Id: Convert.ToInt32(value)))).ToList();
             XNamespace ns = "http://schemas.microsoft.com/VisualStudio/2005-10-18/CommandTable";
-            var vsct = XDocument.Load(Path.Combine(root, "022_Visualizer2010", "Menus.vsct"));
+            var vsct = XDocument.Load(Path.Combine(root, "Visualizer2010", "Menus.vsct"));
             var buttons = vsct.Descendants(ns + "Button").Select(button => (string)button.Attribute("id")).ToList();
             var symbols = vsct.Descendants(ns + "IDSymbol").ToDictionary(symbol => (string)symbol.Attribute("name"), symbol => Convert.ToInt32((string)symbol.Attribute("value"), 16));
 

@@ -8,7 +8,7 @@ namespace Tests.Start
     /// <summary>
     /// The Options command (OptionsWindowBuilder, and OpenOptionWindowCommand on the HUD preview tab)
     /// opens the window of the provider OptionWindowProviderFactory picks: the one FeatureToggle's
-    /// version asks for, which is the full version's (020's OptionsViewModel).
+    /// version asks for, which is the full version's (OptionsViewModel).
     /// </summary>
     public class OptionWindowProviderTests
     {

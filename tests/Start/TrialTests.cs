@@ -17,7 +17,7 @@ namespace Tests.Start
     /// <summary>
     /// The trial as LicenseAndTrialData works it out from the expiry date it keeps (28 days from a
     /// fresh install), and the menu commands it guards. Under mono the constructor and the licence
-    /// file check can't run (017's Consts holds a WPF Brush, so Consts can't load): the trial is set
+    /// file check can't run (SolvaVex.Infrastructure.Common's Consts holds a WPF Brush, so Consts can't load): the trial is set
     /// up as the constructor leaves it, its expiry date in the shared field and the instance in
     /// Instance.
     /// </summary>

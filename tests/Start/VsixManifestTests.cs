@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests.Start
 {
     /// <summary>
-    /// The VSIX is 022's output with its manifest: every asset the manifest names must be there after the build
+    /// The VSIX is Visualizer2010's output with its manifest: every asset the manifest names must be there after the build
     /// (but the packages' .pkgdef files, which the VS SDK's tools make on Windows), the debuggee shims and the heap
     /// readers beside DebuggerShared.dll, where DebuggerShimLoader and DebuggerHostLauncher look for them.
     /// </summary>
@@ -17,7 +17,7 @@ namespace Tests.Start
         [Fact]
         public void Every_asset_the_manifest_names_is_in_the_packages_output()
         {
-            var project = Path.Combine(XamlViewCheck.RepoRoot(), "022_Visualizer2010");
+            var project = Path.Combine(XamlViewCheck.RepoRoot(), "Visualizer2010");
             var configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name; // tests/bin/<Configuration>/net48
             var output = Path.Combine(project, "bin", configuration, "net48");
             var assets = XDocument.Load(Path.Combine(project, "source.extension.vsixmanifest")).Descendants()

@@ -3,7 +3,7 @@ using Xunit;
 namespace Tests.Views
 {
     /// <summary>
-    /// 005's views show what their view models hold: each binding names a member of the view's
+    /// DebuggerShared's views show what their view models hold: each binding names a member of the view's
     /// DataContext type and each handler named in XAML exists in its code-behind.
     /// </summary>
     public class Views005Tests
@@ -28,7 +28,7 @@ namespace Tests.Views
         [InlineData("Visualizer/DataTip_replacement/DataTipWindow.xaml")]
         public void ViewBindsItsViewModelAndWiresItsHandlers(string view)
         {
-            Assert.Empty(XamlViewCheck.Problems("005_DebuggerShared/src/" + view));
+            Assert.Empty(XamlViewCheck.Problems("DebuggerShared/" + view));
         }
     }
 }

@@ -378,8 +378,8 @@ namespace Tests.Views
             }
 
             /// <summary>
-            /// The assembly a XAML file is compiled into: the AssemblyName of the project in its part folder,
-            /// or of the project that includes that folder's files (020 builds into 005's DebuggerShared).
+            /// The assembly a XAML file is compiled into: the AssemblyName of the project in its top folder,
+            /// or of the project that includes that folder's files.
             /// </summary>
             private static string ProjectAssembly(string xamlPathFromRepoRoot)
             {

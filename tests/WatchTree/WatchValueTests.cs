@@ -48,7 +48,7 @@ namespace Tests.WatchTree
         [Fact]
         public void A_rows_pin_button_hands_the_row_to_the_trees_pin_command()
         {
-            var pinButton = XamlViewCheck.BoundTypes("020_DebuggerShared/src/Visualizer/WatchTree/UI/fluentgenericwatchcontrol.xaml")
+            var pinButton = XamlViewCheck.BoundTypes("DebuggerShared/Visualizer/WatchTree/UI/fluentgenericwatchcontrol.xaml")
                                          .Single(bound => bound.TryGetValue("Command", out var command) && command.FullName == typeof(PinOrUnpinWatchCommand).FullName);
 
             Assert.Equal(typeof(WatchContextData).FullName, pinButton["CommandParameter"].FullName);
@@ -77,7 +77,7 @@ namespace Tests.WatchTree
         [Fact]
         public void The_ForEach_windows_tree_keeps_the_Foresee_context_that_offers_Run_to_item()
         {
-            var view = XDocument.Load(Path.Combine(Tests.Views.XamlViewCheck.RepoRoot(), "020_DebuggerShared/src/Visualizer/ForEach/Control/ForEachControl.xaml"));
+            var view = XDocument.Load(Path.Combine(Tests.Views.XamlViewCheck.RepoRoot(), "DebuggerShared/Visualizer/ForEach/Control/ForEachControl.xaml"));
             var treeControl = view.Descendants().Single(e => e.Name.LocalName == "GenericWatchControl" && (string)e.Parent.Attribute("DataType") == "{x:Type model:WatchTree}");
 
             Assert.Equal(SolvaVexContext.Foresee, (SolvaVexContext)Enum.Parse(typeof(SolvaVexContext), (string)treeControl.Attribute("ContextType") ?? "UnknownContext"));
