@@ -1,3 +1,4 @@
+using SolvaVex.Infrastructure.Common;
 using System;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
@@ -113,7 +114,7 @@ namespace DebuggerShared.UI
             {
                 return false;
             }
-            IDataValue evaluate = new VsSDKExpressionEvaluator().EvaluateExpression(augemnted, true, 10000, false, true);
+            IDataValue evaluate = new VsSDKExpressionEvaluator().EvaluateExpression(augemnted, true, Consts.DEBUGGER_TIMEOUT_MILISEC, false, true);
             if (evaluate is InvalidDataValue && IsConditionEnabled)
             {
                 IsErrorInCondition = true;

@@ -1,3 +1,4 @@
+using SolvaVex.Infrastructure.Common;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -106,7 +107,7 @@ namespace DebuggerShared.Visualizer.ForEach
                 {
                     var expressionText = thingBeingIterated.ToString();
 
-                    var typeSymbol = VisualStudioServices.DteDebugger.EvaluateWithoutSideEffects(expressionText,10000).GetConcreteType();
+                    var typeSymbol = VisualStudioServices.DteDebugger.EvaluateWithoutSideEffects(expressionText,Consts.DEBUGGER_TIMEOUT_MILISEC).GetConcreteType();
 
                     
                     return IsSafeDotNetCollection(typeSymbol);
@@ -120,12 +121,12 @@ namespace DebuggerShared.Visualizer.ForEach
 
         private DebugValue GetCollection(string expressionText)
         {
-            var debugValue = (DebugValue)_debugger.EvaluateWithSideEffects(expressionText, 10000);
+            var debugValue = (DebugValue)_debugger.EvaluateWithSideEffects(expressionText, Consts.DEBUGGER_TIMEOUT_MILISEC);
             if (IsNotShownAsCollectionDueToCsharpEELimitation(debugValue))
             {
                 expressionText = string.Format("System.Linq.Enumerable.ToArray({0})", expressionText);
 
-                debugValue = (DebugValue)_debugger.EvaluateWithSideEffects(expressionText, 10000);
+                debugValue = (DebugValue)_debugger.EvaluateWithSideEffects(expressionText, Consts.DEBUGGER_TIMEOUT_MILISEC);
             }
 
 

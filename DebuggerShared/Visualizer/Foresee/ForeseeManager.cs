@@ -151,7 +151,7 @@ namespace DebuggerShared.Visualizer.Foresee {
 				10, // i.e., how far are you willing to go...
 				ref memberTypeID, // locals
 				(enum_DBG_ATTRIB_FLAGS)2031616,
-				null, 10000, out propEnumThis));
+				null, SolvaVex.Infrastructure.Common.Consts.DEBUGGER_TIMEOUT_MILISEC, out propEnumThis));
 				uint localsCount;
 				propEnumThis.GetCount(out localsCount);
 				uint ignored;

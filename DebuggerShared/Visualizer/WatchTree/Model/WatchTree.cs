@@ -1,3 +1,4 @@
+using SolvaVex.Infrastructure.Common;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -539,7 +540,7 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
                 return new ConditionSearchResult(false,  "Error: No items in collection.");
 
             var expression = CreateExpressionToGetConditionalFiltering(predicate);
-            var res = new VsSDKExpressionEvaluator().EvaluateExpression(expression, timeoutMillisec: 10000);
+            var res = new VsSDKExpressionEvaluator().EvaluateExpression(expression, timeoutMillisec: Consts.DEBUGGER_TIMEOUT_MILISEC);
 
             ConditionSearchResult result;
             if(CheckErrorsInConditionalSearchEvaluation(res, out result))
