@@ -169,7 +169,7 @@ namespace DebuggerShared.Visualizer.WatchTree.Model
             ContainingNode.ShowMagicWandVisible &&
                 _valuesToPresent.None(vp => 
                     vp.VariableShown is BlankDataValue || 
-                    (vp.VariableShown != null && vp.VariableShown.RepresentsType && !((ITypeSymbol)(vp.VariableShown.GetConcreteType())).IsInstantiableReferenceType()));
+                    (vp.VariableShown != null && vp.VariableShown.RepresentsType && !vp.VariableShown.GetConcreteType().IsInstantiableReferenceType()));
 
         public WatchTreeNode ContainingNode { get; private set; }
         public bool LeaveSpaceForMagnifyingGlass

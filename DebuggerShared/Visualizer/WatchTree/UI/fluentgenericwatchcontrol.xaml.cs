@@ -442,8 +442,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
 
         private void OnComparedItemsChanged(ICollection collection)
         {
-            var allItemsCollection = (ICollection)collection;
-            var isInCompareMode = Model == null ? allItemsCollection.Count > 1 : Model.IsCompareMode;
+            var isInCompareMode = Model == null ? collection.Count > 1 : Model.IsCompareMode;
             this.chkShowDiffOnly.Visibility = isInCompareMode ? Visibility.Visible : Visibility.Collapsed;
             GridView.Columns.Remove(TypeColumn);
             if (ShowTypeColumn && !isInCompareMode)
@@ -614,7 +613,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI
 
         private Aga.Controls.Tree.TreeListItem GetFirstVisibleItemInTree()
         {
-            return (Aga.Controls.Tree.TreeListItem)VisualTreeHelper.HitTest(_Tree, new Point(5, 5)).VisualHit.TryFindParent<Aga.Controls.Tree.TreeListItem>();
+            return VisualTreeHelper.HitTest(_Tree, new Point(5, 5)).VisualHit.TryFindParent<Aga.Controls.Tree.TreeListItem>();
         }
 
         private void TreeViewItem_Selected(object sender, RoutedEventArgs e)

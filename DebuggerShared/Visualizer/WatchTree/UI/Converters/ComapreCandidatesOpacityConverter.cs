@@ -13,7 +13,7 @@ namespace DebuggerShared.Visualizer.WatchTree.UI.Converters
   {
     public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
     {
-      return (double)Convert(values);
+      return Convert(values);
     }
 
     static double Convert(object[] values)
