@@ -128,7 +128,7 @@ namespace MS.Debuggers.DbgEng
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
-        public virtual bool ToBoolean(IFormatProvider A_0)
+        public virtual bool ToBoolean(IFormatProvider provider)
         {
             throw new InvalidCastException();
         }
@@ -138,28 +138,28 @@ namespace MS.Debuggers.DbgEng
         /// the leading bytes at its own width. For example, after CreateLegacyStruct stores
         /// (ushort)0x1234, ToByte returns 0x34 on little-endian hardware.
         /// </summary>
-        public virtual unsafe byte ToByte(IFormatProvider A_0)
+        public virtual unsafe byte ToByte(IFormatProvider provider)
         {
             return *(byte*)this._innerVal;
         }
 
         [return: MarshalAs(UnmanagedType.U2)]
-        public virtual char ToChar(IFormatProvider A_0)
+        public virtual char ToChar(IFormatProvider provider)
         {
             throw new InvalidCastException();
         }
 
-        public virtual DateTime ToDateTime(IFormatProvider A_0)
+        public virtual DateTime ToDateTime(IFormatProvider provider)
         {
             throw new InvalidCastException();
         }
 
-        public virtual decimal ToDecimal(IFormatProvider A_0)
+        public virtual decimal ToDecimal(IFormatProvider provider)
         {
             throw new InvalidCastException();
         }
 
-        public virtual unsafe double ToDouble(IFormatProvider A_0)
+        public virtual unsafe double ToDouble(IFormatProvider provider)
         {
             return *(double*)this._innerVal;
         }
@@ -168,52 +168,52 @@ namespace MS.Debuggers.DbgEng
         /// The signed conversions throw InvalidCastException, as do bool, char, decimal, DateTime,
         /// string and ToType, even when Type holds the tag of a signed value.
         /// </summary>
-        public virtual short ToInt16(IFormatProvider A_0)
+        public virtual short ToInt16(IFormatProvider provider)
         {
             throw new InvalidCastException();
         }
 
-        public virtual int ToInt32(IFormatProvider A_0)
+        public virtual int ToInt32(IFormatProvider provider)
         {
             throw new InvalidCastException();
         }
 
-        public virtual long ToInt64(IFormatProvider A_0)
+        public virtual long ToInt64(IFormatProvider provider)
         {
             throw new InvalidCastException();
         }
 
-        public virtual sbyte ToSByte(IFormatProvider A_0)
+        public virtual sbyte ToSByte(IFormatProvider provider)
         {
             throw new InvalidCastException();
         }
 
-        public virtual unsafe float ToSingle(IFormatProvider A_0)
+        public virtual unsafe float ToSingle(IFormatProvider provider)
         {
             return *(float*)this._innerVal;
         }
 
-        public virtual string ToString(IFormatProvider A_0)
+        public virtual string ToString(IFormatProvider provider)
         {
             throw new InvalidCastException();
         }
 
-        public virtual object ToType(Type A_0, IFormatProvider A_1)
+        public virtual object ToType(Type conversionType, IFormatProvider provider)
         {
             throw new InvalidCastException();
         }
 
-        public virtual unsafe ushort ToUInt16(IFormatProvider A_0)
+        public virtual unsafe ushort ToUInt16(IFormatProvider provider)
         {
             return *(ushort*)this._innerVal;
         }
 
-        public virtual unsafe uint ToUInt32(IFormatProvider A_0)
+        public virtual unsafe uint ToUInt32(IFormatProvider provider)
         {
             return *(uint*)this._innerVal;
         }
 
-        public virtual unsafe ulong ToUInt64(IFormatProvider A_0)
+        public virtual unsafe ulong ToUInt64(IFormatProvider provider)
         {
             return *(ulong*)this._innerVal;
         }
@@ -259,9 +259,9 @@ namespace MS.Debuggers.DbgEng
         /// without touching the flag. Both paths pass the same pointer to Module1.delete.
         /// </summary>
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 DisposeManaged();
             }

@@ -18,9 +18,9 @@ namespace MS.Debuggers.DbgEng
         /// <summary>
         /// Stores the pointer exactly as given, with no null check.
         /// </summary>
-        internal unsafe DebugDataSpaces(IDebugDataSpaces4 *A_0)
+        internal unsafe DebugDataSpaces(IDebugDataSpaces4 *dataSpaces)
         {
-            this.m_dataSpaces = A_0;
+            this.m_dataSpaces = dataSpaces;
             this.m_disposed = false;
         }
 
@@ -34,9 +34,9 @@ namespace MS.Debuggers.DbgEng
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 this.DisposeManaged();
             }

@@ -283,13 +283,13 @@ namespace MS.Debuggers.DbgEng
         }
 
         /// <summary>
-        /// A_0 is true when called from Dispose(); that path runs DisposeManaged, which also sets
+        /// disposing is true when called from Dispose(); that path runs DisposeManaged, which also sets
         /// the disposed flag. False only calls MarshalFinalize and leaves the flag unchanged.
         /// </summary>
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 this.DisposeManaged();
             }
