@@ -15,7 +15,6 @@ using ProfilingServerShared;
 using SafeDebuggerShared.Visualizer.DataTip_replacement;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Services;
-using Tests.WatchTree;
 using Xunit;
 
 namespace Tests.Analysis
@@ -27,12 +26,6 @@ namespace Tests.Analysis
     /// </summary>
     public class DataTipReplacerTests
     {
-        // Before mono reads IDataTipProvider's members (its Window is a WPF window).
-        static DataTipReplacerTests()
-        {
-            WpfTypeNames.Register();
-        }
-
         private const string Code =
 @"class Shop
 {

@@ -15,7 +15,6 @@ using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.TextManager.Interop;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Services;
-using Tests.WatchTree;
 using Xunit;
 
 namespace Tests.Breakpoints
@@ -26,13 +25,6 @@ namespace Tests.Breakpoints
     /// </summary>
     public class DeclarationMarginItemsTests
     {
-        // Before the margin items' menu builders ask for PresentationCore for DebuggerShared: mono remembers a reference
-        // it couldn't resolve for the rest of the run, and SetterBreakpointTests needs that one (WpfTypeNames).
-        static DeclarationMarginItemsTests()
-        {
-            WpfTypeNames.Register();
-        }
-
         private const string Code =
 @"namespace Shop
 {

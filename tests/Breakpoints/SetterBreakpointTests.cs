@@ -15,7 +15,6 @@ using DebuggerShared.Visualizer.Tracepoints;
 using DebuggerShared.Visualizer.TracePoints;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
-using Tests.WatchTree;
 using Xunit;
 
 namespace Tests.Breakpoints
@@ -90,11 +89,9 @@ namespace Tests.Breakpoints
                 AddSetterBreakpointContextCommand.CreatePredicateForValue(new ExpressionTextAndValue(SolvaVexContext.DataTip, "owner", "owner", owner)));
         }
 
-        // DebugValue loads under mono only with WPF's type names at hand (WpfTypeNames), and classifies its row
-        // by the debugger's names of the special rows, which the package sets at start.
+        // DebugValue classifies its row by the debugger's names of the special rows, which the package sets at start.
         static SetterBreakpointTests()
         {
-            WpfTypeNames.Register();
             VisualStudioLocalizedStrings.DynamicView = "Dynamic View";
             VisualStudioLocalizedStrings.NonPublicMembers = "Non-Public members";
             VisualStudioLocalizedStrings.StaticMembers = "Static members";

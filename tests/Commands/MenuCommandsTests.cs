@@ -7,7 +7,6 @@ using DebuggerShared.Hud.Implementation.Simplify;
 using DebuggerShared.Package.Menus;
 using DebuggerShared.Visualizer.StatementsVisualization;
 using Tests.Start;
-using Tests.WatchTree;
 using Xunit;
 
 namespace Tests.Commands
@@ -21,13 +20,6 @@ namespace Tests.Commands
     [Collection(nameof(TrialTests))] // the trial that guards the commands is kept in LicenseAndTrialData's statics
     public class MenuCommandsTests
     {
-        // Before the repository's update asks for PresentationCore for DebuggerShared: mono remembers a reference it
-        // couldn't resolve for the rest of the run, and SetterBreakpointTests needs that one (WpfTypeNames).
-        static MenuCommandsTests()
-        {
-            WpfTypeNames.Register();
-        }
-
         /// <summary>The internal classes MEF composes, made as it makes them.</summary>
         private static object Create(string typeName, params object[] arguments)
         {

@@ -35,12 +35,6 @@ namespace Tests.WatchTree
     /// </summary>
     public class ValueSearchTests
     {
-        // Before mono compiles a test that names JsonDebugProperty or SearchOrchestrator.
-        static ValueSearchTests()
-        {
-            WpfTypeNames.Register();
-        }
-
         private class Shop
         {
             public bool Open = true;

@@ -23,6 +23,11 @@ namespace Tests.WatchTree
         private static readonly object Gate = new object();
         private static Dictionary<string, Assembly> made;
 
+        // Once, as the test assembly loads: a class that reaches PresentationCore for DebuggerShared before this
+        // leaves that reference unresolved for the rest of the run (mono remembers it), whatever test comes next.
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void RegisterBeforeAnyTest() => Register();
+
         public static void Register()
         {
             lock (Gate)
@@ -92,4 +97,11 @@ namespace Tests.WatchTree
             }
         }
     }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>.NET Framework 4.8 lacks the attribute that marks a module initializer; the compiler needs only its name.</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
 }
