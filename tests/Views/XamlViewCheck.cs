@@ -378,15 +378,13 @@ namespace Tests.Views
             }
 
             /// <summary>
-            /// The assembly a XAML file is compiled into: the AssemblyName of the project in its top folder,
-            /// or of the project that includes that folder's files.
+            /// The assembly a XAML file is compiled into: the AssemblyName of the project in its top folder.
             /// </summary>
             private static string ProjectAssembly(string xamlPathFromRepoRoot)
             {
                 var part = xamlPathFromRepoRoot.Replace('\\', '/').Split('/')[0];
                 var projects = Directory.GetDirectories(RepoRoot()).SelectMany(d => Directory.GetFiles(d, "*.csproj")).ToList();
-                var project = projects.FirstOrDefault(p => Path.GetFileName(Path.GetDirectoryName(p)) == part)
-                              ?? projects.FirstOrDefault(p => File.ReadAllText(p).Contains("..\\" + part + "\\"));
+                var project = projects.FirstOrDefault(p => Path.GetFileName(Path.GetDirectoryName(p)) == part);
                 if (project != null)
                 {
                     var assemblyName = XDocument.Load(project).Descendants().FirstOrDefault(e => e.Name.LocalName == "AssemblyName")?.Value;
