@@ -27,9 +27,9 @@ namespace DebuggerShared.Services
         private static bool _shutdownPending;
         private static readonly Mutex _singleDownloadMutex = new Mutex(initiallyOwned: false, name: "SolvaVex download process mutex");
 
-        private static string LatestVersionDownloadPath => VisualStudioServices.PreVS15 ? $"http://www.updates.example/download/eap" : $"http://www.updates.example/download/eap_2017";
+        private static string LatestVersionDownloadPath => VisualStudioServices.PreVS15 ? $"https://www.updates.example/download/eap" : $"https://www.updates.example/download/eap_2017";
 
-        private static string LatestVersionNumberRemoteFile => VisualStudioServices.PreVS15 ? $"http://downloads.updates.example/files/eap.txt" : $"http://downloads.updates.example/files/eap_2017.txt";
+        private static string LatestVersionNumberRemoteFile => VisualStudioServices.PreVS15 ? $"https://downloads.updates.example/files/eap.txt" : $"https://downloads.updates.example/files/eap_2017.txt";
 
         private static void InitializeInBackground(object state)
         {
