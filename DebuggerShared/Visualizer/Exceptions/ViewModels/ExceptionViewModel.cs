@@ -93,9 +93,10 @@ namespace DebuggerShared.Visualizer.Exceptions.ViewModels
 
         public string Message
         {
-            // Regex.Unescape turns escape sequences in the message text into characters, for
-            // example a literal backslash followed by n into a line break.
-            get { return NormalizeValue(_exceptionModel.ExceptionMessage); }
+            // An ExceptionModel's message is the debugger's escaped text: Regex.Unescape turns its
+            // escape sequences into characters, for example a backslash followed by n into a line
+            // break. Other exception details hold the message itself.
+            get { return _exceptionModel is ExceptionModel ? NormalizeValue(_exceptionModel.ExceptionMessage) : _exceptionModel.ExceptionMessage; }
             set { }
         }
 
