@@ -198,15 +198,15 @@ namespace GALTEZA
            AuditOperationRepresentation(lambdaMetaData, ExtensionRepresentationType.ConsumedWithResultsProduced, 1, OperationConnectionType.OneToZeroOrOne);
 
            bool needToCalculatePredicate = true;
-           Func<IWrapperWithPart<TSource>, bool> wrappedPredicate =
-               delegate(IWrapperWithPart<TSource> wrapper)
+           Func<IWrapperWithPart<TSource>, int, bool> wrappedPredicate =
+               delegate(IWrapperWithPart<TSource> wrapper, int index)
                {
 				   AuditLastSourceWrapper(lambdaMetaData, wrapper);//wrapping the source wrapper first
                    IWrapperWithPart<TSource> wrappedWrapper = Wrap(wrapper);
                    FlowNode start = GetWrapperNode(wrapper);
                    try
                    {
-                       if (needToCalculatePredicate)
+                       if (needToCalculatePredicate || index == 0)
                        {
                            needToCalculatePredicate = predicate(wrapper.Part);
                            if (needToCalculatePredicate)
@@ -248,7 +248,7 @@ namespace GALTEZA
                    FlowNode start = GetWrapperNode(wrapper);
                    try
                    {
-                       if (needToCalculatePredicate)
+                       if (needToCalculatePredicate || index == 0)
                        {
                            needToCalculatePredicate = predicate(wrapper.Part, index);
                            if (needToCalculatePredicate)

@@ -105,6 +105,25 @@ namespace Tests.Probe {
             Assert.Equal(new object[] { 3, 1 }, graph.Edges.Where(e => !e.RealEdge).OrderBy(e => e.Index).Select(e => e.Target.Payload));
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void SkipWhileSkipsTheLeadingItemsEachTimeItIsEnumerated(bool indexed) {
+            var passes = new List<int[]>();
+            EnumerableWrapperExtensions.BuildGraph(() => {
+                // The source is read once, as the probe's source can be; the skip-while result is read twice.
+                List<IWrapperWithPart<int>> items = Source(new[] { 1, 3, 1 }).ToList();
+                IEnumerable<IWrapperWithPart<int>> skipped = indexed
+                    ? items.WrapSkipWhile((x, i) => x < 2, Op(1, "SkipWhile"))
+                    : items.WrapSkipWhile(x => x < 2, Op(1, "SkipWhile"));
+                passes.Add(skipped.Select(w => w.Part).ToArray());
+                passes.Add(skipped.Select(w => w.Part).ToArray());
+                return skipped;
+            });
+
+            Assert.Equal(new[] { new[] { 3, 1 }, new[] { 3, 1 } }, passes);
+        }
+
         [Fact]
         public void DefaultIfEmptyPartPassesItsOwnNodesOnAndGivesTheDefaultOne() {
             FlowGraph items = EnumerableWrapperExtensions.BuildGraph(() =>
