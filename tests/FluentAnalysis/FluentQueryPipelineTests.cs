@@ -410,6 +410,14 @@ static class QueryHolder
             Assert.Null(FlowGraphAnalyzer.EmptyGraph.GetOperatorRepresentation(1));
         }
 
+        [Fact]
+        public void ProducedIndexesThroughALambdaItemTheGraphDoesNotHaveAreEmpty()
+        {
+            // The first SelectMany's second item leads to the second's items 2 and 3, which the first's two-item first lambda does not have.
+            var analyzer = RunThroughProbe("numbers.SelectMany(x => new[] { x }).SelectMany(x => new[] { x, x })", 1, 2);
+            Assert.Empty(analyzer.GetProducedIndexes(1, 1));
+        }
+
         /// <summary>
         /// FluentAnalysisGraphInjector's MakeStaticSyntaxRewriter makes the extracted method static: an object made with
         /// an initializer reaches the frame's members through the added parameter, in its arguments and its values.

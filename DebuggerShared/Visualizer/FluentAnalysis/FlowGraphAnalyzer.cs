@@ -179,7 +179,7 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
 
         public IEnumerable<FlowNode> GetRealTargetFlowNodes(NodeIdentifier nodeIdentifier)
         {
-            if (_mapOperatorAndIndexToNode.TryGetValue(nodeIdentifier, out var node))
+            if (nodeIdentifier != null && _mapOperatorAndIndexToNode.TryGetValue(nodeIdentifier, out var node))
             {
                 return Graph.GetRealChildren(node);
             }
