@@ -419,6 +419,28 @@ static class QueryHolder
         }
 
         /// <summary>
+        /// An operation that makes one item of many, or many of one: each group holds one made or one consumed item with all its edges.
+        /// </summary>
+        [Theory]
+        [InlineData(OperationConnectionType.ProduceOnceFromMultipleConsume, "0>0 1>0 2>1", new[] { "0>0 1>0", "2>1" })]
+        [InlineData(OperationConnectionType.ProduceMultipleItemFromConsumeOnce, "0>0 0>1 1>2", new[] { "0>0 0>1", "1>2" })]
+        public void GroupsOfAnOperationThatJoinsOrSplitsItemsFollowTheJoinedOrSplitItem(OperationConnectionType connection, string edges, string[] groups)
+        {
+            var pairs = edges.Split(' ').Select(e => e.Split('>').Select(int.Parse).ToArray()).ToList();
+            var graph = new FlowGraph();
+            graph.AddOperatorRepresentation(0, ExtensionRepresentationType.ConsumedProduced, 0);
+            graph.AddOperatorRepresentation(1, ExtensionRepresentationType.ConsumedWithResultsProduced, 0).OperationConnection = connection;
+            var consumed = Enumerable.Range(0, pairs.Max(p => p[0]) + 1).Select(i => new FlowNode(i, "Source", 0, 0, new ConcreteWrapper<int>(i), true)).ToList();
+            var produced = Enumerable.Range(0, pairs.Max(p => p[1]) + 1).Select(i => new FlowNode(consumed.Count + i, "Operation", 1, 0, new ConcreteWrapper<int>(i), true)).ToList();
+            consumed.Concat(produced).ToList().ForEach(graph.AddVertex);
+            pairs.Select((p, i) => new FlowEdge(i, consumed[p[0]], produced[p[1]], null, true)).ToList().ForEach(graph.AddEdge);
+
+            var found = new FlowGraphAnalyzer(new FlowGraphProxy(graph)).GetAllGroups(1);
+
+            Assert.Equal(groups, found.Select(g => string.Join(" ", g.Select(i => i.SourceNodeIdentifier.IndexInOperatorLambda + ">" + i.TargetNodeIdentifier.IndexInOperatorLambda))));
+        }
+
+        /// <summary>
         /// FluentAnalysisGraphInjector's MakeStaticSyntaxRewriter makes the extracted method static: an object made with
         /// an initializer reaches the frame's members through the added parameter, in its arguments and its values.
         /// </summary>

@@ -259,7 +259,7 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
                 {
                     return Graph.RealEdges
                         .Where(e => e.Target.OperatorIndex == operationIndex)
-                        .GroupBy(e => e.Source)
+                        .GroupBy(e => e.Target)
                         .Select(g =>
                     {
                         var group = new FlowGraphGroup();
@@ -276,7 +276,7 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
                 {
                     return Graph.RealEdges
                         .Where(e => e.Target.OperatorIndex == operationIndex)
-                        .GroupBy(e => e.Target)
+                        .GroupBy(e => e.Source)
                         .Select(g =>
                     {
                         var group = new FlowGraphGroup();
