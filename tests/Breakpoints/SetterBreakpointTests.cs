@@ -1,11 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
 using DebuggerShared;
 using DebuggerShared.Commands.Context;
 using DebuggerShared.Helpers.JsonSerializedDebugValues;
 using DebuggerShared.Package;
 using DebuggerShared.Services;
+using DebuggerShared.UI;
 using DebuggerShared.UI.CodeEditor;
 using DebuggerShared.UI.AddSetterBreakpoints;
 using DebuggerShared.Visualizer;
@@ -87,6 +90,38 @@ namespace Tests.Breakpoints
 
             Assert.Equal("value.ToString() != \"Owner\"",
                 AddSetterBreakpointContextCommand.CreatePredicateForValue(new ExpressionTextAndValue(SolvaVexContext.DataTip, "owner", "owner", owner)));
+        }
+
+        /// <summary>
+        /// On a property whose setter has a tracepoint the value's menu offers to disable it, as it offers to enable it.
+        /// (The symbol finder, the helper and the manager are made without their constructors, which ask Visual Studio
+        /// for its debugger and breakpoints; the finder's cache holds the property the debugger would find.)
+        /// </summary>
+        [Fact]
+        public void OnAPropertyWithASetterTracepointDisableIsOfferedAsEnableIs()
+        {
+            var property = Property("namespace Shop { class Order { public int Count { get; set; } } }", "Shop.Order", "Count");
+            var symbols = (SymbolFinder)FormatterServices.GetUninitializedObject(typeof(SymbolFinder));
+            typeof(SymbolFinder).GetField("_propertySymbolCache", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(symbols, new Dictionary<string, ISymbol> { { "order.Count", property } });
+            var helper = (BreakpointOnPropertyHelper)FormatterServices.GetUninitializedObject(typeof(BreakpointOnPropertyHelper));
+            typeof(BreakpointOnPropertyHelper).GetField("_symbolFinder", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(helper, symbols);
+            var tracepoint = new TracepointInfo(new BreakpointIdentifier("SolvaVexTracepoint", Guid.NewGuid()))
+            {
+                Location = new FunctionBreakpointLocation(helper.ComposePropertySetterMethodName(property), 1, 1),
+                IsAlive = true,
+                Enabled = true,
+                AdditionalData = new TracepointAdditionalData { ClassName = "Order", PropertyName = "Count", BreakpointKind = BreakpointInfoKind.Trace | BreakpointInfoKind.Setter, BreakpointTargetType = BreakpointTargetType.OnProperty }
+            };
+            var manager = (TracepointsManager)FormatterServices.GetUninitializedObject(typeof(TracepointsManager));
+            typeof(BreakpointsManagerBase<TracepointInfo>).GetProperty("Helper", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(manager, helper);
+            typeof(BreakpointsManagerBase<TracepointInfo>).GetField("_breakpoints", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(manager, new Dictionary<BreakpointIdentifier, TracepointInfo> { { tracepoint.Identifier, tracepoint } });
+            var count = new DebugValue(new JsonDebugProperty("Count", "3", "int", "order.Count", "0"), true);
+            var context = new ExpressionTextAndValue(SolvaVexContext.DataTip, "order.Count", "order.Count", count);
+
+            Assert.True(new EnableSetterTracepointContextCommand(manager, helper).CanExecute(context));
+            Assert.True(new DisableSetterTracepointContextCommand(manager, helper).CanExecute(context));
         }
 
         // DebugValue classifies its row by the debugger's names of the special rows, which the package sets at start.

@@ -33,7 +33,7 @@ namespace DebuggerShared.Commands.Context {
 
 		protected override bool CanExecuteImpl(ExpressionTextAndValue context)
 		{
-			return _manager.BreakpointExistsOnProperty<SetterBreakpointAdditionalData>(context.Value);
+			return _manager.BreakpointExistsOnProperty<TracepointAdditionalData>(context.Value);
 		}
 
 		protected override void ExecuteImpl(ExpressionTextAndValue context)
