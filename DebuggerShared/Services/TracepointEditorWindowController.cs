@@ -135,7 +135,7 @@ namespace DebuggerShared.Services
 			var additionalData = CurrentlyEditedBreakpoint.AdditionalData as TracepointAdditionalData;
 			if (additionalData != null)
 			{
-				if (additionalData.BreakpointKind.Equals(BreakpointInfoKind.Setter))
+				if (additionalData.BreakpointKind.HasFlag(BreakpointInfoKind.Setter))
 				{
 					return false;
 				}

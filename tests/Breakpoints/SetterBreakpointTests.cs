@@ -124,6 +124,28 @@ namespace Tests.Breakpoints
             Assert.True(new DisableSetterTracepointContextCommand(manager, helper).CanExecute(context));
         }
 
+        /// <summary>
+        /// The editor of a setter tracepoint (its kind is Trace and Setter) takes no text added from a value, while
+        /// the editor of a tracepoint on a line does. (Made without its constructor, which subscribes to Visual
+        /// Studio's events; the editor is taken as open on the tracepoint.)
+        /// </summary>
+        [Fact]
+        public void TextIsAddedToAnEditedTracepointButNotToASetterTracepoint()
+        {
+            Func<BreakpointInfoKind, bool> canAddTo = kind =>
+            {
+                var controller = (TracepointEditorWindowController)FormatterServices.GetUninitializedObject(typeof(TracepointEditorWindowController));
+                var fields = typeof(BreakpointEditorWindowControllerBase<TracepointInfo, TracepointEditorViewModel>);
+                fields.GetField("_isWindowOpen", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(controller, true);
+                fields.GetField("_currentlyEditedBreakpoint", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(controller,
+                    new TracepointInfo(new BreakpointIdentifier("SolvaVexTracepoint", Guid.NewGuid())) { AdditionalData = new TracepointAdditionalData { BreakpointKind = kind } });
+                return controller.CanAddToCurrentlyEditedTracepoint();
+            };
+
+            Assert.True(canAddTo(BreakpointInfoKind.Trace));
+            Assert.False(canAddTo(BreakpointInfoKind.Trace | BreakpointInfoKind.Setter));
+        }
+
         // DebugValue classifies its row by the debugger's names of the special rows, which the package sets at start.
         static SetterBreakpointTests()
         {
