@@ -1,9 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
+using DebuggerShared.Commands.Export;
+using DebuggerShared.Services;
 using DebuggerShared.Visualizer.Tracepoints;
 using DebuggerShared.Visualizer.TracePoints.Exporters;
+using OfficeOpenXml;
+using SolvaVex.Infrastructure.Common.Services;
 using Xunit;
 
 namespace Tests.Breakpoints
@@ -83,6 +90,41 @@ namespace Tests.Breakpoints
 
             Assert.NotEqual(SolvaVexFormatHelper.FormatCsvData(null, morning, settings),
                 SolvaVexFormatHelper.FormatCsvData(null, morning.AddHours(12), settings));
+        }
+    
+
+        /// <summary>
+        /// A tracepoint whose message has no text prints only its header and call stack: exported to Excel, its
+        /// row has an empty message beside the others. (The manager is made without its constructor, which
+        /// subscribes to Visual Studio's breakpoints; the messages read only its strings and its tracepoints.)
+        /// </summary>
+        [Fact]
+        public void AMessageWithNoTextIsExportedToExcelAsAnEmptyMessage()
+        {
+            var manager = (TracepointsManager)FormatterServices.GetUninitializedObject(typeof(TracepointsManager));
+            typeof(TracepointsManager).GetField("_stringInternMechanism", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(manager, new StringInternPool());
+            typeof(BreakpointsManagerBase<TracepointInfo>).GetField("_breakpoints", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(manager, new Dictionary<BreakpointIdentifier, TracepointInfo>());
+            var messages = new[] { "", "order {order.Id} costs {total}" }
+                .Select((message, id) => new TracepointDisplayMessage(PrintedByVisualStudio(DebuggerExpressionGenerator.GetExpression(id, message)), 1, 2, manager)).ToList();
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+            try
+            {
+                typeof(TracepointExporter).GetMethod("ExportToExcel", BindingFlags.Static | BindingFlags.NonPublic, null,
+                        new[] { typeof(string), typeof(IReadOnlyCollection<TracepointDisplayMessage>), typeof(ExportProgressReport) }, null)
+                    .Invoke(null, new object[] { file, messages, new ExportProgressReport() });
+
+                using (var package = new ExcelPackage(new FileInfo(file)))
+                {
+                    var sheet = package.Workbook.Worksheets["Tracepoints Output"];
+                    Assert.Equal(string.Empty, sheet.Cells[2, 4].Text);
+                    Assert.Equal("order 42 costs 9.5", sheet.Cells[3, 4].Text);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
     }
 }

@@ -172,7 +172,7 @@ namespace DebuggerShared.Visualizer.Tracepoints
                 worksheet.Cells[row, 2].Value = message.ProcessId;
                 worksheet.Cells[row, 3].Value = message.ThreadId;
                 worksheet.Cells[row, 4].IsRichText = true;
-                foreach (var messageSegment in message.Message.MessageSegments)
+                foreach (var messageSegment in message.Message?.MessageSegments ?? Enumerable.Empty<TracepointMessageSegment>())
                 {
                     worksheet.Cells[row, 4].RichText.Add(messageSegment.Text).Bold = messageSegment.IsValue;
                 }
