@@ -435,12 +435,12 @@ namespace DebuggerShared.Commands.Export
             {
                 var expressionSyntaxes = new SeparatedSyntaxList<ExpressionSyntax>();
 
-                for (var i = 0; i < (concreteType as IArrayTypeSymbol).Rank; i++)
+                for (var i = 0; i < ((concreteType as IArrayTypeSymbol)?.Rank ?? 1); i++)
                 {
                     expressionSyntaxes = expressionSyntaxes.Add(SyntaxFactory.ParseExpression("0"));
                 }
 
-                var elementType = ((IArrayTypeSymbol)concreteType).ElementType;
+                var elementType = (concreteType as IArrayTypeSymbol)?.ElementType ?? concreteType.GetTypesOfItemsInIEnumerable();
                 var parseTypeName = SyntaxFactory.ParseTypeName(elementType.ToDisplayString(_shouldShowFullyQualifiedTypeNames ? SymbolDisplayFormat.FullyQualifiedFormat : SymbolDisplayFormat.MinimallyQualifiedFormat));
                 var syntaxList = new SyntaxList<ArrayRankSpecifierSyntax>();
                 syntaxList = syntaxList.Add(SyntaxFactory.ArrayRankSpecifier(expressionSyntaxes));
