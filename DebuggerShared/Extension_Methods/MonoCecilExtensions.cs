@@ -82,17 +82,17 @@ namespace DebuggerShared.Extension_Methods
             type.CustomAttributes.ToList().ForEach(
                     t => newType.CustomAttributes.Add(t));
             type.Events.ToList().ForEach(
-                    e => newType.Events.Add(e));
+                    e => { type.Events.Remove(e); newType.Events.Add(e); });
             type.Fields.ToList().ForEach(
-                    f => newType.Fields.Add(f));
+                    f => { type.Fields.Remove(f); newType.Fields.Add(f); });
             type.Interfaces.ToList().ForEach(
                     i => newType.Interfaces.Add(i));
             type.Methods.ToList().ForEach(
-                    m => newType.Methods.Add(m));
+                    m => { type.Methods.Remove(m); newType.Methods.Add(m); });
             type.NestedTypes.ToList().ForEach(
-                    nt => newType.NestedTypes.Add(nt));
+                    nt => { type.NestedTypes.Remove(nt); newType.NestedTypes.Add(nt); });
             type.Properties.ToList().ForEach(
-                    p => newType.Properties.Add(p));
+                    p => { type.Properties.Remove(p); newType.Properties.Add(p); });
 
             newType.DeclaringType = type.DeclaringType;
             newType.PackingSize = type.PackingSize;

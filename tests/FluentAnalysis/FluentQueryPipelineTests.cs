@@ -404,6 +404,42 @@ static class QueryHolder
             return pe;
         }
 
+        /// <summary>
+        /// GraphBuilderModuleWeaver's flattening of the module's types: each type but "&lt;&gt;x" is cloned with its members,
+        /// each nested type of "&lt;&gt;x" becomes a top-level one, and the written module still runs.
+        /// </summary>
+        [Fact]
+        public void FlatteningTheModulesTypesKeepsTheirMembersAndTheModuleRuns()
+        {
+            const string code = @"
+public class Outer
+{
+    public int Value = 2;
+    public int Twice() => X.Twice(Value);
+}
+public class X
+{
+    public static int Twice(int value) => new Closure().Twice(value);
+    private class Closure { public int Twice(int value) => value * 2; }
+}";
+            var compilation = CSharpCompilation.Create("Flat", new[] { CSharpSyntaxTree.ParseText(code) }, FrameworkReferences, new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+            var weaverType = typeof(FlowGraphAnalyzer).Assembly.GetType("DebuggerShared.Hud.Implementation.FluentAnalysis.GraphBuilderModuleWeaver");
+            var flatten = weaverType.GetMethod("RemoveGenericTypeDefinitaionFromNestedTypes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new[] { typeof(ModuleDefinition) }, null);
+
+            using (var assembly = AssemblyDefinition.ReadAssembly(new MemoryStream(Emit(compilation))))
+            using (var written = new MemoryStream())
+            {
+                assembly.MainModule.GetType("X").Name = "<>x";
+                flatten.Invoke(Activator.CreateInstance(weaverType, true), new object[] { assembly.MainModule });
+                Assert.Equal(new[] { "<Module>", "Outer", "<>x", "Closure" }, assembly.MainModule.Types.Select(t => t.Name));
+                Assert.Equal(2, assembly.MainModule.GetType("Outer").Methods.Count);
+                assembly.Write(written);
+
+                var outer = System.Reflection.Assembly.Load(written.ToArray()).GetType("Outer");
+                Assert.Equal(4, outer.GetMethod("Twice").Invoke(Activator.CreateInstance(outer), null));
+            }
+        }
+
         [Fact]
         public void TheEmptyGraphKnowsNoOperation()
         {

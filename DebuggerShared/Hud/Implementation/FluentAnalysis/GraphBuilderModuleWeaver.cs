@@ -82,8 +82,8 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
 
         private void RemoveGenericTypeDefinitaionFromNestedTypes(ModuleDefinition module)
         {
-            // CloneTypes flattens the tree into one list, and every nested type is added as a
-            // top-level type.
+            // CloneTypes flattens the tree into one list: each nested type of "<>x" is added as a
+            // top-level type, and a cloned type takes its own nested types along.
             List<TypeDefinition> clonedTypes = new List<TypeDefinition>();
             CloneTypes(module.Types, clonedTypes);
             module.Types.Clear();
@@ -92,6 +92,9 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
                 // A name such as "Foo_Cloned" becomes "Foo".
                 if (type.Name.EndsWith("_Cloned"))
                     type.Name = type.Name.Substring(0, type.Name.Length - "_Cloned".Length);
+                // A nested type made top-level is public if it was nested public, and internal otherwise.
+                if (type.IsNested)
+                    type.Attributes = (type.Attributes & ~TypeAttributes.VisibilityMask) | (type.IsNestedPublic ? TypeAttributes.Public : TypeAttributes.NotPublic);
             });
             clonedTypes.ForEach(type => module.Types.Add(type));
         }
