@@ -4,6 +4,7 @@ using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using DebuggerShared;
 using DebuggerShared.Helpers;
 using DebuggerShared.Package;
 using DebuggerShared.Services.Exceptions;
@@ -27,6 +28,7 @@ namespace Tests.Analysis
     /// analyzer greys the branch that won't run and the exception analyzer warns of an exception
     /// the statement is about to throw.
     /// </summary>
+    [Collection(nameof(ElviRioSettings))] // ElviRioSettings.Default and its subscribers are shared
     public class PrecognitionTests
     {
         private readonly SemanticModel _model;
@@ -193,6 +195,32 @@ class C
 
             Assert.Equal("Wait();", BranchingPrecognitionAnalyzer.FindNextStatementAfter(section.Statements[0]).ToString());
             Assert.Equal("}", BranchingPrecognitionAnalyzer.FindNextStatementAfter(section.Statements[2]).ToString());
+        }
+
+        /// <summary>
+        /// The imminent exception's warning colour and its annotation box show while exception annotations are on,
+        /// whatever the LINQ setting. The controllers are made without their constructors, which reach the editor.
+        /// </summary>
+        [Fact]
+        public void The_imminent_exception_warning_follows_the_exception_annotation_setting_not_the_LINQ_one()
+        {
+            var settings = ElviRioSettings.Default;
+            var (exceptions, linq) = (settings.IsExceptionAnnotationEnabled, settings.IsElviRioLinqEnabled);
+            try
+            {
+                foreach (var controller in new[] { typeof(ExceptionPrecognitionClassifierHudController), typeof(ExceptionPrecognitionHudController) })
+                {
+                    var isEnabled = controller.GetProperty("IsEnabled", BindingFlags.Instance | BindingFlags.NonPublic);
+                    (settings.IsExceptionAnnotationEnabled, settings.IsElviRioLinqEnabled) = (false, true);
+                    Assert.False((bool)isEnabled.GetValue(FormatterServices.GetUninitializedObject(controller)), controller.Name);
+                    (settings.IsExceptionAnnotationEnabled, settings.IsElviRioLinqEnabled) = (true, false);
+                    Assert.True((bool)isEnabled.GetValue(FormatterServices.GetUninitializedObject(controller)), controller.Name);
+                }
+            }
+            finally
+            {
+                (settings.IsExceptionAnnotationEnabled, settings.IsElviRioLinqEnabled) = (exceptions, linq);
+            }
         }
 
         /// <summary>An exception as the debugger reports it.</summary>

@@ -39,7 +39,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.ExceptionPrecognition
 
         protected override string ShouldBeEnabledSettingName()
         {
-            return "IsElviRioLinqEnabled";
+            return "IsExceptionAnnotationEnabled";
         }
     }
 }
