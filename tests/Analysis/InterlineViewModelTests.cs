@@ -37,6 +37,30 @@ namespace Tests.Analysis
             }
         }
 
+        /// <summary>
+        /// A tagger provider keys one layer of inter-line boxes per view, and a visualization clears the boxes of its
+        /// provider's layer: two inter-line visualizations MEF builds with one provider would clear each other's boxes.
+        /// </summary>
+        [Fact]
+        public void Each_inter_line_visualization_has_a_tagger_provider_of_its_own()
+        {
+            var resolver = new DefaultAssemblyResolver();
+            resolver.AddSearchDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            resolver.AddSearchDirectory(XamlViewCheck.ReferenceAssembliesDirectory());
+            using (var module = ModuleDefinition.ReadModule(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DebuggerShared.dll"), new ReaderParameters { AssemblyResolver = resolver }))
+            {
+                var providers = from t in module.GetTypes()
+                                where !t.IsAbstract && SelfAndBases(t).Any(b => b.FullName == "DebuggerShared.Hud.InterLine.InterlineVisualization")
+                                from ctor in t.Methods.Where(m => m.IsConstructor && m.CustomAttributes.Any(a => a.AttributeType.Name == "ImportingConstructorAttribute"))
+                                from p in ctor.Parameters
+                                where SelfAndBases(p.ParameterType).Any(b => b.FullName == "DebuggerShared.Hud.InterLine.InterLineHudTaggerProvider")
+                                group t.Name by p.ParameterType.FullName;
+
+                Assert.Contains("DebuggerShared.Hud.Implementation.Precognition.ExceptionPrecognition.ExceptionPrecorgnitionTaggerProvider", providers.Select(g => g.Key));
+                Assert.Empty(providers.Where(g => g.Count() > 1).Select(g => g.Key + " is given to " + string.Join(", ", g)));
+            }
+        }
+
         /// <summary>The type of the last value of its return type CreateViewModel makes (newobj) or gets from a call (a generic one's type argument where it returns it).</summary>
         private static TypeReference ViewModelType(MethodDefinition createViewModel)
         {

@@ -1,7 +1,7 @@
 /*
  * Supplies the inter-line visualization that draws the fluent exception adornment. MEF builds it
  * through the protected importing constructor and passes the open text views, the fluent adornment
- * factory and the exception precognition tagger provider straight to InterlineVisualization.
+ * factory and the fluent exception tagger provider straight to InterlineVisualization.
  */
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Primitives;
@@ -31,7 +31,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
         protected FluentExceptionFloatingVisualization(
             OpenTextViewCollection openTextViewCollection,
             FluentExceptionAdornmentFactory adornmentFactory,
-            ExceptionPrecorgnitionTaggerProvider taggerProvider
+            FluentExceptionTaggerProvider taggerProvider
             ) : base(openTextViewCollection, adornmentFactory, taggerProvider)
         {
         }
