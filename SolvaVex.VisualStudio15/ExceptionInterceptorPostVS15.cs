@@ -99,6 +99,7 @@ namespace SolvaVex.VisualStudio15
         public class VSExceptionDetails : ISolvaVexExceptionDetails
         {
             private readonly IDebugExceptionDetails _exceptionDetails;
+            private readonly int _depth;
             private IDataValue _exceptionValue;
 
             public IEnumerable<StackTraceElement> CallStack { get; }
@@ -121,6 +122,7 @@ namespace SolvaVex.VisualStudio15
             public VSExceptionDetails(IDebugExceptionDetails exceptionDetails, int depth = 0)
             {
                 _exceptionDetails = exceptionDetails;
+                _depth = depth;
                 CallStack = GetStackTrace();
                 IDebugExceptionDetails innerException;
                 _exceptionDetails.GetInnerExceptionDetails(out innerException);
@@ -147,7 +149,7 @@ namespace SolvaVex.VisualStudio15
 
             public IDataValue ExceptionValue => _exceptionValue ??
                                                 (_exceptionValue =
-                                                    VisualStudioServices.DteDebugger.EvaluateWithSideEffects("$exception", Consts.DEBUGGER_TIMEOUT_MILISEC));
+                                                    VisualStudioServices.DteDebugger.EvaluateWithSideEffects("$exception" + string.Concat(Enumerable.Repeat(".InnerException", _depth)), Consts.DEBUGGER_TIMEOUT_MILISEC));
 
             public override string ToString()
             {
