@@ -447,11 +447,13 @@ public class X
         }
 
         [Fact]
-        public void ProducedIndexesThroughALambdaItemTheGraphDoesNotHaveAreEmpty()
+        public void ProducedIndexesOfAnItemFollowTheLambdasOfTheOperationThatConsumesIt()
         {
-            // The first SelectMany's second item leads to the second's items 2 and 3, which the first's two-item first lambda does not have.
-            var analyzer = RunThroughProbe("numbers.SelectMany(x => new[] { x }).SelectMany(x => new[] { x, x })", 1, 2);
-            Assert.Empty(analyzer.GetProducedIndexes(1, 1));
+            // The first SelectMany's second and third items lead through the second's first lambda to its items 2 and 3, and 4 and 5.
+            var analyzer = RunThroughProbe("numbers.SelectMany(x => new[] { x }).SelectMany(x => new[] { x, x })", 1, 2, 3);
+            Assert.Equal(new[] { 2, 3 }, analyzer.GetProducedIndexes(1, 1));
+            Assert.Equal(new[] { 4, 5 }, analyzer.GetProducedIndexes(1, 2));
+            Assert.Equal(new[] { 2 }, analyzer.GetConsumedIndexes(2, 5));
         }
 
         /// <summary>
