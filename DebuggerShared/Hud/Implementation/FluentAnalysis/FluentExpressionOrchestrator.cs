@@ -764,7 +764,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
 			}
 			else
 			{
-				var producedIndexes = _fluentPartState.GetOrCeateSelectedLinqGraphAnalyzer().GetProducedIndexes(nextPart.OperationIndex, previousPart.DestinationIndex.Value).ToArray();
+				var producedIndexes = _fluentPartState.GetOrCeateSelectedLinqGraphAnalyzer().GetProducedIndexes(previousPart.OperationIndex, previousPart.DestinationIndex.Value).ToArray();
 				int? firstProducedIndex = null;
 				if (producedIndexes.Length > 0)
 				{
