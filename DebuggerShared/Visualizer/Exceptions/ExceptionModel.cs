@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services.Exceptions;
@@ -103,7 +104,9 @@ namespace DebuggerShared.Visualizer.Exceptions
                 return string.Empty;
             }
 
-            return _messageValue.ToString();
+            // ToString() gives the debugger's escaped text: Regex.Unescape turns its escape sequences
+            // into characters, for example a backslash followed by n into a line break.
+            return Regex.Unescape(_messageValue.ToString());
         }
 
         private IEnumerable<StackTraceElement> ParseStackTrace(IDataValue stackFrame)

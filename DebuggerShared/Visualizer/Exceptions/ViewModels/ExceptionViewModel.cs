@@ -10,7 +10,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using DebuggerShared.Commands.Menus;
@@ -93,10 +92,7 @@ namespace DebuggerShared.Visualizer.Exceptions.ViewModels
 
         public string Message
         {
-            // An ExceptionModel's message is the debugger's escaped text: Regex.Unescape turns its
-            // escape sequences into characters, for example a backslash followed by n into a line
-            // break. Other exception details hold the message itself.
-            get { return _exceptionModel is ExceptionModel ? NormalizeValue(_exceptionModel.ExceptionMessage) : _exceptionModel.ExceptionMessage; }
+            get { return _exceptionModel.ExceptionMessage; }
             set { }
         }
 
@@ -179,11 +175,6 @@ namespace DebuggerShared.Visualizer.Exceptions.ViewModels
             return requestedFrame == FrameToNavigateTo.Thrown
                 ? _locationWhereExceptionWasThrown
                 : _locationWhereExceptionWasCaught;
-        }
-
-        private static string NormalizeValue(string p)
-        {
-            return Regex.Unescape(p);
         }
 
         public override string ToString()
