@@ -434,13 +434,14 @@ namespace DebuggerShared.Commands.Export
             else
             {
                 var expressionSyntaxes = new SeparatedSyntaxList<ExpressionSyntax>();
+                var arrayType = concreteType as IArrayTypeSymbol;
 
-                for (var i = 0; i < ((concreteType as IArrayTypeSymbol)?.Rank ?? 1); i++)
+                for (var i = 0; i < (arrayType?.Rank ?? 1); i++)
                 {
                     expressionSyntaxes = expressionSyntaxes.Add(SyntaxFactory.ParseExpression("0"));
                 }
 
-                var elementType = (concreteType as IArrayTypeSymbol)?.ElementType ?? concreteType.GetTypesOfItemsInIEnumerable();
+                var elementType = arrayType?.ElementType ?? concreteType.GetTypesOfItemsInIEnumerable();
                 var parseTypeName = SyntaxFactory.ParseTypeName(elementType.ToDisplayString(_shouldShowFullyQualifiedTypeNames ? SymbolDisplayFormat.FullyQualifiedFormat : SymbolDisplayFormat.MinimallyQualifiedFormat));
                 var syntaxList = new SyntaxList<ArrayRankSpecifierSyntax>();
                 syntaxList = syntaxList.Add(SyntaxFactory.ArrayRankSpecifier(expressionSyntaxes));

@@ -529,13 +529,13 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
             var firstLambdaIndex = 0 < operatorRepresentation.NumberOfLambdas ? operatorRepresentation.NumberOfLambdas - 1 : 0;
             var identifier = new NodeIdentifier(operationIndex, firstLambdaIndex, consumedIndex);
             var productionResults = flowGraphAnalyzer.GetTargetsIndexes(identifier);
-            operatorRepresentation = flowGraphAnalyzer.Graph.GetOperatorBehavior(operationIndex + 1);
-            if (operatorRepresentation == null || operatorRepresentation.NumberOfLambdas <= 1)
+            var consumingOperator = flowGraphAnalyzer.Graph.GetOperatorBehavior(operationIndex + 1);
+            if (consumingOperator == null || consumingOperator.NumberOfLambdas <= 1)
             {
                 return productionResults;
             }
 
-            for (int lambdaStep = 0; lambdaStep < operatorRepresentation.NumberOfLambdas - 1; lambdaStep++)
+            for (int lambdaStep = 0; lambdaStep < consumingOperator.NumberOfLambdas - 1; lambdaStep++)
             {
                 productionResults = GetTargetResultsByLambdaIndex(flowGraphAnalyzer, operationIndex + 1, productionResults, lambdaStep);    
             }
