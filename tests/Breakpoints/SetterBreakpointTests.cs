@@ -18,6 +18,7 @@ using DebuggerShared.Visualizer.Tracepoints;
 using DebuggerShared.Visualizer.TracePoints;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
+using Tests.WatchTree;
 using Xunit;
 
 namespace Tests.Breakpoints
@@ -146,14 +147,9 @@ namespace Tests.Breakpoints
             Assert.False(canAddTo(BreakpointInfoKind.Trace | BreakpointInfoKind.Setter));
         }
 
-        // DebugValue classifies its row by the debugger's names of the special rows, which the package sets at start.
         static SetterBreakpointTests()
         {
-            VisualStudioLocalizedStrings.DynamicView = "Dynamic View";
-            VisualStudioLocalizedStrings.NonPublicMembers = "Non-Public members";
-            VisualStudioLocalizedStrings.StaticMembers = "Static members";
-            VisualStudioLocalizedStrings.RawView = "Raw View";
-            VisualStudioLocalizedStrings.ResultsView = "Results View";
+            SpecialRowNames.SetAsThePackageDoes();
         }
 
         /// <summary>

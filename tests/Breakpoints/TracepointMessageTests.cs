@@ -91,7 +91,6 @@ namespace Tests.Breakpoints
             Assert.NotEqual(SolvaVexFormatHelper.FormatCsvData(null, morning, settings),
                 SolvaVexFormatHelper.FormatCsvData(null, morning.AddHours(12), settings));
         }
-    
 
         /// <summary>
         /// A tracepoint whose message has no text prints only its header and call stack: exported to Excel, its

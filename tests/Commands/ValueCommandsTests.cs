@@ -10,6 +10,7 @@ using DebuggerShared.Visualizer.Factory;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using ProfilingServerShared;
+using Tests.WatchTree;
 using Xunit;
 
 namespace Tests.Commands
@@ -61,12 +62,7 @@ namespace Tests.Commands
             const string code = "namespace System.Linq { public static class Enumerable { public abstract class WhereIterator<T> : System.Collections.Generic.IEnumerable<T> { " +
                                 "public abstract System.Collections.Generic.IEnumerator<T> GetEnumerator(); System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator(); } } } " +
                                 "class C { void M() { } }";
-            // DebugValue classifies its row by the debugger's names of the special rows, which the package sets at start.
-            VisualStudioLocalizedStrings.DynamicView = "Dynamic View";
-            VisualStudioLocalizedStrings.NonPublicMembers = "Non-Public members";
-            VisualStudioLocalizedStrings.StaticMembers = "Static members";
-            VisualStudioLocalizedStrings.RawView = "Raw View";
-            VisualStudioLocalizedStrings.ResultsView = "Results View";
+            SpecialRowNames.SetAsThePackageDoes();
             var tree = CSharpSyntaxTree.ParseText(code);
             var model = CSharpCompilation.Create("T", new[] { tree }, new[] { MetadataReference.CreateFromFile(typeof(object).Assembly.Location) }).GetSemanticModel(tree);
             VisualizerShared.TypeFinder = new StubTypeFinder(model, code.IndexOf("{ }") + 1);

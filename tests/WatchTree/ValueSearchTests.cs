@@ -192,11 +192,7 @@ namespace Tests.WatchTree
         /// </summary>
         private static WatchTreeModel ShopTree(SearchOrchestrator orchestrator, JsonDebugProperty shop, StubTypeFinder types)
         {
-            VisualStudioLocalizedStrings.DynamicView = "Dynamic View";
-            VisualStudioLocalizedStrings.NonPublicMembers = "Non-Public members";
-            VisualStudioLocalizedStrings.StaticMembers = "Static members";
-            VisualStudioLocalizedStrings.RawView = "Raw View";
-            VisualStudioLocalizedStrings.ResultsView = "Results View";
+            SpecialRowNames.SetAsThePackageDoes();
             VisualizerShared.TypeFinder = types;
             typeof(VisualizerShared).GetProperty(nameof(VisualizerShared.DebugController)).SetValue(null, FormatterServices.GetUninitializedObject(typeof(DebugController)));
             var tree = (WatchTreeModel)FormatterServices.GetUninitializedObject(typeof(WatchTreeModel));
